@@ -1,0 +1,30 @@
+using UnityEngine;
+
+namespace TallaRen.GUI
+{
+    public class GUIPictograma : MonoBehaviour
+    {
+        [SerializeField]
+        private UISprite _selected;
+
+        public bool IsSelected
+        {
+            get
+            {
+                return _selected.enabled;
+            }
+            set
+            {
+                _selected.enabled = value;
+            }
+        }
+
+        /// <summary>
+        /// Forwards the pictogram to the selection screen registered under index 10.
+        /// </summary>
+        public void selectPictograma(string nPic)
+        {
+            (Manager<GUIManager>.Instance.GetPantallaController(10) as PantallaSeleccionPic).SelectPictograma(nPic);
+        }
+    }
+}
