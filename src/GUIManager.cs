@@ -168,6 +168,11 @@ namespace TallaRen
 			return _pantallas[pantalla];
         }
 
+        public PantallaController GetPantallaController ( Pantalla pantalla )
+        {
+			return GetPantallaController ( ( int )pantalla );
+        }
+
 		public VistaController GetVistaController ( Vista v )
         {
 			// Returns null for an enum value beyond the configured views. Callers that dereference

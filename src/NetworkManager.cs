@@ -419,7 +419,7 @@ namespace TallaRen {
 				_mainURL = temp.Value + _sufijoIpv6;
 			else
 				_mainURL = temp.Value;
-			_mainURL = "http://203.0.113.10";
+			_mainURL = System.Environment.GetEnvironmentVariable("TALLAREN_SERVER") ?? "http://203.0.113.10";
 			Debug.Log("SERVER = " + _mainURL);
 		}
 

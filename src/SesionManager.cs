@@ -55,7 +55,7 @@ namespace TallaRen{
             form.AddField(_usuario._Email);
             form.AddField(_sesion);
             form.AddField(_usuario._Foto);
-            form.SubmitN(1, true, true, false, false, null, result: new ResponseHandler(ProfilePictureCallback));
+            form.SubmitN(1, true, true, false, false, null, new ResponseHandler(ProfilePictureCallback));
         }
 
         private void ProfilePictureCallback(Response response, object obj=null)

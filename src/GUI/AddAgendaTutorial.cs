@@ -79,9 +79,9 @@ namespace TallaRen.GUI
             {
                 if (!IsTutorial(agenda._Id))
                 {
-                    GameObject obj = CreateAgenda(agenda, _agendaTutorialLista, _panel.transform, _offset);
-                    _listaAgendasTutorial.Add(obj);
-                    obj.GetComponent<UIButton>().enabled = true;
+                    GameObject fila = CreateAgenda(agenda, _agendaTutorialLista, _panel.transform, _offset);
+                    _listaAgendasTutorial.Add(fila);
+                    fila.GetComponent<UIButton>().enabled = true;
                     _offset -= 110f;
                 }
             }

@@ -130,7 +130,7 @@ namespace TallaRen.GUI
         /// <summary>
         /// Activa o no el elemento en concreto.
         /// </summary>
-        public void Mostrar(BarraIndex index, bool enabled, bool inputHabilitado = true)
+        public void Mostrar(BarraIndex index, bool enabled = true, bool inputHabilitado = true)
         {
             switch (index)
             {

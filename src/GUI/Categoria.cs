@@ -5,7 +5,7 @@ namespace TallaRen.GUI
     public class Categoria : MonoBehaviour
     {
         [SerializeField]
-        private Tabla _tabla;
+        private TablaCategorias _tabla;
         [SerializeField]
         private UILabel _label;
         [SerializeField]

@@ -1,4 +1,3 @@
-using TallaRen.Utils;
 using UnityEngine;
 
 namespace TallaRen.GUI

@@ -309,7 +309,7 @@ namespace TallaRen.GUI
       agenda._Creador = Manager<SesionManager>.Instance._Usuario._Email;
       agenda._Id = 0;
       agenda._FechaCreacion = System.DateTime.Now;
-      List<Tarea> tareas = Manager<ParserManager>.Instance.Parse(response.Text, false);
+      List<Tarea> tareas = new List<Tarea>(System.Linq.Enumerable.Cast<Tarea>(Manager<ParserManager>.Instance.Parse(response.Text, false)));
 
       foreach (Tarea tarea in tareas)
       {

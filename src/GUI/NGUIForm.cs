@@ -206,7 +206,7 @@ namespace TallaRen.GUI
     /// Repeats _names n times. Unless unico is set, each name gets the index as a suffix, e.g. n=2
     /// with ["a"] gives a0, a1, total. _fieldsMultiples must already hold the values in that order.
     /// </summary>
-    public void SubmitN(int n, bool unico, bool cambiarVista = true, bool notificaciones = false, bool familiar = false, object obj = null, params ResponseHandler[] responses)
+    public void SubmitN(int n, bool unico = false, bool cambiarVista = true, bool notificaciones = false, bool familiar = false, object obj = null, params ResponseHandler[] responses)
     {
       List<string> names = new List<string>();
 

@@ -5,7 +5,7 @@ namespace TallaRen.GUI
 	/// <summary>
 	/// Stacks categories vertically, each directly below the previous one.
 	/// </summary>
-	public class Tabla : MonoBehaviour
+	public class TablaCategorias : MonoBehaviour
     {
 		#region  INSPECTOR
         [SerializeField]

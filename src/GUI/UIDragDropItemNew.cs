@@ -49,7 +49,7 @@ namespace TallaRen.GUI
 
             // Quarter-second hold before a press-and-hold drag begins.
             pressAndHoldDelay = 0.25F;
-            _vista = Manager<TallaRen.GUI.GUIManager>.Instance.GetVistaController(Manager<TallaRen.GUI.GUIManager>.Instance.VistaActual);
+            _vista = Manager<GUIManager>.Instance.GetVistaController(Manager<GUIManager>.Instance.VistaActual);
             // Landscape uses the landscape scroll bar, a left-edge zone twice as wide, for example
             // 30 becomes 60 px, and a wider horizontal clamp.
             _barra = Screen.width > Screen.height? _vista._ScrollBarLand : _vista._ScrollBarPort;

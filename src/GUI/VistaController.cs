@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TallaRen.Utils;
 using TallaRen.Common;
 
 namespace TallaRen.GUI {

@@ -1,4 +1,3 @@
-using TallaRen.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

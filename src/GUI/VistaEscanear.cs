@@ -1,5 +1,4 @@
 using UnityEngine;
-using TallaRen.Utils;
 using TallaRen.Common;
 
 

@@ -520,7 +520,7 @@ namespace TallaRen.GUI {
                 // This sends the logged-in user's email twice, where Init sends _emailUsuario
                 // last.
                 form.AddField(_sesionManager._Usuario._Email);
-                form.SubmitN(1, true, printNotification: true);
+                form.SubmitN(1, true, notificaciones: true);
 
                 // Yields frames until the notify request finishes before reading its separate
                 // response buffer.

@@ -183,7 +183,7 @@ namespace TallaRen.GUI
             // process the response.
             if (CheckAbortCallback()) return;
 
-            List<Tarea> tareas = _parserManager.Parse(response.Text, false);
+            List<Tarea> tareas = _parserManager.Parse(response.Text, false).Cast<Tarea>().ToList();
            
             foreach (Tarea tarea in tareas)
             {

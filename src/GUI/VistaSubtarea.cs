@@ -206,7 +206,7 @@ namespace TallaRen.GUI {
                 RefreshPivots();
                 // Arriving from CrearAgenda keeps the tasks already in the grid. Any other
                 // previous view starts empty.
-                if (Manager<GUIManager>.Instance.PreviousView.Peek() != Vista.CrearAgenda) {
+                if ((Vista)Manager<GUIManager>.Instance.PreviousView.Peek() != Vista.CrearAgenda) {
                     RemoveTareas();
                 }
                 BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Volver, true, true);
