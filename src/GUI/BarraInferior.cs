@@ -140,8 +140,8 @@ namespace TallaRen.GUI
                 // Any Pictograma call clears the texture and the URL before applying the
                 // visibility. Showing it therefore starts empty until LoadPictograma runs again.
                 case BarraIndex.Pictograma:
-                    _pictograma.gameObject.GetComponentInChildren<UITexture>().enabled = false;
-                    _pictograma.gameObject.GetComponentInChildren<UITexture>().mainTexture = null;
+                    _pictograma.gameObject.GetComponentInChildren<UITexture>(true).enabled = false;
+                    _pictograma.gameObject.GetComponentInChildren<UITexture>(true).mainTexture = null;
                     _urlPictograma = "";
 
                     this._pictograma.GetComponent<UISprite>().enabled = enabled;
@@ -233,8 +233,8 @@ namespace TallaRen.GUI
             Manager<GUIManager>.Instance.RefrescarVista();
             
 
-            _pictograma.gameObject.GetComponentInChildren<UITexture>().enabled = false;
-            _pictograma.gameObject.GetComponentInChildren<UITexture>().mainTexture = null;
+            _pictograma.gameObject.GetComponentInChildren<UITexture>(true).enabled = false;
+            _pictograma.gameObject.GetComponentInChildren<UITexture>(true).mainTexture = null;
             _urlPictograma = "";
 
             // enabled here is this component's own enabled flag, which is normally true while the

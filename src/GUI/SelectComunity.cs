@@ -353,7 +353,7 @@ namespace TallaRen.GUI
             string[] entidades;
             EntidadesPorComunidad.TryGetValue(comunidad, out entidades);
             
-            UIButton[] buttons = panel.GetComponentsInChildren<UIButton>();
+            UIButton[] buttons = panel.GetComponentsInChildren<UIButton>(true);
             
             for (int i = 0; i < entidades.Length; i++)
             {
@@ -361,7 +361,7 @@ namespace TallaRen.GUI
                 {
                     if (i < entidades.Length)
                     {
-                        buttons[i].GetComponentInChildren<UILabel>().text = entidades[i];
+                        buttons[i].GetComponentInChildren<UILabel>(true).text = entidades[i];
                     }
                     else
                     {

@@ -1210,7 +1210,7 @@ namespace TallaRen.GUI {
             base.Editar(activar);
             Debug.Log("IsModoEdicionActivated = " + IsModoEdicionActivated);
             if (activar) {
-                _editar.GetComponentInChildren<UILabel>().text = "Salir";
+                _editar.GetComponentInChildren<UILabel>(true).text = "Salir";
             }
             else {
                 _editar.GetComponentInChildren<ButtonEditarAgenda>().ModoEdicion = false;
