@@ -19,7 +19,8 @@ namespace TallaRen.Tests
         public AppFixture()
         {
             string datos = Path.Combine( Path.GetTempPath(), "tallaren-tests-" + Guid.NewGuid().ToString( "N" ) );
-            Environment.SetEnvironmentVariable( "TALLAREN_SERVER", "http://127.0.0.1" );
+            if ( Environment.GetEnvironmentVariable( "TALLAREN_SERVER" ) == null )
+                Environment.SetEnvironmentVariable( "TALLAREN_SERVER", "http://127.0.0.1" );
             Environment.SetEnvironmentVariable( "TALLAREN_DATA", Path.Combine( datos, "app" ) );
             Backend.Start( 5000, 80, Path.Combine( datos, "server" ) );
         }
