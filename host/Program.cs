@@ -84,7 +84,7 @@ namespace TallaRen.Host
             return true;
         }
 
-        /// <summary>Frames for that many simulated seconds, then until the pending request is answered.</summary>
+        /// <summary>Frames for that many simulated seconds, then until no web request is pending for a few frames.</summary>
         public static void Esperar( float segundos )
         {
             for ( int i = 0; i < segundos * 30; i++ )
@@ -92,7 +92,13 @@ namespace TallaRen.Host
                 Player.Frame();
                 Thread.Sleep( 2 );
             }
-            Player.RunUntil( () => Manager<NetworkManager>.Instance.Finished, 10f );
+            DateTime limite = DateTime.UtcNow.AddSeconds( 10 );
+            for ( int quietos = 0; quietos < 5 && DateTime.UtcNow < limite; )
+            {
+                Player.RunUntil( () => Player.PendingRequests == 0, 10f );
+                Player.Frame();
+                quietos = Player.PendingRequests == 0 ? quietos + 1 : 0;
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
 
@@ -68,10 +69,12 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            Interlocked.Increment( ref Player._pendingRequests );
             Task.Run( async () =>
             {
                 await Run();
                 operation._isDone = true;
+                Interlocked.Decrement( ref Player._pendingRequests );
             } );
             return operation;
         }

@@ -77,6 +77,11 @@ namespace UnityEngine
             ProcessDestroys();
         }
 
+        internal static int _pendingRequests;
+
+        /// <summary>Web requests sent and not yet answered.</summary>
+        public static int PendingRequests { get { return System.Threading.Volatile.Read( ref _pendingRequests ); } }
+
         /// <summary>
         /// Runs frames (about 1 ms apart, so web requests progress) until condition() holds or
         /// `seconds` of real time pass; returns condition().
