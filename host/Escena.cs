@@ -125,6 +125,8 @@ namespace TallaRen.Host
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma", true, T( typeof( UISprite ), typeof( BoxCollider ), typeof( SelectPicto ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UILabel ), typeof( UIInput ) ) ),
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
@@ -136,8 +138,8 @@ namespace TallaRen.Host
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
             ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
-            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIUsuario ) ) ),
-            ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
+            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( UIUsuario ) ) ),
+            ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
             ( PREFABS + "AgendaHoy", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaHoy ) ) ),
@@ -224,6 +226,8 @@ namespace TallaRen.Host
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
             ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ),
+            ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
+            ( "GUIGrupo._eliminar", T( typeof( UIButton ), typeof( BoxCollider ) ) ), ( "GUIGrupo._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
             ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
             ( "VistaHoyTEA._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaHoyTEA._nuevaTareaPort", T( typeof( UISprite ) ) ),
@@ -234,6 +238,18 @@ namespace TallaRen.Host
             ( "PantallaSeleccionPic._confirmarLand", T( typeof( UIButton ) ) ), ( "PantallaSeleccionPic._confirmarPort", T( typeof( UIButton ) ) ),
             ( "VistaSubtarea._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtarea._nuevaTareaPort", T( typeof( UISprite ) ) ),
             ( "VistaSubtareasHoy._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtareasHoy._nuevaTareaPort", T( typeof( UISprite ) ) ),
+        };
+
+        /// <summary>Widgets that the scene has disabled at the start: path and the widget's type.</summary>
+        static readonly (string ruta, Type tipo)[] Apagados =
+        {
+            ( PREFABS + "Usuario/_check", typeof( UISprite ) ),
+        };
+
+        /// <summary>Inputs whose onChange calls a method: input path, path and component of the target, method.</summary>
+        static readonly (string ruta, string objetivo, Type tipo, string metodo)[] Cambios =
+        {
+            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador", typeof( Buscador ), "OnChange" ),
         };
 
         /// <summary>Local x of the side pivots every screen and view lays its rows out between (1920 wide).</summary>
@@ -256,14 +272,14 @@ namespace TallaRen.Host
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
             F( "ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.Usuario, "." ),
             F( "VentanaPreferencias._form", "update_preferencias", false, Method.Post, "email,sesion,email_usuario,imagen_validacion,color_validacion" ),
-            F( "VistaListaUsuarios", "get_usuarios_entidad", true, Method.Get, "email,sesion,entidad" ),
-            F( "VistaListaUsuarios._getUsuariosFamiliar", "get_usuarios_asignados", true, Method.Get, "email,sesion" ),
-            F( "VistaListaUsuarios._getUsuariosGrupo", "get_usuarios_grupo", true, Method.Get, "email,sesion,nombre_grupo" ),
+            F( "VistaListaUsuarios", "get_usuarios_entidad", true, Method.Get, "email,sesion,entidad", Pantalla.Principal, Vista.ListaUsuarios ),
+            F( "VistaListaUsuarios._getUsuariosFamiliar", "get_usuarios_asignados", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.ListaUsuarios ),
+            F( "VistaListaUsuarios._getUsuariosGrupo", "get_usuarios_grupo", true, Method.Get, "email,sesion,nombre_grupo", Pantalla.Principal, Vista.ListaUsuarios ),
             F( "VistaListaUsuarios._crearGrupoForm", "crear_grupo", true, Method.Post, "email,sesion,nombre,numero_usuarios" ),
-            F( "VistaListaUsuarios._asignarGrupoForm", "asignar_grupo", true, Method.Post, "email,sesion,id_grupo,email_usuario" ),
-            F( "VistaListaUsuarios._updateGrupoForm", "update_grupo", true, Method.Post, "email,sesion,id_grupo,email_usuario" ),
-            F( "VistaGrupos", "get_grupos", true, Method.Get, "email,sesion" ),
-            F( "VistaGrupos._eliminarGruposForm", "eliminar_grupos", true, Method.Post, "email,sesion,id_grupo" ),
+            F( "VistaListaUsuarios._asignarGrupoForm", "asignar_grupo", true, Method.Post, "email,sesion,id_grupo,email_usuario", Pantalla.Principal, Vista.ListaUsuarios ),
+            F( "VistaListaUsuarios._updateGrupoForm", "update_grupo", true, Method.Post, "email,sesion,id_grupo,email_usuario", Pantalla.Principal, Vista.Grupos ),
+            F( "VistaGrupos", "get_grupos", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.Grupos ),
+            F( "VistaGrupos._eliminarGruposForm", "eliminar_grupos", true, Method.Post, "email,sesion,id_grupo", Pantalla.Principal, Vista.Grupos ),
             F( "AddFamiliar", "check_familiar", true, Method.Post, "email,sesion,emailUsuario" ),
             F( "AddFamiliar._formAsignarAlumno", "asignar_alumno", true, Method.Post, "email,sesion,email_alumno,entidad" ),
             F( "AddParentesco", "asignar_familiar", true, Method.Post, "email,sesion,email_familiar,parentesco" ),
@@ -362,6 +378,9 @@ namespace TallaRen.Host
         static void Construir()
         {
             _raices.Clear();
+            // A new scene starts with no listeners on GUIManager's static events (the tests load it again).
+            foreach ( FieldInfo e in typeof( GUIManager ).GetFields( BindingFlags.Static | BindingFlags.NonPublic ).Where( f => typeof( Delegate ).IsAssignableFrom( f.FieldType ) ) )
+                e.SetValue( null, null );
             GameObject gm = Crear( "Managers/GUIManager", true );
             foreach ( var p in Pantallas )
                 Crear( PANTALLAS + p.pantalla, false, p.tipos.Prepend( typeof( UIPanel ) ).ToArray() );
@@ -420,6 +439,10 @@ namespace TallaRen.Host
             foreach ( GameObject raiz in _raices )
                 foreach ( MonoBehaviour mb in raiz.GetComponentsInChildren<MonoBehaviour>( true ) )
                     Rellenar( mb );
+            foreach ( var a in Apagados )
+                ( ( Behaviour )Buscar( a.ruta ).GetComponent( a.tipo ) ).enabled = false;
+            foreach ( var e in Cambios )
+                Buscar( e.ruta ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )Buscar( e.objetivo ).GetComponent( e.tipo ), e.metodo ) );
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
@@ -486,7 +509,8 @@ namespace TallaRen.Host
             foreach ( var e in Extras.Where( e => e.campo == c.GetType().Name + "." + f.Name || Heredado( c.GetType(), e.campo, f.Name ) ) )
                 foreach ( Type et in e.tipos )
                     if ( go.GetComponent( et ) == null )
-                        Rellenar( go.AddComponent( et ) as MonoBehaviour );
+                        if ( go.AddComponent( et ) is MonoBehaviour extra )
+                            Rellenar( extra );
             if ( t == typeof( GameObject ) )
                 return go;
             if ( t == typeof( Transform ) )

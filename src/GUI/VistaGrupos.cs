@@ -364,6 +364,9 @@ namespace TallaRen.GUI
             // form is still submitted.
             _eliminarGruposForm.SubmitN(count, false, true, false, false, null, new ResponseHandler(GrupoEliminado));
             _eliminarGruposForm.ClearFields();
+            // The sent groups are no longer pending, so a later Confirm, Cancel or Volver leaves them out.
+            _gruposEliminarLand.Clear();
+            _gruposEliminarPort.Clear();
             ((_guiManager.GetVistaController(Vista.ListaUsuarios)) as VistaListaUsuarios).Iniciado = false;
             _guiManager.ShowMensajeConfirmacion("Eliminando grupos","Se están realizando las acciones solicitadas...");
 
