@@ -98,7 +98,7 @@ namespace TallaRen.Host
             Vista.Hoy, Vista.Usuario, Vista.ListaUsuarios, Vista.Grupos, Vista.CrearAgenda, Vista.HistorialAgenda, Vista.FavoritosAgenda,
             Vista.CompartidosAgenda, Vista.CrearCalendario, Vista.HistorialCalendario, Vista.FavoritosCalendario, Vista.HistorialTareas,
             Vista.FavoritosTareas, Vista.CompartidosTarea, Vista.CrearRecompensa, Vista.HistorialRecompensas, Vista.FavoritosRecompensa,
-            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion,
+            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion, Vista.AR,
         };
 
         /// <summary>Registration inputs (children of the Registro screen, named as the request parameters, in
@@ -129,6 +129,8 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
+            ( "Main Camera", true, T( typeof( Camera ) ) ),
+            ( VISTAS + "AR/Matcher", true, T( typeof( Matcher ) ) ), ( VISTAS + "AR/Scanner", true, T( typeof( Scanner ) ) ),
             ( DIALOGOS + "recuperarPass/email", true, T( typeof( UIInput ) ) ),
             ( PANTALLAS + "Login/Registrarse", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Registro/Volver", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
@@ -167,6 +169,7 @@ namespace TallaRen.Host
             ( "PantallaWarning._confirm", PANTALLAS + "Warning/Continuar" ),
             ( "VistaEscanear.WebCamToTextureObjec", VISTAS + "VistaEscanear/Camara" ),
             ( "WebCamToTexture.target", VISTAS + "VistaEscanear/Camara" ),
+            ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
             ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ),
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
@@ -192,6 +195,7 @@ namespace TallaRen.Host
             ( PANTALLAS + "Registro/Volver|MenuElement._pantallaDestino", Pantalla.Login ),
             ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Principal ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma|SelectPicto._isMainPictogram", true ),
+            ( DIALOGOS + "botonEscaneado|MenuElement._vistaDestino", Vista.VistaEscanear ),
             ( "EditarTarea._tipoVentana", TipoVentana.EditarTarea ),
             ( DIALOGOS + "editSubtarea|EditarTarea._tipoVentana", TipoVentana.EditarSubtarea ),
             ( VISTAS + "HistorialTareas|VistaListaTarea._tipoVentanaLista", TipoLista.Historial ),
@@ -205,6 +209,13 @@ namespace TallaRen.Host
             ( VISTAS + "Tutoriales|VistaListaTutoriales._tipoVentanaLista", TipoLista.Favoritos ),
             ( "PantallaSeleccionPic._url", "find_pic" ), ( "PantallaSeleccionPic._names", new List<string> { "texto" } ),
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
+        };
+
+        /// <summary>Pictures of the scene, assets read with Resources.Load when it loads: "Type.field" (a
+        /// Texture2D field, or the picture of a UITexture field) and the asset.</summary>
+        static readonly (string destino, string recurso)[] Imagenes =
+        {
+            ( "Matcher.fotoUITexture", "Escena/foto" ), ( "Scanner.baseTexture", "Escena/foto" ),
         };
 
         /// <summary>Number of elements of arrays and lists that the code indexes (negative: empty slots the
@@ -423,6 +434,12 @@ namespace TallaRen.Host
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
+            foreach ( var i in Imagenes )
+                foreach ( Component c in Destinos( i.destino, out string campo ) )
+                    if ( Campo( c.GetType(), campo ).GetValue( c ) is UITexture widget )
+                        widget.mainTexture = Resources.Load<Texture2D>( i.recurso );
+                    else
+                        Poner( c, campo, Resources.Load<Texture2D>( i.recurso ) );
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
@@ -826,7 +843,8 @@ namespace TallaRen.Host
             {
                 if ( excepto != null && RutaDe( c.gameObject ).StartsWith( RutaDe( excepto ) + "/" ) )
                     continue;
-                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
+                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">"
+                    : c is UITexture t && t.mainTexture != null ? "<" + ( string.IsNullOrEmpty( t.mainTexture.name ) ? "" : t.mainTexture.name + " " ) + t.mainTexture.width + "x" + t.mainTexture.height + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );

@@ -2,6 +2,7 @@
 // with a temporary data folder. Each test starts from a freshly loaded scene on the login screen.
 using System;
 using System.IO;
+using System.Reflection;
 using TallaRen;
 using TallaRen.GUI;
 using TallaRen.Host;
@@ -40,6 +41,9 @@ namespace TallaRen.Tests
         protected PruebaApp( AppFixture fixture )
         {
             Player.Clear();
+            // A fresh scene is a fresh start of the app: its static events forget the old scene's screens and views.
+            foreach ( string evento in new[] { "OnCambioPantalla", "OnCambioVista", "OnScreenSizeChanged" } )
+                typeof( GUIManager ).GetField( evento, BindingFlags.Static | BindingFlags.NonPublic ).SetValue( null, null );
             PlayerPrefs.DeleteAll();
             Escena.Cargar();
             TallaRen.Host.Program.Esperar( 2 );
