@@ -120,6 +120,8 @@ namespace TallaRen.Host
             ( "Managers/ParserManager", true, T( typeof( ParserManager ) ) ),
             ( UI, true, T( typeof( UIPanel ) ) ),
             ( PANTALLAS + "Login/FastLogin", true, T( typeof( FastLogin ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UIInput ) ) ), ( PANTALLAS + "Principal/Buscador/texto/label", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Carga/Version", true, T( typeof( UILabel ), typeof( VersionLabel ) ) ),
             ( PANTALLAS + "Principal/BarraInferior", true, T( typeof( MenuElement ), typeof( BarraInferior ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
@@ -190,7 +192,7 @@ namespace TallaRen.Host
             ( "FastLogin.email", Ajuste( "TALLAREN_FAST_EMAIL" ) ), ( "FastLogin.password", Ajuste( "TALLAREN_FAST_PASSWORD" ) ),
             ( PANTALLAS + "Login/Registrarse|MenuElement._pantallaDestino", Pantalla.Registro ),
             ( PANTALLAS + "Registro/Volver|MenuElement._pantallaDestino", Pantalla.Login ),
-            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Principal ),
+            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Login ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma|SelectPicto._isMainPictogram", true ),
             ( "EditarTarea._tipoVentana", TipoVentana.EditarTarea ),
             ( DIALOGOS + "editSubtarea|EditarTarea._tipoVentana", TipoVentana.EditarSubtarea ),
@@ -242,6 +244,13 @@ namespace TallaRen.Host
             ( "Controller._leftLandPivot", -860f ), ( "Controller._leftPortPivot", -480f ), ( "Controller._rightPivot", 860f ),
         };
 
+        /// <summary>Inputs' onChange: the input's path, and the path|Type.Method it calls.</summary>
+        static readonly (string input, string destino)[] Cambios =
+        {
+            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador|Buscador.OnChange" ),
+            ( PANTALLAS + "Principal/BarraInferior/_nombre", PANTALLAS + "Principal/BarraInferior|BarraInferior.NombreCambiado" ),
+        };
+
         /// <summary>Forms: "Type" (the form on that component's object), "Type.field" (a form field, or the
         /// object a GameObject field names) or "path|…"; route, Flask or CGI, method, names, next screen or
         /// view, and the objects (paths relative to the form's object) whose values Submit sends.</summary>
@@ -250,7 +259,7 @@ namespace TallaRen.Host
             F( "PantallaLogin", "login", true, Method.Post, "email,password", Pantalla.Principal, Vista.None, "_email,_password" ),
             F( "PantallaLogin._formVersion", "check_version", true, Method.Post, "version" ),
             F( "PantallaRegistro", "registro", false, Method.Post, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",entidad",
-                Pantalla.Login, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
+                Pantalla.Warning, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
             F( DIALOGOS + "recuperarPass|", "recuperar_password", false, Method.Post, "email", Pantalla.Login, Vista.None, "email" ),
             F( "SesionManager", "update_foto", true, Method.Post, "email,sesion,foto" ),
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
@@ -423,6 +432,9 @@ namespace TallaRen.Host
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
+            foreach ( var e in Cambios )
+                foreach ( Component c in Destinos( e.destino.Substring( 0, e.destino.LastIndexOf( '.' ) ), out _ ) )
+                    Buscar( e.input ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )c, e.destino.Substring( e.destino.LastIndexOf( '.' ) + 1 ) ) );
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
@@ -521,7 +533,7 @@ namespace TallaRen.Host
                 for ( int j = 0; j < par.Value.Length; j++ )
                 {
                     Crear( ruta + "/Entidades/" + i + "/tabla/" + j, true, typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ButtonEntidades ) );
-                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Value[ j ];
+                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) );
                 }
                 GameObject boton = Crear( ruta + "/Comunidades/" + i, true, typeof( UISprite ), typeof( UIButton ), typeof( ButtonComunity ) );
                 Crear( ruta + "/Comunidades/" + i + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Key;
@@ -749,12 +761,13 @@ namespace TallaRen.Host
             MethodInfo m = null;
             for ( Type t = c.GetType(); t != null && m == null; t = t.BaseType )
                 m = t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly )
-                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue ) <= n && x.GetParameters().Length >= n )
+                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue && !p.IsDefined( typeof( ParamArrayAttribute ) ) ) <= n && x.GetParameters().Length >= n )
                     .OrderBy( x => x.GetParameters().Length ).FirstOrDefault();
             if ( m == null )
                 throw new ArgumentException( componente + " has no method " + metodo + " taking " + n + " argument(s)" );
             ParameterInfo[] ps = m.GetParameters();
-            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType ) : p.DefaultValue ).ToArray();
+            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType )
+                : p.IsDefined( typeof( ParamArrayAttribute ) ) ? Array.CreateInstance( p.ParameterType.GetElementType(), 0 ) : p.DefaultValue ).ToArray();
             try
             {
                 return m.Invoke( c, args );

@@ -59,6 +59,7 @@ namespace TallaRen {
 		List<string> _lastValues;
 
 		string _lastUrl;
+		System.Func<IEnumerator> _lastRequest;
 		string _errorTitle;
 		string _errorText;
 		bool _finished;
@@ -254,7 +255,7 @@ namespace TallaRen {
 
 		public void Retry() {
 			GUIManager.Instance.HideErrorConexion();
-			StartCoroutine(ProcessWebRequest(_lastUrl, _lastNames, _lastValues));
+			StartCoroutine(_lastRequest());
 		}
 
 		public void Cancel(bool cambiar = true) {
@@ -302,6 +303,7 @@ namespace TallaRen {
 
 		#region Coroutines
 		private IEnumerator ProcessWebRequest(string url, List<string> names, List<string> values, bool isFlask = false, Method method = Method.None, object obj = null, params ResponseHandler[] handlers) {
+			_lastRequest = () => ProcessWebRequest(url, names, values, isFlask, method, obj, handlers);
 			if(names == null || values == null) {
 				GUIManager.Instance.PantallaActual = _siguientePantalla;
 				yield break;
@@ -376,6 +378,8 @@ namespace TallaRen {
 					Log(www.url + " (error) ---> " + _lastResponse);
 					//La respuesta viene en formato JSON, tal y como hemos acordado
 					JSONNode N = JSONNode.Parse(response.Text);
+					// El título viene en la respuesta ("Titulo"), así un error de sesión también cierra la sesión
+					_errorTitle = N == null ? "" : (string)N["Titulo"];
 					if(N != null && N["Error"] != null)
 						GUIManager.Instance.ShowErrorGenerico(_errorTitle, N["Error"]);
 					else
@@ -469,6 +473,7 @@ namespace TallaRen {
 		}
 
 		private IEnumerator ProcessPostMethodLogin(string url, List<string> names, List<string> values) {
+			_lastRequest = () => ProcessPostMethodLogin(url, names, values);
 			GUIManager.Instance.Carga();
 			string completeURL = _mainURL + "/cgi-bin/" + url;
 
@@ -509,6 +514,7 @@ namespace TallaRen {
 		}
 
 		private IEnumerator ProcessPostMethodFamiliar(string url, List<string> names, List<string> values) {
+			_lastRequest = () => ProcessPostMethodFamiliar(url, names, values);
 			string completeURL = _mainURL + ":5000/" + url;
 			Debug.Log("Fetching " + completeURL);
 			Dictionary<string, string> form = new Dictionary<string, string>();
@@ -590,6 +596,7 @@ namespace TallaRen {
 		}
 
 		private IEnumerator ProcessPostMethodImg(string url, List<string> names, List<string> values, byte[] bytes) {
+			_lastRequest = () => ProcessPostMethodImg(url, names, values, bytes);
 			GUIManager.Instance.Carga();
 			string completeURL = _mainURL + "/cgi-bin/" + url;
 
@@ -621,6 +628,7 @@ namespace TallaRen {
 		}
 
 		private IEnumerator ProcessPostMethodImgRec(string url, List<string> names, List<string> values, byte[] bytes, string forcedName = "", params ResponseHandler[] handlers) {
+			_lastRequest = () => ProcessPostMethodImgRec(url, names, values, bytes, forcedName, handlers);
 			GUIManager.Instance.Carga();
 			string completeURL = _mainURL + "/cgi-bin/" + url;
 
@@ -670,6 +678,7 @@ namespace TallaRen {
 		}
 
 		private IEnumerator ProcessGetMethod(string url, List<string> names, List<string> values) {
+			_lastRequest = () => ProcessGetMethod(url, names, values);
 			GUIManager.Instance.Carga();
 			string completeURL = (_ipv6 ? PICTOGRAMS_IPV6 : PICTOGRAMS) + url + "?";
 			
