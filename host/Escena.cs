@@ -127,8 +127,6 @@ namespace TallaRen.Host
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma", true, T( typeof( UISprite ), typeof( BoxCollider ), typeof( SelectPicto ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
-            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
-            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UILabel ), typeof( UIInput ) ) ),
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
@@ -257,12 +255,6 @@ namespace TallaRen.Host
         static readonly (string ruta, Type tipo)[] Apagados =
         {
             ( PREFABS + "Usuario/_check", typeof( UISprite ) ),
-        };
-
-        /// <summary>Inputs whose onChange calls a method: input path, path and component of the target, method.</summary>
-        static readonly (string ruta, string objetivo, Type tipo, string metodo)[] Cambios =
-        {
-            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador", typeof( Buscador ), "OnChange" ),
         };
 
         /// <summary>Local x of the side pivots every screen and view lays its rows out between (1920 wide).</summary>
@@ -398,9 +390,6 @@ namespace TallaRen.Host
         static void Construir()
         {
             _raices.Clear();
-            // A new scene starts with no listeners on GUIManager's static events (the tests load it again).
-            foreach ( FieldInfo e in typeof( GUIManager ).GetFields( BindingFlags.Static | BindingFlags.NonPublic ).Where( f => typeof( Delegate ).IsAssignableFrom( f.FieldType ) ) )
-                e.SetValue( null, null );
             GameObject gm = Crear( "Managers/GUIManager", true );
             foreach ( var p in Pantallas )
                 Crear( PANTALLAS + p.pantalla, false, p.tipos.Prepend( typeof( UIPanel ) ).ToArray() );
@@ -461,8 +450,6 @@ namespace TallaRen.Host
                     Rellenar( mb );
             foreach ( var a in Apagados )
                 ( ( Behaviour )Buscar( a.ruta ).GetComponent( a.tipo ) ).enabled = false;
-            foreach ( var e in Cambios )
-                Buscar( e.ruta ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )Buscar( e.objetivo ).GetComponent( e.tipo ), e.metodo ) );
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
