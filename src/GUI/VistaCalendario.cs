@@ -247,6 +247,7 @@ namespace TallaRen.GUI {
             GrupoSelected = null;
 
             monthCounter = DateTime.Now.Month - 1;
+            yearCounter = 0;
             _calendarios.Clear();
             ClearAgendasEliminadas();
             for (int i = 0; i < MAX_DAYS; i++) {
@@ -376,7 +377,7 @@ namespace TallaRen.GUI {
                     // A row is only drawn when both its day and month match the month on screen;
                     // rows for other months are kept in _calendarios and drawn later by
                     // ShowAgendasMes when the user pages to them.
-                    if (curDisplay.Day == calendarioUsuario._Dia && curDisplay.Month == calendarioUsuario._Mes) {
+                    if (curDisplay.Day == calendarioUsuario._Dia && curDisplay.Month == calendarioUsuario._Mes && curDisplay.Year == calendarioUsuario._Ano) {
 
                         days[posDay].GetComponent<GUIDiaCalendar>().IDAgenda = calendarioUsuario._IdAgenda;
                         days[posDay].GetComponentInChildren<UITexture>().enabled = true;
@@ -591,10 +592,11 @@ namespace TallaRen.GUI {
 
         /// <summary>
         /// monthCounter and yearCounter only drive the header, while iMonth drives the grid; the
-        /// two must move together. Saved agendas are redrawn unless a new calendar is being
-        /// created.
+        /// two must move together. The agendas of the month left are kept by date and those of
+        /// the new month are redrawn.
         /// </summary>
         public void NextMonth() {
+            GuardarDiasMes();
             monthCounter++;
             if (monthCounter > 11) {
                 monthCounter = 0;
@@ -605,9 +607,7 @@ namespace TallaRen.GUI {
             ClearLabels();
             iMonth = iMonth.AddMonths(1);
             CreateCalendar();
-            if (ShowCalendar || !IsCreateCalendar) {
-                ShowAgendasMes();
-            }
+            ShowAgendasMes();
         }
 
         /// <summary>
@@ -636,6 +636,20 @@ namespace TallaRen.GUI {
         }
 
         /// <summary>
+        /// Keeps each agenda chosen on a day of the month on screen as a dated entry, once.
+        /// </summary>
+        private void GuardarDiasMes() {
+            foreach (GameObject day in days) {
+                GUIDiaCalendar dia = day.GetComponent<GUIDiaCalendar>();
+                if (dia.IDAgenda >= 0 && day.GetComponent<UISprite>().enabled && !_calendarios.Exists(c => c._IdAgenda == dia.IDAgenda && c._Dia == dia.Dia && c._Mes == iMonth.Month && c._Ano == iMonth.Year)) {
+                    CalendarioUsuario calendarioUsuario = new CalendarioUsuario();
+                    calendarioUsuario.Init(new Dictionary<string, object> { { "id_agenda", dia.IDAgenda.ToString() }, { "fecha", iMonth.Year + "-" + iMonth.Month + "-" + dia.Dia }, { "id_calendario", _idCalendario.ToString() } });
+                    _calendarios.Add(calendarioUsuario);
+                }
+            }
+        }
+
+        /// <summary>
         /// Redraws every stored entry that falls in the month on screen. _idCalendario ends up
         /// holding the id from the last match.
         /// </summary>
@@ -653,7 +667,7 @@ namespace TallaRen.GUI {
                 while (curDisplay.Month == iMonth.Month) {
                     UITexture uiTexture = days[posDay].GetComponentInChildren<UITexture>();
 
-                    if (curDisplay.Day == calendarioUsuario._Dia && curDisplay.Month == calendarioUsuario._Mes) {
+                    if (curDisplay.Day == calendarioUsuario._Dia && curDisplay.Month == calendarioUsuario._Mes && curDisplay.Year == calendarioUsuario._Ano) {
                         days[posDay].GetComponent<GUIDiaCalendar>().IDAgenda = calendarioUsuario._IdAgenda;
                         _idCalendario = calendarioUsuario._IdCalendario;
                         uiTexture.enabled = true;
@@ -691,6 +705,7 @@ namespace TallaRen.GUI {
         }
 
         public void PreviousMonth() {
+            GuardarDiasMes();
             monthCounter--;
             if (monthCounter < 0) {
                 monthCounter = 11;
@@ -700,9 +715,7 @@ namespace TallaRen.GUI {
             ClearLabels();
             iMonth = iMonth.AddMonths(-1);
             CreateCalendar();
-            if (ShowCalendar || !IsCreateCalendar) {
-                ShowAgendasMes();
-            }
+            ShowAgendasMes();
         }
 
         private void ClearLabels() {
@@ -858,9 +871,8 @@ namespace TallaRen.GUI {
         }
 
         /// <summary>
-        /// Saves one entry per cell that has an agenda (IDAgenda &gt;= 0). Cells cleaned by
-        /// CleanDays hold -1 and are skipped. The date uses the current year and monthCounter, for
-        /// example "2024-3-15", so the year does not follow yearCounter.
+        /// Saves one entry per dated agenda of every month, for example "2024-3-15"; the month on
+        /// screen is added to them first.
         /// </summary>
         private void ConfirmarCreacionCallback(Response response, object obj = null) {
             if (CheckAbortCallback()) return;
@@ -870,21 +882,17 @@ namespace TallaRen.GUI {
 
             NGUIForm form = _asignarAgendas.GetComponent<NGUIForm>();
 
-            int mes = monthCounter + 1;
+            GuardarDiasMes();
             int fieldCounter = 0;
-            Debug.Log("DAYS = " + days.Length);
-            foreach (GameObject day in days) {
-                GUIDiaCalendar gUIDiaCalendar;
-                gUIDiaCalendar = day.GetComponent<GUIDiaCalendar>();
-                if (gUIDiaCalendar.IDAgenda >= 0) {
-                    Debug.Log("ID Agenda: " + gUIDiaCalendar.IDAgenda, this);
-                    form.AddField(_sesionManager._Usuario._Email);
-                    form.AddField(_sesionManager._Sesion);
-                    form.AddField(gUIDiaCalendar.IDAgenda.ToString());
-                    form.AddField(_idCalendario.ToString());
-                    form.AddField(DateTime.Now.Year + "-" + mes + "-" + day.GetComponentInChildren<UILabel>().text);
-                    fieldCounter++;
-                }
+            Debug.Log("DAYS = " + _calendarios.Count);
+            foreach (CalendarioUsuario calendarioUsuario in _calendarios) {
+                Debug.Log("ID Agenda: " + calendarioUsuario._IdAgenda, this);
+                form.AddField(_sesionManager._Usuario._Email);
+                form.AddField(_sesionManager._Sesion);
+                form.AddField(calendarioUsuario._IdAgenda.ToString());
+                form.AddField(_idCalendario.ToString());
+                form.AddField(calendarioUsuario._Fecha);
+                fieldCounter++;
             }
 
             if (fieldCounter > 0) {
@@ -957,15 +965,15 @@ namespace TallaRen.GUI {
 
             _asignarTareasForm.ClearFields();
             int numPeticiones = 0;
-            foreach (GUIDiaCalendar diaCalendar in _listaDiasAsignar) {
+            foreach (CalendarioUsuario diaCalendar in _calendarios) {
                 foreach (string usuario in usuariosAsignar) {
                     _asignarTareasForm.AddField(_sesionManager._Usuario._Email);
                     _asignarTareasForm.AddField(_sesionManager._Sesion);
                     _asignarTareasForm.AddField(_sesionManager._Usuario._Email);
                     _asignarTareasForm.AddField(usuario);
                     _asignarTareasForm.AddField(_idCalendario.ToString());
-                    _asignarTareasForm.AddField(diaCalendar.IDAgenda.ToString());
-                    _asignarTareasForm.AddField(DateTime.Now.Year + "-" + diaCalendar.Mes + "-" + diaCalendar.Dia);
+                    _asignarTareasForm.AddField(diaCalendar._IdAgenda.ToString());
+                    _asignarTareasForm.AddField(diaCalendar._Fecha);
                     numPeticiones++;
                 }
             }
@@ -1259,7 +1267,7 @@ namespace TallaRen.GUI {
         public void DeleteAgenda(GameObject agendaButton) {
             GUIDiaCalendar guiDiaCalendar = agendaButton.GetComponent<GUIDiaCalendar>();
             int i = 0;
-            while (i < _calendarios.Count && (_calendarios[i]._Dia != guiDiaCalendar.Dia || _calendarios[i]._IdAgenda != guiDiaCalendar.IDAgenda)) {
+            while (i < _calendarios.Count && (_calendarios[i]._Dia != guiDiaCalendar.Dia || _calendarios[i]._Mes != guiDiaCalendar.Mes || _calendarios[i]._IdAgenda != guiDiaCalendar.IDAgenda)) {
                 i++;
             }
             if (i < _calendarios.Count) {
