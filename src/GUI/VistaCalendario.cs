@@ -904,12 +904,13 @@ namespace TallaRen.GUI {
         }
 
         /// <summary>
-        /// With no user or group chosen, creation ends here; otherwise tasks are assigned next.
+        /// With no user or group chosen, creation ends here; otherwise, and after an edit, tasks
+        /// are assigned next (an edit to the users the calendar already has).
         /// </summary>
         private void AsignarAgendasCallback(Response response, object obj = null) {
             if (CheckAbortCallback()) return;
 
-            if (string.IsNullOrEmpty(UserSelected) && GrupoSelected == null) {
+            if (string.IsNullOrEmpty(UserSelected) && GrupoSelected == null && !ShowCalendar) {
                 FinalCreacionCalendario();
             } else {
                 AsignarTareasCallback(null, null);
@@ -1221,7 +1222,7 @@ namespace TallaRen.GUI {
                 _editar.GetComponentInChildren<UILabel>(true).text = "Salir";
             }
             else {
-                _editar.GetComponentInChildren<ButtonEditarAgenda>().ModoEdicion = false;
+                _editar.GetComponentInChildren<ButtonEditarAgenda>(true).ModoEdicion = false;
             }
             BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.AsignarUsuario, activar);
             TurnEditModeOnDays();
