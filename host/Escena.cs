@@ -98,7 +98,7 @@ namespace TallaRen.Host
             Vista.Hoy, Vista.Usuario, Vista.ListaUsuarios, Vista.Grupos, Vista.CrearAgenda, Vista.HistorialAgenda, Vista.FavoritosAgenda,
             Vista.CompartidosAgenda, Vista.CrearCalendario, Vista.HistorialCalendario, Vista.FavoritosCalendario, Vista.HistorialTareas,
             Vista.FavoritosTareas, Vista.CompartidosTarea, Vista.CrearRecompensa, Vista.HistorialRecompensas, Vista.FavoritosRecompensa,
-            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion,
+            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion, Vista.AR,
         };
 
         /// <summary>Registration inputs (children of the Registro screen, named as the request parameters, in
@@ -120,6 +120,8 @@ namespace TallaRen.Host
             ( "Managers/ParserManager", true, T( typeof( ParserManager ) ) ),
             ( UI, true, T( typeof( UIPanel ) ) ),
             ( PANTALLAS + "Login/FastLogin", true, T( typeof( FastLogin ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UIInput ) ) ), ( PANTALLAS + "Principal/Buscador/texto/label", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Carga/Version", true, T( typeof( UILabel ), typeof( VersionLabel ) ) ),
             ( PANTALLAS + "Principal/BarraInferior", true, T( typeof( MenuElement ), typeof( BarraInferior ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
@@ -130,6 +132,8 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "Usuario/_calendario", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
+            ( "Main Camera", true, T( typeof( Camera ) ) ),
+            ( VISTAS + "AR/Matcher", true, T( typeof( Matcher ) ) ), ( VISTAS + "AR/Scanner", true, T( typeof( Scanner ) ) ),
             ( DIALOGOS + "recuperarPass/email", true, T( typeof( UIInput ) ) ),
             ( PANTALLAS + "Login/Registrarse", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Registro/Volver", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
@@ -174,6 +178,7 @@ namespace TallaRen.Host
             ( "PantallaWarning._confirm", PANTALLAS + "Warning/Continuar" ),
             ( "VistaEscanear.WebCamToTextureObjec", VISTAS + "VistaEscanear/Camara" ),
             ( "WebCamToTexture.target", VISTAS + "VistaEscanear/Camara" ),
+            ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
             ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ),
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
@@ -199,7 +204,6 @@ namespace TallaRen.Host
             ( "FastLogin.email", Ajuste( "TALLAREN_FAST_EMAIL" ) ), ( "FastLogin.password", Ajuste( "TALLAREN_FAST_PASSWORD" ) ),
             ( PANTALLAS + "Login/Registrarse|MenuElement._pantallaDestino", Pantalla.Registro ),
             ( PANTALLAS + "Registro/Volver|MenuElement._pantallaDestino", Pantalla.Login ),
-            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Principal ),
             ( PREFABS + "Dia|MenuElement._vistaDestino", Vista.Hoy ), ( PREFABS + "Grupo|MenuElement._vistaDestino", Vista.CrearCalendario ),
             ( PREFABS + "Calendario/_ojo|MenuElement._vistaDestino", Vista.CrearCalendario ),
             ( VISTAS + "Usuario/_calendario|MenuElement._vistaDestino", Vista.CrearCalendario ),
@@ -207,7 +211,9 @@ namespace TallaRen.Host
             ( DIALOGOS + "selectAgenda/HistorialAgenda|MenuElement._vistaDestino", Vista.HistorialAgenda ),
             ( DIALOGOS + "selectAgenda/FavoritosAgenda|MenuElement._vistaDestino", Vista.FavoritosAgenda ),
             ( DIALOGOS + "selectAgenda/CompartidosAgenda|MenuElement._vistaDestino", Vista.CompartidosAgenda ),
+            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Login ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma|SelectPicto._isMainPictogram", true ),
+            ( DIALOGOS + "botonEscaneado|MenuElement._vistaDestino", Vista.VistaEscanear ),
             ( "EditarTarea._tipoVentana", TipoVentana.EditarTarea ),
             ( DIALOGOS + "editSubtarea|EditarTarea._tipoVentana", TipoVentana.EditarSubtarea ),
             ( VISTAS + "HistorialTareas|VistaListaTarea._tipoVentanaLista", TipoLista.Historial ),
@@ -221,6 +227,13 @@ namespace TallaRen.Host
             ( VISTAS + "Tutoriales|VistaListaTutoriales._tipoVentanaLista", TipoLista.Favoritos ),
             ( "PantallaSeleccionPic._url", "find_pic" ), ( "PantallaSeleccionPic._names", new List<string> { "texto" } ),
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
+        };
+
+        /// <summary>Pictures of the scene, assets read with Resources.Load when it loads: "Type.field" (a
+        /// Texture2D field, or the picture of a UITexture field) and the asset.</summary>
+        static readonly (string destino, string recurso)[] Imagenes =
+        {
+            ( "Matcher.fotoUITexture", "Escena/foto" ), ( "Scanner.baseTexture", "Escena/foto" ),
         };
 
         /// <summary>Number of elements of arrays and lists that the code indexes (negative: empty slots the
@@ -259,6 +272,13 @@ namespace TallaRen.Host
             ( "Controller._leftLandPivot", -860f ), ( "Controller._leftPortPivot", -480f ), ( "Controller._rightPivot", 860f ),
         };
 
+        /// <summary>Inputs' onChange: the input's path, and the path|Type.Method it calls.</summary>
+        static readonly (string input, string destino)[] Cambios =
+        {
+            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador|Buscador.OnChange" ),
+            ( PANTALLAS + "Principal/BarraInferior/_nombre", PANTALLAS + "Principal/BarraInferior|BarraInferior.NombreCambiado" ),
+        };
+
         /// <summary>Forms: "Type" (the form on that component's object), "Type.field" (a form field, or the
         /// object a GameObject field names) or "path|…"; route, Flask or CGI, method, names, next screen or
         /// view, and the objects (paths relative to the form's object) whose values Submit sends.</summary>
@@ -267,7 +287,7 @@ namespace TallaRen.Host
             F( "PantallaLogin", "login", true, Method.Post, "email,password", Pantalla.Principal, Vista.None, "_email,_password" ),
             F( "PantallaLogin._formVersion", "check_version", true, Method.Post, "version" ),
             F( "PantallaRegistro", "registro", false, Method.Post, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",entidad",
-                Pantalla.Login, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
+                Pantalla.Warning, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
             F( DIALOGOS + "recuperarPass|", "recuperar_password", false, Method.Post, "email", Pantalla.Login, Vista.None, "email" ),
             F( "SesionManager", "update_foto", true, Method.Post, "email,sesion,foto" ),
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
@@ -440,6 +460,15 @@ namespace TallaRen.Host
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
+            foreach ( var i in Imagenes )
+                foreach ( Component c in Destinos( i.destino, out string campo ) )
+                    if ( Campo( c.GetType(), campo ).GetValue( c ) is UITexture widget )
+                        widget.mainTexture = Resources.Load<Texture2D>( i.recurso );
+                    else
+                        Poner( c, campo, Resources.Load<Texture2D>( i.recurso ) );
+            foreach ( var e in Cambios )
+                foreach ( Component c in Destinos( e.destino.Substring( 0, e.destino.LastIndexOf( '.' ) ), out _ ) )
+                    Buscar( e.input ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )c, e.destino.Substring( e.destino.LastIndexOf( '.' ) + 1 ) ) );
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
@@ -538,7 +567,7 @@ namespace TallaRen.Host
                 for ( int j = 0; j < par.Value.Length; j++ )
                 {
                     Crear( ruta + "/Entidades/" + i + "/tabla/" + j, true, typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ButtonEntidades ) );
-                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Value[ j ];
+                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) );
                 }
                 GameObject boton = Crear( ruta + "/Comunidades/" + i, true, typeof( UISprite ), typeof( UIButton ), typeof( ButtonComunity ) );
                 Crear( ruta + "/Comunidades/" + i + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Key;
@@ -766,12 +795,13 @@ namespace TallaRen.Host
             MethodInfo m = null;
             for ( Type t = c.GetType(); t != null && m == null; t = t.BaseType )
                 m = t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly )
-                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue ) <= n && x.GetParameters().Length >= n )
+                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue && !p.IsDefined( typeof( ParamArrayAttribute ) ) ) <= n && x.GetParameters().Length >= n )
                     .OrderBy( x => x.GetParameters().Length ).FirstOrDefault();
             if ( m == null )
                 throw new ArgumentException( componente + " has no method " + metodo + " taking " + n + " argument(s)" );
             ParameterInfo[] ps = m.GetParameters();
-            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType ) : p.DefaultValue ).ToArray();
+            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType )
+                : p.IsDefined( typeof( ParamArrayAttribute ) ) ? Array.CreateInstance( p.ParameterType.GetElementType(), 0 ) : p.DefaultValue ).ToArray();
             try
             {
                 return m.Invoke( c, args );
@@ -843,7 +873,8 @@ namespace TallaRen.Host
             {
                 if ( excepto != null && RutaDe( c.gameObject ).StartsWith( RutaDe( excepto ) + "/" ) )
                     continue;
-                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
+                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">"
+                    : c is UITexture t && t.mainTexture != null ? "<" + ( string.IsNullOrEmpty( t.mainTexture.name ) ? "" : t.mainTexture.name + " " ) + t.mainTexture.width + "x" + t.mainTexture.height + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );
