@@ -130,13 +130,16 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
             ( DIALOGOS + "recuperarPass/email", true, T( typeof( UIInput ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UIInput ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto/label", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Login/Registrarse", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Registro/Volver", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Warning/Continuar", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
             ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
-            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIUsuario ) ) ),
+            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
@@ -207,6 +210,23 @@ namespace TallaRen.Host
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
         };
 
+        /// <summary>Popups' items: "Type.field" and the items.</summary>
+        static readonly (string campo, string[] opciones)[] Opciones =
+        {
+            ( "VentanaPreferencias._listaImagenes", Enum.GetNames( typeof( Usuario.TipoValidacion ) ) ),
+            ( "VentanaPreferencias._listaColores", Enum.GetNames( typeof( Usuario.ColorValidacion ) ) ),
+            ( "AddParentesco._parentesco", new[] { "Padre", "Madre", "Hermano", "Hermana", "Abuelo", "Abuela", "Tutor legal", "Otro" } ),
+        };
+
+        /// <summary>Events: the input or popup (path or "Type.field") whose onChange calls "Type.Method" on
+        /// the object (path or "Type.field") named second.</summary>
+        static readonly (string fuente, string destino, string metodo)[] Eventos =
+        {
+            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador", "Buscador.OnChange" ),
+            ( "VentanaPreferencias._listaImagenes", "VentanaPreferencias._imagenes", "UILabel.SetCurrentSelection" ),
+            ( "VentanaPreferencias._listaColores", "VentanaPreferencias._colores", "UILabel.SetCurrentSelection" ),
+        };
+
         /// <summary>Number of elements of arrays and lists that the code indexes (negative: empty slots the
         /// code fills itself).</summary>
         static readonly (string campo, int n)[] Cuentas =
@@ -223,7 +243,7 @@ namespace TallaRen.Host
         {
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
             ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
-            ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ),
+            ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ), ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
             ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
             ( "VistaHoyTEA._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaHoyTEA._nuevaTareaPort", T( typeof( UISprite ) ) ),
@@ -255,9 +275,9 @@ namespace TallaRen.Host
             F( "SesionManager", "update_foto", true, Method.Post, "email,sesion,foto" ),
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
             F( "ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.Usuario, "." ),
-            F( "VentanaPreferencias._form", "update_preferencias", false, Method.Post, "email,sesion,email_usuario,imagen_validacion,color_validacion" ),
-            F( "VistaListaUsuarios", "get_usuarios_entidad", true, Method.Get, "email,sesion,entidad" ),
-            F( "VistaListaUsuarios._getUsuariosFamiliar", "get_usuarios_asignados", true, Method.Get, "email,sesion" ),
+            F( "VentanaPreferencias._form", "update_preferencias", false, Method.Post, "email,sesion,email_usuario,imagen_validacion,color_validacion", Pantalla.Principal, Vista.Usuario ),
+            F( "VistaListaUsuarios", "get_usuarios_entidad", true, Method.Get, "email,sesion,entidad", Pantalla.Principal, Vista.ListaUsuarios ),
+            F( "VistaListaUsuarios._getUsuariosFamiliar", "get_usuarios_asignados", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.ListaUsuarios ),
             F( "VistaListaUsuarios._getUsuariosGrupo", "get_usuarios_grupo", true, Method.Get, "email,sesion,nombre_grupo" ),
             F( "VistaListaUsuarios._crearGrupoForm", "crear_grupo", true, Method.Post, "email,sesion,nombre,numero_usuarios" ),
             F( "VistaListaUsuarios._asignarGrupoForm", "asignar_grupo", true, Method.Post, "email,sesion,id_grupo,email_usuario" ),
@@ -423,6 +443,14 @@ namespace TallaRen.Host
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
+            foreach ( var o in Opciones )
+                Widget( o.campo ).GetComponent<UIPopupList>().items = o.opciones.ToList();
+            foreach ( var e in Eventos )
+            {
+                GameObject fuente = Widget( e.fuente ), destino = Widget( e.destino );
+                MonoBehaviour objetivo = destino.GetComponents<MonoBehaviour>().First( m => EsDe( m.GetType(), e.metodo.Split( '.' )[ 0 ] ) );
+                ( fuente.GetComponent<UIInput>() != null ? fuente.GetComponent<UIInput>().onChange : fuente.GetComponent<UIPopupList>().onChange ).Add( new EventDelegate( objetivo, e.metodo.Split( '.' )[ 1 ] ) );
+            }
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
@@ -434,7 +462,7 @@ namespace TallaRen.Host
         /// the scene's objects would: a child named after the field, blank art, empty lists.</summary>
         static void Rellenar( MonoBehaviour c )
         {
-            if ( c.GetType().Assembly != typeof( GUIManager ).Assembly )
+            if ( c == null || c.GetType().Assembly != typeof( GUIManager ).Assembly )
                 return;
             foreach ( FieldInfo f in Serializados( c.GetType() ) )
             {
@@ -495,6 +523,16 @@ namespace TallaRen.Host
             if ( comp is MonoBehaviour mb )
                 Rellenar( mb );
             return comp;
+        }
+
+        /// <summary>The object at a path, or the one a "Type.field" names (the first such component's).</summary>
+        static GameObject Widget( string nombre )
+        {
+            if ( !nombre.Contains( '.' ) )
+                return Buscar( nombre );
+            Component c = Destinos( nombre, out string campo ).First();
+            object v = Campo( c.GetType(), campo ).GetValue( c );
+            return v is GameObject g ? g : ( ( Component )v ).gameObject;
         }
 
         static bool Heredado( Type t, string campo, string nombre )

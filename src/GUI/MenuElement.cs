@@ -77,6 +77,10 @@ namespace TallaRen.GUI
         (_guiManager.GetVistaController(Vista.VistaEscanear) as VistaEscanear).StopCamera();
       }
 
+      // The menu's profile entry opens one's own profile (a user row opens others' itself).
+      if (_vistaDestino == Vista.Usuario)
+        (_guiManager.GetVistaController(Vista.Usuario) as VistaUsuario).MostrarUsuarioLogin();
+
       if (_vistaDestino == Vista.CrearAgenda)
       {
         // Coming from the task list keeps the agenda being edited; any other origin starts a new,

@@ -19,6 +19,12 @@ public class UILabel : UIWidget
 		get { return mFontSize; }
 		set { mFontSize = Mathf.Max(value, 0); }
 	}
+
+	/// <summary>Shows the selection of the popup whose onChange is running (a popup's onChange in the scene).</summary>
+	public void SetCurrentSelection()
+	{
+		if (UIPopupList.current != null) text = UIPopupList.current.value;
+	}
 }
 
 public abstract class UIBasicSprite : UIWidget
