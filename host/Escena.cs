@@ -98,7 +98,7 @@ namespace TallaRen.Host
             Vista.Hoy, Vista.Usuario, Vista.ListaUsuarios, Vista.Grupos, Vista.CrearAgenda, Vista.HistorialAgenda, Vista.FavoritosAgenda,
             Vista.CompartidosAgenda, Vista.CrearCalendario, Vista.HistorialCalendario, Vista.FavoritosCalendario, Vista.HistorialTareas,
             Vista.FavoritosTareas, Vista.CompartidosTarea, Vista.CrearRecompensa, Vista.HistorialRecompensas, Vista.FavoritosRecompensa,
-            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion,
+            Vista.Historias, Vista.Tutoriales, Vista.VistaEscanear, Vista.Cronometro, Vista.Informacion, Vista.AR,
         };
 
         /// <summary>Registration inputs (children of the Registro screen, named as the request parameters, in
@@ -120,6 +120,8 @@ namespace TallaRen.Host
             ( "Managers/ParserManager", true, T( typeof( ParserManager ) ) ),
             ( UI, true, T( typeof( UIPanel ) ) ),
             ( PANTALLAS + "Login/FastLogin", true, T( typeof( FastLogin ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
+            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UIInput ) ) ), ( PANTALLAS + "Principal/Buscador/texto/label", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Carga/Version", true, T( typeof( UILabel ), typeof( VersionLabel ) ) ),
             ( PANTALLAS + "Principal/BarraInferior", true, T( typeof( MenuElement ), typeof( BarraInferior ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
@@ -129,10 +131,9 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
+            ( "Main Camera", true, T( typeof( Camera ) ) ),
+            ( VISTAS + "AR/Matcher", true, T( typeof( Matcher ) ) ), ( VISTAS + "AR/Scanner", true, T( typeof( Scanner ) ) ),
             ( DIALOGOS + "recuperarPass/email", true, T( typeof( UIInput ) ) ),
-            ( PANTALLAS + "Principal/Buscador", true, T( typeof( Buscador ) ) ),
-            ( PANTALLAS + "Principal/Buscador/texto", true, T( typeof( UIInput ) ) ),
-            ( PANTALLAS + "Principal/Buscador/texto/label", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Login/Registrarse", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Registro/Volver", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Warning/Continuar", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
@@ -170,6 +171,7 @@ namespace TallaRen.Host
             ( "PantallaWarning._confirm", PANTALLAS + "Warning/Continuar" ),
             ( "VistaEscanear.WebCamToTextureObjec", VISTAS + "VistaEscanear/Camara" ),
             ( "WebCamToTexture.target", VISTAS + "VistaEscanear/Camara" ),
+            ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
             ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ),
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
@@ -193,8 +195,9 @@ namespace TallaRen.Host
             ( "FastLogin.email", Ajuste( "TALLAREN_FAST_EMAIL" ) ), ( "FastLogin.password", Ajuste( "TALLAREN_FAST_PASSWORD" ) ),
             ( PANTALLAS + "Login/Registrarse|MenuElement._pantallaDestino", Pantalla.Registro ),
             ( PANTALLAS + "Registro/Volver|MenuElement._pantallaDestino", Pantalla.Login ),
-            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Principal ),
+            ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Login ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma|SelectPicto._isMainPictogram", true ),
+            ( DIALOGOS + "botonEscaneado|MenuElement._vistaDestino", Vista.VistaEscanear ),
             ( "EditarTarea._tipoVentana", TipoVentana.EditarTarea ),
             ( DIALOGOS + "editSubtarea|EditarTarea._tipoVentana", TipoVentana.EditarSubtarea ),
             ( VISTAS + "HistorialTareas|VistaListaTarea._tipoVentanaLista", TipoLista.Historial ),
@@ -210,21 +213,11 @@ namespace TallaRen.Host
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
         };
 
-        /// <summary>Popups' items: "Type.field" and the items.</summary>
-        static readonly (string campo, string[] opciones)[] Opciones =
+        /// <summary>Pictures of the scene, assets read with Resources.Load when it loads: "Type.field" (a
+        /// Texture2D field, or the picture of a UITexture field) and the asset.</summary>
+        static readonly (string destino, string recurso)[] Imagenes =
         {
-            ( "VentanaPreferencias._listaImagenes", Enum.GetNames( typeof( Usuario.TipoValidacion ) ) ),
-            ( "VentanaPreferencias._listaColores", Enum.GetNames( typeof( Usuario.ColorValidacion ) ) ),
-            ( "AddParentesco._parentesco", new[] { "Padre", "Madre", "Hermano", "Hermana", "Abuelo", "Abuela", "Tutor legal", "Otro" } ),
-        };
-
-        /// <summary>Events: the input or popup (path or "Type.field") whose onChange calls "Type.Method" on
-        /// the object (path or "Type.field") named second.</summary>
-        static readonly (string fuente, string destino, string metodo)[] Eventos =
-        {
-            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador", "Buscador.OnChange" ),
-            ( "VentanaPreferencias._listaImagenes", "VentanaPreferencias._imagenes", "UILabel.SetCurrentSelection" ),
-            ( "VentanaPreferencias._listaColores", "VentanaPreferencias._colores", "UILabel.SetCurrentSelection" ),
+            ( "Matcher.fotoUITexture", "Escena/foto" ), ( "Scanner.baseTexture", "Escena/foto" ),
         };
 
         /// <summary>Number of elements of arrays and lists that the code indexes (negative: empty slots the
@@ -256,10 +249,25 @@ namespace TallaRen.Host
             ( "VistaSubtareasHoy._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtareasHoy._nuevaTareaPort", T( typeof( UISprite ) ) ),
         };
 
+        /// <summary>Popups: "Type.field", its items, and the label ("Type.field") that shows the selection.</summary>
+        static readonly (string popup, string[] opciones, string etiqueta)[] Popups =
+        {
+            ( "VentanaPreferencias._listaImagenes", Enum.GetNames( typeof( Usuario.TipoValidacion ) ), "VentanaPreferencias._imagenes" ),
+            ( "VentanaPreferencias._listaColores", Enum.GetNames( typeof( Usuario.ColorValidacion ) ), "VentanaPreferencias._colores" ),
+            ( "AddParentesco._parentesco", new[] { "Padre", "Madre", "Hermano", "Hermana", "Abuelo", "Abuela", "Tutor legal", "Otro" }, null ),
+        };
+
         /// <summary>Local x of the side pivots every screen and view lays its rows out between (1920 wide).</summary>
         static readonly (string campo, float x)[] Pivotes =
         {
             ( "Controller._leftLandPivot", -860f ), ( "Controller._leftPortPivot", -480f ), ( "Controller._rightPivot", 860f ),
+        };
+
+        /// <summary>Inputs' onChange: the input's path, and the path|Type.Method it calls.</summary>
+        static readonly (string input, string destino)[] Cambios =
+        {
+            ( PANTALLAS + "Principal/Buscador/texto", PANTALLAS + "Principal/Buscador|Buscador.OnChange" ),
+            ( PANTALLAS + "Principal/BarraInferior/_nombre", PANTALLAS + "Principal/BarraInferior|BarraInferior.NombreCambiado" ),
         };
 
         /// <summary>Forms: "Type" (the form on that component's object), "Type.field" (a form field, or the
@@ -270,7 +278,7 @@ namespace TallaRen.Host
             F( "PantallaLogin", "login", true, Method.Post, "email,password", Pantalla.Principal, Vista.None, "_email,_password" ),
             F( "PantallaLogin._formVersion", "check_version", true, Method.Post, "version" ),
             F( "PantallaRegistro", "registro", false, Method.Post, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",entidad",
-                Pantalla.Login, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
+                Pantalla.Warning, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
             F( DIALOGOS + "recuperarPass|", "recuperar_password", false, Method.Post, "email", Pantalla.Login, Vista.None, "email" ),
             F( "SesionManager", "update_foto", true, Method.Post, "email,sesion,foto" ),
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
@@ -440,17 +448,25 @@ namespace TallaRen.Host
             foreach ( GameObject raiz in _raices )
                 foreach ( MonoBehaviour mb in raiz.GetComponentsInChildren<MonoBehaviour>( true ) )
                     Rellenar( mb );
+            foreach ( var p in Popups )
+            {
+                UIPopupList popup = Widget( p.popup ).GetComponent<UIPopupList>();
+                popup.items = p.opciones.ToList();
+                if ( p.etiqueta != null )
+                    popup.onChange.Add( new EventDelegate( Widget( p.etiqueta ).GetComponent<UILabel>(), "SetCurrentSelection" ) );
+            }
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
-            foreach ( var o in Opciones )
-                Widget( o.campo ).GetComponent<UIPopupList>().items = o.opciones.ToList();
-            foreach ( var e in Eventos )
-            {
-                GameObject fuente = Widget( e.fuente ), destino = Widget( e.destino );
-                MonoBehaviour objetivo = destino.GetComponents<MonoBehaviour>().First( m => EsDe( m.GetType(), e.metodo.Split( '.' )[ 0 ] ) );
-                ( fuente.GetComponent<UIInput>() != null ? fuente.GetComponent<UIInput>().onChange : fuente.GetComponent<UIPopupList>().onChange ).Add( new EventDelegate( objetivo, e.metodo.Split( '.' )[ 1 ] ) );
-            }
+            foreach ( var i in Imagenes )
+                foreach ( Component c in Destinos( i.destino, out string campo ) )
+                    if ( Campo( c.GetType(), campo ).GetValue( c ) is UITexture widget )
+                        widget.mainTexture = Resources.Load<Texture2D>( i.recurso );
+                    else
+                        Poner( c, campo, Resources.Load<Texture2D>( i.recurso ) );
+            foreach ( var e in Cambios )
+                foreach ( Component c in Destinos( e.destino.Substring( 0, e.destino.LastIndexOf( '.' ) ), out _ ) )
+                    Buscar( e.input ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )c, e.destino.Substring( e.destino.LastIndexOf( '.' ) + 1 ) ) );
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
@@ -525,11 +541,9 @@ namespace TallaRen.Host
             return comp;
         }
 
-        /// <summary>The object at a path, or the one a "Type.field" names (the first such component's).</summary>
+        /// <summary>The object a "Type.field" names (the first such component's).</summary>
         static GameObject Widget( string nombre )
         {
-            if ( !nombre.Contains( '.' ) )
-                return Buscar( nombre );
             Component c = Destinos( nombre, out string campo ).First();
             object v = Campo( c.GetType(), campo ).GetValue( c );
             return v is GameObject g ? g : ( ( Component )v ).gameObject;
@@ -559,7 +573,7 @@ namespace TallaRen.Host
                 for ( int j = 0; j < par.Value.Length; j++ )
                 {
                     Crear( ruta + "/Entidades/" + i + "/tabla/" + j, true, typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ButtonEntidades ) );
-                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Value[ j ];
+                    Crear( ruta + "/Entidades/" + i + "/tabla/" + j + "/label", true, typeof( UILabel ) );
                 }
                 GameObject boton = Crear( ruta + "/Comunidades/" + i, true, typeof( UISprite ), typeof( UIButton ), typeof( ButtonComunity ) );
                 Crear( ruta + "/Comunidades/" + i + "/label", true, typeof( UILabel ) ).GetComponent<UILabel>().text = par.Key;
@@ -787,12 +801,13 @@ namespace TallaRen.Host
             MethodInfo m = null;
             for ( Type t = c.GetType(); t != null && m == null; t = t.BaseType )
                 m = t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly )
-                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue ) <= n && x.GetParameters().Length >= n )
+                    .Where( x => x.Name == metodo && x.GetParameters().Count( p => !p.HasDefaultValue && !p.IsDefined( typeof( ParamArrayAttribute ) ) ) <= n && x.GetParameters().Length >= n )
                     .OrderBy( x => x.GetParameters().Length ).FirstOrDefault();
             if ( m == null )
                 throw new ArgumentException( componente + " has no method " + metodo + " taking " + n + " argument(s)" );
             ParameterInfo[] ps = m.GetParameters();
-            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType ) : p.DefaultValue ).ToArray();
+            object[] args = ps.Select( ( p, i ) => i < n ? Convertir( argumento, p.ParameterType )
+                : p.IsDefined( typeof( ParamArrayAttribute ) ) ? Array.CreateInstance( p.ParameterType.GetElementType(), 0 ) : p.DefaultValue ).ToArray();
             try
             {
                 return m.Invoke( c, args );
@@ -864,7 +879,8 @@ namespace TallaRen.Host
             {
                 if ( excepto != null && RutaDe( c.gameObject ).StartsWith( RutaDe( excepto ) + "/" ) )
                     continue;
-                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
+                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">"
+                    : c is UITexture t && t.mainTexture != null ? "<" + ( string.IsNullOrEmpty( t.mainTexture.name ) ? "" : t.mainTexture.name + " " ) + t.mainTexture.width + "x" + t.mainTexture.height + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );
