@@ -130,6 +130,7 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
+            ( VISTAS + "Usuario/_foto", true, T( typeof( UITexture ), typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
             ( "Main Camera", true, T( typeof( Camera ) ) ),
             ( VISTAS + "AR/Matcher", true, T( typeof( Matcher ) ) ), ( VISTAS + "AR/Scanner", true, T( typeof( Scanner ) ) ),
@@ -172,7 +173,7 @@ namespace TallaRen.Host
             ( "VistaEscanear.WebCamToTextureObjec", VISTAS + "VistaEscanear/Camara" ),
             ( "WebCamToTexture.target", VISTAS + "VistaEscanear/Camara" ),
             ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
-            ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ),
+            ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ), ( VISTAS + "Usuario/_foto|ImageDecoder._imagen", VISTAS + "Usuario/_foto" ),
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
             ( "VistaSubtarea._iconoTarea", PREFABS + "Subtarea" ), ( "VistaSubtareasHoy._iconoSubtarea", PREFABS + "Subtarea" ),
@@ -235,7 +236,6 @@ namespace TallaRen.Host
         static readonly (string campo, Type[] tipos)[] Extras =
         {
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
-            ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ), ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
             ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
