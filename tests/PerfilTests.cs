@@ -56,7 +56,7 @@ namespace TallaRen.Tests
 
         static void AbrirLista()
         {
-            Tocar( Menu + "ListaUsuarios", "MenuElement.CambioVista" );
+            Tocar( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
         }
 
@@ -71,7 +71,7 @@ namespace TallaRen.Tests
         {
             string email = NuevaCuenta();
 
-            Tocar( Menu + "Usuario", "MenuElement.CambioVista" );
+            Tocar( Menu + "Usuario", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
 
             Assert.Equal( Vista.Usuario, GM.VistaActual );
@@ -104,8 +104,8 @@ namespace TallaRen.Tests
 
             // The side menu's entry brings back one's own profile.
             Tocar( Dialogos + "ventanaShowFamiliar", "VentanaShowFamiliar.Hide" );
-            Tocar( Menu + "ListaUsuarios", "MenuElement.CambioVista" );
-            Tocar( Menu + "Usuario", "MenuElement.CambioVista" );
+            Tocar( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
+            Tocar( Menu + "Usuario", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
             Assert.Equal( email, Texto( Perfil + "/_email" ) );
         }
@@ -114,7 +114,7 @@ namespace TallaRen.Tests
         public void CambiarMiFotoDePerfil()
         {
             string email = NuevaCuenta();
-            Tocar( Menu + "Usuario", "MenuElement.CambioVista" );
+            Tocar( Menu + "Usuario", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
             string fichero = Path.Combine( Path.GetTempPath(), NuevoEmail( "foto" ) + ".png" );
             Texture2D imagen = new Texture2D( 40, 30 );
@@ -139,7 +139,7 @@ namespace TallaRen.Tests
         public void ElegirFotoCanceladoNoCambiaNada()
         {
             string email = NuevaCuenta();
-            Tocar( Menu + "Usuario", "MenuElement.CambioVista" );
+            Tocar( Menu + "Usuario", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
 
             FileBrowser.NextPick = null;
@@ -172,6 +172,13 @@ namespace TallaRen.Tests
             Assert.False( Activo( Dialogos + "ventanaPreferencias" ) );
             Assert.Equal( Vista.Usuario, GM.VistaActual );
             Assert.Equal( Usuario.ColorValidacion.Verde, ( GM.GetVistaController( Vista.Usuario ) as VistaUsuario ).UsuarioMostrar._ColorValidacion );
+
+            // The pupil's own session carries them, which its completed subtasks are drawn with.
+            Tocar( "Managers/GUIManager", "GUIManager.ShowCerrarSesion" );
+            Tocar( Dialogos + "cerrarSesion", "DescartarCambios.CerrarSesionConfirm" );
+            Entrar( alumno, "secreto1" );
+            Assert.Equal( Usuario.TipoValidacion.Tick, Manager<SesionManager>.Instance._Usuario._ImagenValidacion );
+            Assert.Equal( Usuario.ColorValidacion.Verde, Manager<SesionManager>.Instance._Usuario._ColorValidacion );
         }
 
         [Fact]
