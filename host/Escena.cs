@@ -131,6 +131,7 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "Usuario/_calendario", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
+            ( VISTAS + "Usuario/_foto", true, T( typeof( UITexture ), typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( VISTAS + "VistaEscanear/Camara", true, T( typeof( UITexture ), typeof( WebCamToTexture ), typeof( NGUIForm ) ) ),
             ( "Main Camera", true, T( typeof( Camera ) ) ),
             ( VISTAS + "AR/Matcher", true, T( typeof( Matcher ) ) ), ( VISTAS + "AR/Scanner", true, T( typeof( Scanner ) ) ),
@@ -141,7 +142,7 @@ namespace TallaRen.Host
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
             ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
-            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( UIUsuario ) ) ),
+            ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
@@ -178,7 +179,7 @@ namespace TallaRen.Host
             ( "VistaEscanear.WebCamToTextureObjec", VISTAS + "VistaEscanear/Camara" ),
             ( "WebCamToTexture.target", VISTAS + "VistaEscanear/Camara" ),
             ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
-            ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ),
+            ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ), ( VISTAS + "Usuario/_foto|ImageDecoder._imagen", VISTAS + "Usuario/_foto" ),
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
             ( "VistaSubtarea._iconoTarea", PREFABS + "Subtarea" ), ( "VistaSubtareasHoy._iconoSubtarea", PREFABS + "Subtarea" ),
@@ -250,9 +251,7 @@ namespace TallaRen.Host
         static readonly (string campo, Type[] tipos)[] Extras =
         {
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
-            ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
-            ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ),
-            ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
+            ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ), ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUIGrupo._eliminar", T( typeof( UIButton ), typeof( BoxCollider ) ) ), ( "GUIGrupo._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
             ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
@@ -271,6 +270,14 @@ namespace TallaRen.Host
         static readonly (string ruta, Type tipo)[] Apagados =
         {
             ( PREFABS + "Usuario/_check", typeof( UISprite ) ),
+        };
+
+        /// <summary>Popups: "Type.field", its items, and the label ("Type.field") that shows the selection.</summary>
+        static readonly (string popup, string[] opciones, string etiqueta)[] Popups =
+        {
+            ( "VentanaPreferencias._listaImagenes", Enum.GetNames( typeof( Usuario.TipoValidacion ) ), "VentanaPreferencias._imagenes" ),
+            ( "VentanaPreferencias._listaColores", Enum.GetNames( typeof( Usuario.ColorValidacion ) ), "VentanaPreferencias._colores" ),
+            ( "AddParentesco._parentesco", new[] { "Padre", "Madre", "Hermano", "Hermana", "Abuelo", "Abuela", "Tutor legal", "Otro" }, null ),
         };
 
         /// <summary>Local x of the side pivots every screen and view lays its rows out between (1920 wide).</summary>
@@ -299,7 +306,7 @@ namespace TallaRen.Host
             F( "SesionManager", "update_foto", true, Method.Post, "email,sesion,foto" ),
             F( "VistaUsuario", "get_familiar", true, Method.Get, "email,sesion,email_usuario" ),
             F( "ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.Usuario, "." ),
-            F( "VentanaPreferencias._form", "update_preferencias", false, Method.Post, "email,sesion,email_usuario,imagen_validacion,color_validacion" ),
+            F( "VentanaPreferencias._form", "update_preferencias", false, Method.Post, "email,sesion,email_usuario,imagen_validacion,color_validacion", Pantalla.Principal, Vista.Usuario ),
             F( "VistaListaUsuarios", "get_usuarios_entidad", true, Method.Get, "email,sesion,entidad", Pantalla.Principal, Vista.ListaUsuarios ),
             F( "VistaListaUsuarios._getUsuariosFamiliar", "get_usuarios_asignados", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.ListaUsuarios ),
             F( "VistaListaUsuarios._getUsuariosGrupo", "get_usuarios_grupo", true, Method.Get, "email,sesion,nombre_grupo", Pantalla.Principal, Vista.ListaUsuarios ),
@@ -466,6 +473,13 @@ namespace TallaRen.Host
                     Rellenar( mb );
             foreach ( var a in Apagados )
                 ( ( Behaviour )Buscar( a.ruta ).GetComponent( a.tipo ) ).enabled = false;
+            foreach ( var p in Popups )
+            {
+                UIPopupList popup = Widget( p.popup ).GetComponent<UIPopupList>();
+                popup.items = p.opciones.ToList();
+                if ( p.etiqueta != null )
+                    popup.onChange.Add( new EventDelegate( Widget( p.etiqueta ).GetComponent<UILabel>(), "SetCurrentSelection" ) );
+            }
             foreach ( var p in Pivotes )
                 foreach ( Component c in Destinos( p.campo, out string campo ) )
                     ( ( Component )Campo( c.GetType(), campo ).GetValue( c ) ).transform.localPosition = new Vector3( p.x, 0f, 0f );
@@ -489,7 +503,7 @@ namespace TallaRen.Host
         /// the scene's objects would: a child named after the field, blank art, empty lists.</summary>
         static void Rellenar( MonoBehaviour c )
         {
-            if ( c.GetType().Assembly != typeof( GUIManager ).Assembly )
+            if ( c == null || c.GetType().Assembly != typeof( GUIManager ).Assembly )
                 return;
             foreach ( FieldInfo f in Serializados( c.GetType() ) )
             {
@@ -551,6 +565,14 @@ namespace TallaRen.Host
             if ( comp is MonoBehaviour mb )
                 Rellenar( mb );
             return comp;
+        }
+
+        /// <summary>The object a "Type.field" names (the first such component's).</summary>
+        static GameObject Widget( string nombre )
+        {
+            Component c = Destinos( nombre, out string campo ).First();
+            object v = Campo( c.GetType(), campo ).GetValue( c );
+            return v is GameObject g ? g : ( ( Component )v ).gameObject;
         }
 
         static bool Heredado( Type t, string campo, string nombre )
