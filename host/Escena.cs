@@ -125,6 +125,11 @@ namespace TallaRen.Host
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma", true, T( typeof( UISprite ), typeof( BoxCollider ), typeof( SelectPicto ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( PANTALLAS + "Principal/Buscador", true, T( typeof( UIInput ), typeof( Buscador ) ) ), ( PANTALLAS + "Principal/Buscador/label", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editTarea/horaInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoInicio", true, T( typeof( UIInput ) ) ),
+            ( DIALOGOS + "editTarea/horaFin", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoFin", true, T( typeof( UIInput ) ) ),
+            ( DIALOGOS + "editTarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
+            ( DIALOGOS + "editSubtarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
@@ -134,8 +139,9 @@ namespace TallaRen.Host
             ( PANTALLAS + "Registro/Volver", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Warning/Continuar", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PREFABS, false, T() ),
-            ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
-            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
+            ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( UIDragScrollView ), typeof( GUITarea ) ) ),
+            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( UIDragScrollView ), typeof( GUISubtarea ) ) ),
+            ( PREFABS + "Tarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
             ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
@@ -171,6 +177,10 @@ namespace TallaRen.Host
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
             ( "VistaSubtarea._iconoTarea", PREFABS + "Subtarea" ), ( "VistaSubtareasHoy._iconoSubtarea", PREFABS + "Subtarea" ),
+            ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/label" ),
+            ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/label" ),
+            ( DIALOGOS + "editTarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editTarea/_pictograma/Imagen" ), ( DIALOGOS + "editSubtarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editSubtarea/_pictograma/Imagen" ),
+            ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/_pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/_pictograma/Imagen" ),
             ( "VistaListaUsuarios._usuarioListaLand", PREFABS + "Usuario" ), ( "VistaListaUsuarios._usuarioListaPort", PREFABS + "Usuario" ),
             ( "VistaGrupos._grupoListaLand", PREFABS + "Grupo" ), ( "VistaGrupos._grupoListaPort", PREFABS + "Grupo" ),
             ( "VistaListaTutoriales._agendaListaLand", PREFABS + "AgendaTutorial" ), ( "VistaListaTutoriales._agendaListaPort", PREFABS + "AgendaTutorial" ),
@@ -225,7 +235,7 @@ namespace TallaRen.Host
             ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ),
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
-            ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
+            ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( "EditarTarea._nombre", T( typeof( UIInput ) ) ),
             ( "VistaHoyTEA._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaHoyTEA._nuevaTareaPort", T( typeof( UISprite ) ) ),
             ( "VistaHoyTEA._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaHoyTEA._panelPortrait", T( typeof( UIScrollView ) ) ),
             ( "VistaSubtareasHoy._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaSubtareasHoy._panelPortrait", T( typeof( UIScrollView ) ) ),
@@ -234,6 +244,12 @@ namespace TallaRen.Host
             ( "PantallaSeleccionPic._confirmarLand", T( typeof( UIButton ) ) ), ( "PantallaSeleccionPic._confirmarPort", T( typeof( UIButton ) ) ),
             ( "VistaSubtarea._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtarea._nuevaTareaPort", T( typeof( UISprite ) ) ),
             ( "VistaSubtareasHoy._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtareasHoy._nuevaTareaPort", T( typeof( UISprite ) ) ),
+        };
+
+        /// <summary>Inputs whose onChange calls a handler ("Type.Method" of a component on the same object).</summary>
+        static readonly (string ruta, string metodo)[] Cambios =
+        {
+            ( PANTALLAS + "Principal/Buscador", "Buscador.OnChange" ),
         };
 
         /// <summary>Local x of the side pivots every screen and view lays its rows out between (1920 wide).</summary>
@@ -280,11 +296,15 @@ namespace TallaRen.Host
             F( "VistaCalendario._getTareasForm", "get_tareas_agenda", true, Method.Get, "email,sesion,id_agenda" ),
             F( "VistaCalendario._getSubtareasForm", "get_subtareas", true, Method.Get, "email,sesion,id_tarea" ),
             F( "VistaCalendario._asignarTareasUsuarioForm", "asignar_subtareas_agenda_dia", true, Method.Post, "email,sesion,id_agenda,email_usuario,dia,mes,completada" ),
-            F( VISTAS + "HistorialTareas|VistaListaTarea", "get_tareas_historial", true, Method.Get, "email,sesion" ),
-            F( VISTAS + "FavoritosTareas|VistaListaTarea", "get_tareas_favoritas", true, Method.Get, "email,sesion" ),
-            F( VISTAS + "CompartidosTarea|VistaListaTarea", "get_tareas_compartidas", true, Method.Get, "email,sesion" ),
-            F( "VistaListaTarea._marcarTareasForm", "marcar_tareas_favoritas", true, Method.Post, "email,sesion,id_tarea" ),
-            F( "VistaListaTarea._archivarTareasForm", "archivar_tareas", true, Method.Post, "email,sesion,id_tarea" ),
+            F( VISTAS + "HistorialTareas|VistaListaTarea", "get_tareas_historial", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.HistorialTareas ),
+            F( VISTAS + "FavoritosTareas|VistaListaTarea", "get_tareas_favoritas", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.FavoritosTareas ),
+            F( VISTAS + "CompartidosTarea|VistaListaTarea", "get_tareas_compartidas", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.CompartidosTarea ),
+            F( VISTAS + "HistorialTareas|VistaListaTarea._marcarTareasForm", "marcar_tareas_favoritas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.HistorialTareas ),
+            F( VISTAS + "FavoritosTareas|VistaListaTarea._marcarTareasForm", "marcar_tareas_favoritas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.FavoritosTareas ),
+            F( VISTAS + "CompartidosTarea|VistaListaTarea._marcarTareasForm", "marcar_tareas_favoritas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.CompartidosTarea ),
+            F( VISTAS + "HistorialTareas|VistaListaTarea._archivarTareasForm", "archivar_tareas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.HistorialTareas ),
+            F( VISTAS + "FavoritosTareas|VistaListaTarea._archivarTareasForm", "archivar_tareas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.FavoritosTareas ),
+            F( VISTAS + "CompartidosTarea|VistaListaTarea._archivarTareasForm", "archivar_tareas", true, Method.Post, "email,sesion,id_tarea", Pantalla.Principal, Vista.CompartidosTarea ),
             F( "EditarTarea._formUpdateTarea", "update_tarea", true, Method.Post, "nombre,email,sesion,pictograma,hora_inicio,hora_fin,numero_subtareas,favorito,compartido,id" ),
             F( "EditarTarea._formUpdateSubtarea", "update_subtarea", true, Method.Post, "nombre,email,sesion,pictograma,id" ),
             F( "GUIAgenda._getTareasForm", "get_tareas_agenda", true, Method.Get, "email,sesion,id_agenda" ),
@@ -426,6 +446,9 @@ namespace TallaRen.Host
             List<(NGUIForm form, string[] campos)> formularios = new List<(NGUIForm, string[])>();
             foreach ( Formulario f in Formularios )
                 formularios.AddRange( f.Aplicar() );
+            foreach ( var c in Cambios )
+                Buscar( c.ruta ).GetComponent<UIInput>().onChange.Add( new EventDelegate( ( MonoBehaviour )Buscar( c.ruta ).GetComponents<Component>()
+                    .First( x => EsDe( x.GetType(), c.metodo.Split( '.' )[ 0 ] ) ), c.metodo.Split( '.' )[ 1 ] ) );
             foreach ( var f in formularios )
                 Poner( f.form, "_fields", f.campos.Select( c => c == "." ? f.form.gameObject : f.form.transform.Find( c ).gameObject ).ToList() );
         }

@@ -2,6 +2,7 @@
 // with a temporary data folder. Each test starts from a freshly loaded scene on the login screen.
 using System;
 using System.IO;
+using System.Linq;
 using TallaRen;
 using TallaRen.GUI;
 using TallaRen.Host;
@@ -40,6 +41,10 @@ namespace TallaRen.Tests
         protected PruebaApp( AppFixture fixture )
         {
             Player.Clear();
+            // A fresh start: the app's static events, cached objects and flags forget the last test's scene.
+            foreach ( System.Reflection.FieldInfo f in typeof( GUIManager ).Assembly.GetTypes().Where( t => !t.ContainsGenericParameters ).SelectMany( t => t.GetFields( System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic ) ) )
+                if ( !f.IsLiteral && !f.IsInitOnly && ( typeof( Delegate ).IsAssignableFrom( f.FieldType ) || typeof( UnityEngine.Object ).IsAssignableFrom( f.FieldType ) || f.FieldType == typeof( bool ) ) )
+                    f.SetValue( null, f.FieldType == typeof( bool ) ? false : null );
             PlayerPrefs.DeleteAll();
             Escena.Cargar();
             TallaRen.Host.Program.Esperar( 2 );

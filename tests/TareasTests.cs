@@ -1,0 +1,141 @@
+// The task-list jobs (J43-J48): browse, favourites, archive, share toggles, edit a task, edit a stored task's subtasks.
+using System;
+using System.Linq;
+using TallaRen;
+using TallaRen.GUI;
+using STarea = TallaRen.Server.Tarea;
+using SSubtarea = TallaRen.Server.Subtarea;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace TallaRen.Tests
+{
+    public class TareasTests : PruebaApp
+    {
+        const string Vistas = "UIRoot/Pantallas/Principal/Vistas/", Menu = "UIRoot/Pantallas/Principal/MenuLateral/";
+        readonly ITestOutputHelper _out;
+        public TareasTests( AppFixture f, ITestOutputHelper o ) : base( f ) { _out = o; }
+
+        static STarea Sembrar( string creador, string nombre, int diasAtras, bool favorito = false, int subtareas = 0 )
+        {
+            STarea t = new STarea { Id = Servidor.NuevoId(), Nombre = nombre, Creador = creador, Favorito = favorito,
+                HoraInicio = "09:30:00", HoraFin = "10:00:00", FechaCreacion = DateTime.Now.AddDays( -diasAtras ) };
+            Servidor.Tareas.Add( t );
+            for ( int i = 0; i < subtareas; i++ )
+                Servidor.Subtareas.Add( new SSubtarea { Id = Servidor.NuevoId(), IdTarea = t.Id, Orden = i, Nombre = "Paso " + ( i + 1 ), Creador = creador } );
+            return t;
+        }
+
+        const string Historial = Vistas + "HistorialTareas", Filas = Historial + "/_landscape/Tarea(Clone)", Barra = "UIRoot/Pantallas/Principal/BarraInferior";
+
+        /// <summary>The rows of a list view, top to bottom: name, start, end.</summary>
+        static string[] Nombres( string vista = Historial )
+        {
+            return TallaRen.Host.Escena.Buscar( vista + "/_landscape" ).GetComponentsInChildren<GUITarea>().Select( g => g._Nombre.text ).ToArray();
+        }
+
+        static string Fila( string nombre, string vista = Historial )
+        {
+            var filas = TallaRen.Host.Escena.Buscar( vista + "/_landscape" ).GetComponentsInChildren<GUITarea>().ToList();
+            return vista + "/_landscape/Tarea(Clone)[" + filas.FindIndex( g => g._Nombre.text == nombre ) + "]";
+        }
+
+        static void Abrir( Vista vista )
+        {
+            Tocar( Menu + vista, "MenuElement.CambioVista" );
+            Esperar();
+        }
+
+        [Fact]
+        public void ListasDeTareasFiltradas()
+        {
+            string email = NuevaCuenta();
+            Sembrar( email, "Lavarse los dientes", 3 );
+            Sembrar( email, "Desayunar", 1, true, 2 );
+            Sembrar( email, "Lavar la ropa", 0 ).Archivada = true;
+            Sembrar( email, "Vestirse", 0 );
+            Sembrar( NuevoEmail( "otro" ), "Peinarse", 2 ).Compartido = true;
+
+            Abrir( Vista.HistorialTareas );
+            Assert.Equal( new[] { "Vestirse", "Desayunar", "Lavarse los dientes" }, Nombres() );
+            Assert.Contains( Filas + "/_horaInicio = 09:30", Pantalla_ );
+            Assert.Equal( "Historial Tareas", GM.GetVistaController( Vista.HistorialTareas ).BarraInferior.GetComponent<BarraInferior>().Nombre );
+
+            Escribir( "UIRoot/Pantallas/Principal/Buscador", "LAV" );
+            Esperar( 2 );
+            Assert.Equal( new[] { "Lavarse los dientes" }, Nombres() );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador", "" );
+            Esperar( 2 );
+            Assert.Equal( 3, Nombres().Length );
+
+            Abrir( Vista.FavoritosTareas );
+            Assert.Equal( new[] { "Desayunar" }, Nombres( Vistas + "FavoritosTareas" ) );
+            Assert.True( TallaRen.Host.Escena.Buscar( Fila( "Desayunar", Vistas + "FavoritosTareas" ) ).GetComponent<GUITarea>().IsFavorito );
+            Abrir( Vista.CompartidosTarea );
+            Assert.Equal( new[] { "Peinarse" }, Nombres( Vistas + "CompartidosTarea" ) );
+            _out.WriteLine( Pantalla_ );
+        }
+
+        [Fact]
+        public void MarcarFavoritaAlConfirmarYRevertirAlCancelarOVolver()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1 );
+            Abrir( Vista.HistorialTareas );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Favorite" );
+            GUITarea fila = TallaRen.Host.Escena.Buscar( Fila( "Desayunar" ) ).GetComponent<GUITarea>();
+            Assert.True( fila.IsFavorito );
+            Tocar( Barra, "BarraInferior.ShowCancel" );
+            Tocar( "UIRoot/Dialogos/cancelMessage", "DescartarCambios.Confirm" );
+            Assert.False( fila.IsFavorito );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Favorite" );
+            Tocar( Barra, "BarraInferior.Volver" );
+            Tocar( "UIRoot/Dialogos/backMessage", "DescartarCambios.VolverConfirm" );
+            Assert.False( fila.IsFavorito );
+            Assert.False( t.Favorito );
+
+            Abrir( Vista.HistorialTareas );
+            Tocar( Fila( "Desayunar" ), "GUITarea.Favorite" );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.True( t.Favorito );
+            Abrir( Vista.FavoritosTareas );
+            Assert.Equal( new[] { "Desayunar" }, Nombres( Vistas + "FavoritosTareas" ) );
+            _out.WriteLine( Pantalla_ );
+        }
+
+        [Fact]
+        public void ArchivarTareas()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1 );
+            Sembrar( email, "Vestirse", 0 );
+            Abrir( Vista.HistorialTareas );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Archivar" );
+            Esperar( 0.1f );
+            Assert.Equal( new[] { "Vestirse" }, Nombres() );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.True( t.Archivada );
+            Assert.Contains( "Tareas archivadas", Pantalla_ );
+            Assert.Equal( new[] { "Vestirse" }, Nombres() );
+            _out.WriteLine( Pantalla_ );
+        }
+
+        [Fact]
+        public void Explorar()
+        {
+            string email = NuevaCuenta();
+            Sembrar( email, "Lavarse los dientes", 3 );
+            Sembrar( email, "Desayunar", 1, true, 2 );
+            Sembrar( email, "Vestirse", 0 );
+            Tocar( Menu + "HistorialTareas", "MenuElement.CambioVista" );
+            Esperar( 2 );
+            _out.WriteLine( Pantalla_ );
+        }
+    }
+}
