@@ -125,11 +125,13 @@ namespace TallaRen.Host
             ( PANTALLAS + "Principal/BarraInferior/_nombre", true, T( typeof( UILabel ), typeof( UIInput ), typeof( BoxCollider ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma", true, T( typeof( UISprite ), typeof( BoxCollider ), typeof( SelectPicto ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( PANTALLAS + "SeleccionPictograma/_confirmarLand", true, T( typeof( UIButton ), typeof( MenuElement ) ) ), ( PANTALLAS + "SeleccionPictograma/_confirmarPort", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
+            ( PANTALLAS + "SeleccionPictograma/_cancelarLand", true, T( typeof( UIButton ), typeof( MenuElement ) ) ), ( PANTALLAS + "SeleccionPictograma/_cancelarPort", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PANTALLAS + "Principal/Buscador", true, T( typeof( UIInput ), typeof( Buscador ) ) ), ( PANTALLAS + "Principal/Buscador/label", true, T( typeof( UILabel ) ) ),
             ( DIALOGOS + "editTarea/horaInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoInicio", true, T( typeof( UIInput ) ) ),
             ( DIALOGOS + "editTarea/horaFin", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoFin", true, T( typeof( UIInput ) ) ),
-            ( DIALOGOS + "editTarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
-            ( DIALOGOS + "editSubtarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
+            ( DIALOGOS + "editTarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/_pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( DIALOGOS + "editSubtarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/_pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
@@ -154,10 +156,10 @@ namespace TallaRen.Host
             ( PREFABS + "Dia", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( MenuElement ), typeof( GUIDiaCalendar ) ) ),
             ( PREFABS + "Dia/numero", true, T( typeof( UILabel ) ) ),
             ( PREFABS + "Dia/+", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Pictograma", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( GUIPictograma ) ) ),
+            ( PREFABS + "Pictograma", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIPictograma ) ) ),
             ( PREFABS + "Pictograma/url", true, T( typeof( UILabel ) ) ),
             ( PREFABS + "Pictograma/numero", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( PREFABS + "Pictograma/Pictograma", true, T( typeof( UITexture ) ) ),
             ( PREFABS + "PanelPictogramas", true, T( typeof( UIPanel ), typeof( UIScrollView ), typeof( MenuElement ) ) ),
         };
 
@@ -180,6 +182,7 @@ namespace TallaRen.Host
             ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/label" ),
             ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/label" ),
             ( DIALOGOS + "editTarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editTarea/_pictograma/Imagen" ), ( DIALOGOS + "editSubtarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editSubtarea/_pictograma/Imagen" ),
+            ( PREFABS + "Pictograma|ImageDecoder._imagen", PREFABS + "Pictograma/Pictograma" ),
             ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/_pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/_pictograma/Imagen" ),
             ( "VistaListaUsuarios._usuarioListaLand", PREFABS + "Usuario" ), ( "VistaListaUsuarios._usuarioListaPort", PREFABS + "Usuario" ),
             ( "VistaGrupos._grupoListaLand", PREFABS + "Grupo" ), ( "VistaGrupos._grupoListaPort", PREFABS + "Grupo" ),
@@ -202,6 +205,7 @@ namespace TallaRen.Host
             ( PANTALLAS + "Registro/Volver|MenuElement._pantallaDestino", Pantalla.Login ),
             ( PANTALLAS + "Warning/Continuar|MenuElement._pantallaDestino", Pantalla.Principal ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma|SelectPicto._isMainPictogram", true ),
+            ( PANTALLAS + "SeleccionPictograma|MenuElement._pantallaDestino", Pantalla.Principal ),
             ( "EditarTarea._tipoVentana", TipoVentana.EditarTarea ),
             ( DIALOGOS + "editSubtarea|EditarTarea._tipoVentana", TipoVentana.EditarSubtarea ),
             ( VISTAS + "HistorialTareas|VistaListaTarea._tipoVentanaLista", TipoLista.Historial ),
@@ -242,6 +246,7 @@ namespace TallaRen.Host
             ( "VistaSubtarea._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaSubtarea._panelPortrait", T( typeof( UIScrollView ) ) ),
             ( "PantallaSeleccionPic._addTareaLand", T( typeof( UISprite ) ) ), ( "PantallaSeleccionPic._addTareaPort", T( typeof( UISprite ) ) ),
             ( "PantallaSeleccionPic._confirmarLand", T( typeof( UIButton ) ) ), ( "PantallaSeleccionPic._confirmarPort", T( typeof( UIButton ) ) ),
+            ( "PantallaSeleccionPic._busquedaLand", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaPort", T( typeof( UIInput ) ) ),
             ( "VistaSubtarea._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtarea._nuevaTareaPort", T( typeof( UISprite ) ) ),
             ( "VistaSubtareasHoy._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaSubtareasHoy._nuevaTareaPort", T( typeof( UISprite ) ) ),
         };
@@ -849,7 +854,7 @@ namespace TallaRen.Host
             {
                 if ( excepto != null && RutaDe( c.gameObject ).StartsWith( RutaDe( excepto ) + "/" ) )
                     continue;
-                string texto = c is UIInput i ? "[" + i.value + "]" : c is UIPopupList p ? "<" + p.value + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
+                string texto = c is UIInput i ? "[" + ( ( i.label ?? i.GetComponentInChildren<UILabel>() )?.text ?? i.value ) + "]" : c is UIPopupList p ? "<" + p.value + ">" : c is UILabel l && l.enabled && !string.IsNullOrEmpty( l.text )
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );

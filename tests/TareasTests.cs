@@ -126,6 +126,45 @@ namespace TallaRen.Tests
             _out.WriteLine( Pantalla_ );
         }
 
+        const string Editar = "UIRoot/Dialogos/editTarea";
+
+        [Fact]
+        public void EditarTareaConHoraFinCorregida()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1 );
+            Abrir( Vista.HistorialTareas );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Editar" );
+            Tocar( "UIRoot/Dialogos/ventanaSelectEdicion", "VentanaSeleccionEdicion.EditTarea" );
+            Esperar( 0.1f );
+            Assert.Contains( Editar + "/horaInicio = [09]", Pantalla_ );
+            Escribir( Editar + "/_nombre", "Desayunar fruta" );
+            Tocar( Editar, "EditarTarea.AumentarHoraInicio" );
+            Escribir( Editar + "/minutoInicio", "45" );
+            Escribir( Editar + "/horaFin", "08" );
+            Tocar( Editar, "EditarTarea.SelectPictogram" );
+            Tocar( "UIRoot/Dialogos/ventanaSelectImagen", "VentanaSeleccionEdicion.SelectPictograma" );
+            Esperar( 0.1f );
+            _out.WriteLine( Pantalla_ );
+            Escribir( "UIRoot/Pantallas/SeleccionPictograma/_busquedaLand", "agua" );
+            Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.GetPictogramas" );
+            Esperar();
+            Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.SelectPictograma", "0" );
+            Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.Confirmar" );
+            Esperar( 0.1f );
+            _out.WriteLine( Pantalla_ );
+            Tocar( Editar, "EditarTarea.Confirmar" );
+            Esperar();
+            _out.WriteLine( Pantalla_ );
+            Assert.EndsWith( "/pictogramas/agua.png", t.Pictograma );
+            Assert.Equal( "Desayunar fruta", t.Nombre );
+            Assert.Equal( "10:45:00", t.HoraInicio );
+            Assert.Equal( "10:45:00", t.HoraFin );
+            Assert.Contains( "La tarea fue actualizada correctamente", Pantalla_ );
+            Assert.Contains( Filas + "/_horaFin = 10:45", Pantalla_ );
+        }
+
         [Fact]
         public void Explorar()
         {

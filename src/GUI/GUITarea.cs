@@ -812,20 +812,12 @@ namespace TallaRen.GUI
 		}
 
 		/// <summary>
-		/// Botón editar: en las listas abre la edición de la tarea; en la agenda y el día, la
-		/// ventana de selección de edición.
+		/// Botón editar: abre la ventana de selección de edición (la tarea, sus subtareas o su
+		/// pictograma).
 		/// </summary>
 		public void Editar()
 		{
-			GUIManager guiManager = Manager<GUIManager>.Instance;
-			if (guiManager.GetVistaController(guiManager.VistaActual) is VistaListaTarea)
-			{
-				guiManager.ShowEditTarea(this);
-			}
-			else
-			{
-				guiManager.ShowSelectEdicion(this);
-			}
+			Manager<GUIManager>.Instance.ShowSelectEdicion(this);
 		}
 
 		public void EditarHoraInicio()

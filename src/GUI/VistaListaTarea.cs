@@ -683,7 +683,7 @@ namespace TallaRen.GUI
         public override void ChangePictograma(GameObject pic)
         {
             /// Cambia imagen del Icono
-            _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture =
+            _PictogramaCambiar.GetComponentInChildren<UITexture>(true).mainTexture =
                 pic.transform.Find("Pictograma").gameObject.GetComponent<UITexture>().mainTexture;
             /// Apaga cuadrado
             _PictogramaCambiar.GetComponent<UISprite>().enabled = false;
