@@ -7,15 +7,13 @@ using STarea = TallaRen.Server.Tarea;
 using SSubtarea = TallaRen.Server.Subtarea;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TallaRen.Tests
 {
     public class TareasTests : PruebaApp
     {
         const string Vistas = "UIRoot/Pantallas/Principal/Vistas/", Menu = "UIRoot/Pantallas/Principal/MenuLateral/";
-        readonly ITestOutputHelper _out;
-        public TareasTests( AppFixture f, ITestOutputHelper o ) : base( f ) { _out = o; }
+        public TareasTests( AppFixture f ) : base( f ) { }
 
         static STarea Sembrar( string creador, string nombre, int diasAtras, bool favorito = false, int subtareas = 0 )
         {
@@ -74,7 +72,6 @@ namespace TallaRen.Tests
             Assert.True( TallaRen.Host.Escena.Buscar( Fila( "Desayunar", Vistas + "FavoritosTareas" ) ).GetComponent<GUITarea>().IsFavorito );
             Abrir( Vista.CompartidosTarea );
             Assert.Equal( new[] { "Peinarse" }, Nombres( Vistas + "CompartidosTarea" ) );
-            _out.WriteLine( Pantalla_ );
         }
 
         [Fact]
@@ -104,7 +101,6 @@ namespace TallaRen.Tests
             Assert.True( t.Favorito );
             Abrir( Vista.FavoritosTareas );
             Assert.Equal( new[] { "Desayunar" }, Nombres( Vistas + "FavoritosTareas" ) );
-            _out.WriteLine( Pantalla_ );
         }
 
         [Fact]
@@ -123,7 +119,6 @@ namespace TallaRen.Tests
             Assert.True( t.Archivada );
             Assert.Contains( "Tareas archivadas", Pantalla_ );
             Assert.Equal( new[] { "Vestirse" }, Nombres() );
-            _out.WriteLine( Pantalla_ );
         }
 
         const string Editar = "UIRoot/Dialogos/editTarea";
@@ -146,17 +141,14 @@ namespace TallaRen.Tests
             Tocar( Editar, "EditarTarea.SelectPictogram" );
             Tocar( "UIRoot/Dialogos/ventanaSelectImagen", "VentanaSeleccionEdicion.SelectPictograma" );
             Esperar( 0.1f );
-            _out.WriteLine( Pantalla_ );
             Escribir( "UIRoot/Pantallas/SeleccionPictograma/_busquedaLand", "agua" );
             Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.GetPictogramas" );
             Esperar();
             Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.SelectPictograma", "0" );
             Tocar( "UIRoot/Pantallas/SeleccionPictograma", "PantallaSeleccionPic.Confirmar" );
             Esperar( 0.1f );
-            _out.WriteLine( Pantalla_ );
             Tocar( Editar, "EditarTarea.Confirmar" );
             Esperar();
-            _out.WriteLine( Pantalla_ );
             Assert.EndsWith( "/pictogramas/agua.png", t.Pictograma );
             Assert.Equal( "Desayunar fruta", t.Nombre );
             Assert.Equal( "10:45:00", t.HoraInicio );
@@ -165,16 +157,96 @@ namespace TallaRen.Tests
             Assert.Contains( Filas + "/_horaFin = 10:45", Pantalla_ );
         }
 
+        const string Subtareas = Vistas + "SubtareasHoy/_panelLandscape/Subtarea(Clone)", EditarSub = "UIRoot/Dialogos/editSubtarea";
+
+        /// <summary>Opens the subtasks of the stored task from its row: edit button, then "subtasks".</summary>
+        static VistaSubtareasHoy AbrirSubtareas( string tarea )
+        {
+            Tocar( Fila( tarea ), "GUITarea.Editar" );
+            Tocar( "UIRoot/Dialogos/ventanaSelectEdicion", "VentanaSeleccionEdicion.EditSubtarea" );
+            Esperar();
+            return ( VistaSubtareasHoy )GM.GetVistaController( Vista.SubtareasHoy );
+        }
+
         [Fact]
-        public void Explorar()
+        public void EditarAnadirYBorrarSubtareasDeUnaTareaGuardada()
         {
             string email = NuevaCuenta();
-            Sembrar( email, "Lavarse los dientes", 3 );
-            Sembrar( email, "Desayunar", 1, true, 2 );
-            Sembrar( email, "Vestirse", 0 );
-            Tocar( Menu + "HistorialTareas", "MenuElement.CambioVista" );
-            Esperar( 2 );
-            _out.WriteLine( Pantalla_ );
+            STarea t = Sembrar( email, "Desayunar", 1, false, 3 );
+            Abrir( Vista.HistorialTareas );
+            VistaSubtareasHoy vista = AbrirSubtareas( "Desayunar" );
+            Assert.Equal( Vista.SubtareasHoy, GM.VistaActual );
+            Assert.True( vista.IsModoEdicionActivated );
+
+            Tocar( Subtareas + "[1]", "GUISubtarea.BotonPulsado" );
+            Escribir( EditarSub + "/_nombre", "Untar tostada" );
+            Tocar( EditarSub, "EditarTarea.Confirmar" );
+            Esperar();
+            Assert.Equal( "Untar tostada", Servidor.SubtareasDe( t.Id )[ 1 ].Nombre );
+            Assert.Contains( Subtareas + "/_nombre = Untar tostada", Pantalla_ );
+
+            Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
+            Escribir( EditarSub + "/_nombre", "Recoger" );
+            Tocar( EditarSub, "EditarTarea.Confirmar" );
+            Esperar();
+            Tocar( Subtareas + "[0]", "GUISubtarea.Remove" );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.Equal( new[] { "Untar tostada", "Paso 3", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
+            Assert.DoesNotContain( "Diálogo errorGenerico", Pantalla_ );
+        }
+
+        [Fact]
+        public void ReordenarSubtareasAlSoltar()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1, false, 3 );
+            Abrir( Vista.HistorialTareas );
+            VistaSubtareasHoy vista = AbrirSubtareas( "Desayunar" );
+
+            // A drag of the first tile dropped on the third slot: what UIDragDropItemNew hands the view.
+            Transform primera = TallaRen.Host.Escena.Buscar( Subtareas + "[0]" ).transform, tercera = TallaRen.Host.Escena.Buscar( Subtareas + "[2]" ).transform;
+            vista._PosicionInicialMovido = primera.localPosition;
+            primera.localPosition = tercera.localPosition;
+            vista.CambioPosicion( primera );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
+            Assert.Equal( Vista.HistorialTareas, GM.VistaActual );
+        }
+
+        [Fact]
+        public void CompartirSoloQuedaPendienteYSeDeshaceAlCancelar()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1 );
+            Abrir( Vista.HistorialTareas );
+            GUITarea fila = TallaRen.Host.Escena.Buscar( Fila( "Desayunar" ) ).GetComponent<GUITarea>();
+            Assert.False( fila.Compartir.activeSelf );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Share" );
+            Assert.True( fila.IsCompartido );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.False( t.Compartido );
+            Tocar( Barra, "BarraInferior.ShowCancel" );
+            Tocar( "UIRoot/Dialogos/cancelMessage", "DescartarCambios.Confirm" );
+            Assert.False( fila.IsCompartido );
+        }
+
+        [Fact]
+        public void ElErrorDelServidorSeMuestra()
+        {
+            string email = NuevaCuenta();
+            STarea t = Sembrar( email, "Desayunar", 1 );
+            Abrir( Vista.HistorialTareas );
+            Servidor.Tareas.Remove( t );
+
+            Tocar( Fila( "Desayunar" ), "GUITarea.Favorite" );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.Contains( "Diálogo errorGenerico", Pantalla_ );
+            Assert.Contains( "La tarea no existe.", Pantalla_ );
         }
     }
 }

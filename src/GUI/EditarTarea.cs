@@ -384,7 +384,7 @@ namespace TallaRen.GUI{
 				}
 				break;
 			case TipoVentana.EditarSubtarea:
-				_subtareaEditar._Nombre = _nombre;
+				_subtareaEditar._Nombre.text = Nombre;
 				_subtareaEditar.ModifyTarea(true);
 				this._pictograma.GetComponentInChildren<UITexture>().enabled = false;
 				VistaSubtareasHoy vistaSubtareaHoy = Manager<GUIManager>.Instance.GetVistaController(Manager<GUIManager>.Instance.VistaActual) as VistaSubtareasHoy;

@@ -676,6 +676,7 @@ namespace TallaRen.GUI
 
 			VistaSubtareasHoy vista = guiManager.GetVistaController(destino) as VistaSubtareasHoy;
 			vista.VistaAnterior = actual;
+			vista.IDTarea = _tarea._Id;
 			vista.Iniciado = false;
 			CargarSubtareas(() => guiManager.VistaActual = destino);
 		}

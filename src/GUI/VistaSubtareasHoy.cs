@@ -247,7 +247,7 @@ namespace TallaRen.GUI
         subInst.transform.localScale = Vector3.one;
       }
       subInst.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
-      float ultimaPos = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * _nTareas;
+      float ultimaPos = _x + (agregarTarea.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas;
       agregarTarea.transform.localPosition = new Vector3(ultimaPos, _y, agregarTarea.transform.localPosition.z);
       subInst._Subtarea = tareaO;
       subInst.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
@@ -384,8 +384,11 @@ namespace TallaRen.GUI
       }
 
       // The "new subtask" buttons stay hidden until edit mode is switched on.
-      _nuevaTareaLand.gameObject.SetActive(false);
-      _nuevaTareaPort.gameObject.SetActive(false);
+      if (!IsModoEdicionActivated)
+      {
+        _nuevaTareaLand.gameObject.SetActive(false);
+        _nuevaTareaPort.gameObject.SetActive(false);
+      }
     }
 
     public override void OnCambioVista()
@@ -724,7 +727,7 @@ namespace TallaRen.GUI
           _updateSubtareasForm.AddField(aux);
           _updateSubtareasForm.AddField(cur._Orden.ToString());
           // Each record carries seven fields, and SubmitN is told the number of records.
-          _updateSubtareasForm.AddField(sub.GetComponent<GUISubtarea>().OldTarea._Id.ToString());
+          _updateSubtareasForm.AddField((sub.GetComponent<GUISubtarea>().OldTarea ?? cur)._Id.ToString());
           _updateSubtareasForm.AddField(cur._IdTarea.ToString());
           Debug.Log("SSSSSSSSSSSSSSS");
         }
@@ -759,7 +762,7 @@ namespace TallaRen.GUI
       if (IsTEA)
         return;
       Transform tmp = _panelLandscape != null ? _nuevaTareaLand.transform : _nuevaTareaPort.transform;
-      float ultimaPos = _xLand + (tmp.GetComponentInChildren<UISprite>().width + _offset) * _nTareas + 10;
+      float ultimaPos = _xLand + (tmp.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas + 10;
       Vector3 posAct = tmp.localPosition;
       tmp.localPosition = new Vector3(ultimaPos, posAct.y, posAct.z);
     }
