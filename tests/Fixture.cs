@@ -45,15 +45,15 @@ namespace TallaRen.Tests
             Arrancar();
         }
 
-        /// <summary>Starts the app as a new process does (the saved preferences stay): the objects and the
-        /// listeners of static events (GUIManager.OnCambioPantalla...) of the previous scene are gone.</summary>
+        /// <summary>Starts the app as a new process does (the saved preferences stay): the objects, the
+        /// listeners of static events (GUIManager.OnCambioPantalla...) and the static flags of the previous scene are gone.</summary>
         protected static void Arrancar()
         {
             Player.Clear();
             foreach ( Type t in typeof( GUIManager ).Assembly.GetTypes().Where( t => !t.ContainsGenericParameters && !t.Name.StartsWith( "<" ) ) )
                 foreach ( FieldInfo f in t.GetFields( BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic ) )
-                    if ( typeof( Delegate ).IsAssignableFrom( f.FieldType ) && !f.IsInitOnly )
-                        f.SetValue( null, null );
+                    if ( !f.IsLiteral && !f.IsInitOnly && ( typeof( Delegate ).IsAssignableFrom( f.FieldType ) || typeof( UnityEngine.Object ).IsAssignableFrom( f.FieldType ) || f.FieldType == typeof( bool ) ) )
+                        f.SetValue( null, f.FieldType == typeof( bool ) ? false : null );
             Escena.Cargar();
             TallaRen.Host.Program.Esperar( 2 );
         }

@@ -676,6 +676,7 @@ namespace TallaRen.GUI
 
 			VistaSubtareasHoy vista = guiManager.GetVistaController(destino) as VistaSubtareasHoy;
 			vista.VistaAnterior = actual;
+			vista.IDTarea = _tarea._Id;
 			vista.Iniciado = false;
 			CargarSubtareas(() => guiManager.VistaActual = destino);
 		}
@@ -812,20 +813,12 @@ namespace TallaRen.GUI
 		}
 
 		/// <summary>
-		/// Botón editar: en las listas abre la edición de la tarea; en la agenda y el día, la
-		/// ventana de selección de edición.
+		/// Botón editar: abre la ventana de selección de edición (la tarea, sus subtareas o su
+		/// pictograma).
 		/// </summary>
 		public void Editar()
 		{
-			GUIManager guiManager = Manager<GUIManager>.Instance;
-			if (guiManager.GetVistaController(guiManager.VistaActual) is VistaListaTarea)
-			{
-				guiManager.ShowEditTarea(this);
-			}
-			else
-			{
-				guiManager.ShowSelectEdicion(this);
-			}
+			Manager<GUIManager>.Instance.ShowSelectEdicion(this);
 		}
 
 		public void EditarHoraInicio()
