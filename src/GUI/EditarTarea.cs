@@ -354,9 +354,9 @@ namespace TallaRen.GUI{
 				Manager<GUIManager>.Log("Confirmar edición Tarea (3)", null);
 				
 				VistaController vistaActual = _guiManager.GetVistaController(_guiManager.VistaActual);
-				// In the Hoy view the change stays local through GUIManager, and in the task list
-				// it is sent to the server.
-				if (vistaActual is VistaHoy) {
+				// In the agenda editor and the Hoy view the change stays local through GUIManager,
+				// and in the task list it is sent to the server.
+				if (vistaActual is VistaAgenda) {
 					Manager<GUIManager>.Log("Confirmar edición Tarea (4 A)", null);
 					Manager<GUIManager>.Instance.ConfirmEditTarea ();
 				}
@@ -484,20 +484,21 @@ namespace TallaRen.GUI{
 					Debug.Log("&&&&&&&&&&& 1");
 					_guiManager.GetVistaController(_guiManager.VistaActual)._PictogramaCambiar = this.Pictograma.gameObject.transform.parent.gameObject;
 					this.Pictograma.GetComponent<ImageDecoder>().SelectImage(this.Pictograma.transform.parent.gameObject, Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy));
+					break;
 				}
 				if(_guiManager.VistaActual == Vista.SubtareasHoy){
 					Debug.Log("&&&&&&&&&&& 2");
 					_guiManager.GetVistaController(_guiManager.VistaActual)._PictogramaCambiar = this.Pictograma.gameObject.transform.parent.gameObject;
-					this.Pictograma.GetComponent<ImageDecoder>().SelectImage(null, null);
+					this.Pictograma.GetComponent<ImageDecoder>().SelectImage(this.Pictograma.transform.parent.gameObject, _guiManager.GetVistaController(_guiManager.VistaActual));
 					break;
 				}
 				Debug.Log("&&&&&&&&&&& 3");
 				_guiManager.GetVistaController(_guiManager.VistaActual)._PictogramaCambiar = this.Pictograma.gameObject.transform.parent.gameObject;
-				this.Pictograma.GetComponent<ImageDecoder>().SelectImage(null, null);
+				this.Pictograma.GetComponent<ImageDecoder>().SelectImage(this.Pictograma.transform.parent.gameObject, _guiManager.GetVistaController(_guiManager.VistaActual));
 				break;
 			default:
 				_guiManager.GetVistaController(_guiManager.VistaActual)._PictogramaCambiar = this.Pictograma.gameObject.transform.parent.gameObject;
-				this.Pictograma.GetComponent<ImageDecoder>().SelectImage(null, null);
+				this.Pictograma.GetComponent<ImageDecoder>().SelectImage(this.Pictograma.transform.parent.gameObject, _guiManager.GetVistaController(_guiManager.VistaActual));
 				break;
 			}
 		}
