@@ -60,7 +60,7 @@ namespace TallaRen.GUI{
 
 		public UITexture Pictograma{
 			get{
-				return this._pictograma.GetComponentInChildren<UITexture>();
+				return this._pictograma.GetComponentInChildren<UITexture>(true);
 			}
 			set{
 				this._pictograma.GetComponentInChildren<UITexture>().mainTexture = value.mainTexture;
