@@ -135,14 +135,17 @@ namespace TallaRen.Host
             ( PANTALLAS + "Warning/Continuar", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
-            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
-            ( PREFABS + "Tarea/_pictograma/imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Tarea/_pictograma/url", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Subtarea/_pictograma/imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/_pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ), typeof( UIPanel ), typeof( UIDragScrollView ), typeof( UIDragDropItemNew ) ) ),
+            ( PREFABS + "Tarea/Pictograma", true, T( typeof( UISprite ) ) ), ( PREFABS + "Tarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ),
+            ( PREFABS + "Tarea/Pictograma/url", true, T( typeof( UILabel ) ) ), ( PREFABS + "Subtarea/Pictograma", true, T( typeof( UISprite ) ) ),
+            ( PREFABS + "Subtarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/url", true, T( typeof( UILabel ) ) ),
-            ( DIALOGOS + "editTarea/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/_pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editTarea/Pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editTarea/Pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( DIALOGOS + "editTarea/horaInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/horaFin", true, T( typeof( UIInput ) ) ),
             ( DIALOGOS + "editTarea/minutoInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoFin", true, T( typeof( UIInput ) ) ),
-            ( DIALOGOS + "editSubtarea/_pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/_pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editSubtarea/Pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editSubtarea/Pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
@@ -158,7 +161,7 @@ namespace TallaRen.Host
             ( PREFABS + "Pictograma", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIPictograma ) ) ),
             ( PREFABS + "Pictograma/url", true, T( typeof( UILabel ) ) ),
             ( PREFABS + "Pictograma/numero", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Pictograma/imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( PREFABS + "Pictograma/Pictograma", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( PANTALLAS + "SeleccionPictograma/_confirmarLand", true, T( typeof( MenuElement ) ) ), ( PANTALLAS + "SeleccionPictograma/_confirmarPort", true, T( typeof( MenuElement ) ) ),
             ( PANTALLAS + "SeleccionPictograma/_cancelarLand", true, T( typeof( MenuElement ) ) ), ( PANTALLAS + "SeleccionPictograma/_cancelarPort", true, T( typeof( MenuElement ) ) ),
             ( PREFABS + "PanelPictogramas", true, T( typeof( UIPanel ), typeof( UIScrollView ), typeof( MenuElement ) ) ),
@@ -189,11 +192,14 @@ namespace TallaRen.Host
             ( "VistaCalendario._dayPrefab", PREFABS + "Dia" ),
             ( "PantallaSeleccionPic._iconoPictograma", PREFABS + "Pictograma" ),
             ( "PantallaSeleccionPic._panelLandPrefab", PREFABS + "PanelPictogramas" ), ( "PantallaSeleccionPic._panelPortPrefab", PREFABS + "PanelPictogramas" ),
-            ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/_pictograma/imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/_pictograma/imagen" ),
+            ( PREFABS + "Subtarea|UIDragDropItemNew._transform", PREFABS + "Subtarea" ),
+            ( "GUITarea._pictograma", PREFABS + "Tarea/Pictograma" ), ( "GUISubtarea._pictograma", PREFABS + "Subtarea/Pictograma" ),
+            ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/Pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/Pictograma/Imagen" ),
             ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/_horaInicio" ), ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/_horaFin" ),
             ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/_minutoInicio" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/_minutoFin" ),
-            ( DIALOGOS + "editTarea|ImageDecoder._imagen", DIALOGOS + "editTarea/_pictograma/imagen" ), ( DIALOGOS + "editSubtarea|ImageDecoder._imagen", DIALOGOS + "editSubtarea/_pictograma/imagen" ),
-            ( PREFABS + "Pictograma|ImageDecoder._imagen", PREFABS + "Pictograma/imagen" ),
+            ( DIALOGOS + "editTarea|EditarTarea._pictograma", DIALOGOS + "editTarea/Pictograma" ), ( DIALOGOS + "editSubtarea|EditarTarea._pictograma", DIALOGOS + "editSubtarea/Pictograma" ),
+            ( DIALOGOS + "editTarea|ImageDecoder._imagen", DIALOGOS + "editTarea/Pictograma/Imagen" ), ( DIALOGOS + "editSubtarea|ImageDecoder._imagen", DIALOGOS + "editSubtarea/Pictograma/Imagen" ),
+            ( PREFABS + "Pictograma|ImageDecoder._imagen", PREFABS + "Pictograma/Pictograma" ),
             ( "VistaListaAgenda._filaLista", PREFABS + "Agenda" ), ( "VistaListaCalendario._filaLista", PREFABS + "Calendario" ),
             ( "VistaListaRecompensa._filaLista", PREFABS + "Recompensa" ),
         };
@@ -218,6 +224,7 @@ namespace TallaRen.Host
             ( VISTAS + "Historias|VistaListaTutoriales._tipoVentanaLista", TipoLista.Historial ),
             ( VISTAS + "Tutoriales|VistaListaTutoriales._tipoVentanaLista", TipoLista.Favoritos ),
             ( PANTALLAS + "SeleccionPictograma|MenuElement._pantallaDestino", Pantalla.Principal ),
+            ( PREFABS + "Subtarea|UIDragDropItem.restriction", UIDragDropItem.Restriction.PressAndHold ),
             ( "PantallaSeleccionPic._url", "find_pic" ), ( "PantallaSeleccionPic._names", new List<string> { "texto" } ),
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
         };
@@ -236,7 +243,7 @@ namespace TallaRen.Host
         /// <summary>Components added to the child the generic pass makes for a field, besides the field's own type.</summary>
         static readonly (string campo, Type[] tipos)[] Extras =
         {
-            ( "EditarTarea._nombre", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaLand", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaPort", T( typeof( UIInput ) ) ),
+            ( "EditarTarea._nombre", T( typeof( UIInput ) ) ), ( "GUISubtarea._nombre", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaLand", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaPort", T( typeof( UIInput ) ) ),
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
             ( "VistaUsuario._foto", T( typeof( ImageDecoder ), typeof( UIButton ) ) ),
             ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ),
@@ -383,6 +390,8 @@ namespace TallaRen.Host
         static void Construir()
         {
             _raices.Clear();
+            // The pointer rests mid-screen (dragged tiles read it to scroll at the edges).
+            Input.mousePosition = new Vector3( Screen.width / 2f, Screen.height / 2f, 0f );
             GameObject gm = Crear( "Managers/GUIManager", true );
             foreach ( var p in Pantallas )
                 Crear( PANTALLAS + p.pantalla, false, p.tipos.Prepend( typeof( UIPanel ) ).ToArray() );
@@ -793,6 +802,8 @@ namespace TallaRen.Host
                 return s;
             if ( t.IsEnum )
                 return Enum.Parse( t, s, true );
+            if ( t == typeof( Vector2 ) )
+                return new Vector2( float.Parse( s.Split( ',' )[ 0 ], System.Globalization.CultureInfo.InvariantCulture ), float.Parse( s.Split( ',' )[ 1 ], System.Globalization.CultureInfo.InvariantCulture ) );
             if ( t == typeof( GameObject ) )
                 return Buscar( s );
             if ( typeof( Component ).IsAssignableFrom( t ) )
