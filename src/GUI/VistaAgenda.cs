@@ -40,7 +40,7 @@ namespace TallaRen.GUI
 
         /// <summary>
         /// Un registro por subtarea: email, sesion, id_tarea, id_subtarea (0 = nueva), nombre,
-        /// pictograma, orden.
+        /// pictograma, orden. Responde {"OK":[{"id":n},...]} en el orden enviado.
         /// </summary>
         [SerializeField] private NGUIForm _formGuardarSubtareas = null;
 
@@ -553,8 +553,23 @@ namespace TallaRen.GUI
             _formGuardarSubtareas.ClearFields();
         }
 
+        /// <summary>
+        /// New subtasks take their ids in the order sent, so a second save updates them.
+        /// </summary>
         private void SubtareasGuardadasCallback(Response response, object obj = null)
         {
+            List<int> ids = LeerIds(response.Text);
+            int n = 0;
+            foreach (GUITarea guiTarea in _tareas)
+            {
+                foreach (Subtarea subtarea in guiTarea.Subtareas)
+                {
+                    if (n < ids.Count)
+                    {
+                        subtarea._Id = ids[n++];
+                    }
+                }
+            }
             EliminarSubtareas();
         }
 
