@@ -30,6 +30,9 @@ namespace TallaRen.GUI {
             script.Fecha.text = string.Format("{0}/{1}/{2}", agenda._FechaCreacion.Day.ToString(),
                                       agenda._FechaCreacion.Month.ToString(), agenda._FechaCreacion.Year.ToString());
             script.Agenda = agenda;
+            // Template rows (Historias) are picked through their GUIAgenda, which needs the agenda too.
+            if (go.GetComponent<GUIAgenda>() != null)
+                go.GetComponent<GUIAgenda>()._Agenda = agenda;
 
             // Each orientation has its own layout for the row parts; the divider width is set only
             // in landscape.
