@@ -2,6 +2,8 @@
 // with a temporary data folder. Each test starts from a freshly loaded scene on the login screen.
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using TallaRen;
 using TallaRen.GUI;
 using TallaRen.Host;
@@ -39,8 +41,19 @@ namespace TallaRen.Tests
 
         protected PruebaApp( AppFixture fixture )
         {
-            Player.Clear();
             PlayerPrefs.DeleteAll();
+            Arrancar();
+        }
+
+        /// <summary>Starts the app as a new process does (the saved preferences stay): the objects and the
+        /// listeners of static events (GUIManager.OnCambioPantalla...) of the previous scene are gone.</summary>
+        protected static void Arrancar()
+        {
+            Player.Clear();
+            foreach ( Type t in typeof( GUIManager ).Assembly.GetTypes().Where( t => !t.ContainsGenericParameters && !t.Name.StartsWith( "<" ) ) )
+                foreach ( FieldInfo f in t.GetFields( BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic ) )
+                    if ( typeof( Delegate ).IsAssignableFrom( f.FieldType ) && !f.IsInitOnly )
+                        f.SetValue( null, null );
             Escena.Cargar();
             TallaRen.Host.Program.Esperar( 2 );
         }
