@@ -131,10 +131,6 @@ namespace TallaRen.Host
             ( PANTALLAS + "SeleccionPictograma/_cancelarLand", true, T( typeof( UIButton ), typeof( MenuElement ) ) ), ( PANTALLAS + "SeleccionPictograma/_cancelarPort", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( VISTAS + "SubtareasHoy/_buttonEditarLand", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "SubtareasHoy/_buttonEditarPort", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
-            ( DIALOGOS + "editTarea/horaInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoInicio", true, T( typeof( UIInput ) ) ),
-            ( DIALOGOS + "editTarea/horaFin", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoFin", true, T( typeof( UIInput ) ) ),
-            ( DIALOGOS + "editTarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/_pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
-            ( DIALOGOS + "editSubtarea/_pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/_pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( VISTAS + "CrearCalendario/_editar", true, T( typeof( UIButton ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ButtonEditarAgenda ) ) ),
             ( VISTAS + "CrearCalendario/_editar/boton/label", true, T( typeof( UILabel ) ) ),
@@ -149,14 +145,24 @@ namespace TallaRen.Host
             ( PANTALLAS + "Warning/Continuar", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( UIDragScrollView ), typeof( GUITarea ) ) ),
-            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( UIDragScrollView ), typeof( GUISubtarea ) ) ),
-            ( PREFABS + "Tarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/_pictograma/Imagen", true, T( typeof( UITexture ) ) ),
+            ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ), typeof( UIPanel ), typeof( UIDragScrollView ), typeof( UIDragDropItemNew ) ) ),
+            ( PREFABS + "Tarea/Pictograma", true, T( typeof( UISprite ) ) ), ( PREFABS + "Tarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ),
+            ( PREFABS + "Tarea/Pictograma/url", true, T( typeof( UILabel ) ) ), ( PREFABS + "Subtarea/Pictograma", true, T( typeof( UISprite ) ) ),
+            ( PREFABS + "Subtarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( PANTALLAS + "Principal/BarraInferior/_pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editTarea/Pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editTarea/Pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( DIALOGOS + "editTarea/horaInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/horaFin", true, T( typeof( UIInput ) ) ),
+            ( DIALOGOS + "editTarea/minutoInicio", true, T( typeof( UIInput ) ) ), ( DIALOGOS + "editTarea/minutoFin", true, T( typeof( UIInput ) ) ),
+            ( DIALOGOS + "editSubtarea/Pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editSubtarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( DIALOGOS + "editSubtarea/Pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
             ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
-            ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
+            ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
+            ( PREFABS + "AgendaHistoria", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaHoy", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaHoy ) ) ),
-            ( PREFABS + "AgendaCompartida", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaCompartida ) ) ),
+            ( PREFABS + "AgendaCompartida", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaCompartida ) ) ),
             ( PREFABS + "Calendario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( GUICalendario ) ) ),
             ( PREFABS + "Recompensa", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIRecompensa ) ) ),
             ( PREFABS + "RecompensaUsuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIRecompensaUsuario ) ) ),
@@ -171,7 +177,8 @@ namespace TallaRen.Host
             ( PREFABS + "Pictograma", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIPictograma ) ) ),
             ( PREFABS + "Pictograma/url", true, T( typeof( UILabel ) ) ),
             ( PREFABS + "Pictograma/numero", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Pictograma/Pictograma", true, T( typeof( UITexture ) ) ),
+            ( PREFABS + "Pictograma/Pictograma", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
+            ( DIALOGOS + "selectCreacion/_menuElement", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
             ( PREFABS + "PanelPictogramas", true, T( typeof( UIPanel ), typeof( UIScrollView ), typeof( MenuElement ) ) ),
         };
 
@@ -192,16 +199,13 @@ namespace TallaRen.Host
             ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
             ( "VistaSubtarea._iconoTarea", PREFABS + "Subtarea" ), ( "VistaSubtareasHoy._iconoSubtarea", PREFABS + "Subtarea" ),
-            ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/label" ),
-            ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/label" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/label" ),
-            ( DIALOGOS + "editTarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editTarea/_pictograma/Imagen" ), ( DIALOGOS + "editSubtarea/_pictograma|ImageDecoder._imagen", DIALOGOS + "editSubtarea/_pictograma/Imagen" ),
             ( PREFABS + "Pictograma|ImageDecoder._imagen", PREFABS + "Pictograma/Pictograma" ),
             ( VISTAS + "SubtareasHoy|ButtonEditarAgenda._vistaEditar", VISTAS + "SubtareasHoy" ),
-            ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/_pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/_pictograma/Imagen" ),
             ( "VistaListaUsuarios._usuarioListaLand", PREFABS + "Usuario" ), ( "VistaListaUsuarios._usuarioListaPort", PREFABS + "Usuario" ),
             ( "VistaGrupos._grupoListaLand", PREFABS + "Grupo" ), ( "VistaGrupos._grupoListaPort", PREFABS + "Grupo" ),
             ( "VistaListaTutoriales._agendaListaLand", PREFABS + "AgendaTutorial" ), ( "VistaListaTutoriales._agendaListaPort", PREFABS + "AgendaTutorial" ),
-            ( "AddAgendaTutorial._agendaTutorialLista", PREFABS + "Agenda" ),
+            ( VISTAS + "Historias|VistaListaTutoriales._agendaListaLand", PREFABS + "AgendaHistoria" ), ( VISTAS + "Historias|VistaListaTutoriales._agendaListaPort", PREFABS + "AgendaHistoria" ),
+            ( "AddAgendaTutorial._agendaTutorialLista", PREFABS + "AgendaTutorial" ),
             ( "AgendasHoy._agendaHoyLista", PREFABS + "AgendaHoy" ), ( "AgendasDisponibles._agendaDisponibleLista", PREFABS + "AgendaCompartida" ),
             ( "RecompensasDisponibles._recompensaDisponibleLista", PREFABS + "RecompensaUsuario" ),
             ( "VistaCalendario._dayPrefab", PREFABS + "Dia" ),
@@ -209,6 +213,13 @@ namespace TallaRen.Host
             ( VISTAS + "CrearCalendario/_editar/boton|ButtonEditarAgenda._label", VISTAS + "CrearCalendario/_editar/boton/label" ),
             ( "PantallaSeleccionPic._iconoPictograma", PREFABS + "Pictograma" ),
             ( "PantallaSeleccionPic._panelLandPrefab", PREFABS + "PanelPictogramas" ), ( "PantallaSeleccionPic._panelPortPrefab", PREFABS + "PanelPictogramas" ),
+            ( PREFABS + "Subtarea|UIDragDropItemNew._transform", PREFABS + "Subtarea" ),
+            ( "GUITarea._pictograma", PREFABS + "Tarea/Pictograma" ), ( "GUISubtarea._pictograma", PREFABS + "Subtarea/Pictograma" ),
+            ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/Pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/Pictograma/Imagen" ),
+            ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/_horaInicio" ), ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/_horaFin" ),
+            ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/_minutoInicio" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/_minutoFin" ),
+            ( DIALOGOS + "editTarea|EditarTarea._pictograma", DIALOGOS + "editTarea/Pictograma" ), ( DIALOGOS + "editSubtarea|EditarTarea._pictograma", DIALOGOS + "editSubtarea/Pictograma" ),
+            ( DIALOGOS + "editTarea|ImageDecoder._imagen", DIALOGOS + "editTarea/Pictograma/Imagen" ), ( DIALOGOS + "editSubtarea|ImageDecoder._imagen", DIALOGOS + "editSubtarea/Pictograma/Imagen" ),
             ( "VistaListaAgenda._filaLista", PREFABS + "Agenda" ), ( "VistaListaCalendario._filaLista", PREFABS + "Calendario" ),
             ( "VistaListaRecompensa._filaLista", PREFABS + "Recompensa" ),
         };
@@ -241,6 +252,9 @@ namespace TallaRen.Host
             ( VISTAS + "FavoritosRecompensa|VistaListaRegistros._tipoVentanaLista", TipoLista.Favoritos ),
             ( VISTAS + "Historias|VistaListaTutoriales._tipoVentanaLista", TipoLista.Historial ),
             ( VISTAS + "Tutoriales|VistaListaTutoriales._tipoVentanaLista", TipoLista.Favoritos ),
+            ( PANTALLAS + "SeleccionPictograma|MenuElement._pantallaDestino", Pantalla.Principal ),
+            ( DIALOGOS + "selectCreacion/_menuElement|MenuElement._vistaDestino", Vista.CrearAgenda ),
+            ( PREFABS + "Subtarea|UIDragDropItem.restriction", UIDragDropItem.Restriction.PressAndHold ),
             ( "PantallaSeleccionPic._url", "find_pic" ), ( "PantallaSeleccionPic._names", new List<string> { "texto" } ),
             ( "PantallaSeleccionPic._fields", new List<string> { "" } ),
         };
@@ -266,6 +280,7 @@ namespace TallaRen.Host
         /// <summary>Components added to the child the generic pass makes for a field, besides the field's own type.</summary>
         static readonly (string campo, Type[] tipos)[] Extras =
         {
+            ( "EditarTarea._nombre", T( typeof( UIInput ) ) ), ( "GUISubtarea._nombre", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaLand", T( typeof( UIInput ) ) ), ( "PantallaSeleccionPic._busquedaPort", T( typeof( UIInput ) ) ),
             ( "AddFamiliar._email", T( typeof( UIInput ) ) ), ( "CompartirAgenda._email", T( typeof( UIInput ) ) ),
             ( "VistaRecompensa._imagen", T( typeof( ImageDecoder ) ) ), ( "UIUsuario._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
             ( "GUIGrupo._eliminar", T( typeof( UIButton ), typeof( BoxCollider ) ) ), ( "GUIGrupo._ojo", T( typeof( UIButton ), typeof( BoxCollider ) ) ),
@@ -364,12 +379,12 @@ namespace TallaRen.Host
             F( "CompartirAgenda._formCompartirAgenda", "compartir_agenda", true, Method.Post, "email,sesion,id_agenda,email_creador,email_invitado" ),
             F( "AceptarAgendaCompartida._aceptarForm", "aceptar_agenda_compartida", true, Method.Post, "email,sesion,id_agenda,email_creador,email_invitado" ),
             F( "AceptarAgendaCompartida._rechazarForm", "rechazar_agenda_compartida", true, Method.Post, "email,sesion,id_agenda,email_creador,email_invitado" ),
-            F( VISTAS + "Tutoriales|VistaListaTutoriales", "get_tutoriales", true, Method.Get, "email,sesion" ),
-            F( VISTAS + "Historias|VistaListaTutoriales", "get_historias", true, Method.Get, "email,sesion" ),
+            F( VISTAS + "Tutoriales|VistaListaTutoriales", "get_tutoriales", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.Tutoriales ),
+            F( VISTAS + "Historias|VistaListaTutoriales", "get_historias", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.Historias ),
             F( "VistaListaTutoriales._removeAgendaTutorialForm", "eliminar_tutorial", true, Method.Post, "email,sesion,id_agenda" ),
             F( "AddAgendaTutorial._historialAgendasForm", "get_agendas_historial", true, Method.Get, "email,sesion" ),
-            F( "AceptarAgendaTutorial._agendaToTutorialForm", "crear_tutorial", true, Method.Post, "email,sesion,id_agenda" ),
-            F( "EliminarAgendaTutorial._eliminarTutorialForm", "eliminar_tutorial", true, Method.Post, "email,sesion,id_agenda" ),
+            F( "AceptarAgendaTutorial._agendaToTutorialForm", "crear_tutorial", true, Method.Post, "email,sesion,id_agenda", Pantalla.Principal, Vista.Tutoriales ),
+            F( "EliminarAgendaTutorial._eliminarTutorialForm", "eliminar_tutorial", true, Method.Post, "email,sesion,id_agenda", Pantalla.Principal, Vista.Tutoriales ),
             F( "WebCamToTexture", "upload_captura", true, Method.Post, "imagen", Pantalla.Principal, Vista.None, "." ),
             F( "WebCamToTexture._dataForm", "reconocer_pictograma", true, Method.Post, "email,sesion" ),
             F( "WebCamToTexture._dataFormTutorial", "get_tutorial_pictograma", true, Method.Post, "email,sesion,pictograma" ),
@@ -393,9 +408,14 @@ namespace TallaRen.Host
             F( "PrincipalController._formRecompensasValidadas", "get_recompensas_concedidas", true, Method.Get, "email,sesion" ),
             F( "VistaAgenda._formCrearAgenda", "crear_agenda", true, Method.Post, "email,sesion,nombre,imagen,favorito,compartido" ),
             F( "VistaAgenda._formUpdateAgenda", "update_agenda", true, Method.Post, "email,sesion,id_agenda,nombre,imagen,favorito,compartido" ),
-            F( "VistaAgenda._formGuardarTareas", "crear_tareas", true, Method.Post, "email,sesion,id_agenda,id_tarea,nombre,pictograma,hora_inicio,hora_fin,orden" ),
-            F( "VistaAgenda._formGuardarSubtareas", "crear_subtareas", true, Method.Post, "email,sesion,id_tarea,id_subtarea,nombre,pictograma,orden" ),
+            F( "VistaAgenda._formGuardarTareas", "guardar_tareas_agenda", true, Method.Post, "email,sesion,id_agenda,id_tarea,nombre,pictograma,hora_inicio,hora_fin,orden" ),
+            F( "VistaAgenda._formGuardarSubtareas", "guardar_subtareas", true, Method.Post, "email,sesion,id_tarea,id_subtarea,nombre,pictograma,orden" ),
             F( "VistaAgenda._formEliminarSubtareas", "eliminar_subtareas", true, Method.Post, "email,sesion,id_subtarea" ),
+            F( PREFABS + "Tarea|ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.CrearAgenda, "." ),
+            F( PREFABS + "Subtarea|ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.Subtareas, "." ),
+            F( PANTALLAS + "Principal/BarraInferior|ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.CrearAgenda, "." ),
+            F( DIALOGOS + "editTarea|ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.CrearAgenda, "." ),
+            F( DIALOGOS + "editSubtarea|ImageDecoder", "upload_imagen", true, Method.Post, "imagen", Pantalla.Principal, Vista.SubtareasHoy, "." ),
             F( "VistaHoy._formAgendasDia", "get_agendas_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario" ),
             F( "VistaHoy._formTareasDia", "get_tareas_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario,id_agenda" ),
             F( "VistaHoy._formSubtareasDia", "get_subtareas_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario,id_agenda" ),
@@ -435,6 +455,8 @@ namespace TallaRen.Host
         static void Construir()
         {
             _raices.Clear();
+            // The pointer rests mid-screen (dragged tiles read it to scroll at the edges).
+            Input.mousePosition = new Vector3( Screen.width / 2f, Screen.height / 2f, 0f );
             GameObject gm = Crear( "Managers/GUIManager", true );
             foreach ( var p in Pantallas )
                 Crear( PANTALLAS + p.pantalla, false, p.tipos.Prepend( typeof( UIPanel ) ).ToArray() );
@@ -873,6 +895,8 @@ namespace TallaRen.Host
                 return s;
             if ( t.IsEnum )
                 return Enum.Parse( t, s, true );
+            if ( t == typeof( Vector2 ) )
+                return new Vector2( float.Parse( s.Split( ',' )[ 0 ], System.Globalization.CultureInfo.InvariantCulture ), float.Parse( s.Split( ',' )[ 1 ], System.Globalization.CultureInfo.InvariantCulture ) );
             if ( t == typeof( GameObject ) )
                 return Buscar( s );
             if ( typeof( Component ).IsAssignableFrom( t ) )

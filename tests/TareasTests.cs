@@ -183,7 +183,7 @@ namespace TallaRen.Tests
             Tocar( EditarSub, "EditarTarea.Confirmar" );
             Esperar();
             Assert.Equal( "Untar tostada", Servidor.SubtareasDe( t.Id )[ 1 ].Nombre );
-            Assert.Contains( Subtareas + "/_nombre = Untar tostada", Pantalla_ );
+            Assert.Contains( Subtareas + "/_nombre = [Untar tostada]", Pantalla_ );
 
             Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
             Escribir( EditarSub + "/_nombre", "Recoger" );
