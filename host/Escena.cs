@@ -136,6 +136,7 @@ namespace TallaRen.Host
             ( PREFABS, false, T() ),
             ( PREFABS + "Tarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( NGUIForm ), typeof( GUITarea ) ) ),
             ( PREFABS + "Subtarea", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( GUISubtarea ) ) ),
+            ( PREFABS + "Tarea/_pictograma/imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/_pictograma/imagen", true, T( typeof( UITexture ) ) ),
             ( PREFABS + "Usuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIUsuario ) ) ),
             ( PREFABS + "Grupo", true, T( typeof( UISprite ), typeof( UIButton ), typeof( MenuElement ), typeof( GUIGrupo ) ) ),
             ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
@@ -214,7 +215,7 @@ namespace TallaRen.Host
             ( "VistaCalendario.colores", 7 ), ( "VistaCalendario.weekSprites", 7 ), ( "VistaCalendario.days", -37 ),
             ( "VistaCalendario.dayLabels", -37 ), ( "VistaCalendario._anadirLabels", -37 ),
             ( "GUISubtarea._spritesValidacion", 2 ), ( "GUISubtarea._coloresValidacion", 4 ),
-            ( "VistaHoyTEA._landTareas", 1 ), ( "VistaHoyTEA._portTareas", 1 ),
+            ( "VistaHoyTEA._landTareas", 1 ), ( "VistaHoyTEA._portTareas", 1 ), ( "VistaHoyTEA._landBackgrounds", 1 ), ( "VistaHoyTEA._portBackgrounds", 1 ),
             ( "VistaListaUsuarios._menuElements", 4 ), ( "VistaGrupos._menuElements", 2 ), ( "VistaListaTutoriales._menuElements", 2 ),
         };
 
@@ -227,6 +228,7 @@ namespace TallaRen.Host
             ( "GUITarea._pictograma", T( typeof( UISprite ) ) ), ( "GUISubtarea._pictograma", T( typeof( UISprite ) ) ),
             ( "EditarTarea._pictograma", T( typeof( UISprite ), typeof( ImageDecoder ) ) ),
             ( "VistaHoyTEA._nuevaTareaLand", T( typeof( UISprite ) ) ), ( "VistaHoyTEA._nuevaTareaPort", T( typeof( UISprite ) ) ),
+            ( "VistaHoyTEA._landTareas", T( typeof( BoxCollider ) ) ), ( "VistaHoyTEA._portTareas", T( typeof( BoxCollider ) ) ),
             ( "VistaHoyTEA._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaHoyTEA._panelPortrait", T( typeof( UIScrollView ) ) ),
             ( "VistaSubtareasHoy._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaSubtareasHoy._panelPortrait", T( typeof( UIScrollView ) ) ),
             ( "VistaSubtarea._panelLandscape", T( typeof( UIScrollView ) ) ), ( "VistaSubtarea._panelPortrait", T( typeof( UIScrollView ) ) ),
@@ -304,9 +306,9 @@ namespace TallaRen.Host
             F( "VistaRecompensa", "crear_recompensa", false, Method.Post, "email,sesion,nombre,imagen,favorito" ),
             F( "ConcederRecompensa._concederRecompensa", "conceder_recompensa", true, Method.Post, "email,sesion,email_usuario,fecha,orden" ),
             F( "RecompensaConseguida._confirmarRecompensa", "confirmar_recompensa", true, Method.Post, "email,sesion,email_tutor,id_agenda,id_calendario,fecha" ),
-            F( "VistaHoyTEA", "get_tareas_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario" ),
-            F( "VistaHoyTEA._formGetRecompensas", "get_recompensas_tareas", true, Method.Get, "email,sesion,id_tarea,email_usuario" ),
-            F( "VistaHoyTEA._getIdAgendaForm", "get_id_agenda_dia", false, Method.Post, "email,sesion,dia,mes,email_usuario" ),
+            F( "VistaHoyTEA", "get_tareas_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario", Pantalla.Principal, Vista.HoyTEA ),
+            F( "VistaHoyTEA._formGetRecompensas", "get_recompensas_tareas", true, Method.Get, "email,sesion,id_tarea,email_usuario", Pantalla.Principal, Vista.HoyTEA ),
+            F( "VistaHoyTEA._getIdAgendaForm", "get_id_agenda_dia", false, Method.Post, "email,sesion,dia,mes,email_usuario", Pantalla.Principal, Vista.HoyTEA ),
             F( "GUISubtarea.formCompletar", "completar_subtarea", true, Method.Post, "email,sesion,dia,mes,id_subtarea,id_tarea" ),
             F( "VistaSubtareasHoy._subirSForm", "subir_subtareas", false, Method.Post, "email,sesion,id_tarea,nombre,pictograma" ),
             F( "VistaSubtareasHoy._updateSubtareasOrdenForm", "update_orden_subtareas", true, Method.Post, "email,sesion,id_subtarea,id_tarea,orden" ),
@@ -434,7 +436,7 @@ namespace TallaRen.Host
         /// the scene's objects would: a child named after the field, blank art, empty lists.</summary>
         static void Rellenar( MonoBehaviour c )
         {
-            if ( c.GetType().Assembly != typeof( GUIManager ).Assembly )
+            if ( c == null || c.GetType().Assembly != typeof( GUIManager ).Assembly )
                 return;
             foreach ( FieldInfo f in Serializados( c.GetType() ) )
             {

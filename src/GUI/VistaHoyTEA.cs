@@ -64,6 +64,8 @@ namespace TallaRen.GUI {
         private bool _reordenadas;
 
         private Coroutine _lastCoroutine;
+        // Flask replies leave NetworkManager._LastResponse as "JSON", so the text is kept here.
+        private string _respuesta = "";
         private const float FACTOR_BETWEEN_LINES = 1.25f;
         public int CurrentTarea;
         public string EmailUsuario { get => _emailUsuario; set => _emailUsuario = value; }
@@ -213,23 +215,24 @@ namespace TallaRen.GUI {
             UnityEngine.Vector3 position = agregarTarea.transform.localPosition;
             go.transform.localPosition = new Vector3(position.x, position.y, position.z);
             // The new tile takes the anchor's old place, and the anchor moves on to the next slot.
+            // The anchor is hidden by then, so its sprite is looked up among inactive objects.
             // When the count is an exact multiple of the row limit, the anchor returns to column
             // _x one row lower. Example: with _maxTareas 2 and _nTareas 2, the anchor drops one
             // row to _y - (height / 1.25 + _offset).
             if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas) {
-                float vy = _y - (agregarTarea.GetComponentInChildren<UISprite>().height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
+                float vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
                 agregarTarea.transform.localPosition = new Vector3(_x, vy, agregarTarea.transform.localPosition.z);
             } else {
                 // Columns step by half the sprite width plus _offset. Rows step by height / 1.25
                 // plus _offset, using integer division of the count.
-                float vx = _x + (agregarTarea.GetComponentInChildren<UISprite>().width / FACTOR_FOR_MORE_TASKS + _offset) * (_nTareas % _maxTareas);
+                float vx = _x + (agregarTarea.GetComponentInChildren<UISprite>(true).width / FACTOR_FOR_MORE_TASKS + _offset) * (_nTareas % _maxTareas);
                 float vy;
                 if ((_nTareas / _maxTareas) > 0) { 
-                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>().height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
+                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
                 }
                 else { 
                     // This branch runs only when the quotient is 0, so vy is always _y here.
-                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>().height) * (_nTareas / _maxTareas);
+                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height) * (_nTareas / _maxTareas);
                 }
                 agregarTarea.transform.localPosition = new Vector3(vx, vy, agregarTarea.transform.localPosition.z);
             }
@@ -313,17 +316,22 @@ namespace TallaRen.GUI {
             form.AddField(_dia.ToString());
             form.AddField(_mes.ToString());
             form.AddField(_emailUsuario);
-            form.SubmitN(1, true, true);
+            _respuesta = "";
+            form.SubmitN(1, true, true, false, false, null, GuardarRespuesta);
             form.ClearFields();
             StartCoroutine(InitAux());
         }
+        private void GuardarRespuesta(Response response, object obj = null) {
+            _respuesta = response.Text;
+        }
         private IEnumerator InitAux() {
             //esperamos la get para que todo salga en condiciones
-            yield return null;
+            while (!_networkManager.Finished)
+                yield return null;
             Debug.Log("(0) ID = " + _idAgenda);
             CurrentTarea = 1;
 
-            TallaRen.Tabla[] tablas = _parserManager.Parse(_networkManager._LastResponse);
+            TallaRen.Tabla[] tablas = _parserManager.Parse(_respuesta);
             foreach (Tarea t in tablas) {
                 // Cancelled tasks are kept only for user types 3 and up.
                 if (!t._Cancelada || _sesionManager._Usuario._TipoUsuario >= 3)
@@ -343,19 +351,20 @@ namespace TallaRen.GUI {
 
             if (lista.Count > 0) {
                 foreach (UnityEngine.GameObject obj in lista) {
-                    // Sends one group of four fields per tile, and SubmitN is told how many groups
-                    // there are.
+                    // Sends one group of four fields per tile (names numbered per group, then total).
                     _formGetRecompensas.AddField(_sesionManager._Usuario._Email);
                     _formGetRecompensas.AddField(_sesionManager._Sesion);
                     _formGetRecompensas.AddField(obj.GetComponent<GUITarea>()._Tarea._Id.ToString());
                     _formGetRecompensas.AddField(_emailUsuario);
                 }
-                _formGetRecompensas.SubmitN(lista.Count, true);
+                _respuesta = "";
+                _formGetRecompensas.SubmitN(lista.Count, false, true, false, false, null, GuardarRespuesta);
                 _formGetRecompensas.ClearFields();
 
-                yield return null;
+                while (!_networkManager.Finished)
+                    yield return null;
 
-                tablas = _parserManager.Parse(_networkManager._LastResponse);
+                tablas = _parserManager.Parse(_respuesta);
 
                 foreach (UnityEngine.GameObject t in lista) {
                     t.GetComponent<GUITarea>().RecompensaTexureEnabled = false;
@@ -380,7 +389,8 @@ namespace TallaRen.GUI {
             _getIdAgendaForm.SubmitN(1, true);
             _getIdAgendaForm.ClearFields();
             //esperamos la get para que nos llegue todo
-            yield return null;
+            while (!_networkManager.Finished)
+                yield return null;
             // Stores the first "ID:<digits>" match as _idAgenda, or -1 when there is none.
             ParseId(_networkManager._LastResponse);
 

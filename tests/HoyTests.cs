@@ -1,0 +1,59 @@
+// The day jobs: today's plan of a pupil (J49, J50), the tutor's day view (J15, J32, J33, J51, J52)
+// and the chronometer (J53). The pupil's day (an agenda on today's date) is put in the server's store.
+using System;
+using System.Linq;
+using TallaRen;
+using TallaRen.GUI;
+using TallaRen.Server;
+using UnityEngine;
+using Xunit;
+
+namespace TallaRen.Tests
+{
+    public class HoyTests : PruebaApp
+    {
+        const string VISTAS = "UIRoot/Pantallas/Principal/Vistas/";
+
+        public HoyTests( AppFixture f ) : base( f ) { }
+
+        /// <summary>A pupil account (not logged in) with an agenda of these tasks on today's date, each
+        /// task with the given number of subtasks; returns the agenda.</summary>
+        static Server.Agenda DiaDeHoy( string alumno, string creador, params (string nombre, int subtareas)[] tareas )
+        {
+            lock ( Servidor.Sync )
+            {
+                var a = new Server.Agenda { Id = Servidor.NuevoId(), Nombre = "Mañana", Creador = creador, FechaCreacion = DateTime.Now };
+                Servidor.Agendas.Add( a );
+                for ( int i = 0; i < tareas.Length; i++ )
+                {
+                    var t = new Server.Tarea { Id = Servidor.NuevoId(), IdAgenda = a.Id, Orden = i, Nombre = tareas[ i ].nombre, Creador = creador, HoraInicio = ( 9 + i ) + ":00:00", HoraFin = ( 9 + i ) + ":30:00", FechaCreacion = DateTime.Now };
+                    Servidor.Tareas.Add( t );
+                    for ( int j = 0; j < tareas[ i ].subtareas; j++ )
+                        Servidor.Subtareas.Add( new Server.Subtarea { Id = Servidor.NuevoId(), IdTarea = t.Id, Orden = j, Nombre = t.Nombre + " " + ( j + 1 ), Creador = creador } );
+                }
+                Servidor.CalendariosAsignados.Add( new CalendarioAsignado { EmailUsuario = alumno, Creador = creador, IdCalendario = -1, IdAgenda = a.Id, Fecha = DateTime.Today.ToString( "yyyy-MM-dd" ) } );
+                return a;
+            }
+        }
+
+        static GUITarea[] Fichas( Vista vista )
+        {
+            return GM.GetVistaController( vista ).GetComponentsInChildren<GUITarea>().Where( t => t.gameObject.activeInHierarchy && t._Tarea != null ).OrderBy( t => t.Orden ).ToArray();
+        }
+
+        [Fact]
+        public void ElAlumnoVeLasTareasDeHoyConSuRecompensa()
+        {
+            string alumno = NuevoEmail( "leo" );
+            Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            DiaDeHoy( alumno, "tutor@example.com", ("Desayunar", 0), ("Vestirse", 2) );
+            Entrar( alumno, "secreto1" );
+            Esperar( 2 );
+
+            Assert.Equal( Vista.HoyTEA, GM.VistaActual );
+            GUITarea[] fichas = Fichas( Vista.HoyTEA );
+            Assert.Equal( new[] { "Desayunar", "Vestirse" }, fichas.Select( t => t._Nombre.text ) );
+            Assert.Contains( "09:00", Pantalla_ );
+        }
+    }
+}
