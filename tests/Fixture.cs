@@ -40,6 +40,9 @@ namespace TallaRen.Tests
         protected PruebaApp( AppFixture fixture )
         {
             Player.Clear();
+            // A new process starts with no listeners: the last scene's views are gone, not unsubscribed.
+            foreach ( string evento in new[] { "OnCambioPantalla", "OnCambioVista", "OnScreenSizeChanged" } )
+                typeof( GUIManager ).GetField( evento, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic ).SetValue( null, null );
             PlayerPrefs.DeleteAll();
             Escena.Cargar();
             TallaRen.Host.Program.Esperar( 2 );

@@ -55,5 +55,56 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { "Desayunar", "Vestirse" }, fichas.Select( t => t._Nombre.text ) );
             Assert.Contains( "09:00", Pantalla_ );
         }
+
+        [Fact]
+        public void ElAlumnoHaceUnaTareaPasoAPaso()
+        {
+            string alumno = NuevoEmail( "leo" );
+            Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
+            lock ( Servidor.Sync )
+            {
+                Servidor.BuscarUsuario( alumno ).ImagenValidacion = 2;
+                Servidor.BuscarUsuario( alumno ).ColorValidacion = 1;
+            }
+            Entrar( alumno, "secreto1" );
+            Esperar( 2 );
+
+            GUITarea tarea = Fichas( Vista.HoyTEA ).Single();
+            Assert.True( tarea.TareaActual );
+            tarea.BotonPulsado();
+            Esperar();
+            Assert.Equal( Vista.SubtareasHoyTEA, GM.VistaActual );
+            GUISubtarea[] pasos = Pasos();
+            Assert.Equal( new[] { "Vestirse 1", "Vestirse 2" }, pasos.Select( s => s._Nombre.text ) );
+            Assert.True( pasos[ 0 ].TareaActual );
+
+            // The first tap only shows the tick; the second completes the step and sends it.
+            pasos[ 0 ].BotonPulsado();
+            Esperar();
+            Assert.DoesNotContain( Servidor.SubtareasDia, e => e.EmailUsuario == alumno );
+            pasos[ 0 ].BotonPulsado();
+            Esperar();
+            Assert.Single( Servidor.SubtareasDia, e => e.EmailUsuario == alumno && e.Completada );
+            Assert.True( pasos[ 0 ].IsCompletada );
+            Assert.Equal( Color.green, Completada( pasos[ 0 ] ).color );
+            Assert.True( pasos[ 1 ].TareaActual );
+
+            pasos[ 1 ].BotonPulsado();
+            pasos[ 1 ].BotonPulsado();
+            Esperar();
+            Assert.True( tarea.IsCompletada );
+            Assert.True( Servidor.TareasDia.Single( e => e.EmailUsuario == alumno ).Completada );
+        }
+
+        static GUISubtarea[] Pasos()
+        {
+            return GM.GetVistaController( Vista.SubtareasHoyTEA ).GetComponentsInChildren<GUISubtarea>().Where( s => s._Subtarea != null ).OrderBy( s => s.Orden ).ToArray();
+        }
+
+        static UISprite Completada( GUISubtarea paso )
+        {
+            return ( UISprite )typeof( GUISubtarea ).GetField( "_completada", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic ).GetValue( paso );
+        }
     }
 }

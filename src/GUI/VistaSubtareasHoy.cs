@@ -231,7 +231,8 @@ namespace TallaRen.GUI
     /// further along. Example: _x=0, sprite width 100, _offset 20 and _nTareas 3 put the button at
     /// 0 + 120*3 = 360. Callers increment _nTareas before this call, so the button lands one slot
     /// past the new item. In the TEA view, icons are drawn at half scale, shifted 260 left and
-    /// fixed at y 200.
+    /// fixed at y 200. The button is hidden while the view loads, so its sprite is looked up among
+    /// inactive objects.
     /// </summary>
     private GameObject CreateSubtarea(Subtarea tareaO, Transform padre, GameObject agregarTarea, float _x, float _y)
     {
@@ -247,7 +248,7 @@ namespace TallaRen.GUI
         subInst.transform.localScale = Vector3.one;
       }
       subInst.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
-      float ultimaPos = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * _nTareas;
+      float ultimaPos = _x + (agregarTarea.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas;
       agregarTarea.transform.localPosition = new Vector3(ultimaPos, _y, agregarTarea.transform.localPosition.z);
       subInst._Subtarea = tareaO;
       subInst.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
