@@ -97,6 +97,40 @@ namespace TallaRen.Tests
             Assert.True( Servidor.TareasDia.Single( e => e.EmailUsuario == alumno ).Completada );
         }
 
+        /// <summary>A tutor and a pupil of the same centre; the pupil has today's agenda, the tutor is logged in
+        /// and opens the pupil's day from the pupil's profile (J15). Returns the pupil's e-mail.</summary>
+        string DiaDelAlumnoDesdeSuPerfil( out Server.Agenda agenda, params (string, int)[] tareas )
+        {
+            string alumno = NuevoEmail( "leo" ), tutor = NuevoEmail( "ana" );
+            Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            Registrar( tutor, "secreto1", "Tutor educador", "Ana" );
+            agenda = DiaDeHoy( alumno, tutor, tareas );
+            Entrar( tutor, "secreto1" );
+            // What a row of the user list does (UIUsuario.VerPerfil) with the pupil's record.
+            var registro = Servidor.Json( Servidor.BuscarUsuario( alumno ) ).ToDictionary( k => k.Key, k => ( object )Convert.ToString( k.Value, System.Globalization.CultureInfo.InvariantCulture ) );
+            Usuario usuario = new Usuario();
+            usuario.Init( registro );
+            ( ( VistaUsuario )GM.GetVistaController( Vista.Usuario ) ).MostrarUsuario( usuario );
+            GM.VistaActual = Vista.Usuario;
+            Esperar();
+            Tocar( VISTAS + "Usuario", "VistaUsuario.MostrarHoy" );
+            Esperar();
+            return alumno;
+        }
+
+        [Fact]
+        public void ElTutorAbreElDiaDeUnAlumnoDesdeSuPerfil()
+        {
+            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0), ("Vestirse", 2) );
+
+            Assert.Equal( Vista.Hoy, GM.VistaActual );
+            VistaHoy hoy = ( VistaHoy )GM.GetVistaController( Vista.Hoy );
+            Assert.Equal( alumno, hoy.EmailUsuario );
+            Assert.Equal( agenda.Id, hoy._Agenda._Id );
+            Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
+            Assert.Equal( 2, Fichas( Vista.Hoy )[ 1 ].Subtareas.Count );
+        }
+
         static GUISubtarea[] Pasos()
         {
             return GM.GetVistaController( Vista.SubtareasHoyTEA ).GetComponentsInChildren<GUISubtarea>().Where( s => s._Subtarea != null ).OrderBy( s => s.Orden ).ToArray();

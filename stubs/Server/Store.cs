@@ -57,8 +57,12 @@ namespace TallaRen.Server
 		public bool Validada, Vista;
 	}
 
-	/// <summary>The state of a task in a user's day (dia/mes of Fecha).</summary>
-	public class TareaDia { public string EmailUsuario, Fecha; public int IdTarea, Orden = -1; public bool Completada, Cancelada; }
+	/// <summary>The state of a task in a user's day (dia/mes of Fecha); the day's own name, picture and times when
+	/// planned for that day (guardar_dia), and Nueva for a task added to that day only (in agenda IdAgenda).</summary>
+	public class TareaDia
+	{
+		public string EmailUsuario, Fecha, Nombre, Pictograma, HoraInicio, HoraFin; public int IdTarea, Orden = -1, IdAgenda = -1; public bool Completada, Cancelada, Nueva;
+	}
 
 	/// <summary>The state of a subtask in a user's day; Nueva when it was added for that day only (R64).</summary>
 	public class SubtareaDia { public string EmailUsuario, Fecha; public int IdSubtarea, IdTarea, Orden = -1; public bool Completada, Cancelada, Nueva; }
@@ -161,7 +165,8 @@ namespace TallaRen.Server
 		{
 			return new Dictionary<string, object>
 			{
-				["id"] = t.Id, ["nombre"] = t.Nombre, ["pictograma"] = t.Pictograma, ["hora_inicio"] = t.HoraInicio, ["hora_fin"] = t.HoraFin,
+				["id"] = t.Id, ["nombre"] = dia?.Nombre ?? t.Nombre, ["pictograma"] = dia?.Pictograma ?? t.Pictograma,
+				["hora_inicio"] = dia?.HoraInicio ?? t.HoraInicio, ["hora_fin"] = dia?.HoraFin ?? t.HoraFin,
 				["numero_subtareas"] = SubtareasDe( t.Id ).Count, ["favorito"] = Bit( t.Favorito ), ["creador"] = t.Creador,
 				["completada"] = Bit( dia != null && dia.Completada ), ["compartido"] = Bit( t.Compartido ), ["cancelada"] = Bit( dia != null && dia.Cancelada ),
 				["orden"] = dia != null && dia.Orden >= 0 ? dia.Orden : t.Orden, ["fecha_creacion"] = t.FechaCreacion.ToString( FormatoFecha ), ["repe"] = t.Repe,
