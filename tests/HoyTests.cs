@@ -12,7 +12,7 @@ namespace TallaRen.Tests
 {
     public class HoyTests : PruebaApp
     {
-        const string VISTAS = "UIRoot/Pantallas/Principal/Vistas/";
+        const string VISTAS = "UIRoot/Pantallas/Principal/Vistas/", DIALOGOS = "UIRoot/Dialogos/";
 
         public HoyTests( AppFixture f ) : base( f ) { }
 
@@ -129,6 +129,46 @@ namespace TallaRen.Tests
             Assert.Equal( agenda.Id, hoy._Agenda._Id );
             Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
             Assert.Equal( 2, Fichas( Vista.Hoy )[ 1 ].Subtareas.Count );
+        }
+
+        [Fact]
+        public void ElTutorPlaneaYEditaElDiaDeUnAlumno()
+        {
+            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0), ("Vestirse", 2) );
+
+            // A new task for this day, named in the edit dialog, then the day saved.
+            Tocar( "Managers/GUIManager", "GUIManager.ShowSelectTarea" );
+            Esperar( 0.1f );
+            Tocar( DIALOGOS + "selectTarea", "SelectTarea.CrearTarea" );
+            Tocar( VISTAS + "Hoy/_buttonEditarLand", "ButtonEditarAgenda.Editar" );
+            Fichas( Vista.Hoy )[ 2 ].BotonPulsado();
+            Tocar( DIALOGOS + "ventanaSelectEdicion", "VentanaSeleccionEdicion.EditTarea" );
+            Esperar( 0.1f );
+            Escribir( DIALOGOS + "editTarea/_nombre", "Lavarse" );
+            Tocar( DIALOGOS + "editTarea", "EditarTarea.Confirmar" );
+            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
+            Esperar();
+            Assert.Contains( "Día guardado", Pantalla_ );
+            Assert.Equal( new[] { "Desayunar", "Vestirse", "Lavarse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
+            Assert.Contains( Servidor.TareasDia, e => e.EmailUsuario == alumno && e.Nueva && e.Nombre == "Lavarse" && e.Orden == 2 );
+
+            // That day only, the first step is renamed and the second removed.
+            Fichas( Vista.Hoy )[ 1 ].BotonPulsado();
+            Esperar();
+            Assert.Equal( Vista.SubtareasHoy, GM.VistaActual );
+            Tocar( VISTAS + "SubtareasHoy/_buttonEditarLand", "ButtonEditarAgenda.Editar" );
+            GUISubtarea[] pasos = GM.GetVistaController( Vista.SubtareasHoy ).GetComponentsInChildren<GUISubtarea>().Where( p => p._Subtarea != null ).OrderBy( p => p.Orden ).ToArray();
+            pasos[ 1 ].Remove();
+            pasos[ 0 ].BotonPulsado();
+            Esperar( 0.1f );
+            Escribir( DIALOGOS + "editSubtarea/_nombre", "Camiseta" );
+            Tocar( DIALOGOS + "editSubtarea", "EditarTarea.Confirmar" );
+            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
+            Esperar( 3 );
+            int vestirse = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id && t.Nombre == "Vestirse" ).Id;
+            var dia = Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno ).ToList();
+            Assert.Equal( 2, dia.Count( e => e.Cancelada && !e.Nueva ) );
+            Assert.Contains( dia, e => e.Nueva && !e.Cancelada && Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre == "Camiseta" && e.IdTarea == vestirse );
         }
 
         static GUISubtarea[] Pasos()

@@ -229,6 +229,11 @@ namespace TallaRen.GUI
         {
             RemoveTareas();
             _sinTareas.enabled = false;
+            // Leaving edit mode through the button keeps the button's own mode in step.
+            if (IsModoEdicionActivated && _buttonEditarLand != null && _buttonEditarPort != null)
+            {
+                (_pantallaLandscape ? _buttonEditarLand : _buttonEditarPort).SalirEditar();
+            }
             IsModoEdicionActivated = false;
             if (string.IsNullOrEmpty(_emailUsuario))
             {

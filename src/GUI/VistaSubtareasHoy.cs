@@ -323,6 +323,7 @@ namespace TallaRen.GUI
       {
         _lastTarea = (_guiManager.GetVistaController(Vista.HoyTEA) as VistaHoyTEA).LastTarea;
       }
+      _idTarea = _lastTarea._Tarea._Id;
       Debug.Log(("_lastTarea = " + _lastTarea), _lastTarea);
       Debug.Log("_lastTarea.Subtareas = " + _lastTarea.Subtareas);
       _listaSubtareas = new List<Subtarea>(_lastTarea.Subtareas);
@@ -471,10 +472,16 @@ namespace TallaRen.GUI
 
     /// <summary>
     /// A Subtarea instance appears at most once in the list. Adding the same instance again only
-    /// overwrites its existing slot.
+    /// overwrites its existing slot. Its tile keeps a copy (OldTarea), so Confirm sends it as the
+    /// day's new version of the subtask.
     /// </summary>
     public void AddTareasEditadas(Subtarea ta)
     {
+      foreach (GameObject go in _pantallaLandscape ? listaSubtareasLand : listaSubtareasPort)
+      {
+        if (go.GetComponent<GUISubtarea>()._Subtarea == ta && go.GetComponent<GUISubtarea>().OldTarea == null)
+          go.GetComponent<GUISubtarea>().OldTarea = new Subtarea(ta);
+      }
       if (!_listaSubtareasModificadas.Contains(ta))
       {
         _listaSubtareasModificadas.Add(ta);
@@ -843,15 +850,19 @@ namespace TallaRen.GUI
       }
       int indTarea = 0;
       indSub = 0;
+      total = 0;
       if (_listaPosicionesSubtareas.Count > 0)
       {
         // This iterates over the returned ids, not the positions, so the loop count follows what
-        // the server sent back.
+        // the server sent back. A removed subtask is only cancelled for the day.
         for (int i = 0; i < _listaIDSubtareas.Count; i++)
         {
           indSub = _listaPosicionesSubtareas[i];
           indTarea = _listaIDSubtareas[i];
           Subtarea cur = lista[indSub].GetComponent<GUISubtarea>()._Subtarea;
+          if (cur._Cancelada)
+            continue;
+          total++;
 
           _asignarSubtareasForm.AddField(_sesionManager._Usuario._Email);
           _asignarSubtareasForm.AddField(_sesionManager._Sesion);
@@ -863,7 +874,7 @@ namespace TallaRen.GUI
           _asignarSubtareasForm.AddField(cur._Completada.ToString());
           _asignarSubtareasForm.AddField(lista[indSub].GetComponent<GUISubtarea>().Orden.ToString());
         }
-        _asignarSubtareasForm.SubmitN(_listaIDSubtareas.Count, false, true);
+        _asignarSubtareasForm.SubmitN(total, false, true);
 
         _asignarSubtareasForm.ClearFields();
       }
