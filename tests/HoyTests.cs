@@ -101,8 +101,14 @@ namespace TallaRen.Tests
         /// and opens the pupil's day from the pupil's profile (J15). Returns the pupil's e-mail.</summary>
         string DiaDelAlumnoDesdeSuPerfil( out Server.Agenda agenda, params (string, int)[] tareas )
         {
-            string alumno = NuevoEmail( "leo" ), tutor = NuevoEmail( "ana" );
+            string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            return DiaDelAlumnoDesdeSuPerfil( out agenda, alumno, tareas );
+        }
+
+        string DiaDelAlumnoDesdeSuPerfil( out Server.Agenda agenda, string alumno, params (string, int)[] tareas )
+        {
+            string tutor = NuevoEmail( "ana" );
             Registrar( tutor, "secreto1", "Tutor educador", "Ana" );
             agenda = DiaDeHoy( alumno, tutor, tareas );
             Entrar( tutor, "secreto1" );
@@ -170,6 +176,43 @@ namespace TallaRen.Tests
             Assert.Equal( 2, dia.Count( e => e.Cancelada && !e.Nueva ) );
             Assert.Contains( dia, e => e.Nueva && !e.Cancelada && Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre == "Camiseta" && e.IdTarea == vestirse );
         }
+
+        [Fact]
+        public void ElTutorEligeQueAgendaDelDiaVer()
+        {
+            string alumno = NuevoEmail( "leo" );
+            Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            Server.Agenda tarde = DiaDeHoy( alumno, "tutor@example.com", ("Merendar", 0) );
+            tarde.Nombre = "Tarde";
+            DiaDelAlumnoDesdeSuPerfil( out var manana, alumno, ("Desayunar", 0), ("Vestirse", 0) );
+
+            Assert.True( Escena_( DIALOGOS + "ventanaAgendasHoy" ).activeSelf );
+            GUIAgendaHoy[] filas = Escena_( DIALOGOS + "ventanaAgendasHoy" ).GetComponentsInChildren<GUIAgendaHoy>().Where( f => f.IdAgenda > 0 ).ToArray();
+            Assert.Equal( new[] { "Tarde", "Mañana" }, filas.Select( f => f.Nombre.text ).OrderByDescending( n => n ) );
+            filas.Single( f => f.IdAgenda == manana.Id ).AceparAgenda();
+            Esperar();
+            Assert.False( Escena_( DIALOGOS + "ventanaAgendasHoy" ).activeSelf );
+            Assert.Equal( manana.Id, ( ( VistaHoy )GM.GetVistaController( Vista.Hoy ) )._Agenda._Id );
+            Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
+        }
+
+        [Fact]
+        public void ElTutorVeUnaAgendaEnLaVistaDelDia()
+        {
+            string tutor = NuevaCuenta( "Tutor educador", "Ana" );
+            Server.Agenda agenda = DiaDeHoy( NuevoEmail( "leo" ), tutor, ("Desayunar", 0), ("Vestirse", 1) );
+            Tocar( "UIRoot/Pantallas/Principal/MenuLateral/HistorialAgenda", "MenuElement.CambioVistaMenuLateral" );
+            Esperar();
+            GM.GetVistaController( Vista.HistorialAgenda ).GetComponentsInChildren<GUIAgenda>().Single( a => a.gameObject.activeSelf ).ShowAgenda();
+            Esperar();
+
+            Assert.Equal( Vista.Hoy, GM.VistaActual );
+            Assert.True( ( ( VistaHoy )GM.GetVistaController( Vista.Hoy ) ).ShowAgenda );
+            Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
+            Assert.Equal( "Mañana", UnityEngine.Object.FindObjectOfType<BarraInferior>().Nombre );
+        }
+
+        static GameObject Escena_( string ruta ) { return TallaRen.Host.Escena.Buscar( ruta ); }
 
         static GUISubtarea[] Pasos()
         {
