@@ -12,7 +12,7 @@ namespace TallaRen.Tests
 {
     public class HoyTests : PruebaApp
     {
-        const string VISTAS = "UIRoot/Pantallas/Principal/Vistas/", DIALOGOS = "UIRoot/Dialogos/";
+        const string VISTAS = "UIRoot/Pantallas/Principal/Vistas/", DIALOGOS = "UIRoot/Dialogos/", MENU = "UIRoot/Pantallas/Principal/MenuLateral/";
 
         public HoyTests( AppFixture f ) : base( f ) { }
 
@@ -201,7 +201,7 @@ namespace TallaRen.Tests
         {
             string tutor = NuevaCuenta( "Tutor educador", "Ana" );
             Server.Agenda agenda = DiaDeHoy( NuevoEmail( "leo" ), tutor, ("Desayunar", 0), ("Vestirse", 1) );
-            Tocar( "UIRoot/Pantallas/Principal/MenuLateral/HistorialAgenda", "MenuElement.CambioVistaMenuLateral" );
+            Tocar( MENU + "HistorialAgenda", "MenuElement.CambioVistaMenuLateral" );
             Esperar();
             GM.GetVistaController( Vista.HistorialAgenda ).GetComponentsInChildren<GUIAgenda>().Single( a => a.gameObject.activeSelf ).ShowAgenda();
             Esperar();
@@ -211,6 +211,75 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
             Assert.Equal( "Mañana", UnityEngine.Object.FindObjectOfType<BarraInferior>().Nombre );
         }
+
+        [Fact]
+        public void ReiniciarElDiaYSimularloAlVolverAHoy()
+        {
+            string familiar = NuevoEmail( "eva" );
+            Registrar( familiar, "secreto1", "Familiar", "Eva" );
+            DiaDeHoy( familiar, "tutor@example.com", ("Desayunar", 0), ("Vestirse", 0) );
+            Entrar( familiar, "secreto1" );
+            Tocar( MENU + "Hoy", "MenuElement.CambioVistaMenuLateral" );
+            Esperar();
+            Fichas( Vista.Hoy )[ 0 ].BotonPulsado();
+            Fichas( Vista.Hoy )[ 0 ].BotonPulsado();
+            Esperar();
+            Assert.Contains( Servidor.TareasDia, e => e.EmailUsuario == familiar && e.Completada );
+
+            // Back to Hoy: the day runs from the first task not done.
+            Tocar( MENU + "Cronometro", "MenuElement.CambioVistaMenuLateral" );
+            Tocar( MENU + "Hoy", "MenuElement.CambioVistaMenuLateral" );
+            Esperar();
+            GUITarea[] fichas = Fichas( Vista.Hoy );
+            Assert.True( fichas[ 0 ].IsCompletada );
+            Assert.True( fichas[ 1 ].TareaActual );
+
+            Tocar( VISTAS + "Hoy/Restart", "Restart.Reset" );
+            Esperar();
+            Assert.DoesNotContain( Servidor.TareasDia, e => e.EmailUsuario == familiar && e.Completada );
+            fichas = Fichas( Vista.Hoy );
+            Assert.False( fichas[ 0 ].IsCompletada );
+            Assert.True( fichas[ 0 ].TareaActual );
+            Assert.False( fichas[ 1 ].TareaActual );
+        }
+
+        [Fact]
+        public void ElCronometroCuentaHaciaAtras()
+        {
+            NuevaCuenta();
+            Tocar( MENU + "Cronometro", "MenuElement.CambioVistaMenuLateral" );
+            const string CRONO = VISTAS + "Cronometro";
+            Tocar( CRONO, "VistaCronometro.DisminuirMinuto" );
+            Tocar( CRONO, "VistaCronometro.AumentarSegundo" );
+            Assert.Equal( ("59", "01"), (Texto( CRONO + "/_minutosLand" ), Texto( CRONO + "/_segundosLand" )) );
+            Tocar( CRONO, "VistaCronometro.AumentarMinuto" );
+            Tocar( CRONO, "VistaCronometro.AumentarSegundo" );
+            Tocar( CRONO, "VistaCronometro.AumentarSegundo" );
+            Tocar( CRONO, "VistaCronometro.DisminuirSegundo" );
+            Assert.Equal( ("00", "02"), (Texto( CRONO + "/_minutosLand" ), Texto( CRONO + "/_segundosLand" )) );
+
+            // Start with 00:00 does nothing; with 00:02 it counts down and the bar turns from green to red.
+            Tocar( CRONO, "VistaCronometro.AumentarSegundo" );
+            Tocar( CRONO, "VistaCronometro.Comenzar" );
+            Assert.False( Escena_( CRONO + "/_botonComenzarLand" ).activeSelf );
+            Esperar( 1.5f );
+            Assert.Equal( "01", Texto( CRONO + "/_segundosLand" ) );
+            UISprite barra = Escena_( CRONO + "/_barraForegroundUISpriteLand" ).GetComponent<UISprite>();
+            Assert.True( barra.color.r > 0 && barra.color.g > 0 );
+            Esperar( 2 );
+            Assert.Equal( ("00", "00"), (Texto( CRONO + "/_minutosLand" ), Texto( CRONO + "/_segundosLand" )) );
+            Assert.Equal( Color.green, barra.color );
+            Assert.True( Escena_( CRONO + "/_botonComenzarLand" ).activeSelf );
+
+            Tocar( CRONO, "VistaCronometro.AumentarMinuto" );
+            Tocar( CRONO, "VistaCronometro.Comenzar" );
+            Esperar( 1 );
+            Tocar( CRONO, "VistaCronometro.Cancelar" );
+            Assert.Equal( ("00", "00"), (Texto( CRONO + "/_minutosLand" ), Texto( CRONO + "/_segundosLand" )) );
+            Assert.False( Escena_( CRONO + "/_botonCancelarLand" ).activeSelf );
+        }
+
+        static string Texto( string ruta ) { return Escena_( ruta ).GetComponent<UILabel>().text; }
 
         static GameObject Escena_( string ruta ) { return TallaRen.Host.Escena.Buscar( ruta ); }
 

@@ -605,16 +605,16 @@ namespace TallaRen.GUI
 		}
 
 		/// <summary>
-		/// Marca la tarea completada o cancelada y lo envía: los tutores, para el día que muestra
-		/// VistaHoy; los alumnos, para su día de hoy. Con siguiente, la vista del día pasa a la
-		/// tarea siguiente.
+		/// Marca la tarea completada o cancelada y lo envía: una ficha de VistaHoy, para el día que
+		/// muestra; una de VistaHoyTEA, para el día de hoy del usuario. Con siguiente, la vista de la
+		/// ficha pasa a la tarea siguiente.
 		/// </summary>
 		public void Completar(bool completada, bool cancelada, ResponseHandler respuesta, bool siguiente)
 		{
 			GUIManager guiManager = Manager<GUIManager>.Instance;
 			SesionManager sesionManager = Manager<SesionManager>.Instance;
 			VistaHoy hoy = guiManager.GetVistaController(Vista.Hoy) as VistaHoy;
-			bool tutor = sesionManager._Usuario._TipoUsuario < 3;
+			bool tutor = GetComponentInParent<VistaHoy>() != null;
 
 			_nToques = 0;
 			IsCompletada = completada;

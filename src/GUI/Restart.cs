@@ -27,9 +27,10 @@ namespace TallaRen.GUI
 
         void EsperarRefrescoCallback(Response response, System.Object obj = null)
         {
-            // The today view is run again only once the server has answered.
+            // The today view is reloaded and run again only once the server has answered.
             VistaHoy controller = Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy;
 
+            controller.RefrescarVista();
             controller.Simular(true);
         }
     }
