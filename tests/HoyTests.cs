@@ -57,6 +57,22 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void SinTareasHoySeAvisaYSeVuelveAMirarCadaMinuto()
+        {
+            string alumno = NuevoEmail( "leo" );
+            Registrar( alumno, "secreto1", "Usuario", "Leo" );
+            Entrar( alumno, "secreto1" );
+            Esperar( 2 );
+            Assert.Contains( "No hay tareas para hoy", Pantalla_ );
+            Assert.Empty( Fichas( Vista.HoyTEA ) );
+
+            DiaDeHoy( alumno, "tutor@example.com", ("Desayunar", 0) );
+            Esperar( 61 );
+            Assert.Equal( "Desayunar", Fichas( Vista.HoyTEA ).Single()._Nombre.text );
+            Assert.DoesNotContain( "No hay tareas para hoy", Pantalla_ );
+        }
+
+        [Fact]
         public void ElAlumnoHaceUnaTareaPasoAPaso()
         {
             string alumno = NuevoEmail( "leo" );
@@ -175,6 +191,23 @@ namespace TallaRen.Tests
             var dia = Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno ).ToList();
             Assert.Equal( 2, dia.Count( e => e.Cancelada && !e.Nueva ) );
             Assert.Contains( dia, e => e.Nueva && !e.Cancelada && Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre == "Camiseta" && e.IdTarea == vestirse );
+        }
+
+        [Fact]
+        public void GuardarElDiaConLaSesionCaducadaMuestraElErrorYNoGuarda()
+        {
+            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0) );
+            Tocar( "Managers/GUIManager", "GUIManager.ShowSelectTarea" );
+            Esperar( 0.1f );
+            Tocar( DIALOGOS + "selectTarea", "SelectTarea.CrearTarea" );
+            lock ( Servidor.Sync )
+                Servidor.BuscarUsuario( Manager<SesionManager>.Instance._Usuario._Email ).Sesiones.Clear();
+            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
+            Esperar();
+
+            Assert.Contains( "La sesión no es válida", Pantalla_ );
+            Assert.True( GM.GetVistaController( Vista.Hoy ).DataChanged );
+            Assert.DoesNotContain( Servidor.TareasDia, e => e.EmailUsuario == alumno );
         }
 
         [Fact]

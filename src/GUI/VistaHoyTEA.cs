@@ -531,6 +531,7 @@ namespace TallaRen.GUI {
                 // last.
                 form.AddField(_sesionManager._Usuario._Email);
                 form.SubmitN(1, true, notificaciones: true);
+                form.ClearFields();
 
                 // Yields frames until the notify request finishes before reading its separate
                 // response buffer.
