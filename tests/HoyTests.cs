@@ -227,6 +227,12 @@ namespace TallaRen.Tests
             Assert.False( Escena_( DIALOGOS + "ventanaAgendasHoy" ).activeSelf );
             Assert.Equal( manana.Id, ( ( VistaHoy )GM.GetVistaController( Vista.Hoy ) )._Agenda._Id );
             Assert.Equal( new[] { "Desayunar", "Vestirse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
+
+            // Reloading the day keeps the chosen agenda.
+            Tocar( VISTAS + "Hoy", "VistaHoy.RefrescarVista" );
+            Esperar();
+            Assert.False( Escena_( DIALOGOS + "ventanaAgendasHoy" ).activeSelf );
+            Assert.Equal( 2, Fichas( Vista.Hoy ).Length );
         }
 
         [Fact]

@@ -278,7 +278,8 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// One agenda is loaded at once; several are offered in the AgendasHoy dialog.
+        /// One agenda is loaded at once; several are offered in the AgendasHoy dialog, unless the
+        /// day is reloaded with one of them already chosen.
         /// </summary>
         private void AgendasDiaCallback(Response response, object obj = null)
         {
@@ -288,9 +289,10 @@ namespace TallaRen.GUI
                 _agendasDia.Add(agenda);
             }
 
-            if (_agendasDia.Count == 1)
+            Agenda elegida = _Agenda != null ? _agendasDia.Find(a => a._Id == _Agenda._Id) : null;
+            if (_agendasDia.Count == 1 || elegida != null)
             {
-                _Agenda = _agendasDia[0];
+                _Agenda = elegida ?? _agendasDia[0];
                 CargarDia();
             }
             else if (_agendasDia.Count > 1)
