@@ -215,10 +215,10 @@ namespace TallaRen.GUI {
             UnityEngine.Vector3 position = agregarTarea.transform.localPosition;
             go.transform.localPosition = new Vector3(position.x, position.y, position.z);
             // The new tile takes the anchor's old place, and the anchor moves on to the next slot.
-            // The anchor is hidden by then, so its sprite is looked up among inactive objects.
             // When the count is an exact multiple of the row limit, the anchor returns to column
             // _x one row lower. Example: with _maxTareas 2 and _nTareas 2, the anchor drops one
-            // row to _y - (height / 1.25 + _offset).
+            // row to _y - (height / 1.25 + _offset). The anchor is hidden by then, so its sprite
+            // is looked up among inactive objects.
             if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas) {
                 float vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
                 agregarTarea.transform.localPosition = new Vector3(_x, vy, agregarTarea.transform.localPosition.z);
