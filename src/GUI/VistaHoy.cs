@@ -229,6 +229,11 @@ namespace TallaRen.GUI
         {
             RemoveTareas();
             _sinTareas.enabled = false;
+            // Leaving edit mode through the button keeps the button's own mode in step.
+            if (IsModoEdicionActivated && _buttonEditarLand != null && _buttonEditarPort != null)
+            {
+                (_pantallaLandscape ? _buttonEditarLand : _buttonEditarPort).SalirEditar();
+            }
             IsModoEdicionActivated = false;
             if (string.IsNullOrEmpty(_emailUsuario))
             {
@@ -273,7 +278,8 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// One agenda is loaded at once; several are offered in the AgendasHoy dialog.
+        /// One agenda is loaded at once; several are offered in the AgendasHoy dialog, unless the
+        /// day is reloaded with one of them already chosen.
         /// </summary>
         private void AgendasDiaCallback(Response response, object obj = null)
         {
@@ -283,9 +289,10 @@ namespace TallaRen.GUI
                 _agendasDia.Add(agenda);
             }
 
-            if (_agendasDia.Count == 1)
+            Agenda elegida = _Agenda != null ? _agendasDia.Find(a => a._Id == _Agenda._Id) : null;
+            if (_agendasDia.Count == 1 || elegida != null)
             {
-                _Agenda = _agendasDia[0];
+                _Agenda = elegida ?? _agendasDia[0];
                 CargarDia();
             }
             else if (_agendasDia.Count > 1)

@@ -231,7 +231,8 @@ namespace TallaRen.GUI
     /// further along. Example: _x=0, sprite width 100, _offset 20 and _nTareas 3 put the button at
     /// 0 + 120*3 = 360. Callers increment _nTareas before this call, so the button lands one slot
     /// past the new item. In the TEA view, icons are drawn at half scale, shifted 260 left and
-    /// fixed at y 200.
+    /// fixed at y 200. The button is hidden while the view loads, so its sprite is looked up among
+    /// inactive objects.
     /// </summary>
     private GameObject CreateSubtarea(Subtarea tareaO, Transform padre, GameObject agregarTarea, float _x, float _y)
     {
@@ -322,6 +323,7 @@ namespace TallaRen.GUI
       {
         _lastTarea = (_guiManager.GetVistaController(Vista.HoyTEA) as VistaHoyTEA).LastTarea;
       }
+      _idTarea = _lastTarea._Tarea._Id;
       Debug.Log(("_lastTarea = " + _lastTarea), _lastTarea);
       Debug.Log("_lastTarea.Subtareas = " + _lastTarea.Subtareas);
       _listaSubtareas = new List<Subtarea>(_lastTarea.Subtareas);
@@ -473,10 +475,16 @@ namespace TallaRen.GUI
 
     /// <summary>
     /// A Subtarea instance appears at most once in the list. Adding the same instance again only
-    /// overwrites its existing slot.
+    /// overwrites its existing slot. Its tile keeps a copy (OldTarea), so Confirm sends it as the
+    /// day's new version of the subtask.
     /// </summary>
     public void AddTareasEditadas(Subtarea ta)
     {
+      foreach (GameObject go in _pantallaLandscape ? listaSubtareasLand : listaSubtareasPort)
+      {
+        if (go.GetComponent<GUISubtarea>()._Subtarea == ta && go.GetComponent<GUISubtarea>().OldTarea == null)
+          go.GetComponent<GUISubtarea>().OldTarea = new Subtarea(ta);
+      }
       if (!_listaSubtareasModificadas.Contains(ta))
       {
         _listaSubtareasModificadas.Add(ta);
@@ -845,15 +853,19 @@ namespace TallaRen.GUI
       }
       int indTarea = 0;
       indSub = 0;
+      total = 0;
       if (_listaPosicionesSubtareas.Count > 0)
       {
         // This iterates over the returned ids, not the positions, so the loop count follows what
-        // the server sent back.
+        // the server sent back. A removed subtask is only cancelled for the day.
         for (int i = 0; i < _listaIDSubtareas.Count; i++)
         {
           indSub = _listaPosicionesSubtareas[i];
           indTarea = _listaIDSubtareas[i];
           Subtarea cur = lista[indSub].GetComponent<GUISubtarea>()._Subtarea;
+          if (cur._Cancelada)
+            continue;
+          total++;
 
           _asignarSubtareasForm.AddField(_sesionManager._Usuario._Email);
           _asignarSubtareasForm.AddField(_sesionManager._Sesion);
@@ -865,7 +877,7 @@ namespace TallaRen.GUI
           _asignarSubtareasForm.AddField(cur._Completada.ToString());
           _asignarSubtareasForm.AddField(lista[indSub].GetComponent<GUISubtarea>().Orden.ToString());
         }
-        _asignarSubtareasForm.SubmitN(_listaIDSubtareas.Count, false, true);
+        _asignarSubtareasForm.SubmitN(total, false, true);
 
         _asignarSubtareasForm.ClearFields();
       }
