@@ -301,9 +301,9 @@ namespace TallaRen.GUI
             }
             else
             {
+                // A day without agenda still shows the tasks added to that day only.
                 _Agenda = null;
-                _sinTareas.enabled = true;
-                FinalCarga();
+                CargarDia();
             }
         }
 
