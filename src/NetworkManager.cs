@@ -629,6 +629,8 @@ namespace TallaRen {
 
 		private IEnumerator ProcessPostMethodImgRec(string url, List<string> names, List<string> values, byte[] bytes, string forcedName = "", params ResponseHandler[] handlers) {
 			_lastRequest = () => ProcessPostMethodImgRec(url, names, values, bytes, forcedName, handlers);
+			// Whoever waits on Finished (the reward's confirmation) waits for the upload too.
+			Finished = false;
 			GUIManager.Instance.Carga();
 			string completeURL = _mainURL + "/cgi-bin/" + url;
 
@@ -651,6 +653,7 @@ namespace TallaRen {
 			yield return www.SendWebRequest();
 
 			_lastResponse = www.downloadHandler.text;
+			Finished = true;
 			if(!string.IsNullOrEmpty(www.error)) {
 				GUIManager.Instance.ShowErrorConexion();
 			}
