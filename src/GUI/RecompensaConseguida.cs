@@ -53,8 +53,10 @@ namespace TallaRen.GUI
         // ---------------------------------------------------------------------------------------------
         public void ConfirmarRecompensaCallback(Response response, System.Object obj = null)
         {
-            // After the server answers, the main screen checks again for validated rewards.
-            StartCoroutine((Manager<GUIManager>.Instance.GetPantallaController(Pantalla.Principal) as PrincipalController).CheckRecompensasValidadas());
+            // After the server answers, the main screen checks again for validated rewards; the
+            // check runs there because this dialog is already hidden.
+            PrincipalController principal = Manager<GUIManager>.Instance.GetPantallaController(Pantalla.Principal) as PrincipalController;
+            principal.StartCoroutine(principal.CheckRecompensasValidadas());
         }
     }
 }
