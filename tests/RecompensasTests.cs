@@ -174,22 +174,25 @@ namespace TallaRen.Tests
             A( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
             A( FilaDe( alumno ), "UIUsuario.VerPerfil" );
             A( Vistas + "Usuario", "VistaUsuario.MostrarHoy" );
-            GUITarea tile = Escena.Buscar( Vistas + "Hoy" ).GetComponentsInChildren<GUITarea>().Single();
+            // Saving the day reloads it, with new tiles.
+            Func<GUITarea> tile = () => Escena.Buscar( Vistas + "Hoy" ).GetComponentsInChildren<GUITarea>().Single();
             Func<Server.RecompensaUsuario> guardada = () => Servidor.RecompensasUsuario.SingleOrDefault( x => x.EmailUsuario == alumno.Email );
 
             // Attach one from the favourites, then save the day.
-            tile.ShowRecompensa();
+            tile().ShowRecompensa();
+            Esperar();
             Assert.True( Abierto( "selectRecompensa" ) );
             Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.FavoritosRecompensa" );
             A( Dialogos + "selectRecompensa/Favoritos", "MenuElement.CambioVista" );
             A( Favoritos + Fila, "GUIRecompensa.SelectRecompensa" );
             Assert.Equal( Vista.Hoy, GM.VistaActual );
-            Assert.Equal( helado.Id, tile._IDRecompensa );
+            Assert.Equal( helado.Id, tile()._IDRecompensa );
             A( Principal, "PrincipalController.Confirm" );
             Assert.Equal( helado.Id, guardada().IdRecompensa );
 
             // Change it for a new one, created for this task.
-            tile.ShowRecompensa();
+            tile().ShowRecompensa();
+            Esperar();
             Assert.True( Abierto( "editRecompensa" ) );
             Tocar( Dialogos + "editRecompensa", "EditRecompensa.CambiarRecompensa" );
             Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.CrearRecompensa" );
@@ -200,15 +203,16 @@ namespace TallaRen.Tests
             A( Principal, "PrincipalController.Confirm" );
             Server.Recompensa parque = Servidor.Recompensas.Single( x => x.Nombre == "Parque" && x.Creador == tutor.Email );
             Assert.Equal( Vista.Hoy, GM.VistaActual );
-            Assert.Equal( parque.Id, tile._IDRecompensa );
-            Assert.Equal( "Parque", tile.RecompensaName );
+            Assert.Equal( parque.Id, tile()._IDRecompensa );
+            Assert.Equal( "Parque", tile().RecompensaName );
             A( Principal, "PrincipalController.Confirm" );
             Assert.Equal( parque.Id, guardada().IdRecompensa );
 
             // Remove it.
-            tile.ShowRecompensa();
+            tile().ShowRecompensa();
+            Esperar();
             Tocar( Dialogos + "editRecompensa", "EditRecompensa.EliminarRecompensa" );
-            Assert.Equal( 0, tile._IDRecompensa );
+            Assert.Equal( 0, tile()._IDRecompensa );
             A( Principal, "PrincipalController.Confirm" );
             Assert.Null( guardada() );
         }
