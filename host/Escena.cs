@@ -73,7 +73,7 @@ namespace TallaRen.Host
             ( "_asignarCalendario", T( typeof( AsignarCalendario ) ) ), ( "_selectRecompensa", T( typeof( SelectRecompensa ) ) ),
             ( "_editRecompensa", T( typeof( EditRecompensa ) ) ), ( "_concederRecompensa", T( typeof( ConcederRecompensa ) ) ),
             ( "_deleteAgendaTutorial", T( typeof( EliminarAgendaTutorial ) ) ), ( "_recompensasDisponibles", T( typeof( RecompensasDisponibles ) ) ),
-            ( "_agendaToTutorial", T( typeof( AddAgendaTutorial ) ) ), ( "_recompensaConcedida", T( typeof( RecompensaConseguida ) ) ),
+            ( "_agendaToTutorial", T( typeof( AddAgendaTutorial ) ) ), ( "_recompensaConcedida", T( typeof( RecompensaConseguida ), typeof( ImageDecoder ) ) ),
             ( "_backMessage", T( typeof( DescartarCambios ) ) ), ( "_lateralMessage", T( typeof( DescartarCambios ) ) ),
             ( "_addFamiliar", T( typeof( AddFamiliar ), typeof( NGUIForm ) ) ), ( "_addAlumno", T( typeof( AddFamiliar ), typeof( NGUIForm ) ) ),
             ( "_addParentesco", T( typeof( AddParentesco ), typeof( NGUIForm ) ) ), ( "_userAsignado", T( typeof( UserAsignado ) ) ),

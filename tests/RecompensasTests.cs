@@ -274,6 +274,7 @@ namespace TallaRen.Tests
             Assert.True( Abierto( "recompensaConcedida" ) );
             Assert.Equal( "Helado", Texto( Dialogos + "recompensaConcedida/_nombreRecompensa" ) );
             Assert.Equal( "Tutor: Ana López", Texto( Dialogos + "recompensaConcedida/_nombreTutor" ) );
+            Assert.NotNull( Escena.Buscar( Dialogos + "recompensaConcedida/_imagen" ).GetComponent<UITexture>().mainTexture );
             A( Dialogos + "recompensaConcedida", "RecompensaConseguida.Confirm" );
 
             Assert.True( helado.Vista );
