@@ -362,7 +362,6 @@ namespace TallaRen.Host
         static readonly Formulario[] Formularios =
         {
             F( "PantallaLogin", "login", true, Method.Post, "email,password", Pantalla.Principal, Vista.None, "_email,_password" ),
-            F( "PantallaLogin._formVersion", "check_version", true, Method.Post, "version" ),
             F( "PantallaRegistro", "registro", false, Method.Post, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",entidad",
                 Pantalla.Warning, Vista.None, string.Join( ",", Registro.Select( r => r.nombre ) ) + ",_entidad" ),
             F( DIALOGOS + "recuperarPass|", "recuperar_password", false, Method.Post, "email", Pantalla.Login, Vista.None, "email" ),
