@@ -862,24 +862,7 @@ namespace TallaRen.GUI
 
 		public void RenderRecompensa(string url)
 		{
-			StartCoroutine(RenderRecompensaCoroutine(url));
-		}
-
-		private IEnumerator RenderRecompensaCoroutine(string url)
-		{
-			WWW www = new WWW(url);
-			yield return www;
-
-			if (!string.IsNullOrEmpty(www.error))
-			{
-				Debug.Log("Error cargando: " + url + ", " + www.error);
-			}
-			else
-			{
-				Texture2D texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
-				www.LoadImageIntoTexture(texture);
-				_recompensa.mainTexture = texture;
-			}
+			StartCoroutine(ImageDecoder.CargarEn(url, _recompensa));
 		}
 		#endregion
 	}

@@ -130,6 +130,26 @@ namespace TallaRen.GUI
       }
     }
 
+    /// <summary>
+    /// Downloads the picture at url into destino. On an error the picture stays as it was.
+    /// </summary>
+    public static IEnumerator CargarEn(string url, UITexture destino)
+    {
+      WWW www = new WWW(url);
+      yield return www;
+
+      if (!string.IsNullOrEmpty(www.error))
+      {
+        Debug.Log("Error cargando: " + url + ", " + www.error);
+      }
+      else
+      {
+        Texture2D texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
+        www.LoadImageIntoTexture(texture);
+        destino.mainTexture = texture;
+      }
+    }
+
     public void SelectImage(GameObject obj = null, VistaController vis = null)
     {
       StartCoroutine(SelectImageCoroutine(obj, vis));

@@ -184,19 +184,7 @@ namespace TallaRen.GUI
                 yield break;
             }
 
-            WWW www = new WWW(url);
-            yield return www;
-
-            if (!string.IsNullOrEmpty(www.error))
-            {
-                Debug.Log("Error cargando: " + url + ", " + www.error);
-            }
-            else
-            {
-                Texture2D texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
-                www.LoadImageIntoTexture(texture);
-                _fotoUsuario.mainTexture = texture;
-            }
+            yield return ImageDecoder.CargarEn(url, _fotoUsuario);
         }
 
         #region Notificaciones
