@@ -137,8 +137,6 @@ namespace UnityEngine
             get { return _enabled; }
             set { Player.SetEnabled( this, value ); }
         }
-
-        public bool isActiveAndEnabled { get { return _enabled && _gameObject != null && _gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour

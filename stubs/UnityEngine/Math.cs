@@ -7,9 +7,6 @@ namespace UnityEngine
 {
     public static class Mathf
     {
-        public const float PI = ( float )Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs( float f ) { return Math.Abs( f ); }
@@ -19,13 +16,10 @@ namespace UnityEngine
         public static float Max( float a, float b ) { return a > b ? a : b; }
         public static int Min( int a, int b ) { return a < b ? a : b; }
         public static int Max( int a, int b ) { return a > b ? a : b; }
-        public static float Sign( float f ) { return f >= 0f ? 1f : -1f; }
         public static float Round( float f ) { return ( float )Math.Round( f ); }
         public static float Floor( float f ) { return ( float )Math.Floor( f ); }
-        public static float Ceil( float f ) { return ( float )Math.Ceiling( f ); }
         public static int RoundToInt( float f ) { return ( int )Math.Round( f ); }
         public static int FloorToInt( float f ) { return ( int )Math.Floor( f ); }
-        public static int CeilToInt( float f ) { return ( int )Math.Ceiling( f ); }
 
         public static float Clamp( float value, float min, float max ) { return value < min ? min : value > max ? max : value; }
         public static int Clamp( int value, int min, int max ) { return value < min ? min : value > max ? max : value; }
@@ -114,14 +108,12 @@ namespace UnityEngine
         public Color( float r, float g, float b ) : this( r, g, b, 1f ) { }
 
         public static Color white { get { return new Color( 1f, 1f, 1f, 1f ); } }
-        public static Color black { get { return new Color( 0f, 0f, 0f, 1f ); } }
         public static Color red { get { return new Color( 1f, 0f, 0f, 1f ); } }
         public static Color green { get { return new Color( 0f, 1f, 0f, 1f ); } }
         public static Color blue { get { return new Color( 0f, 0f, 1f, 1f ); } }
         public static Color yellow { get { return new Color( 1f, 0.92156863f, 0.015686275f, 1f ); } }
         public static Color gray { get { return new Color( 0.5f, 0.5f, 0.5f, 1f ); } }
         public static Color grey { get { return gray; } }
-        public static Color clear { get { return new Color( 0f, 0f, 0f, 0f ); } }
 
         public static Color Lerp( Color a, Color b, float t )
         {
@@ -181,11 +173,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public float xMin { get { return x; } }
-        public float yMin { get { return y; } }
-        public float xMax { get { return x + width; } }
-        public float yMax { get { return y + height; } }
 
         public override string ToString() { return string.Format( CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height ); }
     }

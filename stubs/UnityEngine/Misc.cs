@@ -3,7 +3,6 @@
 // uses, AndroidJavaClass/AndroidJavaObject (inert: only reached on Android), and the
 // UnityEngine.UI / UnityEngine.SceneManagement namespaces (imported only).
 using System;
-using System.Diagnostics;
 using System.Text.RegularExpressions;
 
 namespace UnityEngine
@@ -11,7 +10,6 @@ namespace UnityEngine
     public static class Time
     {
         private const float FrameSeconds = 1f / 30f;
-        private static readonly Stopwatch s_real = Stopwatch.StartNew();
         private static float s_time;
         private static float s_unscaledTime;
         private static int s_frameCount;
@@ -21,8 +19,7 @@ namespace UnityEngine
         public static float deltaTime { get { return FrameSeconds * timeScale; } }
         public static float unscaledDeltaTime { get { return FrameSeconds; } }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get { return s_frameCount; } }
-        public static float realtimeSinceStartup { get { return ( float )s_real.Elapsed.TotalSeconds; } }
+        internal static int frameCount { get { return s_frameCount; } }
 
         internal static void Advance()
         {
@@ -87,10 +84,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get { return "1.0"; } }
-        public static string persistentDataPath { get { return PlayerPrefs.DataFolder; } }
-
-        public static void OpenURL( string url ) { Console.Out.WriteLine( "OpenURL: " + url ); }
-        public static void Quit() { Console.Out.WriteLine( "Application.Quit()" ); }
     }
 
     public enum KeyCode
@@ -116,8 +109,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Unknown;
 
-        public static bool GetKey( KeyCode key ) { return false; }
-        public static bool GetKeyDown( KeyCode key ) { return false; }
         public static bool GetKeyUp( KeyCode key ) { return false; }
     }
 

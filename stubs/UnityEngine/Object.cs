@@ -56,7 +56,6 @@ namespace UnityEngine
 
         public static void Destroy( Object obj ) { Player.QueueDestroy( obj, 0f ); }
         public static void Destroy( Object obj, float t ) { Player.QueueDestroy( obj, t ); }
-        public static void DestroyImmediate( Object obj ) { Player.DestroyNow( obj ); }
 
         public static Object Instantiate( Object original ) { return Player.Clone( original, null, false, true ); }
         public static Object Instantiate( Object original, Transform parent ) { return Player.Clone( original, parent, false, false ); }

@@ -13,8 +13,6 @@ namespace UnityEngine
         private sealed class Store
         {
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
-            public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
         }
 
         private static readonly object s_lock = new object();
@@ -55,39 +53,11 @@ namespace UnityEngine
             File.WriteAllText( FilePath, JsonSerializer.Serialize( Current ) );
         }
 
-        private static void Remove( Store store, string key )
-        {
-            store.strings.Remove( key );
-            store.ints.Remove( key );
-            store.floats.Remove( key );
-        }
-
         public static void SetString( string key, string value )
         {
             lock ( s_lock )
             {
-                Remove( Current, key );
                 Current.strings[ key ] = value ?? "";
-                Write();
-            }
-        }
-
-        public static void SetInt( string key, int value )
-        {
-            lock ( s_lock )
-            {
-                Remove( Current, key );
-                Current.ints[ key ] = value;
-                Write();
-            }
-        }
-
-        public static void SetFloat( string key, float value )
-        {
-            lock ( s_lock )
-            {
-                Remove( Current, key );
-                Current.floats[ key ] = value;
                 Write();
             }
         }
@@ -100,33 +70,17 @@ namespace UnityEngine
                 return Current.strings.TryGetValue( key, out string value ) ? value : defaultValue;
         }
 
-        public static int GetInt( string key ) { return GetInt( key, 0 ); }
-
-        public static int GetInt( string key, int defaultValue )
-        {
-            lock ( s_lock )
-                return Current.ints.TryGetValue( key, out int value ) ? value : defaultValue;
-        }
-
-        public static float GetFloat( string key ) { return GetFloat( key, 0f ); }
-
-        public static float GetFloat( string key, float defaultValue )
-        {
-            lock ( s_lock )
-                return Current.floats.TryGetValue( key, out float value ) ? value : defaultValue;
-        }
-
         public static bool HasKey( string key )
         {
             lock ( s_lock )
-                return Current.strings.ContainsKey( key ) || Current.ints.ContainsKey( key ) || Current.floats.ContainsKey( key );
+                return Current.strings.ContainsKey( key );
         }
 
         public static void DeleteKey( string key )
         {
             lock ( s_lock )
             {
-                Remove( Current, key );
+                Current.strings.Remove( key );
                 Write();
             }
         }

@@ -162,21 +162,6 @@ namespace UnityEngine
                 _pixels[ i ] = Fix( colors[ i ] );
         }
 
-        public Color GetPixel( int x, int y )
-        {
-            if ( _pixels.Length == 0 )
-                return Color.clear;
-            x = Mathf.Clamp( x, 0, _width - 1 );
-            y = Mathf.Clamp( y, 0, _height - 1 );
-            return _pixels[ y * _width + x ];
-        }
-
-        public void SetPixel( int x, int y, Color color )
-        {
-            if ( x >= 0 && y >= 0 && x < _width && y < _height )
-                _pixels[ y * _width + x ] = Fix( color );
-        }
-
         private Color32 Fix( Color32 c )
         {
             if ( !HasAlpha )
@@ -339,8 +324,6 @@ namespace UnityEngine
         public override int height { get { return _frameHeight; } }
         public bool isPlaying { get { return _playing; } }
         public bool didUpdateThisFrame { get { return _playing; } }
-        public int videoRotationAngle { get { return 0; } }
-        public bool videoVerticallyMirrored { get { return false; } }
 
         public void Play()
         {
