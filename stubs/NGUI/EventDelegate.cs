@@ -1,5 +1,5 @@
 // Stand-in for NGUI's EventDelegate: a callback or a target's method called by name (private ones too),
-// the element of the widgets' event lists (onClick, onChange, onSubmit, onFinished).
+// the element of the widgets' onChange lists.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -101,12 +101,6 @@ public class EventDelegate
 		return found;
 	}
 
-	bool Matches(Callback call)
-	{
-		if (mCallback != null) return mCallback == call;
-		return call != null && (object)mTarget == call.Target && mMethodName == call.Method.Name;
-	}
-
 	public override string ToString()
 	{
 		return mTarget == null ? (mCallback == null ? "[empty]" : mCallback.Method.Name) : mTarget.GetType().Name + "." + mMethodName;
@@ -141,84 +135,6 @@ public class EventDelegate
 			}
 			++i;
 		}
-	}
-
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list == null) return false;
-		foreach (EventDelegate del in list)
-		{
-			if (del != null && del.isValid) return true;
-		}
-		return false;
-	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return null;
-		list.Clear();
-		return Add(list, callback);
-	}
-
-	public static void Set(List<EventDelegate> list, EventDelegate del)
-	{
-		if (list == null) return;
-		list.Clear();
-		list.Add(del);
-	}
-
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		return Add(list, callback, false);
-	}
-
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot)
-	{
-		if (list == null) return null;
-		foreach (EventDelegate del in list)
-		{
-			if (del != null && del.Matches(callback)) return del;
-		}
-		EventDelegate added = new EventDelegate(callback);
-		added.oneShot = oneShot;
-		list.Add(added);
-		return added;
-	}
-
-	public static void Add(List<EventDelegate> list, EventDelegate ev)
-	{
-		Add(list, ev, ev != null && ev.oneShot);
-	}
-
-	public static void Add(List<EventDelegate> list, EventDelegate ev, bool oneShot)
-	{
-		if (list == null || ev == null) return;
-		foreach (EventDelegate del in list)
-		{
-			if (del == ev || (del != null && del.mCallback == null && ev.mCallback == null
-				&& (object)del.mTarget == ev.mTarget && del.mMethodName == ev.mMethodName)) return;
-		}
-		ev.oneShot = oneShot;
-		list.Add(ev);
-	}
-
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return false;
-		for (int i = 0; i < list.Count; i++)
-		{
-			if (list[i] != null && list[i].Matches(callback))
-			{
-				list.RemoveAt(i);
-				return true;
-			}
-		}
-		return false;
-	}
-
-	public static bool Remove(List<EventDelegate> list, EventDelegate ev)
-	{
-		return list != null && list.Remove(ev);
 	}
 
 	#endregion

@@ -1,18 +1,14 @@
 // Stand-in for NGUI's UIInput, UIToggle and UIPopupList: they keep their value and run onChange
-// (with their static current set) when the value changes.
+// when the value changes (the toggle and the popup with their static current set).
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-	/// <summary>The input whose onChange or onSubmit is running.</summary>
-	public static UIInput current;
-
 	/// <summary>The label that shows the text; a child label when left empty.</summary>
 	public UILabel label;
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
 	[SerializeField] protected string mValue = "";
 
@@ -29,7 +25,7 @@ public class UIInput : MonoBehaviour
 		if (mValue == value) return;
 		mValue = value;
 		UpdateLabel();
-		if (notify) ExecuteOnChange();
+		if (notify) EventDelegate.Execute(onChange);
 	}
 
 	protected virtual void Awake()
@@ -41,35 +37,6 @@ public class UIInput : MonoBehaviour
 	{
 		if (label == null) label = GetComponentInChildren<UILabel>();
 		if (label != null) label.text = mValue;
-	}
-
-	protected void ExecuteOnChange()
-	{
-		UIInput previous = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onChange);
-		}
-		finally
-		{
-			current = previous;
-		}
-	}
-
-	/// <summary>What pressing return does: runs onSubmit.</summary>
-	public void Submit()
-	{
-		UIInput previous = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onSubmit);
-		}
-		finally
-		{
-			current = previous;
-		}
 	}
 }
 

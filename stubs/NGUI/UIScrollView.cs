@@ -22,8 +22,8 @@ public class UIScrollView : MonoBehaviour
 	/// <summary>The scroll bars move the view, as NGUI wires them.</summary>
 	protected virtual void Start()
 	{
-		if (horizontalScrollBar != null) EventDelegate.Add(horizontalScrollBar.onChange, OnScrollBar);
-		if (verticalScrollBar != null) EventDelegate.Add(verticalScrollBar.onChange, OnScrollBar);
+		if (horizontalScrollBar != null) horizontalScrollBar.onChange.Add(new EventDelegate(OnScrollBar));
+		if (verticalScrollBar != null) verticalScrollBar.onChange.Add(new EventDelegate(OnScrollBar));
 	}
 
 	public void OnScrollBar()
