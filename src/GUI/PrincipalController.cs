@@ -133,11 +133,6 @@ namespace TallaRen.GUI
             _menuLateral.SetActive(show);
         }
 
-        public void ToggleMenuLateral()
-        {
-            ShowMenuLateral(!_menuLateral.activeSelf);
-        }
-
         /// <summary>
         /// Botón confirmar de la barra inferior: confirma la vista actual.
         /// </summary>
@@ -231,10 +226,7 @@ namespace TallaRen.GUI
         /// </summary>
         public IEnumerator CheckRecompensasValidadas()
         {
-            if (_sesionManager._Usuario != null)
-            {
-                yield return StartCoroutine(Pedir(_formRecompensasValidadas, RecompensasValidadasCallback));
-            }
+            yield return StartCoroutine(Pedir(_formRecompensasValidadas, RecompensasValidadasCallback));
         }
 
         /// <summary>
@@ -242,11 +234,6 @@ namespace TallaRen.GUI
         /// </summary>
         private void AgendasCompartidasCallback(Response response, object obj = null)
         {
-            if (_sesionManager._Usuario == null)
-            {
-                return;
-            }
-
             List<int> anteriores = _listaAgendasCompartidas.ConvertAll(a => a._IdAgenda);
             bool nuevas = false;
             _listaAgendasCompartidas.Clear();
@@ -268,11 +255,6 @@ namespace TallaRen.GUI
         /// </summary>
         private void RecompensasCallback(Response response, object obj = null)
         {
-            if (_sesionManager._Usuario == null)
-            {
-                return;
-            }
-
             List<string> sinConceder = new List<string>();
             _listaRecompensas.Clear();
             foreach (RecompensaUsuario recompensa in _parserManager.Parse(response.Text, false))
@@ -293,11 +275,6 @@ namespace TallaRen.GUI
         /// </summary>
         private void RecompensasValidadasCallback(Response response, object obj = null)
         {
-            if (_sesionManager._Usuario == null)
-            {
-                return;
-            }
-
             foreach (RecompensaUsuario recompensa in _parserManager.Parse(response.Text, false))
             {
                 if (recompensa.Validada)

@@ -166,11 +166,7 @@ namespace TallaRen.GUI
             guiTarea._HoraInicio.text = Hora(tarea._HoraInicio);
             guiTarea._HoraFin.text = Hora(tarea._HoraFin);
             // The placeholder frame gives way to the picture.
-            UISprite marco = guiTarea.Pictograma.transform.parent.GetComponent<UISprite>();
-            if (marco != null)
-            {
-                marco.enabled = false;
-            }
+            guiTarea.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
             guiTarea.Pictograma.enabled = true;
             guiTarea.IsFavorito = tarea._Favorito;
             guiTarea.IsCompartido = tarea._Compartido;
@@ -181,11 +177,7 @@ namespace TallaRen.GUI
             go.GetComponentInChildren<ImageDecoder>().RenderImage(tarea._Pictograma);
 
             // Dragging a tile scrolls this view.
-            UIDragScrollView drag = go.GetComponent<UIDragScrollView>();
-            if (drag != null)
-            {
-                drag.scrollView = GetComponent<UIScrollView>();
-            }
+            go.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
 
             _tareas.Add(guiTarea);
             Recolocar();

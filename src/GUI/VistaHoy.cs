@@ -48,11 +48,6 @@ namespace TallaRen.GUI
         [SerializeField] private NGUIForm _formGuardarDia = null;
 
         /// <summary>
-        /// email, sesion, dia, mes, email_usuario, id_tarea, completada, cancelada.
-        /// </summary>
-        [SerializeField] private NGUIForm _formCompletarTarea = null;
-
-        /// <summary>
         /// Set by the scanner when it opens the agenda it recognised.
         /// </summary>
         public bool _fromEscaner;
@@ -180,24 +175,6 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// Opens the reward picker for a tile; the picked reward is written to TareaAsignar.
-        /// </summary>
-        public void ShowRecompensa(GameObject tarea)
-        {
-            _tareaAsignar = tarea;
-            _guiManager.ShowSelectRecompensa(tarea);
-        }
-
-        /// <summary>
-        /// Opens the change/remove dialog for a tile's reward.
-        /// </summary>
-        public void EditarRecompensa(GameObject tarea)
-        {
-            _tareaAsignar = tarea;
-            _guiManager.ShowEditRecompensa(tarea);
-        }
-
-        /// <summary>
         /// While the day runs (Simular or a scanned agenda) only the first task neither completed
         /// nor cancelled is current and can be tapped; otherwise every tile can be tapped.
         /// </summary>
@@ -230,7 +207,7 @@ namespace TallaRen.GUI
             RemoveTareas();
             _sinTareas.enabled = false;
             // Leaving edit mode through the button keeps the button's own mode in step.
-            if (IsModoEdicionActivated && _buttonEditarLand != null && _buttonEditarPort != null)
+            if (IsModoEdicionActivated)
             {
                 (_pantallaLandscape ? _buttonEditarLand : _buttonEditarPort).SalirEditar();
             }
@@ -389,10 +366,7 @@ namespace TallaRen.GUI
         private void FinalCarga()
         {
             ChangeCurrentTask();
-            if (_buttonEditarLand != null && _buttonEditarPort != null)
-            {
-                ShowEditButton = Editable;
-            }
+            ShowEditButton = Editable;
             if (ShowAgenda && _editarAgenda && Editable)
             {
                 Editar(true);
@@ -484,35 +458,6 @@ namespace TallaRen.GUI
         {
             _guiManager.ShowMensajeConfirmacion("Agenda guardada", "La agenda se ha guardado correctamente.");
             RefrescarVista();
-        }
-
-        /// <summary>
-        /// Sends a task's completed/cancelled state. Tiles of this view belong to the day shown;
-        /// any other tile is the pupil's own task of today.
-        /// </summary>
-        public void CompletarTarea(GUITarea tarea)
-        {
-            bool propia = _tareas.Contains(tarea);
-            tarea._Tarea._Completada = tarea.IsCompletada;
-            tarea._Tarea._Cancelada = tarea.IsCancelada;
-
-            NGUIForm form = _formCompletarTarea;
-            form.ClearFields();
-            form.AddField(_sesionManager._Usuario._Email);
-            form.AddField(_sesionManager._Sesion);
-            form.AddField((propia ? _dia : DateTime.Now.Day).ToString());
-            form.AddField((propia ? _mes : DateTime.Now.Month).ToString());
-            form.AddField(propia ? _emailUsuario : _sesionManager._Usuario._Email);
-            form.AddField(tarea._Tarea._Id.ToString());
-            form.AddField(tarea.IsCompletada.ToString());
-            form.AddField(tarea.IsCancelada.ToString());
-            form.SubmitN(1, true, false);
-            form.ClearFields();
-
-            if (propia)
-            {
-                ChangeCurrentTask();
-            }
         }
 
         /// <summary>

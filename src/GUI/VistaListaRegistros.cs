@@ -104,11 +104,7 @@ namespace TallaRen.GUI
                 GameObject fila = Instantiate(_filaLista, _panelFilas.transform);
                 fila.SetActive(true);
                 fila.transform.localScale = Vector3.one;
-                UIDragScrollView drag = fila.GetComponent<UIDragScrollView>();
-                if (drag != null)
-                {
-                    drag.scrollView = GetComponent<UIScrollView>();
-                }
+                fila.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
                 RellenarFila(fila, registro);
                 _filas.Add(fila);
                 _registros.Add(registro);
@@ -128,10 +124,9 @@ namespace TallaRen.GUI
             for (int i = 0; i < _filas.Count; i++)
             {
                 string url = ImagenRegistro(_registros[i]);
-                ImageDecoder decoder = _filas[i] != null ? _filas[i].GetComponentInChildren<ImageDecoder>() : null;
-                if (url != null && decoder != null)
+                if (url != null)
                 {
-                    decoder.RenderImage(url, null);
+                    _filas[i].GetComponentInChildren<ImageDecoder>().RenderImage(url, null);
                 }
             }
         }
@@ -156,11 +151,7 @@ namespace TallaRen.GUI
         {
             foreach (GameObject fila in _filas)
             {
-                UIButton boton = fila.GetComponent<UIButton>();
-                if (boton != null)
-                {
-                    boton.enabled = FilasSeleccionables;
-                }
+                fila.GetComponent<UIButton>().enabled = FilasSeleccionables;
             }
         }
 
