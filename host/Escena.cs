@@ -166,13 +166,13 @@ namespace TallaRen.Host
             ( VISTAS + "Cronometro/_minutosLand", true, T( typeof( UILabel ) ) ), ( VISTAS + "Cronometro/_segundosLand", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "Cronometro/_minutosPort", true, T( typeof( UILabel ) ) ), ( VISTAS + "Cronometro/_segundosPort", true, T( typeof( UILabel ) ) ),
             ( VISTAS + "HoyTEA/_sinTareasLand", true, T( typeof( UILabel ) ) ), ( VISTAS + "HoyTEA/_sinTareasPort", true, T( typeof( UILabel ) ) ),
-            ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
+            ( PREFABS + "Agenda", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaTutorial", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ) ) ),
             ( PREFABS + "AgendaHistoria", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaTutorial ), typeof( GUIAgenda ) ) ),
             ( PREFABS + "AgendaHoy", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIAgendaHoy ) ) ),
             ( PREFABS + "AgendaCompartida", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIAgendaCompartida ) ) ),
-            ( PREFABS + "Calendario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( GUICalendario ) ) ),
-            ( PREFABS + "Recompensa", true, T( typeof( UISprite ), typeof( UIButton ), typeof( ImageDecoder ), typeof( GUIRecompensa ) ) ),
+            ( PREFABS + "Calendario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( GUICalendario ) ) ),
+            ( PREFABS + "Recompensa", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIRecompensa ) ) ),
             ( PREFABS + "RecompensaUsuario", true, T( typeof( UISprite ), typeof( UIButton ), typeof( UIDragScrollView ), typeof( ImageDecoder ), typeof( GUIRecompensaUsuario ) ) ),
             ( PREFABS + "Usuario/_medalla2", true, T( typeof( UISprite ) ) ),
             ( DIALOGOS + "selectRecompensa/Crear", true, T( typeof( UIButton ), typeof( MenuElement ) ) ),
@@ -287,7 +287,7 @@ namespace TallaRen.Host
         };
 
         /// <summary>Pictures of the scene, assets read with Resources.Load when it loads: "Type.field" (a
-        /// Texture2D field, or the picture of a UITexture field) and the asset.</summary>
+        /// Texture2D field, or the picture of a UITexture field, which takes the picture's size) and the asset.</summary>
         static readonly (string destino, string recurso)[] Imagenes =
         {
             ( "Matcher.fotoUITexture", "Escena/foto" ), ( "Scanner.baseTexture", "Escena/foto" ),
@@ -410,7 +410,6 @@ namespace TallaRen.Host
             F( "AceptarAgendaCompartida._rechazarForm", "rechazar_agenda_compartida", true, Method.Post, "email,sesion,id_agenda,email_creador,email_invitado" ),
             F( VISTAS + "Tutoriales|VistaListaTutoriales", "get_tutoriales", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.Tutoriales ),
             F( VISTAS + "Historias|VistaListaTutoriales", "get_historias", true, Method.Get, "email,sesion", Pantalla.Principal, Vista.Historias ),
-            F( "VistaListaTutoriales._removeAgendaTutorialForm", "eliminar_tutorial", true, Method.Post, "email,sesion,id_agenda" ),
             F( "AddAgendaTutorial._historialAgendasForm", "get_agendas_historial", true, Method.Get, "email,sesion" ),
             F( "AceptarAgendaTutorial._agendaToTutorialForm", "crear_tutorial", true, Method.Post, "email,sesion,id_agenda", Pantalla.Principal, Vista.Tutoriales ),
             F( "EliminarAgendaTutorial._eliminarTutorialForm", "eliminar_tutorial", true, Method.Post, "email,sesion,id_agenda", Pantalla.Principal, Vista.Tutoriales ),
@@ -451,7 +450,6 @@ namespace TallaRen.Host
             F( "VistaHoy._formSubtareasDia", "get_subtareas_agenda_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario,id_agenda" ),
             F( "VistaHoy._formRecompensasDia", "get_recompensas_agenda_dia", true, Method.Get, "email,sesion,dia,mes,email_usuario,id_agenda" ),
             F( "VistaHoy._formTareasAgenda", "get_tareas_agenda", true, Method.Get, "email,sesion,id_agenda" ),
-            F( "VistaHoy._formCompletarTarea", "completar_tarea", true, Method.Post, "email,sesion,dia,mes,email_usuario,id_tarea,completada,cancelada" ),
             F( "VistaHoy._formGuardarDia", "guardar_dia", true, Method.Post, "email,sesion,dia,mes,email_usuario,id_agenda,id_tarea,nombre,pictograma,hora_inicio,hora_fin,orden,id_recompensa" ),
             F( VISTAS + "HistorialAgenda|VistaListaAgenda._formLista", "get_agendas_historial", true, Method.Get, "email,sesion" ),
             F( VISTAS + "FavoritosAgenda|VistaListaAgenda._formLista", "get_agendas_favoritas", true, Method.Get, "email,sesion" ),
@@ -560,7 +558,11 @@ namespace TallaRen.Host
             foreach ( var i in Imagenes )
                 foreach ( Component c in Destinos( i.destino, out string campo ) )
                     if ( Campo( c.GetType(), campo ).GetValue( c ) is UITexture widget )
+                    {
                         widget.mainTexture = Resources.Load<Texture2D>( i.recurso );
+                        widget.width = widget.mainTexture.width;
+                        widget.height = widget.mainTexture.height;
+                    }
                     else
                         Poner( c, campo, Resources.Load<Texture2D>( i.recurso ) );
             foreach ( var e in Cambios )

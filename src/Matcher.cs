@@ -18,7 +18,7 @@ public class Matcher : MonoBehaviour
 
     public void Match()
     {
-        Mat foto = new Mat(fotoUITexture.mainTexture.height, fotoUITexture.mainTexture.width, CvType.CV_8UC3);
+        Mat foto = new Mat(fotoUITexture.height, fotoUITexture.width, CvType.CV_8UC3);
         Utils.texture2DToMat((Texture2D)fotoUITexture.mainTexture, foto, true, 0);
 
         List< Mat> modelos = new List<Mat>();
