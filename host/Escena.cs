@@ -891,12 +891,17 @@ namespace TallaRen.Host
         #endregion
 
         #region Pantalla táctil y presentación
-        /// <summary>What a tap does: calls method on the component (type name) of the object at path, with
+        /// <summary>What a tap does: calls method on the component (type name) of the object at path, or of its
+        /// nearest parent that has one (as a button's onClick names the screen's handler), with
         /// the argument converted to the method's parameter (text, number, enum, bool, or an object path).</summary>
         public static object Tocar( string ruta, string componente, string metodo, string argumento = null )
         {
             GameObject go = Buscar( ruta ) ?? throw new ArgumentException( "No object at " + ruta );
-            Component c = go.GetComponents<Component>().FirstOrDefault( x => EsDe( x.GetType(), componente ) ) ?? throw new ArgumentException( ruta + " has no " + componente );
+            Component c = null;
+            for ( Transform t = go.transform; t != null && c == null; t = t.parent )
+                c = t.GetComponents<Component>().FirstOrDefault( x => EsDe( x.GetType(), componente ) );
+            if ( c == null )
+                throw new ArgumentException( ruta + " has no " + componente );
             int n = argumento == null ? 0 : 1;
             MethodInfo m = null;
             for ( Type t = c.GetType(); t != null && m == null; t = t.BaseType )
@@ -951,8 +956,8 @@ namespace TallaRen.Host
                 throw new ArgumentException( ruta + " has no UIInput, UIPopupList or UILabel" );
         }
 
-        /// <summary>What the screen shows: current screen and view, open dialogs, and the texts of their
-        /// active labels, inputs and popups (with their paths, for tap and type).</summary>
+        /// <summary>What the screen shows: current screen and view, open dialogs, the texts of their
+        /// active labels, inputs and popups, and their disabled buttons (with their paths, for tap and type).</summary>
         public static string Mostrar()
         {
             GUIManager gm = Manager<GUIManager>.Instance;
@@ -986,6 +991,8 @@ namespace TallaRen.Host
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );
+                if ( c is UIButton b && !b.isEnabled )
+                    sb.AppendLine( "  " + RutaDe( c.gameObject ) + " (disabled)" );
             }
         }
         #endregion

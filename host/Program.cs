@@ -11,11 +11,11 @@ namespace TallaRen.Host
     public static class Program
     {
         const string AYUDA = @"Commands:
-  tap <object path> <Component>.<Method> [argument]   call a handler, as a button's onClick does
+  tap <object path> <Component>.<Method> [argument]   call a handler, as a button's onClick does (not when disabled)
   type <object path> <text>                           type into an input (raises its onChange)
   pick <file>                                         the file the next file dialog answers with
   wait [seconds]                                      let time pass (default 1), and pending requests finish
-  show                                                current screen and view, open dialogs, their texts
+  show                                                current screen and view, open dialogs, their texts, disabled buttons
   quit";
 
         public static void Main()
@@ -56,6 +56,12 @@ namespace TallaRen.Host
                     case "quit":
                         return false;
                     case "tap" when partes.Length >= 3:
+                        UIButton boton = Escena.Buscar( partes[ 1 ] )?.GetComponent<UIButton>();
+                        if ( boton != null && !boton.isEnabled )
+                        {
+                            Console.WriteLine( partes[ 1 ] + " is disabled" );
+                            break;
+                        }
                         string[] resto = partes[ 2 ].Split( ' ', 2 );
                         int punto = resto[ 0 ].LastIndexOf( '.' );
                         Escena.Tocar( partes[ 1 ], resto[ 0 ].Substring( 0, punto ), resto[ 0 ].Substring( punto + 1 ), resto.Length > 1 ? resto[ 1 ] : null );
