@@ -1,6 +1,5 @@
 // Stand-in for NGUI's UIWidgetContainer, UIButtonColor and UIButton: the button tints its target widget
-// with the colour of its state (at once, no tween) and, when clicked while enabled, runs onClick.
-using System.Collections.Generic;
+// with its idle colour, or grey while it is disabled (at once, no tween).
 using UnityEngine;
 
 public abstract class UIWidgetContainer : MonoBehaviour
@@ -9,12 +8,10 @@ public abstract class UIWidgetContainer : MonoBehaviour
 
 public class UIButtonColor : UIWidgetContainer
 {
-	public enum State { Normal, Hover, Pressed, Disabled }
+	public enum State { Normal, Disabled }
 
 	/// <summary>The object whose widget is tinted; this object when left empty.</summary>
 	public GameObject tweenTarget;
-	public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
-	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 	public Color disabledColor = Color.grey;
 
 	[System.NonSerialized] protected State mState = State.Normal;
@@ -36,12 +33,6 @@ public class UIButtonColor : UIWidgetContainer
 			mDefaultColor = value;
 			UpdateColor(true);
 		}
-	}
-
-	public State state
-	{
-		get { return mState; }
-		set { SetState(value, false); }
 	}
 
 	protected virtual void Awake()
@@ -71,8 +62,6 @@ public class UIButtonColor : UIWidgetContainer
 		if (mWidget == null) return;
 		switch (mState)
 		{
-			case State.Hover: mWidget.color = hover; break;
-			case State.Pressed: mWidget.color = pressed; break;
 			case State.Disabled: mWidget.color = disabledColor; break;
 			default: mWidget.color = mDefaultColor; break;
 		}
@@ -81,11 +70,6 @@ public class UIButtonColor : UIWidgetContainer
 
 public class UIButton : UIButtonColor
 {
-	/// <summary>The button whose onClick is running.</summary>
-	public static UIButton current;
-
-	public List<EventDelegate> onClick = new List<EventDelegate>();
-
 	[SerializeField] bool mIsEnabled = true;
 
 	/// <summary>Whether the button reacts to clicks (greyed out when not); false while the component is disabled.</summary>
@@ -97,23 +81,6 @@ public class UIButton : UIButtonColor
 			if (mIsEnabled == value) return;
 			mIsEnabled = value;
 			SetState(value ? State.Normal : State.Disabled, false);
-		}
-	}
-
-	/// <summary>The click message: runs onClick with UIButton.current set, when the button is enabled.</summary>
-	public virtual void OnClick()
-	{
-		if (current == null && isEnabled)
-		{
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onClick);
-			}
-			finally
-			{
-				current = null;
-			}
 		}
 	}
 }
