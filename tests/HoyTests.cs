@@ -47,13 +47,28 @@ namespace TallaRen.Tests
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
             DiaDeHoy( alumno, "tutor@example.com", ("Desayunar", 0), ("Vestirse", 2) );
+            // A second agenda of the day: its task (orden 0 in it) is at 17:00 and has the reward.
+            Server.Agenda tarde = DiaDeHoy( alumno, "tutor@example.com", ("Merendar", 0) );
+            lock ( Servidor.Sync )
+            {
+                Server.Tarea merendar = Servidor.Tareas.Single( t => t.IdAgenda == tarde.Id );
+                merendar.HoraInicio = "17:00:00";
+                Servidor.RecompensasUsuario.Add( new Server.RecompensaUsuario { EmailUsuario = alumno, EmailTutor = "tutor@example.com", Fecha = DateTime.Today.ToString( "yyyy-MM-dd" ), IdTarea = merendar.Id, IdRecompensa = 99 } );
+            }
             Entrar( alumno, "secreto1" );
             Esperar( 2 );
 
             Assert.Equal( Vista.HoyTEA, GM.VistaActual );
             GUITarea[] fichas = Fichas( Vista.HoyTEA );
-            Assert.Equal( new[] { "Desayunar", "Vestirse" }, fichas.Select( t => t._Nombre.text ) );
+            Assert.Equal( new[] { "Desayunar", "Vestirse", "Merendar" }, fichas.Select( t => t._Nombre.text ) );
+            Assert.Equal( new[] { 0, 1, 2 }, fichas.Select( t => t.Orden ) );
+            Assert.Equal( new[] { 0, 0, 99 }, fichas.Select( t => t._IDRecompensa ) );
             Assert.Contains( "09:00", Pantalla_ );
+
+            // Done, the first task hands over to the next one of the day.
+            fichas[ 0 ].BotonPulsado();
+            fichas[ 0 ].BotonPulsado();
+            Assert.True( fichas[ 1 ].TareaActual );
         }
 
         [Fact]
