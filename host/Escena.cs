@@ -149,6 +149,8 @@ namespace TallaRen.Host
             ( PREFABS + "Tarea/Pictograma", true, T( typeof( UISprite ) ) ), ( PREFABS + "Tarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ),
             ( PREFABS + "Tarea/Pictograma/url", true, T( typeof( UILabel ) ) ), ( PREFABS + "Subtarea/Pictograma", true, T( typeof( UISprite ) ) ),
             ( PREFABS + "Subtarea/Pictograma/Imagen", true, T( typeof( UITexture ) ) ), ( PREFABS + "Subtarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
+            ( PREFABS + "TareaHoyTEA", true, T( typeof( UISprite ), typeof( UIButton ), typeof( BoxCollider ), typeof( ImageDecoder ), typeof( UIDragScrollView ), typeof( GUITarea ) ) ),
+            ( PREFABS + "TareaHoyTEA/Pictograma", true, T( typeof( UISprite ) ) ), ( PREFABS + "TareaHoyTEA/Pictograma/Imagen", true, T( typeof( UITexture ) ) ),
             ( PANTALLAS + "Principal/BarraInferior/_pictograma/url", true, T( typeof( UILabel ) ) ),
             ( DIALOGOS + "editTarea/Pictograma", true, T( typeof( UISprite ), typeof( ImageDecoder ) ) ), ( DIALOGOS + "editTarea/Pictograma/url", true, T( typeof( UILabel ) ) ),
             ( DIALOGOS + "editTarea/Pictograma/Imagen", true, T( typeof( UITexture ), typeof( ImageDecoder ) ) ),
@@ -212,7 +214,7 @@ namespace TallaRen.Host
             ( "VistaAR._background", UI + "/Fondo," + PANTALLAS + "Principal/Fondo" ),
             ( "SelectPicto._barraInferior", PANTALLAS + "Principal/BarraInferior" ), ( VISTAS + "Usuario/_foto|ImageDecoder._imagen", VISTAS + "Usuario/_foto" ),
             ( VISTAS + "Hoy|ButtonEditarAgenda._vistaEditar", VISTAS + "Hoy" ),
-            ( "VistaHoyTEA._iconoTarea", PREFABS + "Tarea" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
+            ( "VistaHoyTEA._iconoTarea", PREFABS + "TareaHoyTEA" ), ( "VistaHoy._iconoTarea", PREFABS + "Tarea" ), ( "VistaAgenda._iconoTarea", PREFABS + "Tarea" ),
             ( "VistaListaTarea._tareaListaLand", PREFABS + "Tarea" ), ( "VistaListaTarea._tareaListaPort", PREFABS + "Tarea" ),
             ( "VistaSubtarea._iconoTarea", PREFABS + "Subtarea" ), ( "VistaSubtareasHoy._iconoSubtarea", PREFABS + "Subtarea" ),
             ( PREFABS + "Pictograma|ImageDecoder._imagen", PREFABS + "Pictograma/Pictograma" ),
@@ -234,6 +236,7 @@ namespace TallaRen.Host
             ( PREFABS + "Subtarea|UIDragDropItemNew._transform", PREFABS + "Subtarea" ),
             ( "GUITarea._pictograma", PREFABS + "Tarea/Pictograma" ), ( "GUISubtarea._pictograma", PREFABS + "Subtarea/Pictograma" ),
             ( PREFABS + "Tarea|ImageDecoder._imagen", PREFABS + "Tarea/Pictograma/Imagen" ), ( PREFABS + "Subtarea|ImageDecoder._imagen", PREFABS + "Subtarea/Pictograma/Imagen" ),
+            ( PREFABS + "TareaHoyTEA|GUITarea._pictograma", PREFABS + "TareaHoyTEA/Pictograma" ), ( PREFABS + "TareaHoyTEA|ImageDecoder._imagen", PREFABS + "TareaHoyTEA/Pictograma/Imagen" ),
             ( DIALOGOS + "editTarea|EditarTarea._horaInicio", DIALOGOS + "editTarea/horaInicio/_horaInicio" ), ( DIALOGOS + "editTarea|EditarTarea._horaFin", DIALOGOS + "editTarea/horaFin/_horaFin" ),
             ( DIALOGOS + "editTarea|EditarTarea._minutoInicio", DIALOGOS + "editTarea/minutoInicio/_minutoInicio" ), ( DIALOGOS + "editTarea|EditarTarea._minutoFin", DIALOGOS + "editTarea/minutoFin/_minutoFin" ),
             ( DIALOGOS + "editTarea|EditarTarea._pictograma", DIALOGOS + "editTarea/Pictograma" ), ( DIALOGOS + "editSubtarea|EditarTarea._pictograma", DIALOGOS + "editSubtarea/Pictograma" ),
@@ -469,6 +472,7 @@ namespace TallaRen.Host
             F( "VistaListaRecompensa._formArchivar", "archivar_recompensas", true, Method.Post, "email,sesion,id_recompensa" ),
             F( "GUITarea._formCompletar", "completar_tarea", true, Method.Post, "email,sesion,dia,mes,email_usuario,id_tarea,completada,cancelada" ),
             F( "GUITarea._formSubtareas", "get_subtareas", true, Method.Get, "email,sesion,id_tarea" ),
+            F( PREFABS + "TareaHoyTEA|GUITarea._formSubtareas", "get_subtareas_dia", true, Method.Get, "email,sesion,id_tarea" ),
         };
         #endregion
 

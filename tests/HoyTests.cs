@@ -92,9 +92,15 @@ namespace TallaRen.Tests
         {
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
-            DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
+            Server.Agenda agenda = DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
             lock ( Servidor.Sync )
             {
+                // The tutor's plan for today (J51): the second step removed, a new one added.
+                int id = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id ).Id, nueva = Servidor.NuevoId();
+                string hoy = DateTime.Today.ToString( "yyyy-MM-dd" );
+                Servidor.Subtareas.Add( new Server.Subtarea { Id = nueva, IdTarea = id, Orden = -1, Nombre = "Calcetines" } );
+                Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = Servidor.SubtareasDe( id )[ 1 ].Id, Cancelada = true } );
+                Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = nueva, Orden = 1, Nueva = true } );
                 Servidor.BuscarUsuario( alumno ).ImagenValidacion = 2;
                 Servidor.BuscarUsuario( alumno ).ColorValidacion = 1;
             }
@@ -107,13 +113,13 @@ namespace TallaRen.Tests
             Esperar();
             Assert.Equal( Vista.SubtareasHoyTEA, GM.VistaActual );
             GUISubtarea[] pasos = Pasos();
-            Assert.Equal( new[] { "Vestirse 1", "Vestirse 2" }, pasos.Select( s => s._Nombre.text ) );
+            Assert.Equal( new[] { "Vestirse 1", "Calcetines" }, pasos.Select( s => s._Nombre.text ) );
             Assert.True( pasos[ 0 ].TareaActual );
 
             // The first tap only shows the tick; the second completes the step and sends it.
             pasos[ 0 ].BotonPulsado();
             Esperar();
-            Assert.DoesNotContain( Servidor.SubtareasDia, e => e.EmailUsuario == alumno );
+            Assert.DoesNotContain( Servidor.SubtareasDia, e => e.EmailUsuario == alumno && e.Completada );
             pasos[ 0 ].BotonPulsado();
             Esperar();
             Assert.Single( Servidor.SubtareasDia, e => e.EmailUsuario == alumno && e.Completada );
