@@ -1,4 +1,4 @@
-// The group jobs: create a group from ticked users, list my groups, see and add members, delete groups,
+// The group jobs: create a group from ticked users, list my groups, see, add and remove members, delete groups,
 // and their error paths (the server's refusal, cancel and back restoring the rows).
 using System.Collections.Generic;
 using System.Linq;
@@ -137,6 +137,16 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { _alumnos[2], _alumnos[0] }, g.Miembros );
             Assert.Equal( Vista.Grupos, GM.VistaActual );
             Assert.Contains( "_numeroUsuarios = 2 usuarios", Pantalla_ );
+
+            // Untick Cano and confirm: the group keeps only the ticked users.
+            Tocar( FilaGrupo, "GUIGrupo.ShowGrupo" );
+            Esperar();
+            Assert.Equal( "Alumno Cano", Escena.Buscar( FilaUsuario + "[1]/_nombre" ).GetComponent<UILabel>().text );
+            Tocar( FilaUsuario + "[1]", "UIUsuario.Select" );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Assert.Equal( new[] { _alumnos[0] }, g.Miembros );
+            Assert.Contains( "_numeroUsuarios = 1 usuarios", Pantalla_ );
         }
 
         [Fact]
