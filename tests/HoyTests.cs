@@ -47,13 +47,28 @@ namespace TallaRen.Tests
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
             DiaDeHoy( alumno, "tutor@example.com", ("Desayunar", 0), ("Vestirse", 2) );
+            // A second agenda of the day: its task (orden 0 in it) is at 17:00 and has the reward.
+            Server.Agenda tarde = DiaDeHoy( alumno, "tutor@example.com", ("Merendar", 0) );
+            lock ( Servidor.Sync )
+            {
+                Server.Tarea merendar = Servidor.Tareas.Single( t => t.IdAgenda == tarde.Id );
+                merendar.HoraInicio = "17:00:00";
+                Servidor.RecompensasUsuario.Add( new Server.RecompensaUsuario { EmailUsuario = alumno, EmailTutor = "tutor@example.com", Fecha = DateTime.Today.ToString( "yyyy-MM-dd" ), IdTarea = merendar.Id, IdRecompensa = 99 } );
+            }
             Entrar( alumno, "secreto1" );
             Esperar( 2 );
 
             Assert.Equal( Vista.HoyTEA, GM.VistaActual );
             GUITarea[] fichas = Fichas( Vista.HoyTEA );
-            Assert.Equal( new[] { "Desayunar", "Vestirse" }, fichas.Select( t => t._Nombre.text ) );
+            Assert.Equal( new[] { "Desayunar", "Vestirse", "Merendar" }, fichas.Select( t => t._Nombre.text ) );
+            Assert.Equal( new[] { 0, 1, 2 }, fichas.Select( t => t.Orden ) );
+            Assert.Equal( new[] { 0, 0, 99 }, fichas.Select( t => t._IDRecompensa ) );
             Assert.Contains( "09:00", Pantalla_ );
+
+            // Done, the first task hands over to the next one of the day.
+            fichas[ 0 ].BotonPulsado();
+            fichas[ 0 ].BotonPulsado();
+            Assert.True( fichas[ 1 ].TareaActual );
         }
 
         [Fact]
@@ -77,9 +92,15 @@ namespace TallaRen.Tests
         {
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
-            DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
+            Server.Agenda agenda = DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
             lock ( Servidor.Sync )
             {
+                // The tutor's plan for today (J51): the second step removed, a new one added.
+                int id = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id ).Id, nueva = Servidor.NuevoId();
+                string hoy = DateTime.Today.ToString( "yyyy-MM-dd" );
+                Servidor.Subtareas.Add( new Server.Subtarea { Id = nueva, IdTarea = id, Orden = -1, Nombre = "Calcetines" } );
+                Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = Servidor.SubtareasDe( id )[ 1 ].Id, Cancelada = true } );
+                Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = nueva, Orden = 1, Nueva = true } );
                 Servidor.BuscarUsuario( alumno ).ImagenValidacion = 2;
                 Servidor.BuscarUsuario( alumno ).ColorValidacion = 1;
             }
@@ -92,13 +113,13 @@ namespace TallaRen.Tests
             Esperar();
             Assert.Equal( Vista.SubtareasHoyTEA, GM.VistaActual );
             GUISubtarea[] pasos = Pasos();
-            Assert.Equal( new[] { "Vestirse 1", "Vestirse 2" }, pasos.Select( s => s._Nombre.text ) );
+            Assert.Equal( new[] { "Vestirse 1", "Calcetines" }, pasos.Select( s => s._Nombre.text ) );
             Assert.True( pasos[ 0 ].TareaActual );
 
             // The first tap only shows the tick; the second completes the step and sends it.
             pasos[ 0 ].BotonPulsado();
             Esperar();
-            Assert.DoesNotContain( Servidor.SubtareasDia, e => e.EmailUsuario == alumno );
+            Assert.DoesNotContain( Servidor.SubtareasDia, e => e.EmailUsuario == alumno && e.Completada );
             pasos[ 0 ].BotonPulsado();
             Esperar();
             Assert.Single( Servidor.SubtareasDia, e => e.EmailUsuario == alumno && e.Completada );
