@@ -212,8 +212,10 @@ namespace TallaRen
             }
 
             // History and favourites list newest first; the operands are swapped to make the order
-            // descending by creation date.
-            if (Manager<GUIManager>.Instance.VistaActual == Vista.HistorialTareas || Manager<GUIManager>.Instance.VistaActual == Vista.FavoritosTareas)
+            // descending by creation date. While a reply is handled the view is Carga, so the
+            // request's view tells which list is sorted.
+            Vista vista = Manager<GUIManager>.Instance.VistaActual == Vista.Carga ? Manager<NetworkManager>.Instance.SiguienteVista : Manager<GUIManager>.Instance.VistaActual;
+            if (vista == Vista.HistorialTareas || vista == Vista.FavoritosTareas)
             {
                 return tarea._fechaCreacion.CompareTo(_fechaCreacion);
             }

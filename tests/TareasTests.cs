@@ -18,7 +18,7 @@ namespace TallaRen.Tests
         static STarea Sembrar( string creador, string nombre, int diasAtras, bool favorito = false, int subtareas = 0 )
         {
             STarea t = new STarea { Id = Servidor.NuevoId(), Nombre = nombre, Creador = creador, Favorito = favorito,
-                HoraInicio = "09:30:00", HoraFin = "10:00:00", FechaCreacion = DateTime.Now.AddDays( -diasAtras ) };
+                HoraInicio = "09:30:00", HoraFin = "10:00:00", FechaCreacion = DateTime.Now.AddDays( -diasAtras ), Orden = Servidor.Tareas.Count };
             Servidor.Tareas.Add( t );
             for ( int i = 0; i < subtareas; i++ )
                 Servidor.Subtareas.Add( new SSubtarea { Id = Servidor.NuevoId(), IdTarea = t.Id, Orden = i, Nombre = "Paso " + ( i + 1 ), Creador = creador } );
@@ -49,7 +49,8 @@ namespace TallaRen.Tests
         public void ListasDeTareasFiltradas()
         {
             string email = NuevaCuenta();
-            Sembrar( email, "Lavarse los dientes", 3 );
+            // Positions in the agendas follow the seed order (oldest first), so only newest-first passes.
+            Sembrar( email, "Lavarse los dientes", 3, true );
             Sembrar( email, "Desayunar", 1, true, 2 );
             Sembrar( email, "Lavar la ropa", 0 ).Archivada = true;
             Sembrar( email, "Vestirse", 0 );
@@ -68,7 +69,7 @@ namespace TallaRen.Tests
             Assert.Equal( 3, Nombres().Length );
 
             Abrir( Vista.FavoritosTareas );
-            Assert.Equal( new[] { "Desayunar" }, Nombres( Vistas + "FavoritosTareas" ) );
+            Assert.Equal( new[] { "Desayunar", "Lavarse los dientes" }, Nombres( Vistas + "FavoritosTareas" ) );
             Assert.True( TallaRen.Host.Escena.Buscar( Fila( "Desayunar", Vistas + "FavoritosTareas" ) ).GetComponent<GUITarea>().IsFavorito );
             Abrir( Vista.CompartidosTarea );
             Assert.Equal( new[] { "Peinarse" }, Nombres( Vistas + "CompartidosTarea" ) );
