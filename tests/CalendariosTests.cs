@@ -225,6 +225,8 @@ namespace TallaRen.Tests
             int manana = NuevaAgenda( ana, "Mañana" ), tarde = NuevaAgenda( ana, "Tarde" );
             string luis = NuevoAlumno( ana, "Luis" );
             S.Calendario cal = NuevoCalendario( ana, "Semana", luis, (15, manana), (17, manana) );
+            cal.Favorito = true;
+            Ir( "FavoritosCalendario" );
 
             AbrirCalendario( "Semana" );
             Assert.Equal( Vista.CrearCalendario, GM.VistaActual );
@@ -240,9 +242,35 @@ namespace TallaRen.Tests
             Assert.Equal( Vista.HistorialCalendario, GM.VistaActual );
             Assert.Contains( "Calendario editado", Pantalla_ );
             Assert.Equal( "Diciembre", cal.Nombre );
+            Assert.True( cal.Favorito );
             Assert.Equal( new[] { Fecha( 0, 16 ) + ":" + tarde, Fecha( 0, 17 ) + ":" + manana }, Dias( cal.Id ) );
             // The user the calendar had gets the new day and loses the removed one.
             Assert.Equal( new[] { luis + ":" + Fecha( 0, 16 ) + ":" + tarde, luis + ":" + Fecha( 0, 17 ) + ":" + manana }, Asignados( cal.Id ) );
+            // The favourites list, loaded before the edit, shows the new name.
+            Ir( "FavoritosCalendario" );
+            Assert.Contains( "_nombre = Diciembre", Pantalla_ );
+        }
+
+        [Fact]
+        public void EditarElCalendarioDeUnUsuarioLoDejaFavorito()
+        {
+            string ana = NuevaCuenta();
+            string luis = NuevoAlumno( ana, "Luis" );
+            S.Calendario cal = NuevoCalendario( ana, "Semana", luis, (15, NuevaAgenda( ana, "Mañana" )) );
+            cal.Favorito = true;
+
+            Ir( "ListaUsuarios" );
+            Escena.Buscar( V + "ListaUsuarios" ).GetComponentsInChildren<UIUsuario>().First( u => u.Usuario._Email == luis ).VerPerfil();
+            Esperar( 0.3f );
+            Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
+            Esperar( 0.5f );
+            Tocar( C + "/_editar/boton", "ButtonEditarAgenda.Editar" );
+            Escribir( BARRA + "/_nombre", "Otra" );
+            Tocar( BARRA, "BarraInferior.NombreCambiado" );
+            Confirmar();
+
+            Assert.Equal( "Otra", cal.Nombre );
+            Assert.True( cal.Favorito );
         }
 
         [Fact]

@@ -319,7 +319,8 @@ namespace TallaRen.GUI {
 
         /// <summary>
         /// The "data" object is wrapped in a one-element array with a "tipo" marker so that the
-        /// shared parser can turn it into a Calendario. Only the name is used.
+        /// shared parser can turn it into a Calendario: its name goes to the bar, and an edit keeps
+        /// its favourite state.
         /// </summary>
         private void GetCalendarioCallback(Response response, object obj = null) {
             if (CheckAbortCallback()) return;
@@ -332,6 +333,7 @@ namespace TallaRen.GUI {
             GUIManager.Log("DATA1 = " + data, null);
             GUIManager.Log("DATA2 = " + showData, null);
             Tabla[] tablas = _parserManager.Parse(showData, true);
+            _calendarioMostrar = tablas[0] as Calendario;
             BarraInferior.GetComponent<BarraInferior>().Nombre = (tablas[0] as Calendario)._Nombre;
 
             CalendarioCallback(null, (Tabla[])obj);
@@ -862,7 +864,7 @@ namespace TallaRen.GUI {
                 BarraInferior barraInferior = BarraInferior.GetComponent<BarraInferior>();
                 form.Fields2.Add(_idCalendario.ToString());
                 form.Fields2.Add(NombreCalendario);
-                form.Fields2.Add("" + barraInferior.IsFavorito);
+                form.Fields2.Add("" + _calendarioMostrar._Favorito);
                 form.Fields2.Add(_sesionManager._Usuario._Email);
                 form.Fields2.Add(_sesionManager._Sesion);
 
@@ -1030,6 +1032,8 @@ namespace TallaRen.GUI {
                 _guiManager.VistaActual = Vista.HistorialCalendario;
             }
             Iniciado = false;
+            (_guiManager.GetVistaController(Vista.HistorialCalendario) as VistaListaCalendario).Iniciado = false;
+            (_guiManager.GetVistaController(Vista.FavoritosCalendario) as VistaListaCalendario).Iniciado = false;
             DataChanged = false;
             UserSelected = "";
             _grupoSelected = null;
