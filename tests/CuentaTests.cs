@@ -66,6 +66,11 @@ namespace TallaRen.Tests
             Assert.Equal( 4, Servidor.BuscarUsuario( alumno ).TipoUsuario );
             Assert.Equal( Pantalla.Principal, GM.PantallaActual );
             Assert.Equal( Vista.HoyTEA, GM.VistaActual );
+
+            // A pupil logs out as well (the Hoy view's hidden tile is looked up on the way).
+            Tocar( Managers( "GUIManager" ), "GUIManager.ShowCerrarSesion" );
+            Tocar( Dialogos + "cerrarSesion", "DescartarCambios.CerrarSesionConfirm" );
+            Assert.Equal( Pantalla.Login, GM.PantallaActual );
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace TallaRen.GUI {
             // How many half-width tiles fit between the pivots, minus 2 for margin. Example:
             // pivots at -400 and 400 with a 200-wide sprite give 800 / 100 - 2 = 6. A result of 0
             // or less would break the modulo in CreateTarea.
-            _maxTareasLand = (int)((Mathf.Abs(limitX2) + Mathf.Abs(limitX1)) / (_nuevaTareaLand.GetComponentInChildren<UISprite>().width / 2)) - 2;
+            _maxTareasLand = (int)((Mathf.Abs(limitX2) + Mathf.Abs(limitX1)) / (_nuevaTareaLand.GetComponentInChildren<UISprite>(true).width / 2)) - 2;
             _showCalendar = false;
             _showRecompensas = false;
             ShowAgenda = false;
