@@ -290,10 +290,10 @@ namespace TallaRen.Tests
         public void TutorialesSeCreanDesdeMisAgendasSirvenDePlantillaYSeBorran()
         {
             string email = NuevaCuenta();
-            NuevaAgenda( "Modelo", 2 );
+            NuevaAgenda( "Modelo de música", 2 );
             Guardar();
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
-            var modelo = AgendaDe( email, "Modelo" );
+            var modelo = AgendaDe( email, "Modelo de música" );
 
             // J35: one of my agendas becomes a tutorial; J34: the list shows it.
             Menu( Vista.Tutoriales );
@@ -305,6 +305,9 @@ namespace TallaRen.Tests
             Assert.True( modelo.Tutorial );
             Assert.Equal( Vista.Tutoriales, GM.VistaActual );
             Assert.Contains( "AgendaTutorial(Clone)/_nombre = Modelo", Pantalla_ );
+            Escribir( P + "Buscador/texto", "musica" );
+            Esperar( 2 );
+            Assert.Contains( "AgendaTutorial(Clone)/_nombre = Modelo de música", Pantalla_ );
 
             // J31: the template opens the editor filled with its tasks and is saved as a new agenda.
             Tocar( "Managers/GUIManager", "GUIManager.ShowSelectCreacion" );

@@ -103,11 +103,11 @@ namespace TallaRen.Tests
             Assert.Contains( "Grupo(Clone)/_numeroUsuarios = 2 usuarios", pantalla );
             Assert.Contains( "Grupo(Clone)/_numeroUsuarios = 1 usuarios", pantalla );
 
-            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "tar" );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "mañ" );
             Esperar( 2 );
             pantalla = Pantalla_;
-            Assert.Contains( "_nombre = Tardes", pantalla );
-            Assert.DoesNotContain( "Mañanas", pantalla );
+            Assert.Contains( "_nombre = Mañanas", pantalla );
+            Assert.DoesNotContain( "Tardes", pantalla );
         }
 
         [Fact]

@@ -186,15 +186,15 @@ namespace TallaRen.Tests
         {
             string email = NuevaCuenta( "Tutor familiar", "Eva" );
             Vincular( email, Cuenta( "Leo", "Zapata" ), "Hijo" );
-            Vincular( email, Cuenta( "Marta", "Alba" ), "Hija" );
+            Vincular( email, Cuenta( "Lucía", "Alba" ), "Hija" );
 
             AbrirLista();
-            Assert.Equal( new[] { "Marta Alba", "Leo Zapata" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba", "Leo Zapata" }, Nombres() );
             Assert.Equal( "Lista Usuarios", Escena.Buscar( "UIRoot/Pantallas/Principal/BarraInferior" ).GetComponent<BarraInferior>().Nombre );
 
-            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "mar" );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "lucia" );
             Esperar( 2 );
-            Assert.Equal( new[] { "Marta Alba" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba" }, Nombres() );
             Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "" );
             Esperar( 2 );
             Assert.Equal( 2, Nombres().Length );
@@ -202,7 +202,7 @@ namespace TallaRen.Tests
             Vincular( Cuenta( "Iker", "Bravo" ), email, "Padre" );
             Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.RefrescarVista" );
             Esperar();
-            Assert.Equal( new[] { "Marta Alba", "Iker Bravo", "Leo Zapata" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba", "Iker Bravo", "Leo Zapata" }, Nombres() );
             Assert.Equal( Vista.ListaUsuarios, GM.VistaActual );
         }
 

@@ -131,7 +131,7 @@ namespace TallaRen.Tests
         public void LasListasMuestranHistorialYFavoritasYGuardanFavoritoYArchivo()
         {
             Server.Usuario tutor = Cuenta( "Tutor educador", "Ana" );
-            Server.Recompensa helado = Premio( tutor, "Helado", true ), parque = Premio( tutor, "Parque" ), cromo = Premio( tutor, "Cromo" );
+            Server.Recompensa helado = Premio( tutor, "Helado", true ), parque = Premio( tutor, "Parque acuático" ), cromo = Premio( tutor, "Cromo" );
             Entrar( tutor.Email, "secreto1" );
             A( Menu + "HistorialRecompensas", "MenuElement.CambioVistaMenuLateral" );
             Assert.Equal( "Cromo", Texto( Historial + Fila + "[0]/_nombre" ) );
@@ -156,6 +156,9 @@ namespace TallaRen.Tests
             A( Menu + "FavoritosRecompensa", "MenuElement.CambioVistaMenuLateral" );
             Assert.Contains( "Parque", Pantalla_ );
             Assert.DoesNotContain( "Helado", Pantalla_ );
+            Escribir( Principal + "/Buscador/texto", "acuatico" );
+            Esperar( 2 );
+            Assert.Contains( "Parque acuático", Pantalla_ );
         }
 
         [Fact]

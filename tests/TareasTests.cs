@@ -52,17 +52,17 @@ namespace TallaRen.Tests
             Sembrar( email, "Lavarse los dientes", 3 );
             Sembrar( email, "Desayunar", 1, true, 2 );
             Sembrar( email, "Lavar la ropa", 0 ).Archivada = true;
-            Sembrar( email, "Vestirse", 0 );
+            Sembrar( email, "Recoger la habitación", 0 );
             Sembrar( NuevoEmail( "otro" ), "Peinarse", 2 ).Compartido = true;
 
             Abrir( Vista.HistorialTareas );
-            Assert.Equal( new[] { "Vestirse", "Desayunar", "Lavarse los dientes" }, Nombres() );
+            Assert.Equal( new[] { "Recoger la habitación", "Desayunar", "Lavarse los dientes" }, Nombres() );
             Assert.Contains( Filas + "/_horaInicio = 09:30", Pantalla_ );
             Assert.Equal( "Historial Tareas", GM.GetVistaController( Vista.HistorialTareas ).BarraInferior.GetComponent<BarraInferior>().Nombre );
 
-            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "LAV" );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "HABITACION" );
             Esperar( 2 );
-            Assert.Equal( new[] { "Lavarse los dientes" }, Nombres() );
+            Assert.Equal( new[] { "Recoger la habitación" }, Nombres() );
             Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "" );
             Esperar( 2 );
             Assert.Equal( 3, Nombres().Length );

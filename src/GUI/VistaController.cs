@@ -189,7 +189,7 @@ namespace TallaRen.GUI {
 
 		//Filtrados de cadenas
 
-		string QuitarTildes(string cadena){
+		protected string QuitarTildes(string cadena){
 			string normalizado = cadena.Normalize(System.Text.NormalizationForm.FormD);
 			System.Text.StringBuilder cadenaSinAcentos = new System.Text.StringBuilder();
 			for (int i = 0; i < normalizado.Length; i++)

@@ -138,10 +138,9 @@ namespace TallaRen.GUI
                 // the time the response arrives.
                 foreach (Grupo grupo in parser)
                 {
-                    // An empty filter keeps every group. Only the group name is lowercased before
-                    // Contains, so the match is case-insensitive only if TextoFiltro is already
-                    // lowercase.
-                    if (TextoFiltro.Length < 1 || grupo._Nombre.ToLower().Contains(TextoFiltro))
+                    // An empty filter keeps every group. The group name is lowercased and stripped of
+                    // accents as TextoFiltro is.
+                    if (TextoFiltro.Length < 1 || QuitarTildes(grupo._Nombre.ToLower()).Contains(TextoFiltro))
                     {
                         _listaGrupos.Add(grupo);
                         GameObject button = createGrupo(grupo, _grupoListaLand, menuLandscape.transform, offset);
@@ -155,7 +154,7 @@ namespace TallaRen.GUI
             {
                 foreach (Grupo grupo in parser)
                 {
-                    if (TextoFiltro.Length < 1 || grupo._Nombre.ToLower().Contains(TextoFiltro))
+                    if (TextoFiltro.Length < 1 || QuitarTildes(grupo._Nombre.ToLower()).Contains(TextoFiltro))
                     {
                         _listaGrupos.Add(grupo);
                         GameObject button = createGrupo(grupo, _grupoListaPort, menuPortrait.transform, offset);

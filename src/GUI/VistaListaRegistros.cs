@@ -96,7 +96,7 @@ namespace TallaRen.GUI
             foreach (TallaRen.Tabla registro in registros)
             {
                 string nombre = NombreRegistro(registro) ?? "";
-                if (TextoFiltro.Length > 0 && !nombre.ToLower().Contains(TextoFiltro))
+                if (TextoFiltro.Length > 0 && !QuitarTildes(nombre.ToLower()).Contains(TextoFiltro))
                 {
                     continue;
                 }

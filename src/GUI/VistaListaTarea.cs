@@ -201,10 +201,10 @@ namespace TallaRen.GUI
             {
                 foreach (Tarea tarea in _listaTareas)
                 {
-                    // Only the name is lowercased, so TextoFiltro has to be lowercase to match. An
-                    // empty filter shows every task.
+                    // The name is lowercased and stripped of accents as TextoFiltro is. An empty
+                    // filter shows every task.
                     if (TextoFiltro.Length < 1 ||
-                        tarea._Nombre.ToLower().Contains(TextoFiltro))
+                        QuitarTildes(tarea._Nombre.ToLower()).Contains(TextoFiltro))
                     {
                         GameObject gameObject = createTarea(tarea, _tareaListaLand, _landscape.transform, offset);
                         _tareasLandscape.Add(gameObject);
@@ -222,7 +222,7 @@ namespace TallaRen.GUI
                 foreach (Tarea tarea in _listaTareas)
                 {
                     if (TextoFiltro.Length < 1 ||
-                        tarea._Nombre.ToLower().Contains(TextoFiltro))
+                        QuitarTildes(tarea._Nombre.ToLower()).Contains(TextoFiltro))
                     {
                         GameObject gameObject = createTarea(tarea, _tareaListaPort, _portrait.transform, offset);
                         _tareasPortrait.Add(gameObject);

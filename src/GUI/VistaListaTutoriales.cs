@@ -112,9 +112,9 @@ namespace TallaRen.GUI {
             int i = 0;
             if (_pantallaLandscape) {
                 foreach (Agenda a in _listaAgendas) {
-                    // Only the name is lowercased, so TextoFiltro has to be lowercase already to
-                    // match. An empty filter shows every agenda.
-                    if (TextoFiltro.Length < 1 || a._Nombre.ToLower().Contains(TextoFiltro)) {                        
+                    // The name is lowercased and stripped of accents as TextoFiltro is. An empty
+                    // filter shows every agenda.
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower()).Contains(TextoFiltro)) {                        
                         GameObject go = createAgenda(a, _agendaListaLand, landscape.transform, offset);
                         _agendasLandscape.Add(go);
                         go.GetComponent<UIButton>().enabled = SelectAgenda;
@@ -125,7 +125,7 @@ namespace TallaRen.GUI {
             } else {
                 //RETRATO
                 foreach (Agenda a in _listaAgendas) {
-                    if (TextoFiltro.Length < 1 || a._Nombre.ToLower().Contains(TextoFiltro)) {
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower()).Contains(TextoFiltro)) {
                         GameObject go = createAgenda(a, _agendaListaPort, portrait.transform, offset);
                         _agendasPortrait.Add(go);
                         go.GetComponent<UIButton>().enabled = SelectAgenda;

@@ -145,7 +145,7 @@ namespace TallaRen.GUI {
 
             foreach (Usuario a in _listaUsuarios) {
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || (a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
                         GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
 
                         // In landscape this overrides createUsuario and turns eye selection on
@@ -164,7 +164,7 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || (a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
                         GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         if (_fromGrupo) {
@@ -189,7 +189,7 @@ namespace TallaRen.GUI {
                 _listaUsuarios.Add(a);
 
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || (a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
                         GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
 
                         if (!_fromAsignarCalendario) {
@@ -207,7 +207,7 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || (a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
                         GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         offset -= 110f;
