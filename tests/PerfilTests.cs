@@ -121,6 +121,9 @@ namespace TallaRen.Tests
             imagen.SetPixels( Enumerable.Repeat( Color.red, 40 * 30 ).ToArray() );
             File.WriteAllBytes( fichero, imagen.EncodeToPNG() );
 
+            // A cancelled dialog first: the next pick uploads its own picture.
+            FileBrowser.NextPick = null;
+            Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
             FileBrowser.NextPick = fichero;
             Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
             Esperar( 2 );
@@ -130,9 +133,19 @@ namespace TallaRen.Tests
             Texture2D subida = new Texture2D( 2, 2 );
             subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
             Assert.Equal( 256, subida.width );
+            Assert.Equal( Color.red, subida.GetPixel( 128, 128 ) );
             Assert.Contains( "La imagen de perfil ha sido actualizada", Pantalla_ );
             Assert.Equal( Vista.Usuario, GM.VistaActual );
             Assert.Equal( 256, Escena.Buscar( Perfil + "/_foto" ).GetComponent<UITexture>().mainTexture.width );
+
+            // A second picture in the same run is the one uploaded.
+            imagen.SetPixels( Enumerable.Repeat( Color.blue, 40 * 30 ).ToArray() );
+            File.WriteAllBytes( fichero, imagen.EncodeToPNG() );
+            FileBrowser.NextPick = fichero;
+            Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
+            Esperar( 2 );
+            subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
+            Assert.Equal( Color.blue, subida.GetPixel( 128, 128 ) );
         }
 
         [Fact]

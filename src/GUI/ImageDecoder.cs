@@ -157,8 +157,7 @@ namespace TallaRen.GUI
 
     /// <summary>
     /// Waits every frame until either the file browser callback or the native picker sets
-    /// _fileSelected. If the browser is cancelled the flag is never set and the coroutine keeps
-    /// waiting.
+    /// _fileSelected. A cancelled browser sets it with a "Cancelled" path, which ends the coroutine.
     /// </summary>
     private IEnumerator SelectImageCoroutine(GameObject obj = null, VistaController vis = null)
     {
@@ -173,6 +172,7 @@ namespace TallaRen.GUI
       {
         if (_imagePath.Contains("Cancelled"))
         {
+          _fileSelected = false;
           yield break;
         }
 
@@ -303,10 +303,11 @@ namespace TallaRen.GUI
         {
           if (canceled)
           {
-            return;
+            filePath = "Cancelled";
           }
 
           _imagePath = "file://" + filePath;
+          _texture = null;
           _fileSelected = true;
           return;
         }
