@@ -121,6 +121,9 @@ namespace TallaRen.Tests
             imagen.SetPixels( Enumerable.Repeat( Color.red, 40 * 30 ).ToArray() );
             File.WriteAllBytes( fichero, imagen.EncodeToPNG() );
 
+            // A cancelled dialog first: the next pick uploads its own picture.
+            FileBrowser.NextPick = null;
+            Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
             FileBrowser.NextPick = fichero;
             Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
             Esperar( 2 );
@@ -130,9 +133,19 @@ namespace TallaRen.Tests
             Texture2D subida = new Texture2D( 2, 2 );
             subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
             Assert.Equal( 256, subida.width );
+            Assert.Equal( Color.red, subida.GetPixel( 128, 128 ) );
             Assert.Contains( "La imagen de perfil ha sido actualizada", Pantalla_ );
             Assert.Equal( Vista.Usuario, GM.VistaActual );
             Assert.Equal( 256, Escena.Buscar( Perfil + "/_foto" ).GetComponent<UITexture>().mainTexture.width );
+
+            // A second picture in the same run is the one uploaded.
+            imagen.SetPixels( Enumerable.Repeat( Color.blue, 40 * 30 ).ToArray() );
+            File.WriteAllBytes( fichero, imagen.EncodeToPNG() );
+            FileBrowser.NextPick = fichero;
+            Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
+            Esperar( 2 );
+            subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
+            Assert.Equal( Color.blue, subida.GetPixel( 128, 128 ) );
         }
 
         [Fact]
@@ -186,15 +199,15 @@ namespace TallaRen.Tests
         {
             string email = NuevaCuenta( "Tutor familiar", "Eva" );
             Vincular( email, Cuenta( "Leo", "Zapata" ), "Hijo" );
-            Vincular( email, Cuenta( "Marta", "Alba" ), "Hija" );
+            Vincular( email, Cuenta( "Lucía", "Alba" ), "Hija" );
 
             AbrirLista();
-            Assert.Equal( new[] { "Marta Alba", "Leo Zapata" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba", "Leo Zapata" }, Nombres() );
             Assert.Equal( "Lista Usuarios", Escena.Buscar( "UIRoot/Pantallas/Principal/BarraInferior" ).GetComponent<BarraInferior>().Nombre );
 
-            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "mar" );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "lucia" );
             Esperar( 2 );
-            Assert.Equal( new[] { "Marta Alba" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba" }, Nombres() );
             Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "" );
             Esperar( 2 );
             Assert.Equal( 2, Nombres().Length );
@@ -202,7 +215,7 @@ namespace TallaRen.Tests
             Vincular( Cuenta( "Iker", "Bravo" ), email, "Padre" );
             Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.RefrescarVista" );
             Esperar();
-            Assert.Equal( new[] { "Marta Alba", "Iker Bravo", "Leo Zapata" }, Nombres() );
+            Assert.Equal( new[] { "Lucía Alba", "Iker Bravo", "Leo Zapata" }, Nombres() );
             Assert.Equal( Vista.ListaUsuarios, GM.VistaActual );
         }
 
