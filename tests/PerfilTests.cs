@@ -133,7 +133,7 @@ namespace TallaRen.Tests
             Texture2D subida = new Texture2D( 2, 2 );
             subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
             Assert.Equal( 256, subida.width );
-            Assert.Equal( Color.red, subida.GetPixel( 128, 128 ) );
+            Assert.Equal( Color.red, subida.GetPixels()[ subida.width * subida.height / 2 ] );
             Assert.Contains( "La imagen de perfil ha sido actualizada", Pantalla_ );
             Assert.Equal( Vista.Usuario, GM.VistaActual );
             Assert.Equal( 256, Escena.Buscar( Perfil + "/_foto" ).GetComponent<UITexture>().mainTexture.width );
@@ -145,7 +145,7 @@ namespace TallaRen.Tests
             Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage" );
             Esperar( 2 );
             subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
-            Assert.Equal( Color.blue, subida.GetPixel( 128, 128 ) );
+            Assert.Equal( Color.blue, subida.GetPixels()[ subida.width * subida.height / 2 ] );
         }
 
         [Fact]
