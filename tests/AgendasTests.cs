@@ -37,7 +37,7 @@ namespace TallaRen.Tests
         }
 
         /// <summary>Searches the bank and confirms the first tile.</summary>
-        static void PictogramaDelBanco( string palabra )
+        internal static void PictogramaDelBanco( string palabra )
         {
             Tocar( D + "ventanaSelectImagen", "VentanaSeleccionEdicion.SelectPictograma" );
             Esperar( 0.2f );

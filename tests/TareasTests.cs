@@ -179,10 +179,14 @@ namespace TallaRen.Tests
             Assert.True( vista.IsModoEdicionActivated );
 
             Tocar( Subtareas + "[1]", "GUISubtarea.BotonPulsado" );
+            Esperar( 0.1f );
             Escribir( EditarSub + "/_nombre", "Untar tostada" );
+            Tocar( EditarSub, "EditarTarea.SelectPictogram" );
+            AgendasTests.PictogramaDelBanco( "comer" );
             Tocar( EditarSub, "EditarTarea.Confirmar" );
             Esperar();
             Assert.Equal( "Untar tostada", Servidor.SubtareasDe( t.Id )[ 1 ].Nombre );
+            Assert.EndsWith( "/pictogramas/comer.png", Servidor.SubtareasDe( t.Id )[ 1 ].Pictograma );
             Assert.Contains( Subtareas + "/_nombre = [Untar tostada]", Pantalla_ );
 
             Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );

@@ -982,7 +982,7 @@ namespace TallaRen.GUI
 
     public override void ChangePictograma(GameObject pic)
     {
-      _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture = pic.transform.Find("Pictograma").gameObject.GetComponent<UITexture>().mainTexture;
+      _PictogramaCambiar.GetComponentInChildren<UITexture>(true).mainTexture = pic.transform.Find("Pictograma").gameObject.GetComponent<UITexture>().mainTexture;
       _PictogramaCambiar.GetComponent<UISprite>().enabled = false;
       _PictogramaCambiar.transform.parent.gameObject.GetComponent<EditarTarea>()._UrlPictograma = pic.transform.Find("url").GetComponent<UILabel>().text;
       _PictogramaCambiar.transform.Find("Imagen").GetComponent<UITexture>().enabled = true;
