@@ -70,8 +70,8 @@ namespace TallaRen.Tests
             // The main pictogram from the bank (J25).
             Tocar( Barra + "/_pictograma", "SelectPicto.Select" );
             PictogramaDelBanco( "Casa" );
-            // The second task ends at 01:00 (time picker).
-            Tocar( Ficha + "[1]", "GUITarea.EditarHoraFin" );
+            // The first task ends at 01:00 (time picker); its edit dialog opens with that time.
+            Tocar( Ficha, "GUITarea.EditarHoraFin" );
             Tocar( D + "timePicker", "TimePicker.AumentarHora" );
             Tocar( D + "timePicker", "TimePicker.Aceptar" );
             // The first task: name, times and a bank pictogram in the edit dialog.
@@ -94,8 +94,7 @@ namespace TallaRen.Tests
             Assert.EndsWith( ":5000/pictogramas/casa.png", agenda.Imagen );
             var tareas = Servidor.Tareas.Where( t => t.IdAgenda == agenda.Id ).OrderBy( t => t.Orden ).ToList();
             Assert.Equal( new[] { "Desayuno", "Sin nombre" }, tareas.Select( t => t.Nombre ) );
-            Assert.Equal( ( "01:00:00", "02:00:00" ), ( tareas[ 0 ].HoraInicio, tareas[ 0 ].HoraFin ) );
-            Assert.Equal( "01:00:00", tareas[ 1 ].HoraFin );
+            Assert.Equal( ( "01:00:00", "03:00:00" ), ( tareas[ 0 ].HoraInicio, tareas[ 0 ].HoraFin ) );
             Assert.EndsWith( ":5000/pictogramas/comer.png", tareas[ 0 ].Pictograma );
             Assert.Equal( agenda.Id, ( Manager<GUIManager>.Instance.GetVistaController( Vista.CrearAgenda ) as VistaAgenda )._Agenda._Id );
         }

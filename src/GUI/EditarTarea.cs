@@ -281,6 +281,8 @@ namespace TallaRen.GUI{
 
 		public void Show(IPictogramaSelector tareaEditar){
 			_tareaEditar = tareaEditar;
+			// The tile's labels may hold a time set with the time picker.
+			_tareaEditar.ModifyTarea(true);
 			Tarea tarea = _tareaEditar._Tarea;
 			// Times are padded to two digits, so 9:05 shows as "09" and "05".
 			_horaInicio.text = tarea._HoraInicio.Hour < 10 ? "0" + tarea._HoraInicio.Hour.ToString() : tarea._HoraInicio.Hour.ToString();
