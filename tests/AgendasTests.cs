@@ -97,6 +97,11 @@ namespace TallaRen.Tests
             Assert.Equal( ( "01:00:00", "03:00:00" ), ( tareas[ 0 ].HoraInicio, tareas[ 0 ].HoraFin ) );
             Assert.EndsWith( ":5000/pictogramas/comer.png", tareas[ 0 ].Pictograma );
             Assert.Equal( agenda.Id, ( Manager<GUIManager>.Instance.GetVistaController( Vista.CrearAgenda ) as VistaAgenda )._Agenda._Id );
+
+            // "Crear agenda" from the open editor starts an empty one.
+            Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
+            Menu( Vista.CrearAgenda );
+            Assert.DoesNotContain( "_panelTareas/Tarea(Clone)", Pantalla_ );
         }
 
         [Fact]

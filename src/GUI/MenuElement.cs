@@ -90,6 +90,9 @@ namespace TallaRen.GUI
           VistaAgenda vistaAgenda = (_guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda);
           vistaAgenda._Agenda = null;
           vistaAgenda.Iniciado = false;
+          // An open editor is left through Carga, so that it is entered again and starts empty.
+          if (_guiManager.VistaActual == Vista.CrearAgenda)
+            _guiManager.VistaActual = Vista.Carga;
         }
       }
       else if (_guiManager.VistaActual == Vista.CrearAgenda)
