@@ -246,11 +246,16 @@ namespace TallaRen.Tests
             string bea = NuevoEmail( "bea" );
             Registrar( bea, "secreto1", nombre: "Bea" );
             string ana = NuevaCuenta();
-            // Only a saved agenda can be shared.
-            NuevaAgenda( "Nueva", 0 );
+            // The server refuses an agenda not saved yet; the editor stays open.
+            Menu( Vista.CrearAgenda );
             Tocar( Barra, "BarraInferior.Compartir" );
-            Assert.Contains( "Guarda la agenda antes de compartirla.", Pantalla_ );
+            Assert.Contains( "Diálogo ventanaCompartirAgenda", Pantalla_ );
+            Escribir( D + "ventanaCompartirAgenda/_email", bea );
+            Tocar( D + "ventanaCompartirAgenda", "CompartirAgenda.Confirm" );
+            Esperar();
+            Assert.Contains( "La agenda no existe.", Pantalla_ );
             Tocar( D + "errorGenerico", "ErrorGenerico.Cancel" );
+            Assert.Equal( Vista.CrearAgenda, GM.VistaActual );
             NuevaAgenda( "Juntas", 1 );
             Guardar();
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );

@@ -391,15 +391,12 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// Only a saved agenda can be shared, because the share request sends its id.
+        /// The share request sends the agenda's id (0 before the first save); the server refuses an
+        /// agenda it does not know.
         /// </summary>
         public void Compartir()
         {
-            if (_agenda == null || _agenda._Id == 0)
-            {
-                _guiManager.ShowErrorGenerico("Compartir agenda", "Guarda la agenda antes de compartirla.");
-                return;
-            }
+            ModeloAgenda();
             _guiManager.ShowCompartir();
         }
 
