@@ -37,7 +37,7 @@ namespace TallaRen.Tests
         }
 
         /// <summary>Searches the bank and confirms the first tile.</summary>
-        static void PictogramaDelBanco( string palabra )
+        internal static void PictogramaDelBanco( string palabra )
         {
             Tocar( D + "ventanaSelectImagen", "VentanaSeleccionEdicion.SelectPictograma" );
             Esperar( 0.2f );
@@ -70,8 +70,8 @@ namespace TallaRen.Tests
             // The main pictogram from the bank (J25).
             Tocar( Barra + "/_pictograma", "SelectPicto.Select" );
             PictogramaDelBanco( "Casa" );
-            // The second task ends at 01:00 (time picker).
-            Tocar( Ficha + "[1]", "GUITarea.EditarHoraFin" );
+            // The first task ends at 01:00 (time picker); its edit dialog opens with that time.
+            Tocar( Ficha, "GUITarea.EditarHoraFin" );
             Tocar( D + "timePicker", "TimePicker.AumentarHora" );
             Tocar( D + "timePicker", "TimePicker.Aceptar" );
             // The first task: name, times and a bank pictogram in the edit dialog.
@@ -94,10 +94,14 @@ namespace TallaRen.Tests
             Assert.EndsWith( ":5000/pictogramas/casa.png", agenda.Imagen );
             var tareas = Servidor.Tareas.Where( t => t.IdAgenda == agenda.Id ).OrderBy( t => t.Orden ).ToList();
             Assert.Equal( new[] { "Desayuno", "Sin nombre" }, tareas.Select( t => t.Nombre ) );
-            Assert.Equal( ( "01:00:00", "02:00:00" ), ( tareas[ 0 ].HoraInicio, tareas[ 0 ].HoraFin ) );
-            Assert.Equal( "01:00:00", tareas[ 1 ].HoraFin );
+            Assert.Equal( ( "01:00:00", "03:00:00" ), ( tareas[ 0 ].HoraInicio, tareas[ 0 ].HoraFin ) );
             Assert.EndsWith( ":5000/pictogramas/comer.png", tareas[ 0 ].Pictograma );
             Assert.Equal( agenda.Id, ( Manager<GUIManager>.Instance.GetVistaController( Vista.CrearAgenda ) as VistaAgenda )._Agenda._Id );
+
+            // "Crear agenda" from the open editor starts an empty one.
+            Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
+            Menu( Vista.CrearAgenda );
+            Assert.DoesNotContain( "_panelTareas/Tarea(Clone)", Pantalla_ );
         }
 
         [Fact]
@@ -242,11 +246,16 @@ namespace TallaRen.Tests
             string bea = NuevoEmail( "bea" );
             Registrar( bea, "secreto1", nombre: "Bea" );
             string ana = NuevaCuenta();
-            // Only a saved agenda can be shared.
-            NuevaAgenda( "Nueva", 0 );
+            // The server refuses an agenda not saved yet; the editor stays open.
+            Menu( Vista.CrearAgenda );
             Tocar( Barra, "BarraInferior.Compartir" );
-            Assert.Contains( "Guarda la agenda antes de compartirla.", Pantalla_ );
+            Assert.Contains( "Diálogo ventanaCompartirAgenda", Pantalla_ );
+            Escribir( D + "ventanaCompartirAgenda/_email", bea );
+            Tocar( D + "ventanaCompartirAgenda", "CompartirAgenda.Confirm" );
+            Esperar();
+            Assert.Contains( "La agenda no existe.", Pantalla_ );
             Tocar( D + "errorGenerico", "ErrorGenerico.Cancel" );
+            Assert.Equal( Vista.CrearAgenda, GM.VistaActual );
             NuevaAgenda( "Juntas", 1 );
             Guardar();
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
