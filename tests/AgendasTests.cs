@@ -197,7 +197,7 @@ namespace TallaRen.Tests
             var tarea = Servidor.Tareas.Single( t => t.IdAgenda == AgendaDe( email, "Fotos" ).Id );
             string fichero = tarea.Pictograma.Substring( tarea.Pictograma.LastIndexOf( '/' ) + 1 );
             Assert.Contains( ":5000/pics/", tarea.Pictograma );
-            Assert.Contains( Servidor.Imagenes, i => i.Fichero == fichero );
+            Assert.True( File.Exists( Path.Combine( Backend.PicsFolder, fichero ) ) );
             Assert.Equal( "NULL", Servidor.BuscarUsuario( email ).Foto );
             Assert.Equal( Vista.CrearAgenda, GM.VistaActual );
         }

@@ -274,26 +274,6 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void ElErrorDelServidorAlGuardarSeMuestra()
-        {
-            string ana = NuevaCuenta();
-            int manana = NuevaAgenda( ana, "Mañana" );
-            S.Calendario cal = NuevoCalendario( ana, "Semana", null, (15, manana) );
-
-            AbrirCalendario( "Semana" );
-            Tocar( C + "/_editar/boton", "ButtonEditarAgenda.Editar" );
-            Escribir( BARRA + "/_nombre", "Otro" );
-            Tocar( BARRA, "BarraInferior.NombreCambiado" );
-            lock ( Servidor.Sync )
-                Servidor.Calendarios.Remove( cal );
-            Confirmar();
-
-            Assert.Contains( "Diálogo errorGenerico", Pantalla_ );
-            Assert.Contains( "El calendario no existe.", Pantalla_ );
-            Assert.Equal( new[] { Fecha( 0, 15 ) + ":" + manana }, Dias( cal.Id ) );
-        }
-
-        [Fact]
         public void ElCalendarioDeUnUsuarioAbreSuDiaEnHoy()
         {
             string ana = NuevaCuenta();

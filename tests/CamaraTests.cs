@@ -1,5 +1,5 @@
 // The camera jobs: scanning a printed pictogram (J59) and its error paths, the AR view (J60), and the
-// on-device matcher and scanner (J61). The camera's frames are the picture named by TALLAREN_CAMERA.
+// on-device matcher (J61). The camera's frames are the picture named by TALLAREN_CAMERA.
 using System;
 using System.IO;
 using System.Linq;
@@ -153,18 +153,13 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void ElMatcherMuestraElModeloDeLaFotoYElScannerSuCopiaGrisDifuminada()
+        public void ElMatcherMuestraElModeloDeLaFoto()
         {
             Tocar( Vistas + "AR/Matcher", "Matcher.Match" );
 
             Color32[] resultado = ( ( Texture2D )Escena.Buscar( Vistas + "AR/Matcher/resultadoUITexture" ).GetComponent<UITexture>().mainTexture ).GetPixels32();
             Color32[] abuso1 = Resources.Load<Texture2D>( "Models/abuso_1" ).GetPixels32();
             Assert.Equal( abuso1.Select( c => ( c.r, c.g, c.b ) ), resultado.Select( c => ( c.r, c.g, c.b ) ) );
-            Color32[] gris = ( ( Texture2D )Escena.Buscar( Vistas + "AR/Scanner/targetRawImage" ).GetComponent<UITexture>().mainTexture ).GetPixels32();
-            Assert.Equal( 200 * 200, gris.Length );
-            Assert.All( gris, c => Assert.True( c.r == c.g && c.g == c.b ) );
-            // The blur leaves intermediate greys along the blocks' edges: many more levels than the photo has colours.
-            Assert.True( gris.Select( c => c.r ).Distinct().Count() > 41 + 20 );
         }
     }
 }

@@ -187,13 +187,15 @@ namespace TallaRen.Tests
             Tocar( Dialogos + "errorGenerico", "ErrorGenerico.Cancel" );
 
             Escribir( Dialogos + "recuperarPass/email", email );
-            Tocar( Dialogos + "recuperarPass", "NGUIForm.Submit" );
-            Esperar();
+            string correo = Salida( () =>
+            {
+                Tocar( Dialogos + "recuperarPass", "NGUIForm.Submit" );
+                Esperar();
+            } );
 
             Assert.False( Abierto( "errorGenerico" ) );
             Assert.Equal( Pantalla.Login, GM.PantallaActual );
-            Correo correo = Servidor.Correos.Last( c => c.Para == email );
-            string clave = correo.Texto.Split( ": " )[ 1 ].Split( '\n' )[ 0 ];
+            string clave = correo.Split( "Para: " + email )[ 1 ].Split( "contraseña es: " )[ 1 ].Split( '\n' )[ 0 ];
             Tocar( Managers( "GUIManager" ), "GUIManager.HideRecuperarPass" );
             Entrar( email, "secreto1" );
             Assert.Equal( "Usuario o clave incorrectos.", Texto( Dialogos + "errorGenerico/_text" ) );

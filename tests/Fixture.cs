@@ -86,6 +86,23 @@ namespace TallaRen.Tests
 
         protected static string Pantalla_ { get { return Escena.Mostrar(); } }
 
+        /// <summary>What is printed (the server's mails among it) while the action runs.</summary>
+        protected static string Salida( Action accion )
+        {
+            TextWriter antes = Console.Out;
+            StringWriter salida = new StringWriter();
+            Console.SetOut( salida );
+            try
+            {
+                accion();
+            }
+            finally
+            {
+                Console.SetOut( antes );
+            }
+            return salida.ToString();
+        }
+
         /// <summary>Fills the registration form as a user does and confirms it.</summary>
         protected static void Registrar( string email, string password, string tipo = "Tutor educador", string nombre = "Ana" )
         {

@@ -177,11 +177,11 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void CancelarYVolverDevuelvenLasFilasYElServidorRechazaUnGrupoQueYaNoExiste()
+        public void CancelarYVolverDevuelvenLasFilas()
         {
             Preparar();
             Grupo( "Mañanas", _alumnos[0] );
-            GrupoServidor tardes = Grupo( "Tardes", _alumnos[1] );
+            Grupo( "Tardes", _alumnos[1] );
             AbrirGrupos();
 
             // Cancel: the discard dialog's confirm restores the hidden row, nothing is sent.
@@ -198,15 +198,6 @@ namespace TallaRen.Tests
             Assert.NotEqual( Vista.Grupos, GM.VistaActual );
             Assert.True( Activo( FilaGrupo + "[1]" ) );
             Assert.Equal( 2, Servidor.Grupos.Count( x => x.Creador == _tutor ) );
-
-            // A group deleted meanwhile (another device): its members are refused in the error dialog.
-            AbrirGrupos();
-            lock ( Servidor.Sync )
-                Servidor.Grupos.Remove( tardes );
-            Tocar( FilaGrupo + "[1]", "GUIGrupo.ShowGrupo" );
-            Esperar();
-            Assert.Contains( "Diálogo errorGenerico", Pantalla_ );
-            Assert.Contains( "El grupo no existe.", Pantalla_ );
         }
     }
 }

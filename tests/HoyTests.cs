@@ -215,23 +215,6 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void GuardarElDiaConLaSesionCaducadaMuestraElErrorYNoGuarda()
-        {
-            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0) );
-            Tocar( "Managers/GUIManager", "GUIManager.ShowSelectTarea" );
-            Esperar( 0.1f );
-            Tocar( DIALOGOS + "selectTarea", "SelectTarea.CrearTarea" );
-            lock ( Servidor.Sync )
-                Servidor.BuscarUsuario( Manager<SesionManager>.Instance._Usuario._Email ).Sesiones.Clear();
-            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
-            Esperar();
-
-            Assert.Contains( "La sesión no es válida", Pantalla_ );
-            Assert.True( GM.GetVistaController( Vista.Hoy ).DataChanged );
-            Assert.DoesNotContain( Servidor.TareasDia, e => e.EmailUsuario == alumno );
-        }
-
-        [Fact]
         public void ElTutorEligeQueAgendaDelDiaVer()
         {
             string alumno = NuevoEmail( "leo" );

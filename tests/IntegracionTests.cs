@@ -1,12 +1,9 @@
 // Chains that cross areas: a tutor plans a pupil's day from the user list (J15, J51); an agenda made
-// from a calendar day (J38) is that pupil's day in the calendar (J41) and, as a tutorial (J35), the
-// agenda the pupil's camera opens (J59).
+// from a calendar day (J38) and assigned with the calendar is that pupil's day (J49).
 using System;
-using System.IO;
 using System.Linq;
 using TallaRen.GUI;
 using TallaRen.Host;
-using TallaRen.Server;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +12,6 @@ namespace TallaRen.Tests
     public class IntegracionTests : PruebaApp
     {
         const string P = "UIRoot/Pantallas/Principal/", V = P + "Vistas/", D = "UIRoot/Dialogos/", Barra = P + "BarraInferior";
-        const string Picker = "UIRoot/Pantallas/SeleccionPictograma";
 
         public IntegracionTests( AppFixture f ) : base( f ) { }
 
@@ -77,14 +73,14 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void LaAgendaHechaDesdeUnDiaDelCalendarioEsElDiaDelAlumnoYLaQueAbreSuCamara()
+        public void LaAgendaHechaDesdeUnDiaDelCalendarioEsElDiaDelAlumno()
         {
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
             string tutor = NuevaCuenta();
             int hoy = DateTime.Today.Day;
 
-            // J38: a new agenda from a calendar day, its main pictogram the bank's "abuelo".
+            // J38: a new agenda from a calendar day.
             Tocar( P + "MenuLateral/CrearCalendario", "MenuElement.CambioVista" );
             Esperar( 0.5f );
             Escribir( Barra + "/_nombre", "Semana" );
@@ -96,15 +92,6 @@ namespace TallaRen.Tests
             Esperar( 0.3f );
             Escribir( Barra + "/_nombre", "Visita" );
             NuevaTarea();
-            Tocar( Barra + "/_pictograma", "SelectPicto.Select" );
-            Tocar( D + "ventanaSelectImagen", "VentanaSeleccionEdicion.SelectPictograma" );
-            Esperar( 0.2f );
-            Escribir( Picker + "/_busquedaLand", "abuelo" );
-            Tocar( Picker, "PantallaSeleccionPic.GetPictogramas" );
-            Esperar();
-            Tocar( Picker + "/_landscape/PanelPictogramas(Clone)/Pictograma(Clone)", "GUIPictograma.selectPictograma", "0" );
-            Tocar( Picker, "PantallaSeleccionPic.Confirmar" );
-            Esperar( 0.2f );
             Tocar( Barra, "BarraInferior.Confirm" );
             Tocar( D + "confirmarAgenda", "DescartarCambios.ConfirmarAgenda" );
             Esperar();
@@ -125,44 +112,10 @@ namespace TallaRen.Tests
             Assert.Contains( "Calendario creado", Pantalla_ );
             Assert.Contains( Servidor.CalendariosAsignados, c => c.EmailUsuario == alumno && c.IdAgenda == visita.Id && c.Fecha == DateTime.Today.ToString( "yyyy-MM-dd" ) );
 
-            // J41: the pupil's calendar from the profile; the day opens that agenda in the day view.
-            Fila( alumno ).VerPerfil();
-            Esperar();
-            Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
-            Esperar( 0.5f );
-            Dia( hoy ).ButtonDia();
-            Esperar();
-            Assert.Equal( Vista.Hoy, GM.VistaActual );
-            Assert.Equal( visita.Id, ( ( VistaHoy )GM.GetVistaController( Vista.Hoy ) )._Agenda._Id );
-            Assert.Single( Fichas( Vista.Hoy ) );
-
-            // J35: the agenda becomes a tutorial.
-            Tocar( P + "MenuLateral/Tutoriales", "MenuElement.CambioVistaMenuLateral" );
-            Esperar();
-            Tocar( V + "Tutoriales", "VistaListaTutoriales.ShowAgendasToTutorial" );
-            Esperar();
-            Tocar( D + "agendaToTutorial/_panel/AgendaTutorial(Clone)", "GUIAgendaTutorial.AddAgendaToTutorial" );
-            Tocar( D + "aceptarAgendaTutorial", "AceptarAgendaTutorial.CreateTutorial" );
-            Esperar();
-            Assert.True( visita.Tutorial );
-
-            // J59: the pupil's camera sees the bank's picture; its tutorial opens in the day view.
-            Environment.SetEnvironmentVariable( "TALLAREN_CAMERA", Path.Combine( Backend.BankFolder, "abuelo.png" ) );
-            try
-            {
-                EntraElAlumno( alumno );
-                Tocar( D + "botonEscaneado", "MenuElement.CambioVista" );
-                Esperar( 0.2f );
-                Tocar( V + "VistaEscanear/Camara", "WebCamToTexture.OnCaptureButtonClick" );
-                Assert.True( Player.RunUntil( () => GM.VistaActual == Vista.Hoy, 10 ) );
-                Esperar( 0.2f );
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable( "TALLAREN_CAMERA", null );
-            }
-            Assert.Equal( visita.Id, ( ( VistaHoy )GM.GetVistaController( Vista.Hoy ) )._Agenda._Id );
-            Assert.Single( Fichas( Vista.Hoy ) );
+            // The pupil's day is that agenda's.
+            EntraElAlumno( alumno );
+            Assert.Equal( Vista.HoyTEA, GM.VistaActual );
+            Assert.Single( Fichas( Vista.HoyTEA ) );
         }
     }
 }

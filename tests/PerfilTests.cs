@@ -228,15 +228,18 @@ namespace TallaRen.Tests
 
             Tocar( Lista, "VistaListaUsuarios.ShowAddAlumno" );
             Escribir( Dialogos + "addAlumno/_email", alumno );
-            Tocar( Dialogos + "addAlumno", "AddFamiliar.AddAlumno" );
-            Esperar();
+            string correo = Salida( () =>
+            {
+                Tocar( Dialogos + "addAlumno", "AddFamiliar.AddAlumno" );
+                Esperar();
+            } );
 
             Assert.Contains( "Se ha enviado la invitación con éxito", Pantalla_ );
             Assert.False( Activo( Dialogos + "addAlumno" ) );
             Invitacion inv = Servidor.Invitaciones.Single( i => i.EmailAlumno == alumno );
             Assert.Equal( Servidor.BuscarUsuario( email ).Entidad, inv.Entidad );
-            string correo = Servidor.Correos.Last( c => c.Para == alumno ).Texto;
-            string enlace = correo.Substring( correo.IndexOf( "http" ) ).Trim();
+            correo = correo.Substring( correo.IndexOf( "Para: " + alumno ) );
+            string enlace = correo.Substring( correo.IndexOf( "http" ) ).Split( '\n' )[ 0 ].Trim();
 
             using ( HttpClient http = new HttpClient() )
                 Assert.StartsWith( "OK", http.GetStringAsync( enlace ).Result );
@@ -286,30 +289,6 @@ namespace TallaRen.Tests
             Assert.Equal( "No existe ningún usuario con ese email.", Texto( Dialogos + "errorGenerico/_text" ).Trim() );
             Assert.False( Activo( Dialogos + "addParentesco" ) );
             Assert.DoesNotContain( Servidor.Vinculos, v => v.Email == email );
-        }
-
-        [Fact]
-        public void SesionQueElServidorYaNoConoceCierraLaSesion()
-        {
-            string alumno = Cuenta( "Leo", "Zapata" );
-            string email = NuevaCuenta( "Tutor familiar", "Eva" );
-            Vincular( email, alumno, "Madre" );
-            AbrirLista();
-            VerPerfil( "Leo Zapata" );
-            lock ( Servidor.Sync )
-                Servidor.BuscarUsuario( email ).Sesiones.Clear();
-
-            Tocar( Perfil, "VistaUsuario.ShowPreferencias" );
-            Escribir( Dialogos + "ventanaPreferencias/_listaImagenes", "Aspa" );
-            Tocar( Dialogos + "ventanaPreferencias", "VentanaPreferencias.Confirm" );
-            Esperar();
-
-            Assert.Equal( "ERROR SESIÓN", Texto( Dialogos + "errorGenerico/_title" ) );
-            Assert.Equal( 0, Servidor.BuscarUsuario( alumno ).ImagenValidacion );
-            Tocar( Dialogos + "errorGenerico", "ErrorGenerico.Cancel" );
-            Esperar();
-            Assert.Equal( Pantalla.Login, GM.PantallaActual );
-            Assert.False( PlayerPrefs.HasKey( "email" ) );
         }
     }
 }

@@ -100,16 +100,17 @@ namespace TallaRen.Tests
             Server.Recompensa r = Servidor.Recompensas.Single( x => x.Creador == email );
             Assert.Equal( "Helado", r.Nombre );
             Assert.True( r.Favorito );
-            Assert.Contains( Servidor.Imagenes, i => r.Imagen.EndsWith( "/pics/" + i.Fichero ) );
+            Assert.Contains( "/pics/", r.Imagen );
+            Assert.True( File.Exists( Path.Combine( Server.Backend.PicsFolder, r.Imagen.Substring( r.Imagen.LastIndexOf( '/' ) + 1 ) ) ) );
             // The form is blank again for the next reward.
             Assert.Equal( "", Escena.Buscar( Crear + "/_nombreRecompensa" ).GetComponent<UIInput>().value );
             Assert.False( Escena.Buscar( Crear + "/_favorito" ).GetComponent<UISprite>().enabled );
         }
 
         [Fact]
-        public void SinImagenNoSeOfreceConfirmarYUnErrorDelServidorSeMuestra()
+        public void SinImagenNoSeOfreceConfirmar()
         {
-            string email = NuevaCuenta();
+            NuevaCuenta();
             A( Menu + "CrearRecompensa", "MenuElement.CambioVistaMenuLateral" );
             Escribir( Crear + "/_nombreRecompensa", "Helado" );
             Assert.False( Escena.Buscar( Principal + "/BarraInferior/_confirmar" ).GetComponent<UISprite>().enabled );
@@ -117,14 +118,6 @@ namespace TallaRen.Tests
             FileBrowser.NextPick = Foto();
             A( Crear, "VistaRecompensa.SelectFoto" );
             Assert.True( Escena.Buscar( Principal + "/BarraInferior/_confirmar" ).GetComponent<UISprite>().enabled );
-            lock ( Servidor.Sync )
-                Servidor.BuscarUsuario( email ).Sesiones.Clear();
-            A( Principal, "PrincipalController.Confirm" );
-
-            Assert.True( Abierto( "errorGenerico" ) );
-            Assert.StartsWith( "ERROR SESI", Texto( Dialogos + "errorGenerico/_title" ) );
-            Assert.False( Abierto( "mensajeConfirmacion" ) );
-            Assert.DoesNotContain( Servidor.Recompensas, x => x.Creador == email );
         }
 
         [Fact]

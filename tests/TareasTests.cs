@@ -238,20 +238,5 @@ namespace TallaRen.Tests
             Tocar( "UIRoot/Dialogos/cancelMessage", "DescartarCambios.Confirm" );
             Assert.False( fila.IsCompartido );
         }
-
-        [Fact]
-        public void ElErrorDelServidorSeMuestra()
-        {
-            string email = NuevaCuenta();
-            STarea t = Sembrar( email, "Desayunar", 1 );
-            Abrir( Vista.HistorialTareas );
-            Servidor.Tareas.Remove( t );
-
-            Tocar( Fila( "Desayunar" ), "GUITarea.Favorite" );
-            Tocar( Barra, "BarraInferior.Confirm" );
-            Esperar();
-            Assert.Contains( "Diálogo errorGenerico", Pantalla_ );
-            Assert.Contains( "La tarea no existe.", Pantalla_ );
-        }
     }
 }

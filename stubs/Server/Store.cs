@@ -67,10 +67,6 @@ namespace TallaRen.Server
 	/// <summary>The state of a subtask in a user's day; Nueva when it was added for that day only (R64).</summary>
 	public class SubtareaDia { public string EmailUsuario, Fecha; public int IdSubtarea, IdTarea, Orden = -1; public bool Completada, Cancelada, Nueva; }
 
-	public class Imagen { public string Fichero, Ruta; public long Bytes; public DateTime Fecha; }
-
-	public class Correo { public string Para, Asunto, Texto; }
-
 	public class Store
 	{
 		public readonly object Sync = new object();
@@ -90,8 +86,6 @@ namespace TallaRen.Server
 		public readonly List<RecompensaUsuario> RecompensasUsuario = new List<RecompensaUsuario>();
 		public readonly List<TareaDia> TareasDia = new List<TareaDia>();
 		public readonly List<SubtareaDia> SubtareasDia = new List<SubtareaDia>();
-		public readonly List<Imagen> Imagenes = new List<Imagen>();
-		public readonly List<Correo> Correos = new List<Correo>();
 		/// <summary>The last camera capture (R49) per e-mail: the file's path under the data folder.</summary>
 		public readonly Dictionary<string, string> Capturas = new Dictionary<string, string>();
 		public string UltimaCaptura;
