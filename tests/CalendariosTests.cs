@@ -265,11 +265,10 @@ namespace TallaRen.Tests
             Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
             Esperar( 0.5f );
             Tocar( C + "/_editar/boton", "ButtonEditarAgenda.Editar" );
-            Escribir( BARRA + "/_nombre", "Otra" );
-            Tocar( BARRA, "BarraInferior.NombreCambiado" );
+            Dia( 15 ).Delete();
             Confirmar();
 
-            Assert.Equal( "Otra", cal.Nombre );
+            Assert.Equal( "Semana", cal.Nombre );
             Assert.True( cal.Favorito );
         }
 

@@ -319,8 +319,8 @@ namespace TallaRen.GUI {
 
         /// <summary>
         /// The "data" object is wrapped in a one-element array with a "tipo" marker so that the
-        /// shared parser can turn it into a Calendario: its name goes to the bar, and an edit keeps
-        /// its favourite state.
+        /// shared parser can turn it into a Calendario: its name goes to the bar and to
+        /// NombreCalendario, as in MostrarCalendario; an edit keeps that name and its favourite state.
         /// </summary>
         private void GetCalendarioCallback(Response response, object obj = null) {
             if (CheckAbortCallback()) return;
@@ -334,6 +334,7 @@ namespace TallaRen.GUI {
             GUIManager.Log("DATA2 = " + showData, null);
             Tabla[] tablas = _parserManager.Parse(showData, true);
             _calendarioMostrar = tablas[0] as Calendario;
+            NombreCalendario = _calendarioMostrar._Nombre;
             BarraInferior.GetComponent<BarraInferior>().Nombre = (tablas[0] as Calendario)._Nombre;
 
             CalendarioCallback(null, (Tabla[])obj);
