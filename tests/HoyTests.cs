@@ -92,14 +92,16 @@ namespace TallaRen.Tests
         {
             string alumno = NuevoEmail( "leo" );
             Registrar( alumno, "secreto1", "Usuario", "Leo" );
-            Server.Agenda agenda = DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 2) );
+            Server.Agenda agenda = DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 3) );
             lock ( Servidor.Sync )
             {
-                // The tutor's plan for today (J51): the second step removed, a new one added.
+                // The tutor's plan for today (J51): the second and third steps removed, a new one added,
+                // so the task is done after the day's two steps.
                 int id = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id ).Id, nueva = Servidor.NuevoId();
                 string hoy = DateTime.Today.ToString( "yyyy-MM-dd" );
                 Servidor.Subtareas.Add( new Server.Subtarea { Id = nueva, IdTarea = id, Orden = -1, Nombre = "Calcetines" } );
                 Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = Servidor.SubtareasDe( id )[ 1 ].Id, Cancelada = true } );
+                Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = Servidor.SubtareasDe( id )[ 2 ].Id, Cancelada = true } );
                 Servidor.SubtareasDia.Add( new Server.SubtareaDia { EmailUsuario = alumno, Fecha = hoy, IdTarea = id, IdSubtarea = nueva, Orden = 1, Nueva = true } );
                 Servidor.BuscarUsuario( alumno ).ImagenValidacion = 2;
                 Servidor.BuscarUsuario( alumno ).ColorValidacion = 1;
