@@ -179,7 +179,7 @@ namespace TallaRen.Tests
         [Fact]
         public void ElTutorPlaneaYEditaElDiaDeUnAlumno()
         {
-            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0), ("Vestirse", 2) );
+            string alumno = DiaDelAlumnoDesdeSuPerfil( out var agenda, ("Desayunar", 0), ("Vestirse", 3) );
 
             // A new task for this day, named in the edit dialog, then the day saved.
             Tocar( "Managers/GUIManager", "GUIManager.ShowSelectTarea" );
@@ -197,23 +197,28 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { "Desayunar", "Vestirse", "Lavarse" }, Fichas( Vista.Hoy ).Select( t => t._Nombre.text ) );
             Assert.Contains( Servidor.TareasDia, e => e.EmailUsuario == alumno && e.Nueva && e.Nombre == "Lavarse" && e.Orden == 2 );
 
-            // That day only, the first step is renamed and the second removed.
+            // That day only, the first two steps are removed, the third renamed and a step added after it.
             Fichas( Vista.Hoy )[ 1 ].BotonPulsado();
             Esperar();
             Assert.Equal( Vista.SubtareasHoy, GM.VistaActual );
             Tocar( VISTAS + "SubtareasHoy/_buttonEditarLand", "ButtonEditarAgenda.Editar" );
             GUISubtarea[] pasos = GM.GetVistaController( Vista.SubtareasHoy ).GetComponentsInChildren<GUISubtarea>().Where( p => p._Subtarea != null ).OrderBy( p => p.Orden ).ToArray();
+            pasos[ 0 ].Remove();
             pasos[ 1 ].Remove();
-            pasos[ 0 ].BotonPulsado();
+            pasos[ 2 ].BotonPulsado();
             Esperar( 0.1f );
             Escribir( DIALOGOS + "editSubtarea/_nombre", "Camiseta" );
+            Tocar( DIALOGOS + "editSubtarea", "EditarTarea.Confirmar" );
+            Tocar( VISTAS + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
+            Esperar( 0.1f );
+            Escribir( DIALOGOS + "editSubtarea/_nombre", "Calcetines" );
             Tocar( DIALOGOS + "editSubtarea", "EditarTarea.Confirmar" );
             Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
             Esperar( 3 );
             int vestirse = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id && t.Nombre == "Vestirse" ).Id;
             var dia = Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno ).ToList();
-            Assert.Equal( 2, dia.Count( e => e.Cancelada && !e.Nueva ) );
-            Assert.Contains( dia, e => e.Nueva && !e.Cancelada && Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre == "Camiseta" && e.IdTarea == vestirse );
+            Assert.Equal( 3, dia.Count( e => e.Cancelada && !e.Nueva && e.IdSubtarea > 0 ) );
+            Assert.Equal( new[] { "Camiseta", "Calcetines" }, dia.Where( e => e.Nueva && !e.Cancelada && e.IdTarea == vestirse ).OrderBy( e => e.Orden ).Select( e => Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre ) );
         }
 
         [Fact]

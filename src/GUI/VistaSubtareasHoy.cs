@@ -194,14 +194,14 @@ namespace TallaRen.GUI
     }
 
     /// <summary>
-    /// A new subtask starts with id 0 and Orden equal to the current count. It is registered as
-    /// modified right away so Confirm sends it.
+    /// A new subtask starts with id 0 and Orden equal to its place in the list, after the removed
+    /// (hidden) tiles too. It is registered as modified right away so Confirm sends it.
     /// </summary>
     public void ShowCrearSubTarea()
     {
       Subtarea sub = new Subtarea();
       sub._Nombre = "Sin Nombre";
-      sub._Orden = _nTareas;
+      sub._Orden = (_pantallaLandscape ? listaSubtareasLand : listaSubtareasPort).Count;
       sub._Id = 0;
       sub._Cancelada = false;
       sub._Completada = false;
