@@ -219,6 +219,17 @@ namespace TallaRen.Tests
             var dia = Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno ).ToList();
             Assert.Equal( 3, dia.Count( e => e.Cancelada && !e.Nueva && e.IdSubtarea > 0 ) );
             Assert.Equal( new[] { "Camiseta", "Calcetines" }, dia.Where( e => e.Nueva && !e.Cancelada && e.IdTarea == vestirse ).OrderBy( e => e.Orden ).Select( e => Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre ) );
+
+            // A second edit of that day removes Camiseta, the first step drawn; Calcetines stays.
+            Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.Volver" );
+            Esperar();
+            Fichas( Vista.Hoy )[ 1 ].BotonPulsado();
+            Esperar();
+            Tocar( VISTAS + "SubtareasHoy/_buttonEditarLand", "ButtonEditarAgenda.Editar" );
+            GM.GetVistaController( Vista.SubtareasHoy ).GetComponentsInChildren<GUISubtarea>().Single( p => p._Subtarea?._Nombre == "Camiseta" ).Remove();
+            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
+            Esperar( 3 );
+            Assert.Equal( new[] { "Calcetines" }, Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno && e.Nueva && !e.Cancelada && e.IdTarea == vestirse ).Select( e => Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre ) );
         }
 
         [Fact]
