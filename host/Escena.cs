@@ -930,6 +930,15 @@ namespace TallaRen.Host
             }
         }
 
+        /// <summary>Whether a tap on the object is refused: its button is greyed out through isEnabled, which turns
+        /// NGUI's collider off, and it is not the item being dragged, which still gets its drag. A button whose
+        /// component is only switched off still takes the click that the scene wires to the object.</summary>
+        public static bool Deshabilitado( GameObject go )
+        {
+            UIButton boton = go?.GetComponent<UIButton>();
+            return boton != null && boton.state == UIButtonColor.State.Disabled && !UIDragDropItem.draggedItems.Exists( d => d.gameObject == go );
+        }
+
         static object Convertir( string s, Type t )
         {
             if ( t == typeof( string ) || t == typeof( object ) )
@@ -997,7 +1006,7 @@ namespace TallaRen.Host
                     && c.GetComponent<UIInput>() == null && ( c.transform.parent == null || c.transform.parent.GetComponent<UIInput>() == null ) ? l.text : null;
                 if ( texto != null )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " = " + texto.Replace( "\n", " / " ) );
-                if ( c is UIButton b && !b.isEnabled )
+                if ( c is UIButton && Deshabilitado( c.gameObject ) )
                     sb.AppendLine( "  " + RutaDe( c.gameObject ) + " (disabled)" );
             }
         }

@@ -56,8 +56,7 @@ namespace TallaRen.Host
                     case "quit":
                         return false;
                     case "tap" when partes.Length >= 3:
-                        UIButton boton = Escena.Buscar( partes[ 1 ] )?.GetComponent<UIButton>();
-                        if ( boton != null && !boton.isEnabled )
+                        if ( Escena.Deshabilitado( Escena.Buscar( partes[ 1 ] ) ) )
                         {
                             Console.WriteLine( partes[ 1 ] + " is disabled" );
                             break;

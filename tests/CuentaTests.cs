@@ -157,6 +157,8 @@ namespace TallaRen.Tests
         {
             string email = NuevoEmail( "ana" );
             Registrar( email, "secreto1" );
+            Escribir( "UIRoot/Pantallas/Warning/_checkBox", "true" );
+            Esperar( 0.1f );
             Tocar( "UIRoot/Pantallas/Warning/Continuar", "MenuElement.CambioPantalla" );
 
             Registrar( email, "otra1234", nombre: "Eva" );
@@ -175,6 +177,8 @@ namespace TallaRen.Tests
         {
             string email = NuevoEmail( "ana" );
             Registrar( email, "secreto1" );
+            Escribir( "UIRoot/Pantallas/Warning/_checkBox", "true" );
+            Esperar( 0.1f );
             Tocar( "UIRoot/Pantallas/Warning/Continuar", "MenuElement.CambioPantalla" );
 
             Tocar( Login, "PantallaLogin.RecoverPass" );

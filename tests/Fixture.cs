@@ -70,6 +70,7 @@ namespace TallaRen.Tests
 
         protected static void Tocar( string ruta, string metodo, string argumento = null )
         {
+            Assert.False( Escena.Deshabilitado( Escena.Buscar( ruta ) ), ruta + " is disabled" );
             int punto = metodo.LastIndexOf( '.' );
             Escena.Tocar( ruta, metodo.Substring( 0, punto ), metodo.Substring( punto + 1 ), argumento );
         }

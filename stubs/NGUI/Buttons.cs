@@ -19,6 +19,9 @@ public class UIButtonColor : UIWidgetContainer
 	[System.NonSerialized] protected UIWidget mWidget;
 	[System.NonSerialized] protected bool mInitDone = false;
 
+	/// <summary>Normal, or Disabled while greyed out through UIButton.isEnabled.</summary>
+	public State state { get { return mState; } }
+
 	/// <summary>The idle tint; setting it tints the target when the button is idle.</summary>
 	public Color defaultColor
 	{
