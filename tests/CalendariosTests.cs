@@ -289,7 +289,7 @@ namespace TallaRen.Tests
             Assert.Equal( manana, Dia( 15 ).IDAgenda );
             Assert.Equal( -1, Dia( 16 ).IDAgenda );
 
-            Dia( 15 ).ButtonDia();
+            Tocar( C + "/_padre/Dia(Clone)[" + Escena.Buscar( C + "/_padre" ).GetComponentsInChildren<GUIDiaCalendar>().ToList().IndexOf( Dia( 15 ) ) + "]", "GUIDiaCalendar.ButtonDia" );
             Assert.Equal( Vista.Hoy, GM.VistaActual );
         }
 
