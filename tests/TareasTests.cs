@@ -207,13 +207,14 @@ namespace TallaRen.Tests
             string email = NuevaCuenta();
             STarea t = Sembrar( email, "Desayunar", 1, false, 3 );
             Abrir( Vista.HistorialTareas );
-            VistaSubtareasHoy vista = AbrirSubtareas( "Desayunar" );
+            AbrirSubtareas( "Desayunar" );
 
-            // A drag of the first tile dropped on the third slot: what UIDragDropItemNew hands the view.
-            Transform primera = TallaRen.Host.Escena.Buscar( Subtareas + "[0]" ).transform, tercera = TallaRen.Host.Escena.Buscar( Subtareas + "[2]" ).transform;
-            vista._PosicionInicialMovido = primera.localPosition;
-            primera.localPosition = tercera.localPosition;
-            vista.CambioPosicion( primera );
+            // Press and hold the first tile, drag it onto the third slot and drop it.
+            Tocar( Subtareas + "[0]", "UIDragDropItemNew.FachadaOnPress", "true" );
+            Esperar();
+            Tocar( Subtareas + "[0]", "UIDragDropItemNew.FachadaOnDrag", "600,0" );
+            Esperar( 0.2f );
+            Tocar( Subtareas + "[0]", "UIDragDropItemNew.FachadaOnDragEnd" );
             Tocar( Barra, "BarraInferior.Confirm" );
             Esperar();
             Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
