@@ -174,6 +174,7 @@ namespace TallaRen.Tests
         {
             string email = NuevaCuenta();
             STarea t = Sembrar( email, "Desayunar", 1, false, 3 );
+            Servidor.SubtareasDe( t.Id )[ 2 ].Pictograma = Manager<NetworkManager>.Instance.MainUrl + ":5000/pictogramas/agua.png";
             Abrir( Vista.HistorialTareas );
             VistaSubtareasHoy vista = AbrirSubtareas( "Desayunar" );
             Assert.Equal( Vista.SubtareasHoy, GM.VistaActual );
@@ -189,6 +190,13 @@ namespace TallaRen.Tests
             Assert.Equal( "Untar tostada", Servidor.SubtareasDe( t.Id )[ 1 ].Nombre );
             Assert.EndsWith( "/pictogramas/comer.png", Servidor.SubtareasDe( t.Id )[ 1 ].Pictograma );
             Assert.Contains( Subtareas + "/_nombre = [Untar tostada]", Pantalla_ );
+            // A rename without a new picture keeps the stored one.
+            Tocar( Subtareas + "[2]", "GUISubtarea.BotonPulsado" );
+            Esperar( 0.1f );
+            Escribir( EditarSub + "/_nombre", "Fregar" );
+            Tocar( EditarSub, "EditarTarea.Confirmar" );
+            Esperar();
+            Assert.EndsWith( "/pictogramas/agua.png", Servidor.SubtareasDe( t.Id )[ 2 ].Pictograma );
 
             Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
             Escribir( EditarSub + "/_nombre", "Recoger" );
@@ -197,7 +205,7 @@ namespace TallaRen.Tests
             Tocar( Subtareas + "[0]", "GUISubtarea.Remove" );
             Tocar( Barra, "BarraInferior.Confirm" );
             Esperar();
-            Assert.Equal( new[] { "Untar tostada", "Paso 3", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
+            Assert.Equal( new[] { "Untar tostada", "Fregar", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.DoesNotContain( "Diálogo errorGenerico", Pantalla_ );
         }
 

@@ -254,6 +254,7 @@ namespace TallaRen.GUI
       subInst.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
       subInst.Pictograma.enabled = true;
       subInst._Nombre.text = tareaO._Nombre;
+      subInst.UrlPictograma = tareaO._Pictograma ?? "";
       subInst.Orden = tareaO._Orden;
       subInst.IsCompletada = tareaO._Completada;
       subInst.IsCancelada = tareaO._Cancelada;
