@@ -954,13 +954,17 @@ namespace TallaRen.Host
             return Convert.ChangeType( s, t, System.Globalization.CultureInfo.InvariantCulture );
         }
 
-        /// <summary>What typing does: sets the input's value (raising its onChange), a popup's selection,
+        /// <summary>What typing does: sets the input's value (raising its onChange) and, as in NGUI, shows the
+        /// typed text in its label even when the value was already that text; a popup's selection,
         /// a toggle ("true"/"false") or a label's text.</summary>
         public static void Escribir( string ruta, string texto )
         {
             GameObject go = Buscar( ruta ) ?? throw new ArgumentException( "No object at " + ruta );
             if ( go.GetComponent<UIInput>() != null )
+            {
                 go.GetComponent<UIInput>().value = texto;
+                go.GetComponent<UIInput>().UpdateLabel();
+            }
             else if ( go.GetComponent<UIPopupList>() != null )
                 go.GetComponent<UIPopupList>().value = texto;
             else if ( go.GetComponent<UIToggle>() != null )

@@ -156,6 +156,16 @@ namespace TallaRen.Tests
             Assert.Equal( "10:45:00", t.HoraFin );
             Assert.Contains( "La tarea fue actualizada correctamente", Pantalla_ );
             Assert.Contains( Filas + "/_horaFin = 10:45", Pantalla_ );
+
+            // A second edit: the end-minute input still holds "00" from the first one's reset; the typed 00 is saved.
+            Tocar( Fila( "Desayunar fruta" ), "GUITarea.Editar" );
+            Tocar( "UIRoot/Dialogos/ventanaSelectEdicion", "VentanaSeleccionEdicion.EditTarea" );
+            Esperar( 0.1f );
+            Escribir( Editar + "/horaFin", "11" );
+            Escribir( Editar + "/minutoFin", "00" );
+            Tocar( Editar, "EditarTarea.Confirmar" );
+            Esperar();
+            Assert.Equal( "11:00:00", t.HoraFin );
         }
 
         const string Subtareas = Vistas + "SubtareasHoy/_panelLandscape/Subtarea(Clone)", EditarSub = "UIRoot/Dialogos/editSubtarea";
