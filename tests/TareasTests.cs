@@ -156,6 +156,16 @@ namespace TallaRen.Tests
             Assert.Equal( "10:45:00", t.HoraFin );
             Assert.Contains( "La tarea fue actualizada correctamente", Pantalla_ );
             Assert.Contains( Filas + "/_horaFin = 10:45", Pantalla_ );
+
+            // A second edit: the end-minute input still holds "00" from the first one's reset; the typed 00 is saved.
+            Tocar( Fila( "Desayunar fruta" ), "GUITarea.Editar" );
+            Tocar( "UIRoot/Dialogos/ventanaSelectEdicion", "VentanaSeleccionEdicion.EditTarea" );
+            Esperar( 0.1f );
+            Escribir( Editar + "/horaFin", "11" );
+            Escribir( Editar + "/minutoFin", "00" );
+            Tocar( Editar, "EditarTarea.Confirmar" );
+            Esperar();
+            Assert.Equal( "11:00:00", t.HoraFin );
         }
 
         const string Subtareas = Vistas + "SubtareasHoy/_panelLandscape/Subtarea(Clone)", EditarSub = "UIRoot/Dialogos/editSubtarea";
@@ -174,6 +184,7 @@ namespace TallaRen.Tests
         {
             string email = NuevaCuenta();
             STarea t = Sembrar( email, "Desayunar", 1, false, 3 );
+            Servidor.SubtareasDe( t.Id )[ 2 ].Pictograma = Manager<NetworkManager>.Instance.MainUrl + ":5000/pictogramas/agua.png";
             Abrir( Vista.HistorialTareas );
             VistaSubtareasHoy vista = AbrirSubtareas( "Desayunar" );
             Assert.Equal( Vista.SubtareasHoy, GM.VistaActual );
@@ -189,6 +200,13 @@ namespace TallaRen.Tests
             Assert.Equal( "Untar tostada", Servidor.SubtareasDe( t.Id )[ 1 ].Nombre );
             Assert.EndsWith( "/pictogramas/comer.png", Servidor.SubtareasDe( t.Id )[ 1 ].Pictograma );
             Assert.Contains( Subtareas + "/_nombre = [Untar tostada]", Pantalla_ );
+            // A rename without a new picture keeps the stored one.
+            Tocar( Subtareas + "[2]", "GUISubtarea.BotonPulsado" );
+            Esperar( 0.1f );
+            Escribir( EditarSub + "/_nombre", "Fregar" );
+            Tocar( EditarSub, "EditarTarea.Confirmar" );
+            Esperar();
+            Assert.EndsWith( "/pictogramas/agua.png", Servidor.SubtareasDe( t.Id )[ 2 ].Pictograma );
 
             Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
             Escribir( EditarSub + "/_nombre", "Recoger" );
@@ -197,7 +215,7 @@ namespace TallaRen.Tests
             Tocar( Subtareas + "[0]", "GUISubtarea.Remove" );
             Tocar( Barra, "BarraInferior.Confirm" );
             Esperar();
-            Assert.Equal( new[] { "Untar tostada", "Paso 3", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
+            Assert.Equal( new[] { "Untar tostada", "Fregar", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.DoesNotContain( "Diálogo errorGenerico", Pantalla_ );
         }
 
