@@ -688,6 +688,7 @@ namespace TallaRen
         {
             // Limpiamos la ruta
             PreviousView.Clear ();
+            _botonEscaneado.SetActive ( false );
             foreach ( VistaController vc in _vistas )
 			{
 				if ( vc != null )

@@ -66,11 +66,13 @@ namespace TallaRen.Tests
             Assert.Equal( 4, Servidor.BuscarUsuario( alumno ).TipoUsuario );
             Assert.Equal( Pantalla.Principal, GM.PantallaActual );
             Assert.Equal( Vista.HoyTEA, GM.VistaActual );
+            Assert.True( Abierto( "botonEscaneado" ) );
 
-            // A pupil logs out as well (the Hoy view's hidden tile is looked up on the way).
+            // A pupil logs out as well (the Hoy view's hidden tile is looked up on the way); the scan button goes with the session.
             Tocar( Managers( "GUIManager" ), "GUIManager.ShowCerrarSesion" );
             Tocar( Dialogos + "cerrarSesion", "DescartarCambios.CerrarSesionConfirm" );
             Assert.Equal( Pantalla.Login, GM.PantallaActual );
+            Assert.False( Abierto( "botonEscaneado" ) );
         }
 
         [Fact]

@@ -242,6 +242,64 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void LasRecompensasDeUnDiaDeDosCalendariosSeConcedenLasDos()
+        {
+            Server.Usuario tutor = Cuenta( "Tutor educador", "Ana" ), alumno = Alumno( tutor );
+            Server.Recompensa helado = Premio( tutor, "Helado", true );
+            // Two calendars put an agenda each on the pupil's today; the second one's task starts first.
+            Server.Agenda[] agendas = new[] { ("Mañana", "10:00:00"), ("Tarde", "09:00:00") }.Select( x =>
+            {
+                Server.Agenda a = new Server.Agenda { Nombre = x.Item1, Creador = tutor.Email, FechaCreacion = DateTime.Now };
+                lock ( Servidor.Sync )
+                {
+                    a.Id = Servidor.NuevoId();
+                    int cal = Servidor.NuevoId();
+                    Servidor.Agendas.Add( a );
+                    Servidor.Tareas.Add( new Server.Tarea { Id = Servidor.NuevoId(), IdAgenda = a.Id, Nombre = x.Item1, HoraInicio = x.Item2, Creador = tutor.Email, FechaCreacion = DateTime.Now } );
+                    Servidor.DiasCalendario.Add( new Server.DiaCalendario { IdCalendario = cal, IdAgenda = a.Id, Fecha = Hoy } );
+                    Servidor.CalendariosAsignados.Add( new Server.CalendarioAsignado { EmailUsuario = alumno.Email, Creador = tutor.Email, IdCalendario = cal } );
+                }
+                return a;
+            } ).ToArray();
+            Entrar( tutor.Email, "secreto1" );
+            A( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
+            A( FilaDe( alumno ), "UIUsuario.VerPerfil" );
+            Func<GUITarea> tile = () => Escena.Buscar( Vistas + "Hoy" ).GetComponentsInChildren<GUITarea>().Single();
+
+            // The favourite on the task of each agenda, each day saved; the saved day shows it again.
+            foreach ( Server.Agenda agenda in agendas )
+            {
+                A( Vistas + "Usuario", "VistaUsuario.MostrarHoy" );
+                Escena.Buscar( Dialogos + "ventanaAgendasHoy" ).GetComponentsInChildren<GUIAgendaHoy>().Single( x => x.IdAgenda == agenda.Id ).AceparAgenda();
+                Esperar();
+                tile().ShowRecompensa();
+                Esperar();
+                Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.FavoritosRecompensa" );
+                A( Dialogos + "selectRecompensa/Favoritos", "MenuElement.CambioVista" );
+                A( Favoritos + Fila, "GUIRecompensa.SelectRecompensa" );
+                A( Principal, "PrincipalController.Confirm" );
+                Assert.Equal( helado.Id, tile()._IDRecompensa );
+                A( Principal + "/BarraInferior", "BarraInferior.Volver" );
+            }
+
+            // The pupil has done both tasks; the tutor grants both rewards.
+            Server.RecompensaUsuario[] dia = Servidor.RecompensasUsuario.Where( x => x.EmailUsuario == alumno.Email ).ToArray();
+            lock ( Servidor.Sync )
+                foreach ( Server.RecompensaUsuario ru in dia )
+                    Servidor.EstadoTarea( alumno.Email, Hoy, ru.IdTarea, true ).Completada = true;
+            A( Principal + "/BarraInferior", "BarraInferior.Volver" );
+            Esperar( 61 );
+            A( FilaDe( alumno ), "UIUsuario.ShowRecompensas" );
+            foreach ( Server.RecompensaUsuario ru in dia )
+            {
+                A( Dialogos + "recompensasDisponibles/_panel/RecompensaUsuario(Clone)", "GUIRecompensaUsuario.ConcederRecompensa" );
+                A( Dialogos + "concederRecompensa", "ConcederRecompensa.Confirm" );
+            }
+            Assert.Equal( 2, dia.Length );
+            Assert.All( dia, ru => Assert.True( ru.Validada ) );
+        }
+
+        [Fact]
         public void ConcederUnaRecompensaQueYaNoExisteMuestraElErrorDelServidor()
         {
             Server.Usuario tutor = Cuenta( "Tutor educador", "Ana" ), alumno = Alumno( tutor );
