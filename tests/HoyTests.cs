@@ -69,6 +69,14 @@ namespace TallaRen.Tests
             fichas[ 0 ].BotonPulsado();
             fichas[ 0 ].BotonPulsado();
             Assert.True( fichas[ 1 ].TareaActual );
+
+            // Logged out and in again, the day shows each task once.
+            Tocar( "Managers/GUIManager", "GUIManager.ShowCerrarSesion" );
+            Tocar( "UIRoot/Dialogos/cerrarSesion", "DescartarCambios.CerrarSesionConfirm" );
+            Esperar();
+            Entrar( alumno, "secreto1" );
+            Esperar( 2 );
+            Assert.Equal( 3, Fichas( Vista.HoyTEA ).Length );
         }
 
         [Fact]

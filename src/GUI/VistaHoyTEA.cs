@@ -564,9 +564,13 @@ namespace TallaRen.GUI {
             }
             BigOne = null;
             if (_pantallaLandscape) {
+                foreach (UnityEngine.GameObject tarea in listaTareasLand)
+                    Destroy(tarea);
                 listaTareasLand.Clear();
                 _sinTareasLand.enabled = false;
             } else {
+                foreach (UnityEngine.GameObject tarea in listaTareasPort)
+                    Destroy(tarea);
                 listaTareasPort.Clear();
                 _sinTareasPort.enabled = false;
             }
