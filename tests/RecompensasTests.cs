@@ -75,6 +75,30 @@ namespace TallaRen.Tests
 
         static void A( string ruta, string metodo ) { Tocar( ruta, metodo ); Esperar(); }
 
+        /// <summary>An agenda of the tutor with one task at that time, on the pupil's today (through a calendar of its own, or none).</summary>
+        static Server.Agenda AgendaDeHoy( Server.Usuario tutor, Server.Usuario alumno, string nombre, string tarea, string hora = "00:00:00", bool calendario = false )
+        {
+            lock ( Servidor.Sync )
+            {
+                Server.Agenda agenda = new Server.Agenda { Id = Servidor.NuevoId(), Nombre = nombre, Creador = tutor.Email, FechaCreacion = DateTime.Now };
+                Servidor.Agendas.Add( agenda );
+                Servidor.Tareas.Add( new Server.Tarea { Id = Servidor.NuevoId(), IdAgenda = agenda.Id, Nombre = tarea, HoraInicio = hora, Creador = tutor.Email, FechaCreacion = DateTime.Now } );
+                Servidor.CalendariosAsignados.Add( new Server.CalendarioAsignado { EmailUsuario = alumno.Email, Creador = tutor.Email, IdCalendario = calendario ? Servidor.NuevoId() : -1, IdAgenda = agenda.Id, Fecha = Hoy } );
+                return agenda;
+            }
+        }
+
+        /// <summary>From the day's tile, attaches the first favourite reward.</summary>
+        static void AdjuntarFavorita( GUITarea tile )
+        {
+            tile.ShowRecompensa();
+            Esperar();
+            Assert.True( Abierto( "selectRecompensa" ) );
+            Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.FavoritosRecompensa" );
+            A( Dialogos + "selectRecompensa/Favoritos", "MenuElement.CambioVista" );
+            A( Favoritos + Fila, "GUIRecompensa.SelectRecompensa" );
+        }
+
         /// <summary>The user list's row of that user (other tests' users share the entity).</summary>
         static string FilaDe( Server.Usuario u )
         {
@@ -159,13 +183,7 @@ namespace TallaRen.Tests
         {
             Server.Usuario tutor = Cuenta( "Tutor educador", "Ana" ), alumno = Alumno( tutor );
             Server.Recompensa helado = Premio( tutor, "Helado", true );
-            lock ( Servidor.Sync )
-            {
-                Server.Agenda agenda = new Server.Agenda { Id = Servidor.NuevoId(), Nombre = "Mañana", Creador = tutor.Email, FechaCreacion = DateTime.Now };
-                Servidor.Agendas.Add( agenda );
-                Servidor.Tareas.Add( new Server.Tarea { Id = Servidor.NuevoId(), IdAgenda = agenda.Id, Nombre = "Vestirse", Creador = tutor.Email, FechaCreacion = DateTime.Now } );
-                Servidor.CalendariosAsignados.Add( new Server.CalendarioAsignado { EmailUsuario = alumno.Email, Creador = tutor.Email, IdCalendario = -1, IdAgenda = agenda.Id, Fecha = Hoy } );
-            }
+            AgendaDeHoy( tutor, alumno, "Mañana", "Vestirse" );
             Entrar( tutor.Email, "secreto1" );
             A( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
             A( FilaDe( alumno ), "UIUsuario.VerPerfil" );
@@ -175,12 +193,7 @@ namespace TallaRen.Tests
             Func<Server.RecompensaUsuario> guardada = () => Servidor.RecompensasUsuario.SingleOrDefault( x => x.EmailUsuario == alumno.Email );
 
             // Attach one from the favourites, then save the day.
-            tile().ShowRecompensa();
-            Esperar();
-            Assert.True( Abierto( "selectRecompensa" ) );
-            Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.FavoritosRecompensa" );
-            A( Dialogos + "selectRecompensa/Favoritos", "MenuElement.CambioVista" );
-            A( Favoritos + Fila, "GUIRecompensa.SelectRecompensa" );
+            AdjuntarFavorita( tile() );
             Assert.Equal( Vista.Hoy, GM.VistaActual );
             Assert.Equal( helado.Id, tile()._IDRecompensa );
             A( Principal, "PrincipalController.Confirm" );
@@ -247,20 +260,7 @@ namespace TallaRen.Tests
             Server.Usuario tutor = Cuenta( "Tutor educador", "Ana" ), alumno = Alumno( tutor );
             Server.Recompensa helado = Premio( tutor, "Helado", true );
             // Two calendars put an agenda each on the pupil's today; the second one's task starts first.
-            Server.Agenda[] agendas = new[] { ("Mañana", "10:00:00"), ("Tarde", "09:00:00") }.Select( x =>
-            {
-                Server.Agenda a = new Server.Agenda { Nombre = x.Item1, Creador = tutor.Email, FechaCreacion = DateTime.Now };
-                lock ( Servidor.Sync )
-                {
-                    a.Id = Servidor.NuevoId();
-                    int cal = Servidor.NuevoId();
-                    Servidor.Agendas.Add( a );
-                    Servidor.Tareas.Add( new Server.Tarea { Id = Servidor.NuevoId(), IdAgenda = a.Id, Nombre = x.Item1, HoraInicio = x.Item2, Creador = tutor.Email, FechaCreacion = DateTime.Now } );
-                    Servidor.DiasCalendario.Add( new Server.DiaCalendario { IdCalendario = cal, IdAgenda = a.Id, Fecha = Hoy } );
-                    Servidor.CalendariosAsignados.Add( new Server.CalendarioAsignado { EmailUsuario = alumno.Email, Creador = tutor.Email, IdCalendario = cal } );
-                }
-                return a;
-            } ).ToArray();
+            Server.Agenda[] agendas = { AgendaDeHoy( tutor, alumno, "Mañana", "Mañana", "10:00:00", true ), AgendaDeHoy( tutor, alumno, "Tarde", "Tarde", "09:00:00", true ) };
             Entrar( tutor.Email, "secreto1" );
             A( Menu + "ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
             A( FilaDe( alumno ), "UIUsuario.VerPerfil" );
@@ -272,11 +272,7 @@ namespace TallaRen.Tests
                 A( Vistas + "Usuario", "VistaUsuario.MostrarHoy" );
                 Escena.Buscar( Dialogos + "ventanaAgendasHoy" ).GetComponentsInChildren<GUIAgendaHoy>().Single( x => x.IdAgenda == agenda.Id ).AceparAgenda();
                 Esperar();
-                tile().ShowRecompensa();
-                Esperar();
-                Tocar( Dialogos + "selectRecompensa", "SelectRecompensa.FavoritosRecompensa" );
-                A( Dialogos + "selectRecompensa/Favoritos", "MenuElement.CambioVista" );
-                A( Favoritos + Fila, "GUIRecompensa.SelectRecompensa" );
+                AdjuntarFavorita( tile() );
                 A( Principal, "PrincipalController.Confirm" );
                 Assert.Equal( helado.Id, tile()._IDRecompensa );
                 A( Principal + "/BarraInferior", "BarraInferior.Volver" );
