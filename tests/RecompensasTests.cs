@@ -129,6 +129,10 @@ namespace TallaRen.Tests
             // The form is blank again for the next reward.
             Assert.Equal( "", Escena.Buscar( Crear + "/_nombreRecompensa" ).GetComponent<UIInput>().value );
             Assert.False( Escena.Buscar( Crear + "/_favorito" ).GetComponent<UISprite>().enabled );
+            // The next reward, made without a photo, is saved without one.
+            Escribir( Crear + "/_nombreRecompensa", "Cromo" );
+            A( Principal, "PrincipalController.Confirm" );
+            Assert.DoesNotContain( "/pics/", Servidor.Recompensas.Single( x => x.Creador == email && x.Nombre == "Cromo" ).Imagen );
         }
 
         [Fact]

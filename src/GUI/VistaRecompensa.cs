@@ -140,6 +140,8 @@ namespace TallaRen.GUI
             _imagen.enabled = false;
             _imagen.mainTexture = null;
             _iconoImagen.enabled = true;
+            _urlPic = null;
+            _fotoSelected = false;
 
             // Resetting DataChanged hides Cancel and Confirm the next time the bar is drawn.
             DataChanged = false;
