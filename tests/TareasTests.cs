@@ -179,6 +179,12 @@ namespace TallaRen.Tests
             return ( VistaSubtareasHoy )GM.GetVistaController( Vista.SubtareasHoy );
         }
 
+        /// <summary>The names of the shown step tiles, left to right.</summary>
+        static string[] Pasos()
+        {
+            return TallaRen.Host.Escena.Buscar( Vistas + "SubtareasHoy/_panelLandscape" ).GetComponentsInChildren<GUISubtarea>().Select( g => g._Nombre.text ).ToArray();
+        }
+
         [Fact]
         public void EditarAnadirYBorrarSubtareasDeUnaTareaGuardada()
         {
@@ -217,6 +223,35 @@ namespace TallaRen.Tests
             Esperar();
             Assert.Equal( new[] { "Untar tostada", "Fregar", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.DoesNotContain( "Diálogo errorGenerico", Pantalla_ );
+
+            // Reopened, the steps are the saved ones, and a removal takes the tapped step, a second one too.
+            foreach ( string[] quedan in new[] { new[] { "Untar tostada", "Recoger" }, new[] { "Untar tostada" } } )
+            {
+                Abrir( Vista.HistorialTareas );
+                AbrirSubtareas( "Desayunar" );
+                Assert.Equal( Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ), Pasos() );
+                Tocar( Subtareas + "[1]", "GUISubtarea.Remove" );
+                Tocar( Barra, "BarraInferior.Confirm" );
+                Esperar();
+                Assert.Equal( quedan, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ) );
+            }
+        }
+
+        [Fact]
+        public void UnPasoAnadidoAUnaTareaSinPasosSeVeAlReabrirla()
+        {
+            string email = NuevaCuenta();
+            Sembrar( email, "Peinarse", 1 );
+            Abrir( Vista.HistorialTareas );
+            AbrirSubtareas( "Peinarse" );
+            Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
+            Escribir( EditarSub + "/_nombre", "Cepillo" );
+            Tocar( EditarSub, "EditarTarea.Confirmar" );
+            Tocar( Barra, "BarraInferior.Confirm" );
+            Esperar();
+            Abrir( Vista.HistorialTareas );
+            AbrirSubtareas( "Peinarse" );
+            Assert.Equal( new[] { "Cepillo" }, Pasos() );
         }
 
         [Fact]
@@ -237,6 +272,8 @@ namespace TallaRen.Tests
             Esperar();
             Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.Equal( Vista.HistorialTareas, GM.VistaActual );
+            AbrirSubtareas( "Desayunar" );
+            Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Pasos() );
         }
 
         [Fact]

@@ -716,7 +716,7 @@ namespace TallaRen.GUI
 		/// </summary>
 		private void CargarSubtareas(Action siguiente)
 		{
-			if (_buttonSubtareas && _subtareas.Count == 0 && _tarea._Id > 0 && _tarea._NumeroSubtareas > 0)
+			if (_buttonSubtareas && _tarea._Id > 0)
 			{
 				_trasCargarSubtareas = siguiente;
 				_formSubtareas.ClearFields();

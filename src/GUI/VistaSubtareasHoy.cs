@@ -686,6 +686,8 @@ namespace TallaRen.GUI
       else
       {
 
+        // The task's row asks the server for its steps again the next time they are opened.
+        _lastTarea.ButtonSubtareas = true;
         if (_listaSubtareasModificadas.Count == 0)
         {
           ConfirmEditMove(cambios);
