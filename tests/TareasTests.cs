@@ -224,11 +224,17 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { "Untar tostada", "Fregar", "Recoger" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.DoesNotContain( "Diálogo errorGenerico", Pantalla_ );
 
-            // Reopened, the steps are the saved ones, and a removal takes the tapped step, a second one too.
+            // Volver on the list, and then a reopening, show the saved steps; a removal takes the tapped step, a second one too.
             foreach ( string[] quedan in new[] { new[] { "Untar tostada", "Recoger" }, new[] { "Untar tostada" } } )
             {
-                Abrir( Vista.HistorialTareas );
-                AbrirSubtareas( "Desayunar" );
+                if ( quedan.Length > 1 )
+                    Tocar( Barra, "BarraInferior.Volver" );
+                else
+                {
+                    Abrir( Vista.HistorialTareas );
+                    AbrirSubtareas( "Desayunar" );
+                }
+                Esperar();
                 Assert.Equal( Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ), Pasos() );
                 Tocar( Subtareas + "[1]", "GUISubtarea.Remove" );
                 Tocar( Barra, "BarraInferior.Confirm" );
@@ -272,6 +278,10 @@ namespace TallaRen.Tests
             Esperar();
             Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ).ToArray() );
             Assert.Equal( Vista.HistorialTareas, GM.VistaActual );
+            Tocar( Barra, "BarraInferior.Volver" );
+            Esperar();
+            Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Pasos() );
+            Abrir( Vista.HistorialTareas );
             AbrirSubtareas( "Desayunar" );
             Assert.Equal( new[] { "Paso 2", "Paso 3", "Paso 1" }, Pasos() );
         }

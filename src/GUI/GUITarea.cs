@@ -712,6 +712,28 @@ namespace TallaRen.GUI
 		}
 
 		/// <summary>
+		/// Tras guardar las subtareas de la tarea: las pide de nuevo en cuanto el servidor responde
+		/// al guardado, y la vista de subtareas se construye otra vez con ellas, así muestra las
+		/// guardadas también cuando se vuelve a ella sin pasar por la ficha.
+		/// </summary>
+		public void RecargarSubtareas()
+		{
+			_buttonSubtareas = true;
+			StartCoroutine(RecargarTrasGuardar());
+		}
+
+		private IEnumerator RecargarTrasGuardar()
+		{
+			// El guardado se envía justo después de la llamada.
+			yield return null;
+			while (!Manager<NetworkManager>.Instance.Finished)
+			{
+				yield return null;
+			}
+			CargarSubtareas(() => (Manager<GUIManager>.Instance.GetVistaController(Vista.SubtareasHoy) as VistaSubtareasHoy).Iniciado = false);
+		}
+
+		/// <summary>
 		/// Pide las subtareas al servidor si hace falta y después sigue con siguiente.
 		/// </summary>
 		private void CargarSubtareas(Action siguiente)

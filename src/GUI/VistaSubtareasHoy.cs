@@ -686,8 +686,8 @@ namespace TallaRen.GUI
       else
       {
 
-        // The task's row asks the server for its steps again the next time they are opened.
-        _lastTarea.ButtonSubtareas = true;
+        // The task's row asks the server for its steps again once they are saved.
+        _lastTarea.RecargarSubtareas();
         if (_listaSubtareasModificadas.Count == 0)
         {
           ConfirmEditMove(cambios);
