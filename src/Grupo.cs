@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TallaRen{
@@ -84,8 +85,9 @@ namespace TallaRen{
             object users = new List<String>();
             dic.TryGetValue(Campos.usuarios.ToString(), out users);
 
-            // A missing or non-list value gives an empty list, never null.
-            _idsUsuarios = users as List<String> ?? new List<String>();
+            // A missing or non-list value gives an empty list, never null; a list of any element
+            // type (a deserialized JSON array holds plain objects) keeps its members as strings.
+            _idsUsuarios = users is System.Collections.IList lista ? lista.Cast<object>().Select(Convert.ToString).ToList() : new List<String>();
 
             foreach(string str in _idsUsuarios)
             {
