@@ -222,8 +222,8 @@ namespace TallaRen
             else
             {
                 // Elsewhere tasks sort by orden ascending; ties are broken by the cancellation
-                // flag and, between two cancelled tasks, by start hour and minute only, ignoring
-                // the date.
+                // flag (cancelled first) and, between two cancelled tasks, by start hour and minute
+                // only, ignoring the date; two tasks that are not cancelled stay equal.
                 Int32 ret = _orden.CompareTo(tarea._orden);
 
                 if (ret == 0)
@@ -239,7 +239,7 @@ namespace TallaRen
                     else if (_cancelada && (!tarea._cancelada))
                     { ret = -1; }
                     else
-                    { ret = 1; }
+                    { ret = tarea._cancelada ? 1 : 0; }
                 }
 
                 return ret;

@@ -304,5 +304,28 @@ namespace TallaRen.Tests
             Tocar( "UIRoot/Dialogos/cancelMessage", "DescartarCambios.Confirm" );
             Assert.False( fila.IsCompartido );
         }
+
+        [Fact]
+        public void TareasConElMismoOrdenSeListanEnElOrdenRecibido()
+        {
+            NuevaCuenta();
+            string otro = NuevoEmail( "otro" );
+            // Only these two are shared while the list loads (the other tests' shared tasks are set aside).
+            var otras = Servidor.Tareas.Where( t => t.Compartido && !t.Archivada ).ToList();
+            otras.ForEach( t => t.Archivada = true );
+            STarea a = Sembrar( otro, "Merendar", 0 ), b = Sembrar( otro, "Cenar", 0 );
+            a.Compartido = b.Compartido = true;
+            b.Orden = a.Orden;
+            try
+            {
+                Abrir( Vista.CompartidosTarea );
+                Assert.Equal( new[] { "Merendar", "Cenar" }, Nombres( Vistas + "CompartidosTarea" ) );
+            }
+            finally
+            {
+                otras.ForEach( t => t.Archivada = false );
+                a.Archivada = b.Archivada = true;
+            }
+        }
     }
 }
