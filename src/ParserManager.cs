@@ -16,7 +16,7 @@ namespace TallaRen{
 
         /// <summary>
         /// With forceOne the reply is treated as holding exactly one message, whatever its tags
-        /// say.
+        /// say; without an &lt;h2&gt; tag that message is the whole reply (see Parse).
         /// </summary>
         private int CheckMessages(string stringJson, bool forceOne = false)
         {
@@ -90,6 +90,7 @@ namespace TallaRen{
 
             int numMensajes = CheckMessages(stringJson, forceOne);
             string[] mensajes = SplitMessages(stringJson);
+            if (forceOne && mensajes.Length == 1) mensajes = new string[] { "", stringJson };
             Tabla t;
             int counter = 5;
             Tabla[] data=null;
@@ -162,7 +163,7 @@ namespace TallaRen{
                     {
                         // Fields are matched by position, so the server's "campos" order must
                         // follow the Campos enum order; more fields than names throws.
-                        valoresTipo.Add(names[j], N["campos"][j]);
+                        valoresTipo.Add(names[j], N["campos"][j].Value);
                     }
 
 
@@ -222,7 +223,7 @@ namespace TallaRen{
             // Stops one short so the session value is not handed to Init.
             for (int j = 0; j < size - 1; j++)
             {
-                valoresTipo.Add(names[j], N["campos"][j]);
+                valoresTipo.Add(names[j], N["campos"][j].Value);
 
             }
 
