@@ -434,12 +434,8 @@ namespace TallaRen {
 			StringBuilder resultado = new StringBuilder();
 			int index = 0;
 			foreach (string key in dict.Keys) {
-				// codificamos el String
-				String original = RestSharp.Contrib.HttpUtility.UrlDecode(dict[key]);
-				Encoding utf8Encoding = Encoding.UTF8;
-				Encoding iso8859Encoding = Encoding.GetEncoding("iso-8859-1");
-				byte[] bytes = utf8Encoding.GetBytes(original);
-				string valor = iso8859Encoding.GetString(bytes);
+				// codificamos el String (UTF-8 con %XX, así un espacio, un & o una tilde llegan tal cual)
+				string valor = Uri.EscapeDataString(dict[key]);
 				resultado.AppendFormat((index == (dict.Count - 1)) ? "{0}={1}" : "{0}={1}&", key, valor);
 				index++;
 			}

@@ -306,6 +306,21 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void UnEmailConMasAbreLasListasConSuSesion()
+        {
+            string email = "ana+" + NuevoEmail( "" );
+            Registrar( email, "secreto1" );
+            Entrar( email, "secreto1" );
+
+            Tocar( Menu + "HistorialTareas", "MenuElement.CambioVistaMenuLateral" );
+            Esperar();
+
+            Assert.False( Abierto( "errorGenerico" ) );
+            Assert.Equal( Vista.HistorialTareas, GM.VistaActual );
+            Assert.Equal( email, SM._Usuario._Email );
+        }
+
+        [Fact]
         public void LaInformacionMuestraVolverSoloAFamiliaresYUsuarios()
         {
             NuevaCuenta();
