@@ -661,8 +661,8 @@ namespace TallaRen {
 				if(SiguienteVista != Vista.None) {
 					GUIManager.Instance.VistaActual = SiguienteVista;
 				}
+				ManageHandlers(www, true, false, null, handlers);
 			}
-			ManageHandlers(www, true, false, null, handlers);
 		}
 
 		private string CalculateMD5Hash(string input) {

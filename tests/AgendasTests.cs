@@ -178,16 +178,22 @@ namespace TallaRen.Tests
 
         static UIButton Escena_Boton( string ruta ) => TallaRen.Host.Escena.Buscar( ruta ).GetComponent<UIButton>();
 
-        [Fact]
-        public void FotoSubidaComoPictogramaDeUnaTarea()
+        /// <summary>Opens the first task's edit dialog and its picture choice, with a bank file to pick.</summary>
+        static void FotoDeLaPrimeraTarea()
         {
-            string email = NuevaCuenta();
-            NuevaAgenda( "Fotos", 1 );
             Tocar( Ficha, "GUITarea.BotonPulsado" );
             Tocar( D + "ventanaSelectEdicion", "VentanaSeleccionEdicion.EditTarea" );
             Esperar( 0.1f );
             Tocar( D + "editTarea", "EditarTarea.SelectPictogram" );
             FileBrowser.NextPick = Path.Combine( Backend.BankFolder, "dormir.png" );
+        }
+
+        [Fact]
+        public void FotoSubidaComoPictogramaDeUnaTarea()
+        {
+            string email = NuevaCuenta();
+            NuevaAgenda( "Fotos", 1 );
+            FotoDeLaPrimeraTarea();
             Tocar( D + "ventanaSelectImagen", "VentanaSeleccionEdicion.SelectFoto" );
             Esperar();
             Tocar( D + "editTarea", "EditarTarea.Confirmar" );
@@ -201,6 +207,35 @@ namespace TallaRen.Tests
             Assert.Equal( "NULL", Servidor.BuscarUsuario( email ).Foto );
             Assert.Equal( Vista.CrearAgenda, GM.VistaActual );
         }
+
+        [Fact]
+        public void UnaFotoQueNoSeSubeSoloMuestraElErrorDeConexionYSeReintenta()
+        {
+            NuevaCuenta();
+            NuevaAgenda( "Fotos", 1 );
+            FotoDeLaPrimeraTarea();
+            string datos = Backend.DataFolder;
+            int fotos = Directory.GetFiles( Backend.PicsFolder ).Length;
+            Backend.Stop();
+            try
+            {
+                Tocar( D + "ventanaSelectImagen", "VentanaSeleccionEdicion.SelectFoto" );
+                Esperar();
+                Assert.True( Abierto( "errorConexion" ) );
+                Assert.False( Abierto( "errorGenerico" ) );
+            }
+            finally
+            {
+                Backend.Start( 5000, 80, datos );
+            }
+
+            Tocar( D + "errorConexion", "ErrorConexion.Retry" );
+            Esperar();
+            Assert.False( Abierto( "errorConexion" ) || Abierto( "errorGenerico" ) );
+            Assert.Equal( fotos + 1, Directory.GetFiles( Backend.PicsFolder ).Length );
+        }
+
+        static bool Abierto( string dialogo ) { return TallaRen.Host.Escena.Buscar( D + dialogo ).activeSelf; }
 
         [Fact]
         public void ListasDeAgendasMarcanCompartenArchivanOCancelan()
