@@ -321,7 +321,7 @@ namespace TallaRen {
 
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				dictionary.Add(names[i], values[i]);
 			}
 			UnityWebRequest www = null;
@@ -330,7 +330,7 @@ namespace TallaRen {
 				switch(method) {
 					case Method.Get:
 						string completeQuery = completeURL + "?" + DictionaryToQueryString(dictionary);
-						Log("FLASK GET ***** " + completeQuery);
+						Log("FLASK GET ***** " + completeURL);
 						www = UnityWebRequest.Get(completeQuery);
 					break;
 					case Method.Post:
@@ -515,7 +515,7 @@ namespace TallaRen {
 			Debug.Log("Fetching " + completeURL);
 			Dictionary<string, string> form = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				form.Add(names[i], values[i]);
 			}
 
@@ -554,7 +554,7 @@ namespace TallaRen {
 			
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				dictionary.Add(names[i], values[i]);
 			}
 			UnityWebRequest www = null;
@@ -563,7 +563,7 @@ namespace TallaRen {
 				switch(method) {
 					case Method.Get:
 						string completeQuery = completeURL + "?" + DictionaryToQueryString(dictionary);
-						Log("FLASK GET ***** " + completeQuery);
+						Log("FLASK GET ***** " + completeURL);
 						www = UnityWebRequest.Get(completeQuery);
 					break;
 					case Method.Post:

@@ -306,6 +306,22 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void LaClaveYLaSesionEnviadasNoSeEscribenEnLaSalida()
+        {
+            string email = NuevoEmail( "ana" );
+            string salida = Salida( () =>
+            {
+                Registrar( email, "secreto1" );
+                Entrar( email, "secreto1" );
+            } );
+
+            Assert.Equal( Pantalla.Principal, GM.PantallaActual );
+            Assert.Contains( "#####password", salida );
+            Assert.DoesNotContain( "secreto1", salida );
+            Assert.DoesNotContain( "sesion=", salida );
+        }
+
+        [Fact]
         public void UnEmailConMasAbreLasListasConSuSesion()
         {
             string email = "ana+" + NuevoEmail( "" );
