@@ -349,6 +349,7 @@ namespace TallaRen {
 			Finished = true;
 
 			ManageHandlers(www, isFlask, true, obj, handlers);
+			www.Dispose();
 		}
 
 		private void ManageHandlers(UnityWebRequest www, bool isFlask, bool cambio, object obj = null, params ResponseHandler[] handlers) {
@@ -507,6 +508,7 @@ namespace TallaRen {
 				(GUIManager.Instance.GetPantallaController(PANTALLAS.LOGIN) as PantallaLogin).SavePrefs();
 				GUIManager.Instance.PantallaActual = _siguientePantalla;
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodFamiliar(string url, List<string> names, List<string> values) {
@@ -543,6 +545,7 @@ namespace TallaRen {
 				GUIManager.Instance.ShowAddParentesco(emailFam);
 				GUIManager.Instance.HideAddFamiliar();
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodNotificaciones(string url, List<string> names, List<string> values, Method method, bool isFlask, params ResponseHandler[] handlers) {
@@ -589,6 +592,7 @@ namespace TallaRen {
 			}
 
 			ManageHandlers(www, isFlask, false, null, handlers);
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodImg(string url, List<string> names, List<string> values, byte[] bytes) {
@@ -621,6 +625,7 @@ namespace TallaRen {
 					GUIManager.Instance.VistaActual = SiguienteVista;
 				}
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodImgRec(string url, List<string> names, List<string> values, byte[] bytes, string forcedName = "", params ResponseHandler[] handlers) {
@@ -663,6 +668,7 @@ namespace TallaRen {
 				}
 				ManageHandlers(www, true, false, null, handlers);
 			}
+			www.Dispose();
 		}
 
 		private string CalculateMD5Hash(string input) {
