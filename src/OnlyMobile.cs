@@ -3,13 +3,14 @@ using UnityEngine;
 namespace TallaRen
 {
     /// <summary>
-    /// Hides its GameObject as soon as it starts.
+    /// Hides its GameObject as soon as it starts, unless it runs on a phone or tablet.
     /// </summary>
     public class OnlyMobile : MonoBehaviour
     {
         void Start()
         {
-            gameObject.SetActive(false);
+            if (Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer)
+                gameObject.SetActive(false);
         }
     }
 }
