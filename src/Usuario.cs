@@ -204,14 +204,14 @@ namespace TallaRen
         //------------------------- MÉTODOS ÚTILES
         override public String ToString()
         {
-            // The output includes _Clave, so whatever this returns also exposes the password
-            // field.
-            return String.Format("[Usuario: _TipoUsuario={0}, _Nombre={1}, _Apellidos={2}, _Email={3}, _Direccion={4}, _CodigoPostal={5}, _Ciudad={6}, _Pais={7}, _Telefono={8}, _Sexo={9}, _Username={10}, _Foto={11}, _Entidad={12}, _Grupo={13}, _Clave={14}, _Movil={15}]", _TipoUsuario, _Nombre, _Apellidos, _Email, _Direccion, _CodigoPostal, _Ciudad, _Pais, _Telefono, _Sexo, _Username, _Foto, _Entidad, _Grupo, _Clave, _Movil);
+            // The output leaves out _Clave, so whatever logs or shows it does not expose the
+            // password field.
+            return String.Format("[Usuario: _TipoUsuario={0}, _Nombre={1}, _Apellidos={2}, _Email={3}, _Direccion={4}, _CodigoPostal={5}, _Ciudad={6}, _Pais={7}, _Telefono={8}, _Sexo={9}, _Username={10}, _Foto={11}, _Entidad={12}, _Grupo={13}, _Movil={14}]", _TipoUsuario, _Nombre, _Apellidos, _Email, _Direccion, _CodigoPostal, _Ciudad, _Pais, _Telefono, _Sexo, _Username, _Foto, _Entidad, _Grupo, _Movil);
         }
 
         /// <summary>
-        /// Sorts by surname with culture-sensitive string comparison; this throws if this user's
-        /// surname is null.
+        /// Sorts by surname with culture-sensitive string comparison; a missing (null) surname
+        /// sorts first.
         /// </summary>
         public int CompareTo(Usuario user)
         {
@@ -221,7 +221,7 @@ namespace TallaRen
             }
             else
             {
-                return _apellidos.CompareTo(user._apellidos);
+                return String.Compare(_apellidos, user._apellidos);
             }
         }
     }
