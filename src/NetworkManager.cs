@@ -321,7 +321,7 @@ namespace TallaRen {
 
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				dictionary.Add(names[i], values[i]);
 			}
 			UnityWebRequest www = null;
@@ -330,7 +330,7 @@ namespace TallaRen {
 				switch(method) {
 					case Method.Get:
 						string completeQuery = completeURL + "?" + DictionaryToQueryString(dictionary);
-						Log("FLASK GET ***** " + completeQuery);
+						Log("FLASK GET ***** " + completeURL);
 						www = UnityWebRequest.Get(completeQuery);
 					break;
 					case Method.Post:
@@ -349,6 +349,7 @@ namespace TallaRen {
 			Finished = true;
 
 			ManageHandlers(www, isFlask, true, obj, handlers);
+			www.Dispose();
 		}
 
 		private void ManageHandlers(UnityWebRequest www, bool isFlask, bool cambio, object obj = null, params ResponseHandler[] handlers) {
@@ -434,12 +435,8 @@ namespace TallaRen {
 			StringBuilder resultado = new StringBuilder();
 			int index = 0;
 			foreach (string key in dict.Keys) {
-				// codificamos el String
-				String original = RestSharp.Contrib.HttpUtility.UrlDecode(dict[key]);
-				Encoding utf8Encoding = Encoding.UTF8;
-				Encoding iso8859Encoding = Encoding.GetEncoding("iso-8859-1");
-				byte[] bytes = utf8Encoding.GetBytes(original);
-				string valor = iso8859Encoding.GetString(bytes);
+				// codificamos el String (UTF-8 con %XX, así un espacio, un & o una tilde llegan tal cual)
+				string valor = Uri.EscapeDataString(dict[key]);
 				resultado.AppendFormat((index == (dict.Count - 1)) ? "{0}={1}" : "{0}={1}&", key, valor);
 				index++;
 			}
@@ -511,6 +508,7 @@ namespace TallaRen {
 				(GUIManager.Instance.GetPantallaController(PANTALLAS.LOGIN) as PantallaLogin).SavePrefs();
 				GUIManager.Instance.PantallaActual = _siguientePantalla;
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodFamiliar(string url, List<string> names, List<string> values) {
@@ -519,7 +517,7 @@ namespace TallaRen {
 			Debug.Log("Fetching " + completeURL);
 			Dictionary<string, string> form = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				form.Add(names[i], values[i]);
 			}
 
@@ -547,6 +545,7 @@ namespace TallaRen {
 				GUIManager.Instance.ShowAddParentesco(emailFam);
 				GUIManager.Instance.HideAddFamiliar();
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodNotificaciones(string url, List<string> names, List<string> values, Method method, bool isFlask, params ResponseHandler[] handlers) {
@@ -558,7 +557,7 @@ namespace TallaRen {
 			
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			for(int i = 0; i < names.Count; i++) {
-				Debug.Log("#####" + names[i] + " = " + values[i]);
+				Debug.Log("#####" + names[i]);
 				dictionary.Add(names[i], values[i]);
 			}
 			UnityWebRequest www = null;
@@ -567,7 +566,7 @@ namespace TallaRen {
 				switch(method) {
 					case Method.Get:
 						string completeQuery = completeURL + "?" + DictionaryToQueryString(dictionary);
-						Log("FLASK GET ***** " + completeQuery);
+						Log("FLASK GET ***** " + completeURL);
 						www = UnityWebRequest.Get(completeQuery);
 					break;
 					case Method.Post:
@@ -593,6 +592,7 @@ namespace TallaRen {
 			}
 
 			ManageHandlers(www, isFlask, false, null, handlers);
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodImg(string url, List<string> names, List<string> values, byte[] bytes) {
@@ -625,6 +625,7 @@ namespace TallaRen {
 					GUIManager.Instance.VistaActual = SiguienteVista;
 				}
 			}
+			www.Dispose();
 		}
 
 		private IEnumerator ProcessPostMethodImgRec(string url, List<string> names, List<string> values, byte[] bytes, string forcedName = "", params ResponseHandler[] handlers) {
@@ -665,8 +666,9 @@ namespace TallaRen {
 				if(SiguienteVista != Vista.None) {
 					GUIManager.Instance.VistaActual = SiguienteVista;
 				}
+				ManageHandlers(www, true, false, null, handlers);
 			}
-			ManageHandlers(www, true, false, null, handlers);
+			www.Dispose();
 		}
 
 		private string CalculateMD5Hash(string input) {
