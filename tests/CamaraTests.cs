@@ -122,15 +122,16 @@ namespace TallaRen.Tests
         {
             string email = AbrirEscaner( "" );
 
-            Tocar( Camara, "WebCamToTexture.OnCaptureButtonClick" );
-            Esperar( 0.5f );
+            // The view's frames and its leaving run without a camera to pause, play or stop.
+            string salida = Salida( () => { Tocar( Camara, "WebCamToTexture.OnCaptureButtonClick" ); Esperar( 0.5f ); } );
 
             Assert.Null( Escena.Buscar( Camara ).GetComponent<UITexture>().mainTexture );
             Assert.False( Servidor.Capturas.ContainsKey( email.ToLowerInvariant() ) );
             Assert.Equal( Vista.VistaEscanear, GM.VistaActual );
-            Tocar( Menu + "Informacion", "MenuElement.CambioVista" );
-            Esperar( 0.2f );
+            salida += Salida( () => { Tocar( Menu + "Informacion", "MenuElement.CambioVista" ); Esperar( 0.2f ); } );
             Assert.Equal( Vista.Informacion, GM.VistaActual );
+            Assert.DoesNotContain( "Exception", salida );
+            Assert.False( Escena.Buscar( Camara ).GetComponent<WebCamToTexture>().ShouldUseCamera );
         }
 
         [Fact]

@@ -72,8 +72,8 @@ namespace TallaRen.GUI
 
 
         /// <summary>
-        /// isInitWaiting stops a second init coroutine from starting. hasInitDone guards every use
-        /// of webCamTexture.
+        /// isInitWaiting stops a second init coroutine from starting. hasInitDone guards the
+        /// buttons' uses of webCamTexture; Update checks that a camera was found.
         /// </summary>
         bool isInitWaiting = false;
         bool hasInitDone = false;
@@ -276,11 +276,12 @@ namespace TallaRen.GUI
             }
             else if (_shouldUseCamera && Manager<GUIManager>.Instance.VistaActual != Vista.VistaEscanear)
             {
-                webCamTexture.Stop();
+                if (webCamTexture != null)
+                    webCamTexture.Stop();
                 _shouldUseCamera = false;
             }
 
-            if (!_shouldUseCamera)
+            if (!_shouldUseCamera || webCamTexture == null)
                 return;
 
             var parent = this.transform.GetComponentInParent<UIPanel>();
@@ -376,6 +377,8 @@ namespace TallaRen.GUI
                 TextureScale.Bilinear(t2d, 256, 256);
 
                 byte[] bytes = t2d.EncodeToPNG();
+                test.Dispose();
+                Destroy(t2d);
 
                 NGUIForm dataForm = this.GetComponent<NGUIForm>();
                 dataForm.ClearFields();
