@@ -15,10 +15,11 @@ public class Matcher : MonoBehaviour
  
     public UITexture fotoUITexture;
     public UITexture resultadoUITexture;
+    private Texture2D resultTexture;
 
     public void Match()
     {
-        Mat foto = new Mat(fotoUITexture.height, fotoUITexture.width, CvType.CV_8UC3);
+        Mat foto = new Mat(fotoUITexture.mainTexture.height, fotoUITexture.mainTexture.width, CvType.CV_8UC3);
         Utils.texture2DToMat((Texture2D)fotoUITexture.mainTexture, foto, true, 0);
 
         List< Mat> modelos = new List<Mat>();
@@ -115,7 +116,16 @@ public class Matcher : MonoBehaviour
             }
         }
 
-        Texture2D resultTexture = new Texture2D(bestMatch.cols(), bestMatch.rows(), TextureFormat.RGBA32, false);
+        if (resultTexture != null)
+            Destroy(resultTexture);
+        // With no model chosen there is nothing to show.
+        if (bestMatchCount == 0)
+        {
+            resultadoUITexture.mainTexture = null;
+            return;
+        }
+
+        resultTexture = new Texture2D(bestMatch.cols(), bestMatch.rows(), TextureFormat.RGBA32, false);
         Utils.matToTexture2D(bestMatch, resultTexture, true, 0, false, false, false);
         resultadoUITexture.mainTexture = resultTexture;
     }

@@ -156,11 +156,30 @@ namespace TallaRen.Tests
         [Fact]
         public void ElMatcherMuestraElModeloDeLaFoto()
         {
+            // The photo widget is shown at another size than its picture's.
+            UITexture foto = Escena.Buscar( Vistas + "AR/Matcher" ).GetComponent<Matcher>().fotoUITexture;
+            foto.width = 120;
+            foto.height = 90;
             Tocar( Vistas + "AR/Matcher", "Matcher.Match" );
 
             Color32[] resultado = ( ( Texture2D )Escena.Buscar( Vistas + "AR/Matcher/resultadoUITexture" ).GetComponent<UITexture>().mainTexture ).GetPixels32();
             Color32[] abuso1 = Resources.Load<Texture2D>( "Models/abuso_1" ).GetPixels32();
             Assert.Equal( abuso1.Select( c => ( c.r, c.g, c.b ) ), resultado.Select( c => ( c.r, c.g, c.b ) ) );
+        }
+
+        [Fact]
+        public void UnaFotoSinParecidoConNingunModeloNoMuestraNinguno()
+        {
+            Matcher matcher = Escena.Buscar( Vistas + "AR/Matcher" ).GetComponent<Matcher>();
+            Tocar( Vistas + "AR/Matcher", "Matcher.Match" );
+            Assert.NotNull( matcher.resultadoUITexture.mainTexture );
+
+            Texture2D blanca = new Texture2D( 200, 200 );
+            blanca.SetPixels32( Enumerable.Repeat( new Color32( 255, 255, 255, 255 ), 200 * 200 ).ToArray() );
+            matcher.fotoUITexture.mainTexture = blanca;
+            Tocar( Vistas + "AR/Matcher", "Matcher.Match" );
+
+            Assert.Null( matcher.resultadoUITexture.mainTexture );
         }
     }
 }
