@@ -146,6 +146,11 @@ namespace TallaRen.Tests
             Esperar( 2 );
             subida.LoadImage( File.ReadAllBytes( Path.Combine( Backend.PicsFolder, nombre ) ) );
             Assert.Equal( Color.blue, subida.GetPixels()[ subida.width * subida.height / 2 ] );
+
+            // Tapped with its target object but no view (a button passes one argument), the pick ends cleanly.
+            FileBrowser.NextPick = fichero;
+            string salida = Salida( () => { Tocar( Perfil + "/_foto", "ImageDecoder.SelectImage", Perfil + "/_foto" ); Esperar( 2 ); } );
+            Assert.DoesNotContain( "Exception", salida );
         }
 
         [Fact]

@@ -136,6 +136,24 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void LaFotoDeRecompensaSeEscalaA512ConSusColores()
+        {
+            NuevaCuenta();
+            A( Menu + "CrearRecompensa", "MenuElement.CambioVistaMenuLateral" );
+            FileBrowser.NextPick = null;
+            A( Crear, "VistaRecompensa.SelectFoto" );
+            Texture2D roja = new Texture2D( 40, 30 );
+            roja.SetPixels( Enumerable.Repeat( Color.red, 40 * 30 ).ToArray() );
+            FileBrowser.NextPick = Path.Combine( Path.GetTempPath(), "premio" + Guid.NewGuid().ToString( "N" ) + ".png" );
+            File.WriteAllBytes( FileBrowser.NextPick, roja.EncodeToPNG() );
+            A( Crear + "/Pictograma/Imagen", "ImageDecoder.SelectImageRecompensa" );
+
+            Texture2D foto = ( Texture2D )Escena.Buscar( Crear + "/Pictograma/Imagen" ).GetComponent<UITexture>().mainTexture;
+            Assert.Equal( ( 512, 512 ), ( foto.width, foto.height ) );
+            Assert.Equal( Color.red, foto.GetPixels()[ 512 * 256 + 256 ] );
+        }
+
+        [Fact]
         public void SinImagenNoSeOfreceConfirmar()
         {
             NuevaCuenta();

@@ -104,7 +104,7 @@ namespace TallaRen.GUI
 
       if (url != "NULL")
       {
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))
@@ -135,7 +135,7 @@ namespace TallaRen.GUI
     /// </summary>
     public static IEnumerator CargarEn(string url, UITexture destino)
     {
-      WWW www = new WWW(url);
+      using WWW www = new WWW(url);
       yield return www;
 
       if (!string.IsNullOrEmpty(www.error))
@@ -178,9 +178,14 @@ namespace TallaRen.GUI
 
         _texture = new Texture2D(4, 4, TextureFormat.RGB24, false);
         Debug.Log("LOADING IMAGE FROM PATH " + _imagePath, this);
-        WWW www = new WWW(_imagePath);
+        using WWW www = new WWW(_imagePath);
         yield return www;
-        www.LoadImageIntoTexture(_texture);
+        // A file that can't be read or isn't an image ends the selection, as a cancel does.
+        if (!_texture.LoadImage(www.bytes))
+        {
+          _fileSelected = false;
+          yield break;
+        }
         Debug.LogError("IMAGE LOADED " + _texture);
       }
 
@@ -231,7 +236,7 @@ namespace TallaRen.GUI
       // Resetting the flag lets the next selection wait again.
       _fileSelected = false;
 
-      if (obj != null)
+      if (obj != null && vis != null)
       {
         vis.ChangePictograma(obj);
       }
@@ -244,8 +249,7 @@ namespace TallaRen.GUI
     }
 
     /// <summary>
-    /// Reward variant: the image is forced to 512x512. Resize discards pixel contents, unlike the
-    /// bilinear scale used above.
+    /// Reward variant: the image is scaled to 512x512 with the same bilinear scale used above.
     /// </summary>
     private IEnumerator SelectImageRecompensaCoroutine(bool recompensa)
     {
@@ -258,14 +262,19 @@ namespace TallaRen.GUI
 
       if (_imagePath.Contains("Cancelled"))
       {
+        _fileSelected = false;
         yield break;
       }
 
       _texture = new Texture2D(512, 512, TextureFormat.RGB24, false);
-      WWW www = new WWW(_imagePath);
+      using WWW www = new WWW(_imagePath);
       yield return www;
-      www.LoadImageIntoTexture(_texture);
-      _texture.Resize(512, 512);
+      if (!_texture.LoadImage(www.bytes))
+      {
+        _fileSelected = false;
+        yield break;
+      }
+      TextureScale.Bilinear(_texture, 512, 512);
       _texture.Apply();
 
       _imagen.mainTexture = _texture;
