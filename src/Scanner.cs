@@ -20,7 +20,7 @@ public class Scanner : MonoBehaviour
         // Works on a copy so mat keeps the original colour image.
         mat.copyTo(resultMat);
 
-        Imgproc.cvtColor(resultMat, resultMat, Imgproc.COLOR_BGR2GRAY);
+        Imgproc.cvtColor(resultMat, resultMat, Imgproc.COLOR_RGB2GRAY);
         // Sigma 0 lets OpenCV derive the blur strength from the 5x5 kernel size.
         Imgproc.GaussianBlur(resultMat, resultMat, new Size(5, 5), 0);
 

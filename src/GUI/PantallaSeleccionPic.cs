@@ -89,7 +89,7 @@ namespace TallaRen.GUI
                 _padre = _portrait;
                 Colocar(_addTarea, 1f, _maxPics);
             }
-            _spritePic = _addTareaLand.GetComponentInChildren<UISprite>();
+            _spritePic = _addTarea.GetComponentInChildren<UISprite>();
             _x = _addTarea.transform.localPosition.x;
             _y = _addTarea.transform.localPosition.y;
             _confirmar.GetComponent<UIButton>().isEnabled = false;

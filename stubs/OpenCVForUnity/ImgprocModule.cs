@@ -7,6 +7,7 @@ namespace OpenCVForUnity.ImgprocModule
     public class Imgproc
     {
         public const int COLOR_BGR2GRAY = 6;
+        public const int COLOR_RGB2GRAY = 7;
 
         public static void cvtColor(Mat src, Mat dst, int code)
         {
