@@ -112,13 +112,18 @@ namespace TallaRen.Tests
             Sembrar( email, "Vestirse", 0 );
             Abrir( Vista.HistorialTareas );
 
+            // With a name filter the list has fewer rows than tasks; the tapped row goes.
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "desayunar" );
+            Esperar( 2 );
             Tocar( Fila( "Desayunar" ), "GUITarea.Archivar" );
             Esperar( 0.1f );
-            Assert.Equal( new[] { "Vestirse" }, Nombres() );
+            Assert.Empty( Nombres() );
             Tocar( Barra, "BarraInferior.Confirm" );
             Esperar();
             Assert.True( t.Archivada );
             Assert.Contains( "Tareas archivadas", Pantalla_ );
+            Escribir( "UIRoot/Pantallas/Principal/Buscador/texto", "" );
+            Esperar( 2 );
             Assert.Equal( new[] { "Vestirse" }, Nombres() );
         }
 

@@ -712,10 +712,10 @@ namespace TallaRen.GUI
 
                         // Elimina la tarea de la lista local
                         _listaTareas.RemoveAt(i);
-                        // Elimina la tarea de la vista
-                        Destroy(_tareasLandscape[i]);
+                        // Elimina la tarea de la vista (su fila: con un filtro hay menos filas que tareas)
+                        Destroy(guiTarea.gameObject);
                         // Elimina la tarea de la lista de tareas creadas
-                        _tareasLandscape.RemoveAt(i);
+                        _tareasLandscape.Remove(guiTarea.gameObject);
                         break;
                     }
                 }
