@@ -256,6 +256,8 @@ namespace TallaRen.Tests
             Abrir( Vista.HistorialTareas );
             AbrirSubtareas( "Peinarse" );
             Tocar( Vistas + "SubtareasHoy", "VistaSubtareasHoy.ShowCrearSubTarea" );
+            // The add button moves on past the new step.
+            Assert.True( TallaRen.Host.Escena.Buscar( Vistas + "SubtareasHoy/_nuevaTareaLand" ).transform.localPosition.x > TallaRen.Host.Escena.Buscar( Subtareas ).transform.localPosition.x );
             Escribir( EditarSub + "/_nombre", "Cepillo" );
             Tocar( EditarSub, "EditarTarea.Confirmar" );
             Tocar( Barra, "BarraInferior.Confirm" );

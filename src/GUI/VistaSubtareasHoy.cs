@@ -199,6 +199,8 @@ namespace TallaRen.GUI
     /// </summary>
     public void ShowCrearSubTarea()
     {
+      // Counted first, as CreateSubtarea expects, so the button moves on past the new item.
+      _nTareas++;
       Subtarea sub = new Subtarea();
       sub._Nombre = "Sin Nombre";
       sub._Orden = (_pantallaLandscape ? listaSubtareasLand : listaSubtareasPort).Count;
