@@ -65,6 +65,20 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { 0, 0, 99 }, fichas.Select( t => t._IDRecompensa ) );
             Assert.Contains( "09:00", Pantalla_ );
 
+            // Back from the day and to it again: the reloaded tiles lie where the first ones did.
+            Vector3[] sitios = fichas.Select( t => t.transform.localPosition ).ToArray();
+            Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.Volver" );
+            Tocar( MENU + "Cronometro", "MenuElement.CambioVistaMenuLateral" );
+            Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.Volver" );
+            Esperar( 2 );
+            fichas = Fichas( Vista.HoyTEA );
+            Assert.Equal( sitios, fichas.Select( t => t.transform.localPosition ) );
+
+            // A later task done first: the first one stays current.
+            fichas[ 2 ].BotonPulsado();
+            fichas[ 2 ].BotonPulsado();
+            Assert.True( fichas[ 0 ].TareaActual );
+
             // Done, the first task hands over to the next one of the day.
             fichas[ 0 ].BotonPulsado();
             fichas[ 0 ].BotonPulsado();

@@ -439,9 +439,10 @@ namespace TallaRen.GUI {
                     if (_currentTask == -1) {
                         g.TareaActual = true;
                         _currentTask = g._Tarea._Orden;
-                        // Uses the Orden as an index into the tile list, with Orden - 1 as the
-                        // previous tile.
-                        DesplazarTareaAtras(_currentTask, lista);
+                        // The tile's place in the list, not its Orden, is the index; the first
+                        // tile has no tile before it to move back to.
+                        if (lista.IndexOf(tarea) > 0)
+                            DesplazarTareaAtras(lista.IndexOf(tarea), lista);
                     } else {
                         g.TareaActual = false;
                     }
@@ -563,6 +564,9 @@ namespace TallaRen.GUI {
                 Backgrounds[i].SetActive(false);
             }
             BigOne = null;
+            // The anchors go back to the origin that the tiles are laid out from.
+            _nuevaTareaLand.transform.localPosition = new Vector3(_xLand, _yLand, _nuevaTareaLand.transform.localPosition.z);
+            _nuevaTareaPort.transform.localPosition = new Vector3(_xPort, _yPort, _nuevaTareaPort.transform.localPosition.z);
             if (_pantallaLandscape) {
                 foreach (UnityEngine.GameObject tarea in listaTareasLand)
                     Destroy(tarea);
