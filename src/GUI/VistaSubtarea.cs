@@ -556,7 +556,7 @@ namespace TallaRen.GUI {
             _nTareas = 0;
             if (_pantallaLandscape)
             {
-                // Only the current orientation's task objects are destroyed here.
+                // The current orientation's task objects are destroyed here, the other one's below.
                 _nuevaTareaLand.transform.localPosition = new Vector3(_xLand, _yLand, _nuevaTareaLand.transform.localPosition.z);
                 for (int i = 0; i < listaTareasLand.Count; i++)
                 {
@@ -572,6 +572,15 @@ namespace TallaRen.GUI {
                     Destroy(listaTareasPort[i]);
                 }
                 listaTareasPort.Clear();
+            }
+            // Tasks made before a rotation are in the other orientation's list.
+            for (int i = 0; i < listaTareasPort.Count; i++)
+            {
+                Destroy(listaTareasPort[i]);
+            }
+            for (int i = 0; i < listaTareasLand.Count; i++)
+            {
+                Destroy(listaTareasLand[i]);
             }
             listaSubtareas.Clear();
             listaTareasPrevPort.Clear();
@@ -639,6 +648,7 @@ namespace TallaRen.GUI {
                     tarea.GetComponent<GUISubtarea>().ModifyTarea(false);
                     _tareaAsignar.Subtareas.Add(tarea.GetComponent<GUISubtarea>()._Subtarea);
                 }
+                _tareaAsignar._Tarea._NumeroSubtareas = _tareaAsignar.Subtareas.Count;
             }
 
             VistaAgenda _vistaAgenda = _guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda;
