@@ -262,18 +262,19 @@ namespace TallaRen.GUI{
 
 		void LateUpdate () {
 			// Clamps values typed into the inputs, such as 27 → "23" or 75 → "59"; only the task
-			// window has time fields.
+			// window has time fields. An emptied input is left as it is.
 			if(_tipoVentana == TipoVentana.EditarTarea){
-				if(int.Parse(_horaInicio.text) > 23){
+				int valor;
+				if(int.TryParse(_horaInicio.text, out valor) && valor > 23){
 					_horaInicio.text = "23";
 				}
-				if(int.Parse(_horaFin.text) > 23){
+				if(int.TryParse(_horaFin.text, out valor) && valor > 23){
 					_horaFin.text = "23";
 				}
-				if(int.Parse(_minutoInicio.text) > 59){
+				if(int.TryParse(_minutoInicio.text, out valor) && valor > 59){
 					_minutoInicio.text = "59";
 				}
-				if(int.Parse(_minutoFin.text) > 59){
+				if(int.TryParse(_minutoFin.text, out valor) && valor > 59){
 					_minutoFin.text = "59";
 				}
 			}
@@ -437,18 +438,19 @@ namespace TallaRen.GUI{
 
 		/// <summary>
 		/// True when the end is at or after the start; equal times count as valid, so 08:15 to
-		/// 08:15 is true.
+		/// 08:15 is true. An emptied input counts as 00.
 		/// </summary>
 		private bool HoraFinPosterior(){
-			int horaInicio = int.Parse(_horaInicio.text);
-			int horaFin = int.Parse(_horaFin.text);
+			int horaInicio, horaFin;
+			int.TryParse(_horaInicio.text, out horaInicio);
+			int.TryParse(_horaFin.text, out horaFin);
 			if(horaInicio < horaFin){
 				return true;
 			}
 			// With equal hours the minutes decide; the hour variables are reused for the minutes.
 			if(horaInicio == horaFin){
-				horaInicio = int.Parse(_minutoInicio.text);
-				horaFin = int.Parse(_minutoFin.text);
+				int.TryParse(_minutoInicio.text, out horaInicio);
+				int.TryParse(_minutoFin.text, out horaFin);
 				if(horaInicio <= horaFin)
 					return true;
 				else

@@ -146,14 +146,13 @@ namespace TallaRen.GUI
                 return;
             }
 
-            // Set before the interactable check, so the preview in Update can run even when
-            // dragging does not start.
-            _moviendo = true;
-
             if (!interactable)
             {
                 return;
             }
+
+            // Set only once the item can be dragged, so the preview in Update runs for a drag.
+            _moviendo = true;
 
             if (!mDragging)
             {

@@ -161,9 +161,9 @@ namespace TallaRen.GUI {
         private GameObject[] _portBackgrounds;
 
         /// <summary>
-        /// Tests whether the landscape panel reference exists, not the current orientation.
+        /// The tiles' panel of the current orientation.
         /// </summary>
-        public UnityEngine.Transform PanelTareas => _panelLandscape ? _panelLandscape.transform : _panelPortrait.transform; //GameObject de las tareas
+        public UnityEngine.Transform PanelTareas => _pantallaLandscape ? _panelLandscape.transform : _panelPortrait.transform; //GameObject de las tareas
         [SerializeField]
         private UnityEngine.GameObject _panelTop;
         public UnityEngine.Transform PanelTop => _panelTop.transform;
@@ -528,9 +528,8 @@ namespace TallaRen.GUI {
                 form.AddField(_sesionManager._Sesion);
                 form.AddField(DateTime.Now.Day.ToString());
                 form.AddField(DateTime.Now.Month.ToString());
-                // This sends the logged-in user's email twice, where Init sends _emailUsuario
-                // last.
-                form.AddField(_sesionManager._Usuario._Email);
+                // The viewed user's email goes last, as in Init.
+                form.AddField(_emailUsuario);
                 form.SubmitN(1, true, notificaciones: true);
                 form.ClearFields();
 

@@ -101,9 +101,10 @@ namespace TallaRen.GUI
                 guiTarea.EditarButtonLista.enabled = !SelectTarea;
 
             // These lines run after the branch above. Compartir always ends hidden, Fav follows
-            // SelectTarea, and IsHistorial replaces the value set earlier.
+            // SelectTarea but stays hidden for others' tasks in the shared list, and IsHistorial
+            // replaces the value set earlier.
             guiTarea.Compartir.SetActive(false);
-            guiTarea.Fav.SetActive(!SelectTarea);
+            guiTarea.Fav.SetActive(!SelectTarea && (tarea._Creador == _sesionManager._Usuario._Email || _tipoVentanaLista != TipoLista.Compartidos));
             guiTarea.IsHistorial = _tipoVentanaLista == TipoLista.Historial;
 
             // Landscape and portrait use different Colocar slot values for the same widgets.
