@@ -161,9 +161,9 @@ namespace TallaRen.GUI {
         private GameObject[] _portBackgrounds;
 
         /// <summary>
-        /// Tests whether the landscape panel reference exists, not the current orientation.
+        /// The tiles' panel of the current orientation.
         /// </summary>
-        public UnityEngine.Transform PanelTareas => _panelLandscape ? _panelLandscape.transform : _panelPortrait.transform; //GameObject de las tareas
+        public UnityEngine.Transform PanelTareas => _pantallaLandscape ? _panelLandscape.transform : _panelPortrait.transform; //GameObject de las tareas
         [SerializeField]
         private UnityEngine.GameObject _panelTop;
         public UnityEngine.Transform PanelTop => _panelTop.transform;
@@ -439,9 +439,10 @@ namespace TallaRen.GUI {
                     if (_currentTask == -1) {
                         g.TareaActual = true;
                         _currentTask = g._Tarea._Orden;
-                        // Uses the Orden as an index into the tile list, with Orden - 1 as the
-                        // previous tile.
-                        DesplazarTareaAtras(_currentTask, lista);
+                        // The tile's place in the list, not its Orden, is the index; the first
+                        // tile has no tile before it to move back to.
+                        if (lista.IndexOf(tarea) > 0)
+                            DesplazarTareaAtras(lista.IndexOf(tarea), lista);
                     } else {
                         g.TareaActual = false;
                     }
@@ -527,9 +528,8 @@ namespace TallaRen.GUI {
                 form.AddField(_sesionManager._Sesion);
                 form.AddField(DateTime.Now.Day.ToString());
                 form.AddField(DateTime.Now.Month.ToString());
-                // This sends the logged-in user's email twice, where Init sends _emailUsuario
-                // last.
-                form.AddField(_sesionManager._Usuario._Email);
+                // The viewed user's email goes last, as in Init.
+                form.AddField(_emailUsuario);
                 form.SubmitN(1, true, notificaciones: true);
                 form.ClearFields();
 
@@ -563,6 +563,9 @@ namespace TallaRen.GUI {
                 Backgrounds[i].SetActive(false);
             }
             BigOne = null;
+            // The anchors go back to the origin that the tiles are laid out from.
+            _nuevaTareaLand.transform.localPosition = new Vector3(_xLand, _yLand, _nuevaTareaLand.transform.localPosition.z);
+            _nuevaTareaPort.transform.localPosition = new Vector3(_xPort, _yPort, _nuevaTareaPort.transform.localPosition.z);
             if (_pantallaLandscape) {
                 foreach (UnityEngine.GameObject tarea in listaTareasLand)
                     Destroy(tarea);
