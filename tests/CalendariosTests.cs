@@ -113,6 +113,16 @@ namespace TallaRen.Tests
             Escena.Buscar( V + "HistorialCalendario/_panelFilas" ).GetComponentsInChildren<GUICalendario>().First( c => c._Calendario._Nombre == nombre ).ShowCalendar();
             Esperar( 0.5f );
         }
+
+        /// <summary>The calendar of that user, from the user's profile.</summary>
+        static void AbrirCalendarioDe( string email )
+        {
+            Ir( "ListaUsuarios" );
+            Escena.Buscar( V + "ListaUsuarios" ).GetComponentsInChildren<UIUsuario>().First( u => u.Usuario._Email == email ).VerPerfil();
+            Esperar( 0.3f );
+            Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
+            Esperar( 0.5f );
+        }
         #endregion
 
         [Fact]
@@ -142,6 +152,23 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { Fecha( 0, 15 ) + ":" + manana, Fecha( 1, 20 ) + ":" + tarde }, Dias( cal.Id ) );
             // With no user or group the calendar is assigned to nobody.
             Assert.Empty( Asignados( cal.Id ) );
+        }
+
+        [Fact]
+        public void LaCabeceraSigueAlMesTrasPasarDeAnoYCancelar()
+        {
+            NuevaCuenta();
+            Ir( "CrearCalendario" );
+            for ( int i = 0; i < 12; i++ )
+                Tocar( C, "VistaCalendario.NextMonth" );
+            string cabecera = Escena.Buscar( C + "/headerLabel" ).GetComponent<UILabel>().text;
+            Assert.EndsWith( " " + ( DateTime.Today.Year + 1 ), cabecera );
+
+            Tocar( BARRA, "BarraInferior.ShowCancel" );
+            Tocar( DIALOGOS + "cancelMessage", "DescartarCambios.Confirm" );
+            for ( int i = 0; i < 12; i++ )
+                Tocar( C, "VistaCalendario.NextMonth" );
+            Assert.Equal( cabecera, Escena.Buscar( C + "/headerLabel" ).GetComponent<UILabel>().text );
         }
 
         [Fact]
@@ -259,17 +286,43 @@ namespace TallaRen.Tests
             S.Calendario cal = NuevoCalendario( ana, "Semana", luis, (15, NuevaAgenda( ana, "Mañana" )) );
             cal.Favorito = true;
 
-            Ir( "ListaUsuarios" );
-            Escena.Buscar( V + "ListaUsuarios" ).GetComponentsInChildren<UIUsuario>().First( u => u.Usuario._Email == luis ).VerPerfil();
-            Esperar( 0.3f );
-            Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
-            Esperar( 0.5f );
+            AbrirCalendarioDe( luis );
             Tocar( C + "/_editar/boton", "ButtonEditarAgenda.Editar" );
             Dia( 15 ).Delete();
             Confirmar();
 
             Assert.Equal( "Semana", cal.Nombre );
             Assert.True( cal.Favorito );
+        }
+
+        [Fact]
+        public void ElCalendarioVacioDeUnUsuarioNoEditaElMostradoAntes()
+        {
+            string ana = NuevaCuenta();
+            NuevoCalendario( ana, "Semana", null, (15, NuevaAgenda( ana, "Mañana" )) );
+            string eva = NuevoAlumno( ana, "Eva" );
+            AbrirCalendario( "Semana" );
+            Assert.True( Escena.Buscar( C + "/_editar" ).activeSelf );
+
+            // Eva has no calendar: there is none to edit, and surely not the one shown before.
+            AbrirCalendarioDe( eva );
+            Assert.Equal( Vista.CrearCalendario, GM.VistaActual );
+            Assert.False( Escena.Buscar( C + "/_editar" ).activeSelf );
+        }
+
+        [Fact]
+        public void DelEditorDeAgendasAlCalendarioMostradoSaleDeLaEdicion()
+        {
+            string ana = NuevaCuenta();
+            NuevoCalendario( ana, "Semana", null, (15, NuevaAgenda( ana, "Mañana" )) );
+            AbrirCalendario( "Semana" );
+            Tocar( C + "/_editar/boton", "ButtonEditarAgenda.Editar" );
+            Assert.Contains( "_editar/boton/label = Salir", Pantalla_ );
+
+            Ir( "CrearAgenda" );
+            Ir( "CrearCalendario" );
+            Assert.False( ( GM.GetVistaController( Vista.CrearCalendario ) as VistaCalendario ).IsModoEdicionActivated );
+            Assert.Contains( "_editar/boton/label = Editar", Pantalla_ );
         }
 
         [Fact]
@@ -280,11 +333,7 @@ namespace TallaRen.Tests
             string luis = NuevoAlumno( ana, "Luis" );
             NuevoCalendario( ana, "Semana", luis, (15, manana) );
 
-            Ir( "ListaUsuarios" );
-            Escena.Buscar( V + "ListaUsuarios" ).GetComponentsInChildren<UIUsuario>().First( u => u.Usuario._Email == luis ).VerPerfil();
-            Esperar( 0.3f );
-            Tocar( V + "Usuario", "VistaUsuario.MostrarCalendario" );
-            Esperar( 0.5f );
+            AbrirCalendarioDe( luis );
             Assert.Equal( Vista.CrearCalendario, GM.VistaActual );
             Assert.Equal( manana, Dia( 15 ).IDAgenda );
             Assert.Equal( -1, Dia( 16 ).IDAgenda );

@@ -111,7 +111,9 @@ namespace TallaRen.GUI
         agenda._Agenda._Favorito = agenda.BarraInferior.GetComponent<BarraInferior>().IsFavorito;
         agenda._Agenda._Compartido = agenda.BarraInferior.GetComponent<BarraInferior>().IsCompartido;
       }
-      else if (_vistaDestino == Vista.CrearCalendario)
+
+      // Entering the calendar editor sets its edit mode up, whatever view is left.
+      if (_vistaDestino == Vista.CrearCalendario)
       {
         VistaController vista = _guiManager.GetVistaController(_guiManager.VistaActual);
         VistaCalendario vistaCalendario = (_guiManager.GetVistaController(Vista.CrearCalendario) as VistaCalendario);

@@ -182,9 +182,11 @@ namespace TallaRen.GUI {
 
         /// <summary>
         /// Switches to "show a user's calendar" mode. Setting Iniciado to false makes the next
-        /// OnCambioVista rebuild the grid and fetch that user's data.
+        /// OnCambioVista rebuild the grid and fetch that user's data. The calendar shown before is
+        /// forgotten; GetCalendarioCallback sets the user's own, if there is one.
         /// </summary>
         public void MostrarCalendarioUsuario(Usuario usuario) {
+            _calendarioMostrar = null;
             _usuarioMostrar = usuario;
             UserSelected = usuario._Email;
             Iniciado = false;
@@ -400,9 +402,9 @@ namespace TallaRen.GUI {
             {
                 Debug.Log("++++++++++++ " + _calendarioMostrar._Creador + ", " + Manager<SesionManager>.Instance._Usuario._Email);
             }
-            // The edit button only shows in display mode, and only when the calendar is not a
-            // shown one, or when the current user created it.
-            _editar.SetActive(ShowCalendar && (_calendarioMostrar == null || _calendarioMostrar._Creador == Manager<SesionManager>.Instance._Usuario._Email));
+            // The edit button only shows in display mode, and only for a calendar the current user
+            // created; a user who has no calendar has none to edit.
+            _editar.SetActive(ShowCalendar && _calendarioMostrar != null && _calendarioMostrar._Creador == Manager<SesionManager>.Instance._Usuario._Email);
             _calendarios.Sort();
         }
 
