@@ -322,6 +322,9 @@ namespace TallaRen.Tests
             Tocar( D + "ventanaAgendasCompartidas/_panel/AgendaCompartida(Clone)", "GUIAgendaCompartida.AceparAgenda" );
             Assert.Contains( "El usuario " + ana + " ha compartido esta agenda contigo.", Pantalla_ );
             Tocar( D + "aceptarAgenda", "AceptarAgendaCompartida.Aceptar" );
+            // Her row tapped again before the answer: the invitation is no longer pending.
+            Tocar( D + "ventanaAgendasCompartidas/_panel/AgendaCompartida(Clone)", "GUIAgendaCompartida.AceparAgenda" );
+            Assert.Contains( "Esta invitación ya no está pendiente.", Pantalla_ );
             Esperar();
 
             Assert.Equal( "aceptada", Servidor.AgendasCompartidas.Single( c => c.IdAgenda == agenda.Id ).Estado );

@@ -18,8 +18,8 @@ namespace TallaRen.GUI
 
 
         /// <summary>
-        /// If no entry matches idAgenda, the loop leaves i equal to Count, and the indexing below
-        /// then throws.
+        /// If no entry matches idAgenda (already answered, or gone from the list fetched again),
+        /// the loop leaves i equal to Count: the dialog then only says so, and answering it closes it.
         /// </summary>
         public void ShowWithAgendas(int idAgenda)
         {
@@ -33,6 +33,12 @@ namespace TallaRen.GUI
                     break;
                 }
             }
+            if (i == lista.Count)
+            {
+                _label.text = "Esta invitación ya no está pendiente.";
+                _agenda = null;
+                return;
+            }
 
             _label.text = "El usuario " + lista[i]._EmailCreador + " ha compartido esta agenda contigo. ¿Deseas aceptar la invitación?";
             _agenda = lista[i];
@@ -44,6 +50,11 @@ namespace TallaRen.GUI
         /// </summary>
         public void Aceptar()
         {
+            if (_agenda == null)
+            {
+                Callback(null);
+                return;
+            }
             _aceptarForm.ClearFields();
             _aceptarForm.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
             _aceptarForm.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
@@ -61,6 +72,11 @@ namespace TallaRen.GUI
         /// </summary>
         public void Rechazar()
         {
+            if (_agenda == null)
+            {
+                Callback(null);
+                return;
+            }
             _rechazarForm.ClearFields();
             _rechazarForm.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
             _rechazarForm.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
