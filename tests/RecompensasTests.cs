@@ -154,6 +154,24 @@ namespace TallaRen.Tests
         }
 
         [Fact]
+        public void UnPictogramaElegidoNoDoblaLosOyentesDeLasVistas()
+        {
+            const string Picker = "UIRoot/Pantallas/SeleccionPictograma";
+            System.Reflection.FieldInfo evento = typeof( GUIManager ).GetField( "OnCambioVista", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic );
+            NuevaCuenta();
+            A( Menu + "CrearRecompensa", "MenuElement.CambioVistaMenuLateral" );
+            int oyentes = ( ( Delegate )evento.GetValue( null ) ).GetInvocationList().Length;
+
+            Tocar( Crear, "VistaRecompensa.SelectPictogram" );
+            Escribir( Picker + "/_busquedaLand", "Casa" );
+            A( Picker, "PantallaSeleccionPic.GetPictogramas" );
+            Tocar( Picker + "/_landscape/PanelPictogramas(Clone)/Pictograma(Clone)", "GUIPictograma.selectPictograma", "0" );
+            A( Picker, "PantallaSeleccionPic.Confirmar" );
+            Assert.Equal( Vista.CrearRecompensa, GM.VistaActual );
+            Assert.Equal( oyentes, ( ( Delegate )evento.GetValue( null ) ).GetInvocationList().Length );
+        }
+
+        [Fact]
         public void SinImagenNoSeOfreceConfirmar()
         {
             NuevaCuenta();

@@ -286,6 +286,13 @@ namespace TallaRen.GUI {
 			}
 		}
 
+		/// <summary>
+		/// Stops listening while the view is disabled or destroyed; OnEnable subscribes again.
+		/// </summary>
+		protected virtual void OnDisable(){
+			GUIManager.OnCambioVista -= OnCambioVista;
+		}
+
 		public virtual void Recharge(){
             _panel.enabled = _guiManager.VistaActual == _vista;
             //Ocultamos y desocultamos elementos del menú solo si los tiene
