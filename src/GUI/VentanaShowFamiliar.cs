@@ -22,11 +22,15 @@ namespace TallaRen.GUI
             _email.text = familiar._Email;
             _parentesco.text = familiar._Parentesco;
             // Activated before decoding so the decoder component runs while active; an empty photo
-            // leaves the previous image in place.
+            // clears the previous relative's image.
             gameObject.SetActive(true);
             if(_decoder != null && !string.IsNullOrEmpty(familiar._Foto))
             {
                 _decoder.RenderImage(familiar._Foto);
+            }
+            else if(_decoder != null)
+            {
+                _decoder._Imagen.mainTexture = null;
             }
             Manager<GUIManager>.Log("PARENTESCO = " + _parentesco.text);
         }

@@ -265,9 +265,8 @@ namespace TallaRen.GUI {
             if (_usuariosLandscape.Count > 0)
                 _usuariosLandscape[0].transform.parent.transform.localPosition = Vector3.zero;
 
-            // The count comes from the landscape list when it has rows, else from the portrait
-            // list. Each index is then read from the list of the current orientation.
-            var size = _usuariosLandscape.Count > 0 ? _usuariosLandscape.Count : _usuariosPortrait.Count;
+            // The count and each index come from the list of the current orientation.
+            var size = _pantallaLandscape ? _usuariosLandscape.Count : _usuariosPortrait.Count;
             for (int i = 0; i < size; i++) {
                 if (_pantallaLandscape) {
                     _usuariosLandscape[i].GetComponent<ImageDecoder>().RenderImage(_usuariosLandscape[i].GetComponent<UIUsuario>().Usuario._Foto, null);
@@ -278,7 +277,7 @@ namespace TallaRen.GUI {
         }
 
         public void ResetUsuario(string usuario) {
-            var size = _usuariosLandscape.Count > 0 ? _usuariosLandscape.Count : _usuariosPortrait.Count;
+            var size = _pantallaLandscape ? _usuariosLandscape.Count : _usuariosPortrait.Count;
             for (int i = 0; i < size; i++) {
                 if (_pantallaLandscape) {
                     // Every row with this exact email gets its medals reset.
