@@ -22,8 +22,8 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// The dialog closes and the assigned message shows immediately, without waiting for the
-        /// server reply.
+        /// The dialog closes immediately; the assigned message shows once the server has accepted
+        /// the request.
         /// </summary>
         public void SubmitParentesco()
         {
@@ -33,10 +33,9 @@ namespace TallaRen.GUI
             _form.AddField(_email);
             _form.AddField(_parentesco.value);
 
-            _form.SubmitN(1, true, false, false, false);
+            _form.SubmitN(1, true, false, false, false, null, (response, obj) => Manager<GUIManager>.Instance.ShowFamiliarAsignado());
             _form.ClearFields();
             Manager<GUIManager>.Instance.HideAddParentesco();
-            Manager<GUIManager>.Instance.ShowFamiliarAsignado();
         }
 
         public void Cancel()

@@ -9,8 +9,9 @@ namespace TallaRen.GUI
     [RequireComponent(typeof(UITexture))]
     public class AnimateSpinWheel : MonoBehaviour {
         protected void OnEnable() {
-            // This restarts on every enable. Disabling the component's object stops the coroutine,
-            // so only one loop runs at a time.
+            // This restarts on every enable. Disabling only the component leaves its coroutine
+            // running, so it is stopped first and only one loop runs at a time.
+            StopAllCoroutines();
             StartCoroutine(Anima());
         }
     

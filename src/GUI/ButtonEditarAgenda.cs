@@ -54,8 +54,7 @@ namespace TallaRen.GUI
         }
         else
         {
-          // This returns whether a UIButton exists, not whether it is enabled.
-          return GetComponent<UIButton>();
+          return GetComponent<UIButton>().isEnabled;
         }
       }
 
