@@ -376,7 +376,7 @@ namespace TallaRen {
 					}
 				}
 				else {
-					Log(www.url + " (error) ---> " + _lastResponse);
+					Log(www.url.Split('?')[0] + " (error) ---> " + _lastResponse);
 					//La respuesta viene en formato JSON, tal y como hemos acordado
 					JSONNode N = JSONNode.Parse(response.Text);
 					// El título viene en la respuesta ("Titulo"), así un error de sesión también cierra la sesión
@@ -393,7 +393,7 @@ namespace TallaRen {
 					GUIManager.Instance.ShowErrorConexion();
 				}
 				else if(!CheckLastResponse()) {
-					Debug.Log(www.url + " (error) ---> " + _lastResponse);
+					Debug.Log(www.url.Split('?')[0] + " (error) ---> " + _lastResponse);
 					CheckError();
 					GUIManager.Instance.ShowErrorGenerico(_errorTitle, _errorText);
 				}

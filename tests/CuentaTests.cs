@@ -313,9 +313,14 @@ namespace TallaRen.Tests
             {
                 Registrar( email, "secreto1" );
                 Entrar( email, "secreto1" );
+                Assert.Equal( Pantalla.Principal, GM.PantallaActual );
+                // A list asked for with a session the server refuses: its error is logged too.
+                SM._Sesion = "caducada";
+                Tocar( Menu + "HistorialTareas", "MenuElement.CambioVistaMenuLateral" );
+                Esperar();
             } );
 
-            Assert.Equal( Pantalla.Principal, GM.PantallaActual );
+            Assert.True( Abierto( "errorGenerico" ) );
             Assert.Contains( "#####password", salida );
             Assert.DoesNotContain( "secreto1", salida );
             Assert.DoesNotContain( "sesion=", salida );
