@@ -271,6 +271,7 @@ namespace TallaRen {
 
 		public void ErrorConexion () {
 			PlayerPrefs.DeleteKey("email");
+			PlayerPrefs.DeleteKey("password");
 			(GUIManager.Instance.GetPantallaController(PANTALLAS.PRINCIPAL) as PrincipalController).Logout();
 			GUIManager.Instance.HideErrorGenerico();
 		}

@@ -73,6 +73,7 @@ namespace TallaRen.Tests
             Tocar( Dialogos + "cerrarSesion", "DescartarCambios.CerrarSesionConfirm" );
             Assert.Equal( Pantalla.Login, GM.PantallaActual );
             Assert.False( Abierto( "botonEscaneado" ) );
+            Assert.False( PlayerPrefs.HasKey( "password" ) );
         }
 
         [Fact]

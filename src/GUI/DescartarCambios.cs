@@ -54,9 +54,10 @@ namespace TallaRen.GUI{
 
 		//************************* Cerrar sesion *************************
 		public void CerrarSesionConfirm(){
-			// The stored email is removed before logout so the next start does not find a saved
-			// user.
+			// The stored email and password are removed before logout so the next start does not
+			// find a saved user, and the password does not stay on the device.
 			PlayerPrefs.DeleteKey (USER_KEY);
+			PlayerPrefs.DeleteKey ("password");
 			(Manager<GUIManager>.Instance.GetPantallaController(PantallaID.Principal) as PrincipalController).Logout();
 		}
 
