@@ -158,9 +158,11 @@ namespace TallaRen.Tests
         {
             const string Picker = "UIRoot/Pantallas/SeleccionPictograma";
             System.Reflection.FieldInfo evento = typeof( GUIManager ).GetField( "OnCambioVista", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic );
+            System.Reflection.FieldInfo eventoPantalla = typeof( GUIManager ).GetField( "OnCambioPantalla", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic );
             NuevaCuenta();
             A( Menu + "CrearRecompensa", "MenuElement.CambioVistaMenuLateral" );
             int oyentes = ( ( Delegate )evento.GetValue( null ) ).GetInvocationList().Length;
+            int oyentesPantalla = ( ( Delegate )eventoPantalla.GetValue( null ) ).GetInvocationList().Length;
 
             Tocar( Crear, "VistaRecompensa.SelectPictogram" );
             Escribir( Picker + "/_busquedaLand", "Casa" );
@@ -169,6 +171,7 @@ namespace TallaRen.Tests
             A( Picker, "PantallaSeleccionPic.Confirmar" );
             Assert.Equal( Vista.CrearRecompensa, GM.VistaActual );
             Assert.Equal( oyentes, ( ( Delegate )evento.GetValue( null ) ).GetInvocationList().Length );
+            Assert.Equal( oyentesPantalla, ( ( Delegate )eventoPantalla.GetValue( null ) ).GetInvocationList().Length );
         }
 
         [Fact]

@@ -18,6 +18,14 @@ namespace TallaRen.GUI
             }
         }
 
+        /// <summary>
+        /// Stops listening while the screen is disabled or destroyed; OnEnable subscribes again.
+        /// </summary>
+        protected virtual void OnDisable()
+        {
+            GUIManager.OnCambioPantalla -= OnCambioPantalla;
+        }
+
         protected virtual void OnCambioPantalla()
         {
             _panel.enabled = _guiManager.PantallaActual == _pantalla;
