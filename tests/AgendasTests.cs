@@ -235,8 +235,6 @@ namespace TallaRen.Tests
             Assert.Equal( fotos + 1, Directory.GetFiles( Backend.PicsFolder ).Length );
         }
 
-        static bool Abierto( string dialogo ) { return TallaRen.Host.Escena.Buscar( D + dialogo ).activeSelf; }
-
         [Fact]
         public void ListasDeAgendasMarcanCompartenArchivanOCancelan()
         {

@@ -18,8 +18,6 @@ namespace TallaRen.Tests
 
         public CuentaTests( AppFixture f ) : base( f ) { }
 
-        static bool Abierto( string dialogo ) { return Escena.Buscar( Dialogos + dialogo ).activeSelf; }
-
         static string Texto( string ruta ) { return Escena.Buscar( ruta ).GetComponent<UILabel>().text; }
 
         static SesionManager SM { get { return Manager<SesionManager>.Instance; } }

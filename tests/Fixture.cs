@@ -87,6 +87,9 @@ namespace TallaRen.Tests
 
         protected static string Pantalla_ { get { return Escena.Mostrar(); } }
 
+        /// <summary>Whether that dialog (under UIRoot/Dialogos) is open.</summary>
+        protected static bool Abierto( string dialogo ) { return Escena.Buscar( "UIRoot/Dialogos/" + dialogo ).activeSelf; }
+
         /// <summary>What is printed (the server's mails among it) while the action runs.</summary>
         protected static string Salida( Action accion )
         {

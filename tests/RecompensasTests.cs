@@ -19,8 +19,6 @@ namespace TallaRen.Tests
 
         public RecompensasTests( AppFixture f ) : base( f ) { }
 
-        static bool Abierto( string dialogo ) { return Escena.Buscar( Dialogos + dialogo ).activeSelf; }
-
         static string Texto( string ruta ) { return Escena.Buscar( ruta ).GetComponent<UILabel>().text; }
 
         static string Hoy { get { return DateTime.Today.ToString( "yyyy-MM-dd" ); } }
