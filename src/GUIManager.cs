@@ -503,23 +503,23 @@ namespace TallaRen
 		{
 			if ( PantallaActual == Pantalla.Principal )
 			{
-				ShowCarga2 ();
+				ShowVistaCarga ();
 			}
 			else
 			{
-				ShowCarga1 ();
+				ShowPantallaCarga ();
             }
 		}
 
         //! Cambio el estado del UI a carga.
-		private void ShowCarga1 ()
+		private void ShowPantallaCarga ()
 		{
 			Debug.Log ( "Cargando 1......................................." );
             PantallaActual = Pantalla.Carga;
 		}
 
         //! Cambio el estado del UI a carga.
-		private void ShowCarga2 ()
+		private void ShowVistaCarga ()
 		{
 			Debug.Log ( "Cargando 2......................................." );
 			VistaActual = Vista.Carga;
