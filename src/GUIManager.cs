@@ -1147,7 +1147,7 @@ namespace TallaRen
 
 		public void ShowSelectEdicion ( GUITarea tarea )
         {
-			_ventanaSelectEdicion.Show ( ( IPictogramaSelector )tarea );
+			_ventanaSelectEdicion.Show ( tarea );
 		}
 
 		public void ShowSelectImagen ( IPictogramaSelector tarea )
