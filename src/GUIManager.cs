@@ -283,7 +283,7 @@ namespace TallaRen
                      // type makes the cast null and the call throws.
                      if ( Screen.height > Screen.width )
                      {
-                         ( GetPantallaController ( 2 ) as PrincipalController ).ShowMenuLateral ( false );
+                         ( GetPantallaController ( PANTALLAS.PRINCIPAL ) as PrincipalController ).ShowMenuLateral ( false );
                      }
                  }
              }
@@ -754,7 +754,7 @@ namespace TallaRen
 
 		public void Confirm ()
 		{
-			( GetPantallaController ( 2 ) as 
+			( GetPantallaController ( PANTALLAS.PRINCIPAL ) as 
 				PrincipalController ).Confirm ();
 		}
 

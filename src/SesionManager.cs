@@ -18,7 +18,7 @@ namespace TallaRen{
                 _usuario = value;
                 if (_usuario != null && _usuario.IsTEAAF)
                 {
-                    var pc = Manager<GUIManager>.Instance.GetPantallaController(2) as PrincipalController;
+                    var pc = Manager<GUIManager>.Instance.GetPantallaController(PANTALLAS.PRINCIPAL) as PrincipalController;
                     pc.AllowSimulation = false;
                 }
             }
@@ -63,7 +63,7 @@ namespace TallaRen{
             if (NetworkManager.CheckResponse(response))
             {
                 Manager<GUIManager>.Instance.ShowMensajeConfirmacion("Imagen de perfil", "La imagen de perfil ha sido actualizada");
-                Manager<GUIManager>.Instance.GetPantallaController(2).Refresh();
+                Manager<GUIManager>.Instance.GetPantallaController(PANTALLAS.PRINCIPAL).Refresh();
             }
             else
             {
