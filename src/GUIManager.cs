@@ -336,7 +336,7 @@ namespace TallaRen
             
         }
 
-        public bool IsVistasVacia
+        public bool HayVistasAnteriores
         {
             get
             {

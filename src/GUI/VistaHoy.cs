@@ -385,7 +385,7 @@ namespace TallaRen.GUI
             }
 
             BarraInferior barra = Barra;
-            barra.Mostrar(BarraIndex.Volver, _guiManager.IsVistasVacia || _fromEscaner, true);
+            barra.Mostrar(BarraIndex.Volver, _guiManager.HayVistasAnteriores || _fromEscaner, true);
             barra.Mostrar(BarraIndex.Pictograma, false, true);
             barra.Mostrar(BarraIndex.Nombre, ShowAgenda, false);
             barra.Mostrar(BarraIndex.Cancelar, DataChanged, true);

@@ -490,7 +490,7 @@ namespace TallaRen.GUI {
                 }
                 SelectRecompensa = false;
 
-                bool hidden = _guiManager.IsVistasVacia;
+                bool hidden = _guiManager.HayVistasAnteriores;
 
                 //Volver
                 if (_sesionManager._Usuario._TipoUsuario > 2) {
