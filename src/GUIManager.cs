@@ -1156,12 +1156,12 @@ namespace TallaRen
 
 		}
 
-		public void ShowSelectImagen2 ( GUISubtarea subtarea )
+		public void ShowSelectImagenSubtarea ( GUISubtarea subtarea )
         {
 			_ventanaSelectImagen.Show ( subtarea );
 		}
 
-		public void ShowSelectImagen3 ( BarraInferior barra )
+		public void ShowSelectImagenBarra ( BarraInferior barra )
         {
 			_ventanaSelectImagen.Show ( barra );
 		}

@@ -221,7 +221,7 @@ namespace TallaRen.GUI
         public void SelectPictogram()
         {
             ///Show a list with Pictograms to choose.
-            Manager<GUIManager>.Instance.ShowSelectImagen3(this);
+            Manager<GUIManager>.Instance.ShowSelectImagenBarra(this);
         }
 
         /// <summary>

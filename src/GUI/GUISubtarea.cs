@@ -334,7 +334,7 @@ namespace TallaRen.GUI
 
 		public void SelectPictogram()
 		{
-			Manager<GUIManager>.Instance.ShowSelectImagen2(this);
+			Manager<GUIManager>.Instance.ShowSelectImagenSubtarea(this);
 		}
 
 		/// <summary>
