@@ -282,9 +282,9 @@ namespace TallaRen {
 		}
 
 		private void CheckError() {
-			Match errorNumberMatch	 = new Regex("ERROR [A-ZÁÉÍÓÚ]+:").Match(_lastResponse);
-			errorNumberMatch		 = new Regex("ERROR [A-ZÁÉÍÓÚ]+").Match(errorNumberMatch.Value);
-			_errorTitle 			 = errorNumberMatch.Value;
+			Match errorTitleMatch	 = new Regex("ERROR [A-ZÁÉÍÓÚ]+:").Match(_lastResponse);
+			errorTitleMatch		 = new Regex("ERROR [A-ZÁÉÍÓÚ]+").Match(errorTitleMatch.Value);
+			_errorTitle 			 = errorTitleMatch.Value;
 
 			Match match 			 = new Regex("ERROR [A-ZÁÉÍÓÚ]+: [a-zA-Z áéíóúÁÉÍÓÚ.]+").Match(_lastResponse);
 			match					 = new Regex(": [a-zA-Z áéíóúÁÉÍÓÚ.]+").Match(match.Value);
@@ -417,14 +417,14 @@ namespace TallaRen {
 		}
 
 		private void GetServer() {
-			Match temp = new Regex("<body>[a-zA-Z0-9:.\\/-]+<\\/body>").Match(_lastResponse);
-			temp = new Regex(">[a-zA-Z0-9:.\\/-]+<").Match(temp.Value);
-			temp = new Regex("[a-zA-Z0-9:.\\/-]+").Match(temp.Value);
+			Match match = new Regex("<body>[a-zA-Z0-9:.\\/-]+<\\/body>").Match(_lastResponse);
+			match = new Regex(">[a-zA-Z0-9:.\\/-]+<").Match(match.Value);
+			match = new Regex("[a-zA-Z0-9:.\\/-]+").Match(match.Value);
 
 			if(_ipv6)
-				_mainURL = temp.Value + _sufijoIpv6;
+				_mainURL = match.Value + _sufijoIpv6;
 			else
-				_mainURL = temp.Value;
+				_mainURL = match.Value;
 			_mainURL = System.Environment.GetEnvironmentVariable("TALLAREN_SERVER") ?? "http://203.0.113.10";
 			Debug.Log("SERVER = " + _mainURL);
 		}
