@@ -45,8 +45,7 @@ namespace TallaRen{
         private string[] SplitMessages(string stringJson)
         {
             // Piece 0 is whatever precedes the first <h2>, so message i lives at index i + 1.
-            var b = new Regex("<h2>").Split(stringJson);
-            return b;
+            return new Regex("<h2>").Split(stringJson);
         }
 
         /// <summary>
