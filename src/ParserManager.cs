@@ -52,12 +52,12 @@ namespace TallaRen{
         /// j is shared across calls by ref, so numbering of &lt;h4&gt; entries continues from where
         /// the previous call stopped.
         /// </summary>
-        private List<String> CheckEmails(string stringJson, ref int j, int aux)
+        private List<String> CheckEmails(string stringJson, ref int j, int nivel)
         {
-            Match c = new Regex("<h" + aux + ">\\d+<\\/h" + aux + ">").Match(stringJson);
+            Match c = new Regex("<h" + nivel + ">\\d+<\\/h" + nivel + ">").Match(stringJson);
             c = new Regex(">\\d+").Match(c.Value);
             c = new Regex("\\d+").Match(c.Value);
-            // Throws if no <h{aux}> count tag is present, because int.Parse gets an empty string.
+            // Throws if no <h{nivel}> count tag is present, because int.Parse gets an empty string.
             int contador = int.Parse(c.Value);
 
             List<String> lista = new List<string>();
