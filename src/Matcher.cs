@@ -84,8 +84,8 @@ public class Matcher : MonoBehaviour
 
             Debug.Log(features.ToString());
 
-            int match = 5;
-            DescriptorMatcher matcher = DescriptorMatcher.create(match);
+            int matcherType = 5;
+            DescriptorMatcher matcher = DescriptorMatcher.create(matcherType);
             List<MatOfDMatch> matches = new List<MatOfDMatch>();
             // With k = 2, each photo descriptor gets its two nearest model descriptors, which the
             // ratio test needs.
