@@ -142,15 +142,15 @@ namespace TallaRen{
         }
 
 
-        public int CompareTo(CalendarioUsuario user)
+        public int CompareTo(CalendarioUsuario calendarioUsuario)
         {
-            if (user == null)
+            if (calendarioUsuario == null)
             {
                 return 1;
             }
 
             DateTime date1 = DateTime.Parse(_fecha);
-            DateTime date2 = DateTime.Parse(user._fecha);
+            DateTime date2 = DateTime.Parse(calendarioUsuario._fecha);
 
             return date1.CompareTo(date2);
         }
