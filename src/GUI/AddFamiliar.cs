@@ -19,13 +19,13 @@ namespace TallaRen.GUI
         /// </summary>
         public void CheckEmail()
         {
-            NGUIForm _form = GetComponent<NGUIForm>();
-            _form.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
-            _form.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
-            _form.AddField(_email.text);
+            NGUIForm form = GetComponent<NGUIForm>();
+            form.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
+            form.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
+            form.AddField(_email.text);
 
-            _form.SubmitN(1, true, false, false, true);
-            _form.ClearFields();
+            form.SubmitN(1, true, false, false, true);
+            form.ClearFields();
         }
 
         public void AddAlumno()

@@ -27,14 +27,14 @@ namespace TallaRen.GUI
         /// </summary>
         public void SubmitParentesco()
         {
-            NGUIForm _form = GetComponent<NGUIForm>();
-            _form.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
-            _form.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
-            _form.AddField(_email);
-            _form.AddField(_parentesco.value);
+            NGUIForm form = GetComponent<NGUIForm>();
+            form.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
+            form.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
+            form.AddField(_email);
+            form.AddField(_parentesco.value);
 
-            _form.SubmitN(1, true, false, false, false, null, (response, obj) => Manager<GUIManager>.Instance.ShowFamiliarAsignado());
-            _form.ClearFields();
+            form.SubmitN(1, true, false, false, false, null, (response, obj) => Manager<GUIManager>.Instance.ShowFamiliarAsignado());
+            form.ClearFields();
             Manager<GUIManager>.Instance.HideAddParentesco();
         }
 
