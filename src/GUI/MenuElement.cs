@@ -134,7 +134,7 @@ namespace TallaRen.GUI
         if (_vistaDestino == Vista.Hoy && !Manager<SesionManager>.Instance._Usuario.IsTutor)
         {
           VistaHoy vista = (_guiManager.GetVistaController(Vista.Hoy) as VistaHoy);
-          PrincipalController pc = Manager<GUIManager>.Instance.GetPantallaController(2) as PrincipalController;
+          PrincipalController pc = Manager<GUIManager>.Instance.GetPantallaController(PantallaID.Principal) as PrincipalController;
 
           if (vista.Iniciado)
           {
@@ -159,12 +159,12 @@ namespace TallaRen.GUI
     /// </summary>
     public void CambioVistaMenuLateral()
     {
-      PrincipalController pc = Manager<GUIManager>.Instance.GetPantallaController(2) as PrincipalController;
+      PrincipalController pc = Manager<GUIManager>.Instance.GetPantallaController(PantallaID.Principal) as PrincipalController;
       // Simulation is disallowed only when going to Hoy as an IsTEAAF user; CambioVista reads this
       // flag.
       pc.AllowSimulation = (!(_vistaDestino == Vista.Hoy && Manager<SesionManager>.Instance._Usuario.IsTEAAF));
 
-      if(_guiManager.VistaActual != 0 && _guiManager.VistaActual != Vista.Empty)
+      if(_guiManager.VistaActual != Vista.None && _guiManager.VistaActual != Vista.Empty)
       {
         // Unsaved changes in the current view show the lateral prompt instead of switching.
         if (_guiManager.GetVistaController(_guiManager.VistaActual).DataChanged)

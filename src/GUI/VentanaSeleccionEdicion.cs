@@ -89,7 +89,7 @@ namespace TallaRen.GUI
                 (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearAgenda) as VistaAgenda)._PictogramaCambiar = _barra.GetPictograma().transform.parent.gameObject;
             }
             
-            (Manager<GUIManager>.Instance.GetPantallaController(10) as PantallaSeleccionPic).ChangeImagenTarea = true;
+            (Manager<GUIManager>.Instance.GetPantallaController(Pantalla.SeleccionPictograma) as PantallaSeleccionPic).ChangeImagenTarea = true;
             // The picker flag must be set before switching screens so the picker opens in
             // image-change mode.
             Manager<GUIManager>.Instance.PantallaActual = Pantalla.SeleccionPictograma;

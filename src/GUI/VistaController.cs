@@ -236,7 +236,7 @@ namespace TallaRen.GUI {
 			// The main screen's generic menu hides the first ten bottom bar entries.
 			if (_guiManager.VistaActual == Vista.MenuGenerico && _guiManager.PantallaActual == Pantalla.Principal)
 			{
-				for (int j = 0; j < 10; j++)
+				for (int j = 0; j < (int)BarraIndex.None; j++)
 				{
 					BarraInferior.GetComponent<BarraInferior>().Mostrar((BarraIndex)j, false);
 				}
