@@ -56,7 +56,7 @@ namespace TallaRen.GUI
             Debug.Log("CREATE GRUPO", this);
             // The prefab is created under padre so it takes that parent's local space. Scale is
             // set to one below so the parent's scale does not change the row's size.
-            GameObject instance = (GameObject)GameObject.Instantiate(grupoLista, padre);
+            GameObject instance = GameObject.Instantiate(grupoLista, padre);
             instance.SetActive(true);
             GUIGrupo script = instance.GetComponent<GUIGrupo>();
             script.Nombre.text = grupo._Nombre;

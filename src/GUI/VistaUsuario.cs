@@ -193,8 +193,8 @@ namespace TallaRen.GUI
 
                     // Label width spans the right pivot to the matching left edge. For example,
                     // rightEdgeLand 300 and left_port -400 give 700.
-                    float width = _pantallaLandscape ? (float)(Math.Abs(rightEdgeLand) + Math.Abs(left_port)) :
-                        (float)(Math.Abs(rightEdgeLand) + Math.Abs(rightEdgePort));
+                    float width = _pantallaLandscape ? Math.Abs(rightEdgeLand) + Math.Abs(left_port) :
+                        Math.Abs(rightEdgeLand) + Math.Abs(rightEdgePort);
 
                     this._nombre.text = usuario._Nombre + " " + usuario._Apellidos;
                     this._email.text = usuario._Email;
