@@ -186,15 +186,15 @@ namespace TallaRen.GUI
 
                     Usuario usuario = _usuarioMostrar;
 
-                    float left_port = _leftLandPivot.transform.localPosition.x;
+                    float leftLand = _leftLandPivot.transform.localPosition.x;
 
-                    float rightEdgePort = _leftPortPivot.transform.localPosition.x;
-                    float rightEdgeLand = _rightPivot.transform.localPosition.x;
+                    float leftPort = _leftPortPivot.transform.localPosition.x;
+                    float right = _rightPivot.transform.localPosition.x;
 
                     // Label width spans the right pivot to the matching left edge. For example,
-                    // rightEdgeLand 300 and left_port -400 give 700.
-                    float width = _pantallaLandscape ? Math.Abs(rightEdgeLand) + Math.Abs(left_port) :
-                        Math.Abs(rightEdgeLand) + Math.Abs(rightEdgePort);
+                    // right 300 and leftLand -400 give 700.
+                    float width = _pantallaLandscape ? Math.Abs(right) + Math.Abs(leftLand) :
+                        Math.Abs(right) + Math.Abs(leftPort);
 
                     this._nombre.text = usuario._Nombre + " " + usuario._Apellidos;
                     this._email.text = usuario._Email;
