@@ -150,10 +150,10 @@ namespace TallaRen.GUI
         {
             float pos;
             float leftLand = _leftLandPivot.transform.localPosition.x;
-            float rightPort = _rightPivot.transform.localPosition.x;
+            float right = _rightPivot.transform.localPosition.x;
             float leftPort = _leftPortPivot.transform.localPosition.x;
 
-            pos = ((_pantallaLandscape ? System.Math.Abs(rightPort) + System.Math.Abs(leftLand) : System.Math.Abs(rightPort) + System.Math.Abs(leftPort)) * (posicion / divisiones));            
+            pos = ((_pantallaLandscape ? System.Math.Abs(right) + System.Math.Abs(leftLand) : System.Math.Abs(right) + System.Math.Abs(leftPort)) * (posicion / divisiones));            
             pos = _pantallaLandscape ? leftLand + pos : leftPort + pos;
             
             obj.transform.localPosition = new Vector3(pos, obj.transform.localPosition.y, obj.transform.localPosition.z);
