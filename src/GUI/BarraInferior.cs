@@ -193,7 +193,7 @@ namespace TallaRen.GUI
             IsFavorito = false;
             IsCompartido = false;
             _guiManager = Manager<GUIManager>.Instance;
-            float rightPivotX;
+            float centerX;
             float leftPivotX;
 
             // Width greater than height is treated as landscape. A square screen uses the portrait
@@ -202,19 +202,19 @@ namespace TallaRen.GUI
             {
                 // The name is centred between the left pivot and the right pivot. For example,
                 // with left at -400 and right at 400, it sits at 0.
-                rightPivotX = (_guiManager.LeftLandPivot.transform.localPosition.x + _guiManager.RightPivot.transform.localPosition.x) / 2;
+                centerX = (_guiManager.LeftLandPivot.transform.localPosition.x + _guiManager.RightPivot.transform.localPosition.x) / 2;
                 leftPivotX = _guiManager.LeftLandPivot.transform.localPosition.x;
             }
             else {
-                rightPivotX = (_guiManager.LeftPortPivot.transform.localPosition.x + _guiManager.RightPivot.transform.localPosition.x) / 2;
+                centerX = (_guiManager.LeftPortPivot.transform.localPosition.x + _guiManager.RightPivot.transform.localPosition.x) / 2;
                 leftPivotX = _guiManager.LeftPortPivot.transform.localPosition.x;
             }
 
             _volver.transform.localPosition = new Vector3(leftPivotX, _volver.transform.localPosition.y, _volver.transform.localPosition.z);
-            _nombre.transform.localPosition = new Vector3(rightPivotX, _nombre.transform.localPosition.y, _nombre.transform.localPosition.z);
+            _nombre.transform.localPosition = new Vector3(centerX, _nombre.transform.localPosition.y, _nombre.transform.localPosition.z);
             // The picture sits half of (name width + 10) to the left of the name's centre. For a
             // 200-wide name, that is 105 units left.
-            _pictograma.transform.localPosition = new Vector3(rightPivotX-((_nombre.width+10)/2), _pictograma.transform.localPosition.y, _pictograma.transform.localPosition.z);
+            _pictograma.transform.localPosition = new Vector3(centerX-((_nombre.width+10)/2), _pictograma.transform.localPosition.y, _pictograma.transform.localPosition.z);
         }
 
 
