@@ -72,26 +72,26 @@ namespace TallaRen.GUI {
         //Y ademas necesitamos la lista de usuarios en total para crear
         //La Esfera del usuario con todas las caracteristicas de forma en grupo o no
 
-        private void CallbackUsuariosGrupo(Response response1, object obj = null) {
+        private void CallbackUsuariosGrupo(Response responseGrupo, object obj = null) {
             // This is the second request of the group flow. The members response is handed on as
             // state, so the next callback gets both lists.
             NGUIForm form = GetComponent<NGUIForm>();
             form.AddField(_sesionManager._Usuario._Email);
             form.AddField(_sesionManager._Sesion);
             form.AddField(_sesionManager._Usuario._Entidad);
-            form.SubmitN(1, true, true, false, false, response1, CallbackAllUsuarios);
+            form.SubmitN(1, true, true, false, false, responseGrupo, CallbackAllUsuarios);
             form.ClearFields();
         }
 
         /// <summary>
-        /// obj carries the group-members response from the first request, and response2 carries the
-        /// full user list.
+        /// obj carries the group-members response from the first request, and responseTotal carries
+        /// the full user list.
         /// </summary>
-        private void CallbackAllUsuarios(Response response2, object obj = null) {
-            Response response = (Response)obj;
+        private void CallbackAllUsuarios(Response responseTotal, object obj = null) {
+            Response responseGrupo = (Response)obj;
 
-            Tabla[] listaGrupo = _parserManager.Parse(response.Text, false);
-            Tabla[] listaTotal = _parserManager.Parse(response2.Text, false);
+            Tabla[] listaGrupo = _parserManager.Parse(responseGrupo.Text, false);
+            Tabla[] listaTotal = _parserManager.Parse(responseTotal.Text, false);
             List <Usuario> listaUser = new List<Usuario>();
             foreach (Usuario user in listaGrupo) {
                 listaUser.Add(user);
@@ -116,7 +116,7 @@ namespace TallaRen.GUI {
 
             // Group members go through InitCallback as the main response; everyone else is passed
             // in obj and appended after them.
-            InitCallback(response, NotContanied);
+            InitCallback(responseGrupo, NotContanied);
         }
 
         private void InitCallback(Response response, object obj = null) {
