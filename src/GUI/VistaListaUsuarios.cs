@@ -97,26 +97,26 @@ namespace TallaRen.GUI {
                 listaUser.Add(user);
             }
 
-            List<Usuario> NotContanied = new List<Usuario>();
+            List<Usuario> notMembers = new List<Usuario>();
 
-            // Contaned stays true when no group member has the same email, so NotContanied ends up
+            // notMember stays true when no group member has the same email, so notMembers ends up
             // as the full list minus the group. Emails are compared exactly and case-sensitively,
             // and each check walks the whole member list.
             foreach (Usuario totalUser in listaTotal) {
-                bool Contaned = true;
+                bool notMember = true;
                 foreach (Usuario user in listaUser) {
                     if (totalUser._Email.Equals(user._Email)) {
-                        Contaned = false;
+                        notMember = false;
                         break;
                     }
                 }
-                if (Contaned)
-                    NotContanied.Add(totalUser);
+                if (notMember)
+                    notMembers.Add(totalUser);
             }
 
             // Group members go through InitCallback as the main response; everyone else is passed
             // in obj and appended after them.
-            InitCallback(responseGrupo, NotContanied);
+            InitCallback(responseGrupo, notMembers);
         }
 
         private void InitCallback(Response response, object obj = null) {
