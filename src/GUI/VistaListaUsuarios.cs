@@ -143,10 +143,10 @@ namespace TallaRen.GUI {
 
             _listaUsuarios.Sort();
 
-            foreach (Usuario a in _listaUsuarios) {
+            foreach (Usuario usuario in _listaUsuarios) {
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaLand, landscape.transform, offset);
 
                         // In landscape this overrides createUsuario and turns eye selection on
                         // unless the list was opened to assign a calendar. Portrait keeps the
@@ -164,8 +164,8 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         if (_fromGrupo) {
                             go.GetComponent<UIUsuario>().Check();
@@ -184,13 +184,13 @@ namespace TallaRen.GUI {
 
             // Members and non-members are sorted separately, so members always come first.
             notAdded.Sort();
-            foreach (Usuario a in notAdded) {
+            foreach (Usuario usuario in notAdded) {
                 // Non-members are added to _listaUsuarios even when the filter hides their row.
-                _listaUsuarios.Add(a);
+                _listaUsuarios.Add(usuario);
 
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaLand, landscape.transform, offset);
 
                         if (!_fromAsignarCalendario) {
                             go.GetComponent<UIUsuario>().EnableEyeSelection = true;
@@ -207,8 +207,8 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         offset -= 110f;
                         i++;
@@ -427,11 +427,11 @@ namespace TallaRen.GUI {
 
             // Each selected user gets a block of four fields in this order; the count passed to
             // SubmitN equals the number of blocks.
-            foreach (Usuario a in _usersSelected) {
+            foreach (Usuario usuario in _usersSelected) {
                 _asignarGrupoForm.AddField(_sesionManager._Usuario._Email);
                 _asignarGrupoForm.AddField(_sesionManager._Sesion);
                 _asignarGrupoForm.AddField(idGrupo.ToString());
-                _asignarGrupoForm.AddField(a._Email);
+                _asignarGrupoForm.AddField(usuario._Email);
             }
             _asignarGrupoForm.SubmitN(_usersSelected.Count, false, true, false, false, null, GrupoCreated);
             _asignarGrupoForm.ClearFields();
@@ -453,13 +453,13 @@ namespace TallaRen.GUI {
 
         private void RefreshInit() {
             if (_pantallaLandscape) {
-                foreach (GameObject a in _usuariosLandscape) {                    
-                    Destroy(a);
+                foreach (GameObject go in _usuariosLandscape) {                    
+                    Destroy(go);
                 }
                 _usuariosLandscape.Clear();
             } else {                
-                foreach (GameObject a in _usuariosPortrait) {                    
-                    Destroy(a);
+                foreach (GameObject go in _usuariosPortrait) {                    
+                    Destroy(go);
                 }
                 _usuariosPortrait.Clear();
             }            
@@ -503,11 +503,11 @@ namespace TallaRen.GUI {
             // Discards any fields left from earlier use before filling.
             form.ClearFields();
             int i = 0;
-            foreach (Usuario a in _usersSelected) {
+            foreach (Usuario usuario in _usersSelected) {
                 _updateGrupoForm.AddField(_sesionManager._Usuario._Email);
                 _updateGrupoForm.AddField(_sesionManager._Sesion);
                 _updateGrupoForm.AddField(GrupoId.ToString());
-                _updateGrupoForm.AddField(a._Email);
+                _updateGrupoForm.AddField(usuario._Email);
                 i++;
             }
             // With no selected users nothing is sent, but the groups view is still marked for
