@@ -255,16 +255,16 @@ namespace TallaRen.GUI {
 			//Descargar imágenes al salir de la vista
 			if(cerrando){
 				ImageDecoder[] imgs = GetComponentsInChildren<ImageDecoder>();
-				for(int i2=0; i2<imgs.Length;++i2){
-					if(imgs[i2]!=null) imgs[i2].StopAllCoroutines();
+				for(int i=0; i<imgs.Length;++i){
+					if(imgs[i]!=null) imgs[i].StopAllCoroutines();
 				}
 			}
 			
 			//Los elementos dinámicos debemos volver a inicializarlos al hacerse visible la vista
 			if(Panel.enabled){
 				DynamicElement[] elems = GetComponents<DynamicElement>();
-				for(int i2=0;i2<elems.Length;++i2){
-					if(elems[i2]!=null) elems[i2].Refresh();
+				for(int i=0;i<elems.Length;++i){
+					if(elems[i]!=null) elems[i].Refresh();
 				}
 			}
 		}
