@@ -40,9 +40,9 @@ namespace TallaRen.GUI
         public virtual bool CheckAbort()
         {
             Pantalla pantalla = Manager<GUIManager>.Instance.PantallaActual;
-            bool check = (pantalla != Pantalla.Carga && pantalla != this._Pantalla);
-            if(check) Manager<GUIManager>.Log("ABORT!!!", this);
-            return check;
+            bool abort = (pantalla != Pantalla.Carga && pantalla != this._Pantalla);
+            if(abort) Manager<GUIManager>.Log("ABORT!!!", this);
+            return abort;
         }
 
     }
