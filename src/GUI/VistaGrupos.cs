@@ -122,7 +122,7 @@ namespace TallaRen.GUI
             if (CheckAbortCallback())
                 return;
 
-            Tabla[] parser = _parserManager.Parse(response.Text);
+            Tabla[] grupos = _parserManager.Parse(response.Text);
 
             Manager<GUIManager>.Log("InitCallback");
 
@@ -136,7 +136,7 @@ namespace TallaRen.GUI
             {
                 // Only one orientation's rows are built per load, depending on the orientation at
                 // the time the response arrives.
-                foreach (Grupo grupo in parser)
+                foreach (Grupo grupo in grupos)
                 {
                     // An empty filter keeps every group. The group name is lowercased and stripped of
                     // accents as TextoFiltro is.
@@ -152,7 +152,7 @@ namespace TallaRen.GUI
             }
             else
             {
-                foreach (Grupo grupo in parser)
+                foreach (Grupo grupo in grupos)
                 {
                     if (TextoFiltro.Length < 1 || QuitarTildes(grupo._Nombre.ToLower()).Contains(TextoFiltro))
                     {
