@@ -72,51 +72,51 @@ namespace TallaRen.GUI {
         //Y ademas necesitamos la lista de usuarios en total para crear
         //La Esfera del usuario con todas las caracteristicas de forma en grupo o no
 
-        private void CallbackUsuariosGrupo(Response response1, object obj = null) {
+        private void CallbackUsuariosGrupo(Response responseGrupo, object obj = null) {
             // This is the second request of the group flow. The members response is handed on as
             // state, so the next callback gets both lists.
             NGUIForm form = GetComponent<NGUIForm>();
             form.AddField(_sesionManager._Usuario._Email);
             form.AddField(_sesionManager._Sesion);
             form.AddField(_sesionManager._Usuario._Entidad);
-            form.SubmitN(1, true, true, false, false, response1, CallbackAllUsuarios);
+            form.SubmitN(1, true, true, false, false, responseGrupo, CallbackAllUsuarios);
             form.ClearFields();
         }
 
         /// <summary>
-        /// obj carries the group-members response from the first request, and response2 carries the
-        /// full user list.
+        /// obj carries the group-members response from the first request, and responseTotal carries
+        /// the full user list.
         /// </summary>
-        private void CallbackAllUsuarios(Response response2, object obj = null) {
-            Response response = (Response)obj;
+        private void CallbackAllUsuarios(Response responseTotal, object obj = null) {
+            Response responseGrupo = (Response)obj;
 
-            Tabla[] listaGrupo = _parserManager.Parse(response.Text, false);
-            Tabla[] listaTotal = _parserManager.Parse(response2.Text, false);
+            Tabla[] listaGrupo = _parserManager.Parse(responseGrupo.Text, false);
+            Tabla[] listaTotal = _parserManager.Parse(responseTotal.Text, false);
             List <Usuario> listaUser = new List<Usuario>();
             foreach (Usuario user in listaGrupo) {
                 listaUser.Add(user);
             }
 
-            List<Usuario> NotContanied = new List<Usuario>();
+            List<Usuario> notMembers = new List<Usuario>();
 
-            // Contaned stays true when no group member has the same email, so NotContanied ends up
+            // notMember stays true when no group member has the same email, so notMembers ends up
             // as the full list minus the group. Emails are compared exactly and case-sensitively,
             // and each check walks the whole member list.
             foreach (Usuario totalUser in listaTotal) {
-                bool Contaned = true;
+                bool notMember = true;
                 foreach (Usuario user in listaUser) {
                     if (totalUser._Email.Equals(user._Email)) {
-                        Contaned = false;
+                        notMember = false;
                         break;
                     }
                 }
-                if (Contaned)
-                    NotContanied.Add(totalUser);
+                if (notMember)
+                    notMembers.Add(totalUser);
             }
 
             // Group members go through InitCallback as the main response; everyone else is passed
             // in obj and appended after them.
-            InitCallback(response, NotContanied);
+            InitCallback(responseGrupo, notMembers);
         }
 
         private void InitCallback(Response response, object obj = null) {
@@ -143,10 +143,10 @@ namespace TallaRen.GUI {
 
             _listaUsuarios.Sort();
 
-            foreach (Usuario a in _listaUsuarios) {
+            foreach (Usuario usuario in _listaUsuarios) {
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaLand, landscape.transform, offset);
 
                         // In landscape this overrides createUsuario and turns eye selection on
                         // unless the list was opened to assign a calendar. Portrait keeps the
@@ -164,8 +164,8 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         if (_fromGrupo) {
                             go.GetComponent<UIUsuario>().Check();
@@ -184,13 +184,13 @@ namespace TallaRen.GUI {
 
             // Members and non-members are sorted separately, so members always come first.
             notAdded.Sort();
-            foreach (Usuario a in notAdded) {
+            foreach (Usuario usuario in notAdded) {
                 // Non-members are added to _listaUsuarios even when the filter hides their row.
-                _listaUsuarios.Add(a);
+                _listaUsuarios.Add(usuario);
 
                 if (_pantallaLandscape) {
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaLand, landscape.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaLand, landscape.transform, offset);
 
                         if (!_fromAsignarCalendario) {
                             go.GetComponent<UIUsuario>().EnableEyeSelection = true;
@@ -207,8 +207,8 @@ namespace TallaRen.GUI {
                     }
                 } else {
                     //RETRATO
-                    if (TextoFiltro.Length < 1 || QuitarTildes(a._Nombre.ToLower() + " " + a._Apellidos.ToLower()).Contains(TextoFiltro)) {
-                        GameObject go = createUsuario(a, _usuarioListaPort, portrait.transform, offset);
+                    if (TextoFiltro.Length < 1 || QuitarTildes(usuario._Nombre.ToLower() + " " + usuario._Apellidos.ToLower()).Contains(TextoFiltro)) {
+                        GameObject go = createUsuario(usuario, _usuarioListaPort, portrait.transform, offset);
                         _usuariosPortrait.Add(go);
                         offset -= 110f;
                         i++;
@@ -427,11 +427,11 @@ namespace TallaRen.GUI {
 
             // Each selected user gets a block of four fields in this order; the count passed to
             // SubmitN equals the number of blocks.
-            foreach (Usuario a in _usersSelected) {
+            foreach (Usuario usuario in _usersSelected) {
                 _asignarGrupoForm.AddField(_sesionManager._Usuario._Email);
                 _asignarGrupoForm.AddField(_sesionManager._Sesion);
                 _asignarGrupoForm.AddField(idGrupo.ToString());
-                _asignarGrupoForm.AddField(a._Email);
+                _asignarGrupoForm.AddField(usuario._Email);
             }
             _asignarGrupoForm.SubmitN(_usersSelected.Count, false, true, false, false, null, GrupoCreated);
             _asignarGrupoForm.ClearFields();
@@ -453,13 +453,13 @@ namespace TallaRen.GUI {
 
         private void RefreshInit() {
             if (_pantallaLandscape) {
-                foreach (GameObject a in _usuariosLandscape) {                    
-                    Destroy(a);
+                foreach (GameObject go in _usuariosLandscape) {                    
+                    Destroy(go);
                 }
                 _usuariosLandscape.Clear();
             } else {                
-                foreach (GameObject a in _usuariosPortrait) {                    
-                    Destroy(a);
+                foreach (GameObject go in _usuariosPortrait) {                    
+                    Destroy(go);
                 }
                 _usuariosPortrait.Clear();
             }            
@@ -503,11 +503,11 @@ namespace TallaRen.GUI {
             // Discards any fields left from earlier use before filling.
             form.ClearFields();
             int i = 0;
-            foreach (Usuario a in _usersSelected) {
+            foreach (Usuario usuario in _usersSelected) {
                 _updateGrupoForm.AddField(_sesionManager._Usuario._Email);
                 _updateGrupoForm.AddField(_sesionManager._Sesion);
                 _updateGrupoForm.AddField(GrupoId.ToString());
-                _updateGrupoForm.AddField(a._Email);
+                _updateGrupoForm.AddField(usuario._Email);
                 i++;
             }
             // With no selected users nothing is sent, but the groups view is still marked for
