@@ -44,7 +44,7 @@ namespace TallaRen.GUI
         {
             _historialAgendasForm.AddField(Manager<TallaRen.SesionManager>.Instance._Usuario._Email);
             _historialAgendasForm.AddField(Manager<TallaRen.SesionManager>.Instance._Sesion);
-            _historialAgendasForm.SubmitN(1, true, false, false, false, null, new ResponseHandler(LoadagendasCallback));
+            _historialAgendasForm.SubmitN(1, true, false, false, false, null, new ResponseHandler(LoadAgendasCallback));
             _historialAgendasForm.ClearFields();
         }
 
@@ -52,7 +52,7 @@ namespace TallaRen.GUI
         /// Rebuilds the list from scratch: old rows are destroyed first so repeated loads do not
         /// stack. The foreach cast assumes every parsed row is an Agenda.
         /// </summary>
-        private void LoadagendasCallback(Response response, object obj = null)
+        private void LoadAgendasCallback(Response response, object obj = null)
         {
             Tabla[] listaAgendasNueva = Manager<ParserManager>.Instance.Parse(response.Text, false);
 
