@@ -74,15 +74,15 @@ namespace TallaRen.GUI
             _listaAgendas.Sort();
 
             // Rows start at -170 and step down 110 each, e.g. the third row sits at -390.
-            float _offset = -170f;
+            float offset = -170f;
             foreach (Agenda agenda in _listaAgendas)
             {
                 if (!IsTutorial(agenda._Id))
                 {
-                    GameObject fila = CreateAgenda(agenda, _agendaTutorialLista, _panel.transform, _offset);
+                    GameObject fila = CreateAgenda(agenda, _agendaTutorialLista, _panel.transform, offset);
                     _listaAgendasTutorial.Add(fila);
                     fila.GetComponent<UIButton>().enabled = true;
-                    _offset -= 110f;
+                    offset -= 110f;
                 }
             }
 

@@ -46,14 +46,14 @@ namespace TallaRen.GUI
             _listaAgendas.Clear();
 
             // Rows start at -180 and step down 110 each.
-            float _offset = -180f;
+            float offset = -180f;
             foreach (AgendaCompartida agendaComp in agendas)
             {
                 Debug.Log(agendaComp._EmailCreador + ", " + _email);
-                GameObject obj = CreateAgenda(agendaComp, _agendaDisponibleLista, _panel.transform, _offset);
+                GameObject obj = CreateAgenda(agendaComp, _agendaDisponibleLista, _panel.transform, offset);
                 _listaAgendas.Add(obj);
                 obj.GetComponent<UIButton>().enabled = true;
-                _offset -= 110f;
+                offset -= 110f;
             }
 
             StartCoroutine(LoadImagesCoroutine());

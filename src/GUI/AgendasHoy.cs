@@ -46,14 +46,14 @@ namespace TallaRen.GUI
             _listaAgendas.Clear();
 
             // Rows start at -180 and step down 110 each, e.g. the second row sits at -290.
-            float _offset = -180f;
+            float offset = -180f;
             foreach (Agenda agenda in agendas)
             {
                 Debug.Log(agenda._Creador + ", " + _email);
-                GameObject obj = CreateAgenda(agenda, _agendaHoyLista, _panel.transform, _offset);
+                GameObject obj = CreateAgenda(agenda, _agendaHoyLista, _panel.transform, offset);
                 _listaAgendas.Add(obj);
                 obj.GetComponent<UIButton>().enabled = true;
-                _offset -= 110f;
+                offset -= 110f;
             }
 
             StartCoroutine(LoadImagesCoroutine());
