@@ -50,9 +50,9 @@ namespace TallaRen.GUI
             foreach (AgendaCompartida agendaComp in agendas)
             {
                 Debug.Log(agendaComp._EmailCreador + ", " + _email);
-                GameObject obj = CreateAgenda(agendaComp, _agendaDisponibleLista, _panel.transform, offset);
-                _listaAgendas.Add(obj);
-                obj.GetComponent<UIButton>().enabled = true;
+                GameObject fila = CreateAgenda(agendaComp, _agendaDisponibleLista, _panel.transform, offset);
+                _listaAgendas.Add(fila);
+                fila.GetComponent<UIButton>().enabled = true;
                 offset -= 110f;
             }
 

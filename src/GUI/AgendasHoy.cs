@@ -50,9 +50,9 @@ namespace TallaRen.GUI
             foreach (Agenda agenda in agendas)
             {
                 Debug.Log(agenda._Creador + ", " + _email);
-                GameObject obj = CreateAgenda(agenda, _agendaHoyLista, _panel.transform, offset);
-                _listaAgendas.Add(obj);
-                obj.GetComponent<UIButton>().enabled = true;
+                GameObject fila = CreateAgenda(agenda, _agendaHoyLista, _panel.transform, offset);
+                _listaAgendas.Add(fila);
+                fila.GetComponent<UIButton>().enabled = true;
                 offset -= 110f;
             }
 
