@@ -17,7 +17,7 @@ namespace TallaRen.GUI
         public void SelectUsuario()
         {
             (_guiManager.GetVistaController(Vista.ListaUsuarios) as VistaListaUsuarios)._fromAsignarCalendario = true;
-            (_guiManager.GetPantallaController(2) as PrincipalController).AsignarUser();
+            (_guiManager.GetPantallaController(Pantalla.Principal) as PrincipalController).AsignarUser();
             _guiManager.HideAsignarCalendario();
         }
 
@@ -27,7 +27,7 @@ namespace TallaRen.GUI
         public void SelectGrupo()
         {
             Manager<GUIManager>.Log("SelectGrupo");
-            (_guiManager.GetPantallaController(2) as PrincipalController).AsignarGrupo();
+            (_guiManager.GetPantallaController(Pantalla.Principal) as PrincipalController).AsignarGrupo();
             _guiManager.HideAsignarCalendario();
         }
 

@@ -98,7 +98,7 @@ namespace TallaRen.GUI
         /// </summary>
         public void Confirm()
         {           
-            List<RecompensaUsuario> lista = (_guiManager.GetPantallaController(2) as PrincipalController).ListaRecompensas;
+            List<RecompensaUsuario> lista = (_guiManager.GetPantallaController(Pantalla.Principal) as PrincipalController).ListaRecompensas;
             int idx = 0;
             for (; idx < lista.Count; idx++)
             {
@@ -121,7 +121,7 @@ namespace TallaRen.GUI
                 _concederRecompensa.ClearFields();
 
                 if (idx < lista.Count)
-                    (_guiManager.GetPantallaController(2) as PrincipalController).ListaRecompensas.RemoveAt(idx);
+                    (_guiManager.GetPantallaController(Pantalla.Principal) as PrincipalController).ListaRecompensas.RemoveAt(idx);
                 (Manager<GUIManager>.Instance.GetVistaController(Vista.ListaUsuarios) as VistaListaUsuarios).ShowRecompensasDisponibles(_usuario);
             }
         }

@@ -154,7 +154,7 @@ namespace TallaRen.GUI
         {
             _PictogramaCambiar = _imagen.transform.parent.gameObject;
             _selectPictograma.GetComponent<MenuElement>().CambioPantalla();
-            _guiManager.GetPantallaController(2).gameObject.SetActive(false);
+            _guiManager.GetPantallaController(Pantalla.Vistas).gameObject.SetActive(false);
             // A pictogram replaces any photo picked earlier, so Confirm will not upload it.
             _fotoSelected = false;
         }
