@@ -273,11 +273,11 @@ namespace TallaRen.GUI
         case Vista.HistorialAgenda:
         case Vista.FavoritosAgenda:
           {
-            GUIDiaCalendar gUIDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(vista) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
-            (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(gUIDiaCalendar);
-            gUIDiaCalendar.IDAgenda = _agenda._Id;
-            gUIDiaCalendar.Pictograma = _imagen.mainTexture;
-            gUIDiaCalendar.Volver();
+            GUIDiaCalendar guiDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(vista) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
+            (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(guiDiaCalendar);
+            guiDiaCalendar.IDAgenda = _agenda._Id;
+            guiDiaCalendar.Pictograma = _imagen.mainTexture;
+            guiDiaCalendar.Volver();
           }
           break;
 
@@ -331,20 +331,20 @@ namespace TallaRen.GUI
     /// </summary>
     public void SelectAgendaFavoritos()
     {
-      GUIDiaCalendar gUIDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(Vista.FavoritosAgenda) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
-      (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(gUIDiaCalendar);
-      gUIDiaCalendar.IDAgenda = _agenda._Id;
-      gUIDiaCalendar.Pictograma = _imagen.mainTexture;
-      gUIDiaCalendar.Volver();
+      GUIDiaCalendar guiDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(Vista.FavoritosAgenda) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
+      (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(guiDiaCalendar);
+      guiDiaCalendar.IDAgenda = _agenda._Id;
+      guiDiaCalendar.Pictograma = _imagen.mainTexture;
+      guiDiaCalendar.Volver();
     }
 
     public void SelectAgendaCompartidos()
     {
-      GUIDiaCalendar gUIDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(Vista.CompartidosAgenda) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
-      (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(gUIDiaCalendar);
-      gUIDiaCalendar.IDAgenda = _agenda._Id;
-      gUIDiaCalendar.Pictograma = _imagen.mainTexture;
-      gUIDiaCalendar.Volver();
+      GUIDiaCalendar guiDiaCalendar = (Manager<GUIManager>.Instance.GetVistaController(Vista.CompartidosAgenda) as VistaListaAgenda).DiaAsignar.GetComponent<GUIDiaCalendar>();
+      (Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario) as VistaCalendario).AddDia(guiDiaCalendar);
+      guiDiaCalendar.IDAgenda = _agenda._Id;
+      guiDiaCalendar.Pictograma = _imagen.mainTexture;
+      guiDiaCalendar.Volver();
     }
 
     public void ShowAgenda()
