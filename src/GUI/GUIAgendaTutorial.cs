@@ -70,19 +70,19 @@ namespace TallaRen.GUI
         {
             if (Manager<GUIManager>.Instance.VistaActual != Vista.Hoy)
             {
-                bool anterior = false;
-                bool modo = false;
+                bool vieneDeCalendario = false;
+                bool isEditing = false;
 
                 // PreviousView is peeked only when not coming from Historias. Edit mode is passed
                 // on only when the previous view was CrearCalendario and that view is in edit
                 // mode.
                 if (Manager<GUIManager>.Instance.VistaActual != Vista.Historias && Manager<GUIManager>.Instance.PreviousView.Peek() != null)
                 {
-                    anterior = (Vista)Manager<GUIManager>.Instance.PreviousView.Peek() == Vista.CrearCalendario;
-                    modo = Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario).IsModoEdicionActivated;
+                    vieneDeCalendario = (Vista)Manager<GUIManager>.Instance.PreviousView.Peek() == Vista.CrearCalendario;
+                    isEditing = Manager<GUIManager>.Instance.GetVistaController(Vista.CrearCalendario).IsModoEdicionActivated;
                 }
 
-                (Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy).MostrarAgenda(_agenda, anterior && modo);
+                (Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy).MostrarAgenda(_agenda, vieneDeCalendario && isEditing);
                 // The view switch runs after the agenda has been loaded into the Hoy view, so that
                 // view opens with its data already there.
                 _ojo.GetComponent<MenuElement>().CambioVista();
