@@ -253,7 +253,7 @@ namespace TallaRen.GUI {
             _calendarios.Clear();
             ClearAgendasEliminadas();
             for (int i = 0; i < MAX_DAYS; i++) {
-                GameObject go = (GameObject)Instantiate(_dayPrefab, _padre.transform);
+                GameObject go = Instantiate(_dayPrefab, _padre.transform);
                 go.SetActive(true);
                 go.transform.localScale = weekSprites[0].transform.localScale;
 
