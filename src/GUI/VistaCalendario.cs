@@ -481,15 +481,14 @@ namespace TallaRen.GUI {
                     var newSpriteY = newPositionY - (goDay.GetComponent<UISprite>().height + _offset + 2) * (i / divisions);
                     goDay.transform.localPosition = new Vector3(newPositionX, newSpriteY, goDay.transform.localPosition.z);
                 } else {
-                    // This holds the X position, even though it is named y.
-                    var y = newPositionX + (goDay.GetComponent<UISprite>().width + 2 + _offset) * (i % divisions);
+                    var newSpriteX = newPositionX + (goDay.GetComponent<UISprite>().width + 2 + _offset) * (i % divisions);
                     float height;
                     if (i / divisions > 0) {
                         height = newPositionY - (goDay.GetComponent<UISprite>().height + 2 + _offset) * (i / divisions);
                     } else {
                         height = newPositionY - (goDay.GetComponent<UISprite>().height + 2) * (i / divisions);
                     }
-                    goDay.transform.localPosition = new Vector3(y, height, goDay.transform.localPosition.z);
+                    goDay.transform.localPosition = new Vector3(newSpriteX, height, goDay.transform.localPosition.z);
                 }
                 goDay.GetComponent<BoxCollider>().size = new Vector3(dayWidth, dayHeight, 1);
                 i++;
