@@ -259,7 +259,7 @@ namespace TallaRen.GUI {
 
                 // Colours repeat every 7 cells, so each grid column keeps one colour; for example
                 // cells 0, 7 and 14 all use colores[0].
-                go.GetComponent<UISprite>().color = colores[i % 7];
+                go.GetComponent<UISprite>().color = colores[i % MAX_COLUMNAS];
                 go.GetComponentInChildren<UITexture>().enabled = false;
 
                 days[i] = go;
