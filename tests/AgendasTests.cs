@@ -67,7 +67,7 @@ namespace TallaRen.Tests
             string email = NuevaCuenta();
             NuevaAgenda( "Mañana", 2 );
             Tocar( Barra, "BarraInferior.Favorite" );
-            // The main pictogram from the bank (J25).
+            // The main pictogram from the bank.
             Tocar( Barra + "/_pictograma", "SelectPicto.Select" );
             PictogramaDelBanco( "Casa" );
             // The first task ends at 01:00 (time picker); its edit dialog opens with that time.
@@ -138,7 +138,7 @@ namespace TallaRen.Tests
             Assert.Equal( new[] { "Vestirse", "Lavarse" }, subtareas.Select( s => s.Nombre ) );
             Assert.EndsWith( "agua.png", subtareas[ 0 ].Pictograma );
 
-            // Second save (RX-A2): the agenda is updated, the kept subtask too, the removed one deleted.
+            // Second save: the agenda is updated, the kept subtask too, the removed one deleted.
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
             Tocar( Ficha, "GUITarea.BotonPulsado" );
             Tocar( D + "ventanaSelectEdicion", "VentanaSeleccionEdicion.EditSubtarea" );
@@ -199,7 +199,7 @@ namespace TallaRen.Tests
             Tocar( D + "editTarea", "EditarTarea.Confirmar" );
             Guardar();
 
-            // B13: the picture is kept under its own name, the task has its URL, the profile picture is untouched.
+            // The picture is kept under its own name, the task has its URL, the profile picture is untouched.
             var tarea = Servidor.Tareas.Single( t => t.IdAgenda == AgendaDe( email, "Fotos" ).Id );
             string fichero = tarea.Pictograma.Substring( tarea.Pictograma.LastIndexOf( '/' ) + 1 );
             Assert.Contains( ":5000/pics/", tarea.Pictograma );
@@ -340,7 +340,7 @@ namespace TallaRen.Tests
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
             var modelo = AgendaDe( email, "Modelo de música" );
 
-            // J35: one of my agendas becomes a tutorial; J34: the list shows it.
+            // One of my agendas becomes a tutorial; the list shows it.
             Menu( Vista.Tutoriales );
             Tocar( V + "Tutoriales", "VistaListaTutoriales.ShowAgendasToTutorial" );
             Esperar();
@@ -354,7 +354,7 @@ namespace TallaRen.Tests
             Esperar( 2 );
             Assert.Contains( "AgendaTutorial(Clone)/_nombre = Modelo de música", Pantalla_ );
 
-            // J31: the template opens the editor filled with its tasks and is saved as a new agenda.
+            // The template opens the editor filled with its tasks and is saved as a new agenda.
             Tocar( "Managers/GUIManager", "GUIManager.ShowSelectCreacion" );
             Tocar( D + "selectCreacion", "SelectCreacion.Plantilla" );
             Esperar();
@@ -371,7 +371,7 @@ namespace TallaRen.Tests
             Assert.Equal( 2, Servidor.Tareas.Count( t => t.IdAgenda == copia.Id ) );
             Assert.Equal( 2, Servidor.Tareas.Count( t => t.IdAgenda == modelo.Id ) );
 
-            // J36: deleting the tutorial.
+            // Deleting the tutorial.
             Tocar( D + "mensajeConfirmacion", "MensajeConfirmacion.HideMensajeConfirmacion" );
             Menu( Vista.Tutoriales );
             fila = V + "Tutoriales/_menuElements1/AgendaTutorial(Clone)";

@@ -1,4 +1,4 @@
-// The calendar jobs (J37-J42): create a calendar with its days, assign agendas to days, assign the
+// The calendar jobs: create a calendar with its days, assign agendas to days, assign the
 // calendar to a user or a group, open and edit it, a user's calendar from the profile, and the lists.
 using System;
 using System.Linq;

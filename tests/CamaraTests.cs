@@ -1,5 +1,5 @@
-// The camera jobs: scanning a printed pictogram (J59) and its error paths, the AR view (J60), and the
-// on-device matcher (J61). The camera's frames are the picture named by TALLAREN_CAMERA.
+// The camera jobs: scanning a printed pictogram and its error paths, the AR view, and the
+// on-device matcher. The camera's frames are the picture named by TALLAREN_CAMERA.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The account jobs (J1-J8) and the common navigation (J63, J64): start-up, register, log in, recover
+// The account jobs and the common navigation: start-up, register, log in, recover
 // the password, the warning screen, log out, failed requests, the information view, back, discard,
 // side menu, refresh and the search filter; with the error paths they rest on.
 using System.Linq;

@@ -66,7 +66,7 @@ namespace TallaRen.Tests
         static bool Activo( string ruta ) { return Escena.Buscar( ruta ).activeSelf; }
 
         [Fact]
-        public void J18_CrearGrupoConLosUsuariosMarcados()
+        public void CrearGrupoConLosUsuariosMarcados()
         {
             Preparar();
             Tocar( Menu + "ListaUsuarios", "MenuElement.CambioVista" );
@@ -90,7 +90,7 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void J19_ListaMisGruposConSuNumeroDeUsuariosYFiltrada()
+        public void ListaMisGruposConSuNumeroDeUsuariosYFiltrada()
         {
             Preparar();
             Grupo( "Mañanas", _alumnos[0], _alumnos[1] );
@@ -111,7 +111,7 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void J20_J21_VerLosMiembrosYAnadirUsuariosAlGrupo()
+        public void VerLosMiembrosYAnadirUsuariosAlGrupo()
         {
             Preparar();
             GrupoServidor g = Grupo( "Tardes", _alumnos[2] );
@@ -129,7 +129,7 @@ namespace TallaRen.Tests
             Assert.Equal( 0.5f, Escena.Buscar( FilaUsuario + "[1]" ).GetComponentInChildren<UILabel>().color.a );
             Assert.False( Activo( Vistas + "ListaUsuarios/_addButton" ) );
 
-            // J21: tick Arias and confirm from the bottom bar.
+            // Tick Arias and confirm from the bottom bar.
             Tocar( FilaUsuario + "[1]", "UIUsuario.Select" );
             Assert.True( GM.GetVistaController( Vista.ListaUsuarios ).DataChanged );
             Tocar( Barra, "BarraInferior.Confirm" );
@@ -150,7 +150,7 @@ namespace TallaRen.Tests
         }
 
         [Fact]
-        public void J22_EliminarGrupos()
+        public void EliminarGrupos()
         {
             Preparar();
             Grupo( "Mañanas", _alumnos[0] );

@@ -1,5 +1,5 @@
-// The day jobs: today's plan of a pupil (J49, J50), the tutor's day view (J15, J32, J33, J51, J52)
-// and the chronometer (J53). The pupil's day (an agenda on today's date) is put in the server's store.
+// The day jobs: today's plan of a pupil, the tutor's day view
+// and the chronometer. The pupil's day (an agenda on today's date) is put in the server's store.
 using System;
 using System.Linq;
 using TallaRen;
@@ -117,7 +117,7 @@ namespace TallaRen.Tests
             Server.Agenda agenda = DiaDeHoy( alumno, "tutor@example.com", ("Vestirse", 3) );
             lock ( Servidor.Sync )
             {
-                // The tutor's plan for today (J51): the second and third steps removed, a new one added,
+                // The tutor's plan for today: the second and third steps removed, a new one added,
                 // so the task is done after the day's two steps.
                 int id = Servidor.Tareas.Single( t => t.IdAgenda == agenda.Id ).Id, nueva = Servidor.NuevoId();
                 string hoy = DateTime.Today.ToString( "yyyy-MM-dd" );
@@ -159,7 +159,7 @@ namespace TallaRen.Tests
         }
 
         /// <summary>A tutor and a pupil of the same centre; the pupil has today's agenda, the tutor is logged in
-        /// and opens the pupil's day from the pupil's profile (J15). Returns the pupil's e-mail.</summary>
+        /// and opens the pupil's day from the pupil's profile. Returns the pupil's e-mail.</summary>
         string DiaDelAlumnoDesdeSuPerfil( out Server.Agenda agenda, params (string, int)[] tareas )
         {
             string alumno = NuevoEmail( "leo" );

@@ -1,5 +1,5 @@
-// Chains that cross areas: a tutor plans a pupil's day from the user list (J15, J51); an agenda made
-// from a calendar day (J38) and assigned with the calendar is that pupil's day (J49).
+// Chains that cross areas: a tutor plans a pupil's day from the user list; an agenda made
+// from a calendar day and assigned with the calendar is that pupil's day.
 using System;
 using System.Linq;
 using TallaRen.GUI;
@@ -25,7 +25,7 @@ namespace TallaRen.Tests
             return Escena.Buscar( V + "CrearCalendario/_padre" ).GetComponentsInChildren<GUIDiaCalendar>().First( x => x.GetComponent<UISprite>().enabled && x.Dia == d );
         }
 
-        /// <summary>The row of the user list (J13) with that e-mail.</summary>
+        /// <summary>The row of the user list with that e-mail.</summary>
         static UIUsuario Fila( string email )
         {
             Tocar( P + "MenuLateral/ListaUsuarios", "MenuElement.CambioVistaMenuLateral" );
@@ -80,7 +80,7 @@ namespace TallaRen.Tests
             string tutor = NuevaCuenta();
             int hoy = DateTime.Today.Day;
 
-            // J38: a new agenda from a calendar day.
+            // A new agenda from a calendar day.
             Tocar( P + "MenuLateral/CrearCalendario", "MenuElement.CambioVista" );
             Esperar( 0.5f );
             Escribir( Barra + "/_nombre", "Semana" );

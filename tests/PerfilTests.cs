@@ -1,5 +1,5 @@
-// The profile and users jobs: own and other users' profiles (J9, J10), profile picture (J11), a pupil's
-// validation preferences (J12), the user list (J13), inviting a pupil (J14), linking a relative (J16),
+// The profile and users jobs: own and other users' profiles, profile picture, a pupil's
+// validation preferences, the user list, inviting a pupil, linking a relative,
 // and their error paths.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// The reward jobs (J54-J58): create a reward, attach it to a task of a pupil's day, browse the
+// The reward jobs: create a reward, attach it to a task of a pupil's day, browse the
 // reward lists, grant an earned reward and the pupil's acknowledgement; with the error paths they
 // rest on. A pupil's day and earned rewards are put in the server's store where other jobs make them.
 using System;

@@ -1,4 +1,4 @@
-// The task-list jobs (J43-J48): browse, favourites, archive, share toggles, edit a task, edit a stored task's subtasks.
+// The task-list jobs: browse, favourites, archive, share toggles, edit a task, edit a stored task's subtasks.
 using System;
 using System.Linq;
 using TallaRen;

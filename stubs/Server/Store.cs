@@ -14,10 +14,10 @@ namespace TallaRen.Server
 		public List<string> Sesiones = new List<string>();
 	}
 
-	/// <summary>R18: <c>Email</c> linked <c>EmailFamiliar</c> as a relative with <c>Parentesco</c>.</summary>
+	/// <summary><c>Email</c> linked <c>EmailFamiliar</c> as a relative with <c>Parentesco</c>.</summary>
 	public class Vinculo { public string Email, EmailFamiliar, Parentesco; }
 
-	/// <summary>An accepted invitation (R16): the pupil belongs to the tutor's entity.</summary>
+	/// <summary>An accepted invitation: the pupil belongs to the tutor's entity.</summary>
 	public class Asignacion { public string EmailTutor, EmailAlumno; }
 
 	public class Invitacion { public string Token, EmailTutor, EmailAlumno, Entidad; public bool Aceptada; }
@@ -39,7 +39,7 @@ namespace TallaRen.Server
 
 	public class Calendario { public int Id; public string Nombre, Creador; public DateTime FechaCreacion; public bool Favorito, Archivado; }
 
-	/// <summary>R20: an agenda on a day of a calendar (Fecha is yyyy-MM-dd).</summary>
+	/// <summary>An agenda on a day of a calendar (Fecha is yyyy-MM-dd).</summary>
 	public class DiaCalendario { public int IdCalendario, IdAgenda; public string Fecha; }
 
 	/// <summary>R22 (one day, IdAgenda and Fecha set) or R23 (whole calendar, IdAgenda -1, Fecha "").</summary>
@@ -64,7 +64,7 @@ namespace TallaRen.Server
 		public string EmailUsuario, Fecha, Nombre, Pictograma, HoraInicio, HoraFin; public int IdTarea, Orden = -1, IdAgenda = -1; public bool Completada, Cancelada, Nueva;
 	}
 
-	/// <summary>The state of a subtask in a user's day; Nueva when it was added for that day only (R64).</summary>
+	/// <summary>The state of a subtask in a user's day; Nueva when it was added for that day only.</summary>
 	public class SubtareaDia { public string EmailUsuario, Fecha; public int IdSubtarea, IdTarea, Orden = -1; public bool Completada, Cancelada, Nueva; }
 
 	public class Store
@@ -86,7 +86,7 @@ namespace TallaRen.Server
 		public readonly List<RecompensaUsuario> RecompensasUsuario = new List<RecompensaUsuario>();
 		public readonly List<TareaDia> TareasDia = new List<TareaDia>();
 		public readonly List<SubtareaDia> SubtareasDia = new List<SubtareaDia>();
-		/// <summary>The last camera capture (R49) per e-mail: the file's path under the data folder.</summary>
+		/// <summary>The last camera capture per e-mail: the file's path under the data folder.</summary>
 		public readonly Dictionary<string, string> Capturas = new Dictionary<string, string>();
 		public string UltimaCaptura;
 		private int _nextId = 1;
