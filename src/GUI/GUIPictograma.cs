@@ -20,11 +20,11 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
-        /// Forwards the pictogram to the selection screen registered under index 10.
+        /// Forwards the pictogram to the pictogram selection screen.
         /// </summary>
         public void selectPictograma(string nPic)
         {
-            (Manager<GUIManager>.Instance.GetPantallaController(10) as PantallaSeleccionPic).SelectPictograma(nPic);
+            (Manager<GUIManager>.Instance.GetPantallaController(Pantalla.SeleccionPictograma) as PantallaSeleccionPic).SelectPictograma(nPic);
         }
     }
 }
