@@ -271,7 +271,7 @@ namespace TallaRen.GUI
         
         public void Confirmar()
         {
-            _guiManager.GetPantallaController((int)Pantalla.Vistas).gameObject.SetActive(true);
+            _guiManager.GetPantallaController(Pantalla.Vistas).gameObject.SetActive(true);
             _guiManager.GetVistaController(_guiManager.VistaActual).ChangePictograma(_pictogramaSelected);
             _confirmar.CambioPantalla();
             _pictograma.enabled = false;
@@ -284,7 +284,7 @@ namespace TallaRen.GUI
             _cancelar.CambioPantalla();
             _pictograma.enabled = false;
             _confirmar.GetComponent<UIButton>().isEnabled = false;
-            _guiManager.GetPantallaController((int)Pantalla.Vistas).gameObject.SetActive(true);
+            _guiManager.GetPantallaController(Pantalla.Vistas).gameObject.SetActive(true);
             Refresh();
             _guiManager.GetVistaController(_guiManager.VistaActual).VolverDesdePantalla();
         }
