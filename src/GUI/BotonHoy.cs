@@ -9,9 +9,9 @@ public class BotonHoy : MonoBehaviour {
 	/// </summary>
 	public void RestartVistaHoy()
   {
-    ((Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy)).GetComponent<VistaHoy>().ShowAgenda = false;
-    ((Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy)).GetComponent<VistaHoy>().Iniciado = false;
-    ((Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy)).GetComponent<VistaHoy>().OnCambioVista();
+    (Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy).ShowAgenda = false;
+    (Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy).Iniciado = false;
+    (Manager<GUIManager>.Instance.GetVistaController(Vista.Hoy) as VistaHoy).OnCambioVista();
   }
 }
 }
