@@ -30,8 +30,7 @@ namespace TallaRen.GUI
             }
             else
             {
-                GUITarea gui = _guiTarea;
-                gui.SelectPictogram();
+                _guiTarea.SelectPictogram();
             }
         }
 	}
