@@ -88,7 +88,7 @@ namespace TallaRen.GUI{
 			}
 			set{
 				// An empty name shows the placeholder, so the label is never blank.
-				_nombre.text = value == "" ? _nombre.text = "Sin nombre" : _nombre.text = value;
+				_nombre.text = value == "" ? "Sin nombre" : value;
 			}
 		}
 
