@@ -150,16 +150,16 @@ namespace TallaRen.GUI
       }
     }
 
-    public void SelectImage(GameObject obj = null, VistaController vis = null)
+    public void SelectImage(GameObject pictograma = null, VistaController vista = null)
     {
-      StartCoroutine(SelectImageCoroutine(obj, vis));
+      StartCoroutine(SelectImageCoroutine(pictograma, vista));
     }
 
     /// <summary>
     /// Waits every frame until either the file browser callback or the native picker sets
     /// _fileSelected. A cancelled browser sets it with a "Cancelled" path, which ends the coroutine.
     /// </summary>
-    private IEnumerator SelectImageCoroutine(GameObject obj = null, VistaController vis = null)
+    private IEnumerator SelectImageCoroutine(GameObject pictograma = null, VistaController vista = null)
     {
       CreateImage();
 
@@ -189,11 +189,11 @@ namespace TallaRen.GUI
         Debug.LogError("IMAGE LOADED " + _texture);
       }
 
-      Debug.Log(obj, obj);
+      Debug.Log(pictograma, pictograma);
 
-      if (obj != null)
+      if (pictograma != null)
       {
-        obj.GetComponentInChildren<UITexture>().mainTexture = _texture;
+        pictograma.GetComponentInChildren<UITexture>().mainTexture = _texture;
       }
 
       if (!_imagen.enabled)
@@ -206,18 +206,18 @@ namespace TallaRen.GUI
 
       byte[] bytes = _texture.EncodeToPNG();
 
-      if (obj != null)
+      if (pictograma != null)
       {
-        Debug.Log("PRE PRE PRE " + obj.name + ", " + _texture.name);
+        Debug.Log("PRE PRE PRE " + pictograma.name + ", " + _texture.name);
       }
 
-      if (obj != null && vis != null)
+      if (pictograma != null && vista != null)
       {
         // The upload name joins the session with the hash of the current UTC time, and the same
         // name goes into the "url" label so the pictogram can later be fetched from port 5000
         // under /pics/.
         _texture.name = Manager<SesionManager>.Instance._Sesion + System.DateTime.UtcNow.GetHashCode() + ".png";
-        obj.transform.Find("url").GetComponent<UILabel>().text = Manager<NetworkManager>.Instance.MainUrl + ":5000/pics/" + _texture.name;
+        pictograma.transform.Find("url").GetComponent<UILabel>().text = Manager<NetworkManager>.Instance.MainUrl + ":5000/pics/" + _texture.name;
         Debug.Log(this);
         GetComponent<NGUIForm>().SubmitImage(bytes, false, _texture.name);
       }
@@ -236,9 +236,9 @@ namespace TallaRen.GUI
       // Resetting the flag lets the next selection wait again.
       _fileSelected = false;
 
-      if (obj != null && vis != null)
+      if (pictograma != null && vista != null)
       {
-        vis.ChangePictograma(obj);
+        vista.ChangePictograma(pictograma);
       }
     }
 
