@@ -124,14 +124,14 @@ namespace TallaRen.GUI
                     horaInicio = int.Parse(_hora.text);
                     minutoInicio = int.Parse(_minutos.text);
 
-                    string[] horasAux = _labelHoraFinTarea.text.Split(':');
-                    horaFin = int.Parse(horasAux[0]);
-                    minutoFin = int.Parse(horasAux[1]);
+                    string[] partesFin = _labelHoraFinTarea.text.Split(':');
+                    horaFin = int.Parse(partesFin[0]);
+                    minutoFin = int.Parse(partesFin[1]);
                     break;
                 case Tipo.Fin:
-                    string[] auxAux = _labelHoraInicioTarea.text.Split(':');
-                    horaInicio = int.Parse(auxAux[0]);
-                    minutoInicio = int.Parse(auxAux[1]);
+                    string[] partesInicio = _labelHoraInicioTarea.text.Split(':');
+                    horaInicio = int.Parse(partesInicio[0]);
+                    minutoInicio = int.Parse(partesInicio[1]);
 
                     horaFin = int.Parse(_hora.text);
                     minutoFin = int.Parse(_minutos.text);
