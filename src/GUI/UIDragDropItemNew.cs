@@ -219,8 +219,7 @@ namespace TallaRen.GUI
                 _subiendo = true;
                 // Near the top edge the bar value goes down and the row rises, capped at
                 // OFFSETCLAMP_Y.
-                float value = Mathf.Clamp01(_barra.value - (Time.deltaTime * _vista._Velocity));
-                _barra.value = value;
+                _barra.value = Mathf.Clamp01(_barra.value - (Time.deltaTime * _vista._Velocity));
                 float y = Mathf.Clamp((mTrans.position.y + (Time.deltaTime * (_vista._Velocity + OFFSETSPEED))), 0, OFFSETCLAMP_Y);
                 mTrans.position = new Vector3(mTrans.position.x, y, mTrans.position.z);
                 _subiendo = false;
@@ -229,8 +228,7 @@ namespace TallaRen.GUI
                 && (_barra.fillDirection == UIProgressBar.FillDirection.BottomToTop || _barra.fillDirection == UIProgressBar.FillDirection.TopToBottom))
             {
                 _subiendo = true;
-                float value = Mathf.Clamp01(_barra.value + (Time.deltaTime * _vista._Velocity));
-                _barra.value = value;
+                _barra.value = Mathf.Clamp01(_barra.value + (Time.deltaTime * _vista._Velocity));
                 float y = Mathf.Clamp((mTrans.position.y - (Time.deltaTime * (_vista._Velocity + OFFSETSPEED))), -OFFSETCLAMP_Y, 0);
                 mTrans.position = new Vector3(mTrans.position.x, y, mTrans.position.z);
                 _subiendo = false;
@@ -239,8 +237,7 @@ namespace TallaRen.GUI
                 && (_barra.fillDirection == UIProgressBar.FillDirection.LeftToRight || _barra.fillDirection == UIProgressBar.FillDirection.RightToLeft))
             {
                 _subiendo = true;
-                float value = Mathf.Clamp01(_barra.value + (Time.deltaTime * _vista._Velocity));
-                _barra.value = value;
+                _barra.value = Mathf.Clamp01(_barra.value + (Time.deltaTime * _vista._Velocity));
                 float x = Mathf.Clamp((mTrans.position.x + (Time.deltaTime * (_vista._Velocity + OFFSETSPEED))), 0, _offset_x_clamp);
                 Debug.LogWarning("ESTAMOS EN EL BORDE DE LA DERECHA: " + x);
                 mTrans.position = new Vector3(x, mTrans.position.y, mTrans.position.z);
@@ -250,8 +247,7 @@ namespace TallaRen.GUI
                 && (_barra.fillDirection == UIProgressBar.FillDirection.LeftToRight || _barra.fillDirection == UIProgressBar.FillDirection.RightToLeft))
             {
                 _subiendo = true;
-                float value = Mathf.Clamp01(_barra.value - (Time.deltaTime * _vista._Velocity));
-                _barra.value = value;
+                _barra.value = Mathf.Clamp01(_barra.value - (Time.deltaTime * _vista._Velocity));
                 float x = Mathf.Clamp((mTrans.position.x - (Time.deltaTime * (_vista._Velocity + OFFSETSPEED))), -_offset_x_clamp, 0);
                 Debug.LogWarning("ESTAMOS EN EL BORDE DE LA IZQUIERDA: " + x);
                 mTrans.position = new Vector3(x, mTrans.position.y, mTrans.position.z);
