@@ -196,19 +196,19 @@ namespace TallaRen.GUI {
                 DesplazarTareas(i, lista);
         }
         GUITarea[] GUITareas => _pantallaLandscape ? _landTareas : _portTareas;
-        private UnityEngine.GameObject CreateTarea(Tarea tareaO, UnityEngine.Transform padre, UnityEngine.GameObject agregarTarea, float _x, float _y, int _maxTareas) {
+        private UnityEngine.GameObject CreateTarea(Tarea tarea, UnityEngine.Transform padre, UnityEngine.GameObject agregarTarea, float xOrigen, float yOrigen, int maxTareas) {
             UnityEngine.GameObject go = Instantiate(_iconoTarea, padre);
-            GUITarea go_control = go.GetComponent<GUITarea>();
+            GUITarea guiTarea = go.GetComponent<GUITarea>();
             // The first task that is neither completed nor cancelled becomes the current one. This
             // relies on the caller resetting _currentTask to -1 and passing tasks in sorted order.
-            if (tareaO._Completada || tareaO._Cancelada) {
-                go_control.TareaActual = false;
+            if (tarea._Completada || tarea._Cancelada) {
+                guiTarea.TareaActual = false;
             } else {
                 if (_currentTask == -1) {
-                    go_control.TareaActual = true;
-                    _currentTask = tareaO._Orden;
+                    guiTarea.TareaActual = true;
+                    _currentTask = tarea._Orden;
                 } else {
-                    go_control.TareaActual = false;
+                    guiTarea.TareaActual = false;
                 }
             }
             int FACTOR_FOR_MORE_TASKS=2;
@@ -216,78 +216,78 @@ namespace TallaRen.GUI {
             go.transform.localPosition = new Vector3(position.x, position.y, position.z);
             // The new tile takes the anchor's old place, and the anchor moves on to the next slot.
             // When the count is an exact multiple of the row limit, the anchor returns to column
-            // _x one row lower. Example: with _maxTareas 2 and _nTareas 2, the anchor drops one
-            // row to _y - (height / 1.25 + _offset). The anchor is hidden by then, so its sprite
+            // xOrigen one row lower. Example: with maxTareas 2 and _nTareas 2, the anchor drops one
+            // row to yOrigen - (height / 1.25 + _offset). The anchor is hidden by then, so its sprite
             // is looked up among inactive objects.
-            if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas) {
-                float vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
-                agregarTarea.transform.localPosition = new Vector3(_x, vy, agregarTarea.transform.localPosition.z);
+            if (_nTareas % maxTareas == 0 && _nTareas >= maxTareas) {
+                float vy = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / maxTareas);
+                agregarTarea.transform.localPosition = new Vector3(xOrigen, vy, agregarTarea.transform.localPosition.z);
             } else {
                 // Columns step by half the sprite width plus _offset. Rows step by height / 1.25
                 // plus _offset, using integer division of the count.
-                float vx = _x + (agregarTarea.GetComponentInChildren<UISprite>(true).width / FACTOR_FOR_MORE_TASKS + _offset) * (_nTareas % _maxTareas);
+                float vx = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>(true).width / FACTOR_FOR_MORE_TASKS + _offset) * (_nTareas % maxTareas);
                 float vy;
-                if ((_nTareas / _maxTareas) > 0) { 
-                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / _maxTareas);
+                if ((_nTareas / maxTareas) > 0) { 
+                    vy = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>(true).height / FACTOR_BETWEEN_LINES + _offset) * (_nTareas / maxTareas);
                 }
                 else { 
-                    // This branch runs only when the quotient is 0, so vy is always _y here.
-                    vy = _y - (agregarTarea.GetComponentInChildren<UISprite>(true).height) * (_nTareas / _maxTareas);
+                    // This branch runs only when the quotient is 0, so vy is always yOrigen here.
+                    vy = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>(true).height) * (_nTareas / maxTareas);
                 }
                 agregarTarea.transform.localPosition = new Vector3(vx, vy, agregarTarea.transform.localPosition.z);
             }
             // Tile numbers are zero-based because _nTareas was already incremented.
-            go_control._NumTarea = _nTareas - 1;
-            go_control.Orden = tareaO._Orden;
-            go_control._Tarea = tareaO;
-            go_control.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
-            go_control.Pictograma.enabled = true;
+            guiTarea._NumTarea = _nTareas - 1;
+            guiTarea.Orden = tarea._Orden;
+            guiTarea._Tarea = tarea;
+            guiTarea.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
+            guiTarea.Pictograma.enabled = true;
 
-            string Nombre = tareaO._Nombre;
+            string nombre = tarea._Nombre;
             // The placeholder name "Sin nombre" and null both show an empty label.
-            if (Nombre == null || Nombre == "Sin nombre" || Nombre.Length == 0) {
-                Nombre = "";
+            if (nombre == null || nombre == "Sin nombre" || nombre.Length == 0) {
+                nombre = "";
             }
-            go_control._Nombre.text = Nombre;
+            guiTarea._Nombre.text = nombre;
             // Pads the hour and minute to two digits, so 9:05 shows as "09:05". Midnight gives
             // "00:00", which is blanked as "no time".
-            string _hora = (tareaO._HoraInicio.Hour < 10) ? "0" + tareaO._HoraInicio.Hour : tareaO._HoraInicio.Hour.ToString();
-            string _minutos = (tareaO._HoraInicio.Minute < 10) ? "0" + tareaO._HoraInicio.Minute : tareaO._HoraInicio.Minute.ToString();
-            string finalTime = string.Format("{0}:{1}", _hora, _minutos);
+            string hora = (tarea._HoraInicio.Hour < 10) ? "0" + tarea._HoraInicio.Hour : tarea._HoraInicio.Hour.ToString();
+            string minutos = (tarea._HoraInicio.Minute < 10) ? "0" + tarea._HoraInicio.Minute : tarea._HoraInicio.Minute.ToString();
+            string finalTime = string.Format("{0}:{1}", hora, minutos);
             if (finalTime == "0:00" || finalTime == "0:0" || finalTime == "00:00") {
                 finalTime = "";
             }
 
-            go_control._HoraInicio.text = finalTime;
-            _hora = (tareaO._HoraFin.Hour < 10) ? "0" + tareaO._HoraFin.Hour : tareaO._HoraFin.Hour.ToString();
-            _minutos = (tareaO._HoraFin.Minute < 10) ? "0" + tareaO._HoraFin.Minute : tareaO._HoraFin.Minute.ToString();
-            go_control.gameObject.SetActive(true);
-            go_control.enabled = true;
-            finalTime = string.Format("{0}:{1}", _hora, _minutos);
+            guiTarea._HoraInicio.text = finalTime;
+            hora = (tarea._HoraFin.Hour < 10) ? "0" + tarea._HoraFin.Hour : tarea._HoraFin.Hour.ToString();
+            minutos = (tarea._HoraFin.Minute < 10) ? "0" + tarea._HoraFin.Minute : tarea._HoraFin.Minute.ToString();
+            guiTarea.gameObject.SetActive(true);
+            guiTarea.enabled = true;
+            finalTime = string.Format("{0}:{1}", hora, minutos);
             if (finalTime == "0:00" || finalTime == "0:0" || finalTime == "00:00") {
                 finalTime = "";
             }
-            go_control._HoraFin.text = finalTime;
-            go_control.GetComponent<ImageDecoder>().RenderImage(tareaO._Pictograma);
+            guiTarea._HoraFin.text = finalTime;
+            guiTarea.GetComponent<ImageDecoder>().RenderImage(tarea._Pictograma);
 
             //Comprobamos si tiene recompensa
-            if (!tareaO._Cancelada && _showRecompensas) {
-                go_control.MedallaSpriteEnabled = true;
+            if (!tarea._Cancelada && _showRecompensas) {
+                guiTarea.MedallaSpriteEnabled = true;
             }
             else {
-                go_control.MedallaSpriteEnabled = false;
+                guiTarea.MedallaSpriteEnabled = false;
             }
-            go_control.IsCompartido = tareaO._Compartido;
-            go_control.IsFavorito = tareaO._Favorito;
-            go_control.IsCancelada = tareaO._Cancelada;
-            go_control.IsCompletada = tareaO._Completada;
-            if (tareaO._NumeroSubtareas > 0) {
-                go_control.IsSubtareaPlayActivated = true;
+            guiTarea.IsCompartido = tarea._Compartido;
+            guiTarea.IsFavorito = tarea._Favorito;
+            guiTarea.IsCancelada = tarea._Cancelada;
+            guiTarea.IsCompletada = tarea._Completada;
+            if (tarea._NumeroSubtareas > 0) {
+                guiTarea.IsSubtareaPlayActivated = true;
             } else {
-                go_control.IsSubtareaPlayActivated = false;
+                guiTarea.IsSubtareaPlayActivated = false;
             }
 
-            return go_control.gameObject;
+            return guiTarea.gameObject;
         }
 
 
