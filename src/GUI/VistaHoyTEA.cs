@@ -93,15 +93,15 @@ namespace TallaRen.GUI {
         public void nuevaTarea(Tarea tarea) {
             _nTareas++;
             UnityEngine.Transform panel;
-            UnityEngine.GameObject _tarea;
+            UnityEngine.GameObject tareaCreada;
             if (_pantallaLandscape) {
                 panel = _panelLandscape.transform;
-                _tarea = CreateTarea(tarea, panel, _nuevaTareaLand, _xLand, _yLand, _maxTareasLand);
-                listaTareasLand.Add(_tarea);
+                tareaCreada = CreateTarea(tarea, panel, _nuevaTareaLand, _xLand, _yLand, _maxTareasLand);
+                listaTareasLand.Add(tareaCreada);
             } else {
                 panel = _panelPortrait.transform;
-                _tarea = CreateTarea(tarea, panel, _nuevaTareaPort, _xPort, _yPort, 2);
-                listaTareasPort.Add(_tarea);
+                tareaCreada = CreateTarea(tarea, panel, _nuevaTareaPort, _xPort, _yPort, 2);
+                listaTareasPort.Add(tareaCreada);
             }
         }
         private float _xPort, _yPort, _xLand, _yLand;
@@ -490,7 +490,7 @@ namespace TallaRen.GUI {
                 }
                 SelectRecompensa = false;
 
-                bool hidden = _guiManager.HayVistasAnteriores;
+                bool mostrarVolver = _guiManager.HayVistasAnteriores;
 
                 //Volver
                 if (_sesionManager._Usuario._TipoUsuario > 2) {
@@ -498,7 +498,7 @@ namespace TallaRen.GUI {
                     // panel can stop the polling.
                     _lastCoroutine = StartCoroutine(CheckTareas());
                 }
-                BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Volver, hidden);
+                BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Volver, mostrarVolver);
                 BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Pictograma, false);
                 BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Nombre, false);
                 BarraInferior.GetComponent<BarraInferior>().Mostrar(BarraIndex.Cancelar, DataChanged);
@@ -585,11 +585,11 @@ namespace TallaRen.GUI {
         protected override void ParseId(string cadena, bool lista = false) {
             base.ParseId(cadena, lista);
 
-            string elegido = @"ID:\d+";
+            string patron = @"ID:\d+";
             _idAgenda = -1;
             // Each "ID:<digits>" match is reduced to its digits. In list mode all of them are
             // added to _listaIDTareas, otherwise the last match wins.
-            foreach (Match m in Regex.Matches(cadena, elegido)) {
+            foreach (Match m in Regex.Matches(cadena, patron)) {
                 Regex re = new Regex(@"\d+");
                 Match matched = re.Match(m.Value);
 
