@@ -112,8 +112,7 @@ namespace TallaRen.GUI {
                 return;
             // Tile slot is 1, or 3 when IsTEAAF is set, out of 8 landscape or 5 portrait
             // divisions.
-            int islandpos = 1 + (_sesionManager._Usuario.IsTEAAF ? 2 : 0);
-            ColocarTareaPred(_nuevaTareaLand, islandpos, 8);
+            ColocarTareaPred(_nuevaTareaLand, 1 + (_sesionManager._Usuario.IsTEAAF ? 2 : 0), 8);
             Colocar(_nuevaTareaPort, 1 + (_sesionManager._Usuario.IsTEAAF ? 2 : 0), 5);
 
             _checkTareas = false;
