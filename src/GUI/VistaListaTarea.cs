@@ -43,10 +43,10 @@ namespace TallaRen.GUI
         #region Create tarea
         private GameObject createTarea(Tarea tarea, GameObject tareaLista, Transform padre, float offset)
         {
-            GameObject tar = UnityEngine.Object.Instantiate(tareaLista, padre);
-            tar.SetActive(true);
+            GameObject fila = UnityEngine.Object.Instantiate(tareaLista, padre);
+            fila.SetActive(true);
 
-            GUITarea guiTarea = tar.GetComponent<GUITarea>();
+            GUITarea guiTarea = fila.GetComponent<GUITarea>();
             guiTarea._Nombre.text = tarea._Nombre;
 
             // Hours and minutes are zero-padded, so 9:05 shows as "09:05".
@@ -149,14 +149,14 @@ namespace TallaRen.GUI
             }
 
             // Establece el tamaño de la tarea en la lista
-            tar.transform.localScale = Vector3.one;
+            fila.transform.localScale = Vector3.one;
             // Only y is set, so the x and z of the template row are kept.
-            tar.transform.localPosition = new Vector3(tar.transform.localPosition.x, offset, tar.transform.localPosition.z);
+            fila.transform.localPosition = new Vector3(fila.transform.localPosition.x, offset, fila.transform.localPosition.z);
 
             // The drag component is bound to this view's scroll view so that dragging a row
             // scrolls the list.
-            tar.GetComponent<UIDragScrollView>().scrollView = transform.GetComponent<UIScrollView>();
-            return tar;
+            fila.GetComponent<UIDragScrollView>().scrollView = transform.GetComponent<UIScrollView>();
+            return fila;
         }
         #endregion
 
@@ -207,11 +207,11 @@ namespace TallaRen.GUI
                     if (TextoFiltro.Length < 1 ||
                         QuitarTildes(tarea._Nombre.ToLower()).Contains(TextoFiltro))
                     {
-                        GameObject gameObject = createTarea(tarea, _tareaListaLand, _landscape.transform, offset);
-                        _tareasLandscape.Add(gameObject);
+                        GameObject fila = createTarea(tarea, _tareaListaLand, _landscape.transform, offset);
+                        _tareasLandscape.Add(fila);
                                       
                         // Rows act as buttons only in selection mode.
-                        gameObject.GetComponent<UIButton>().enabled = SelectTarea;
+                        fila.GetComponent<UIButton>().enabled = SelectTarea;
 
                         offset -= 110f;
                         i++;
@@ -225,10 +225,10 @@ namespace TallaRen.GUI
                     if (TextoFiltro.Length < 1 ||
                         QuitarTildes(tarea._Nombre.ToLower()).Contains(TextoFiltro))
                     {
-                        GameObject gameObject = createTarea(tarea, _tareaListaPort, _portrait.transform, offset);
-                        _tareasPortrait.Add(gameObject);
+                        GameObject fila = createTarea(tarea, _tareaListaPort, _portrait.transform, offset);
+                        _tareasPortrait.Add(fila);
                        
-                        gameObject.GetComponent<UIButton>().enabled = SelectTarea;
+                        fila.GetComponent<UIButton>().enabled = SelectTarea;
 
                         offset -= 110f;
                         i++;
