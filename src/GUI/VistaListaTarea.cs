@@ -703,9 +703,7 @@ namespace TallaRen.GUI
             {
                 for (int i = 0; i < _listaTareas.Count; i++)
                 {
-                    Tarea tarea1 = _listaTareas[i];
-                    Tarea tarea2 = guiTarea._Tarea;
-                    if (tarea1._Id == tarea2._Id)
+                    if (_listaTareas[i]._Id == guiTarea._Tarea._Id)
                     {
                         // Añade la tarea a la lista de tareas a archivar, 
                         // para que cuando se confirmen los cambios se archive.
