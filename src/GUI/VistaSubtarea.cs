@@ -151,15 +151,15 @@ namespace TallaRen.GUI {
         /// Creates one task icon in the next grid cell, wires it to this view's scroll view, and
         /// advances the add button. A null sub gets a fresh Subtarea.
         /// </summary>
-        GameObject createTarea(Transform padre, GameObject agregarTarea, int _maxTareas, float _x, float _y, Subtarea sub = null)
+        GameObject createTarea(Transform padre, GameObject agregarTarea, int maxTareas, float xOrigen, float yOrigen, Subtarea sub = null)
         {
             GameObject tarea = Instantiate(_iconoTarea, padre);
             tarea.SetActive(true);
-            Vector3 aux = agregarTarea.transform.localPosition;
+            Vector3 posicion = agregarTarea.transform.localPosition;
             int gridSize = agregarTarea.GetComponent<UISprite>().width / 2;
             // The new task sits where the add button was, shifted left by half the button width,
             // so the task is placed relative to the button's current cell.
-            tarea.transform.localPosition = new Vector3(aux.x - gridSize, aux.y, aux.z);
+            tarea.transform.localPosition = new Vector3(posicion.x - gridSize, posicion.y, posicion.z);
             tarea.transform.localScale = Vector3.one;
             tarea.GetComponent<UIDragScrollView>().scrollView = transform.GetComponent<UIScrollView>();
             tarea.GetComponent<GUISubtarea>().SetUIDrags(transform.GetComponent<UIScrollView>());
@@ -171,27 +171,27 @@ namespace TallaRen.GUI {
 
             // Move the add button to the next free cell. With _nTareas already counting the new
             // task, its zero-based slot is _nTareas. Example: max 4, sprite 150x150, _offset 10,
-            // _x -300, _y 190. When _nTareas is 5, the column is 1 and the row is 1, so x = -300 +
+            // xOrigen -300, yOrigen 190. When _nTareas is 5, the column is 1 and the row is 1, so x = -300 +
             // 160 = -140 and y = 190 - 160 = 30. When _nTareas is 4, the button starts row 1 at x
             // -300, y 30.
-            if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas)
+            if (_nTareas % maxTareas == 0 && _nTareas >= maxTareas)
             {
-                float aux2 = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
-                agregarTarea.transform.localPosition = new Vector3(_x, aux2, agregarTarea.transform.localPosition.z);
+                float y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
+                agregarTarea.transform.localPosition = new Vector3(xOrigen, y, agregarTarea.transform.localPosition.z);
             }
             else
             {
-                float aux2 = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % _maxTareas);
-                float aux3;
-                if (_nTareas / _maxTareas > 0)
+                float x = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % maxTareas);
+                float y;
+                if (_nTareas / maxTareas > 0)
                 {
-                    aux3 = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
+                    y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
                 }
                 else
                 {
-                    aux3 = _y - agregarTarea.GetComponentInChildren<UISprite>().height * (_nTareas / _maxTareas);
+                    y = yOrigen - agregarTarea.GetComponentInChildren<UISprite>().height * (_nTareas / maxTareas);
                 }
-                agregarTarea.transform.localPosition = new Vector3(aux2, aux3, agregarTarea.transform.localPosition.z);
+                agregarTarea.transform.localPosition = new Vector3(x, y, agregarTarea.transform.localPosition.z);
             }
             // Orden is zero-based and comes from _nTareas. Callers must increment _nTareas before
             // calling, or two tasks share an Orden.
@@ -245,54 +245,54 @@ namespace TallaRen.GUI {
             }
         }
 
-        void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, int _maxTareas, float _x, float _y)
+        void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, int maxTareas, float xOrigen, float yOrigen)
         {
-            int aux3 = 0;
-            float aux2, aux;
+            int indice = 0;
+            float x, y;
             int gridSize = (agregarTarea.GetComponent<UISprite>().width / 2) ;
             foreach (GameObject tarea in listaTareas)
             {
-                if (aux3 % _maxTareas == 0 && aux3 >= _maxTareas)
+                if (indice % maxTareas == 0 && indice >= maxTareas)
                 {
-                    aux = _y - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (aux3 / _maxTareas);
-                    tarea.transform.localPosition = new Vector3(_x - gridSize, aux, tarea.transform.localPosition.z);
+                    y = yOrigen - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (indice / maxTareas);
+                    tarea.transform.localPosition = new Vector3(xOrigen - gridSize, y, tarea.transform.localPosition.z);
                 }
                 else
                 {
-                    aux2 = _x + (tarea.GetComponentInChildren<UISprite>().width + _offset) * (aux3 % _maxTareas);
-                    if (aux3 / _maxTareas > 0)
+                    x = xOrigen + (tarea.GetComponentInChildren<UISprite>().width + _offset) * (indice % maxTareas);
+                    if (indice / maxTareas > 0)
                     {
-                        aux = _y - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (aux3 / _maxTareas);
+                        y = yOrigen - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (indice / maxTareas);
                     }
                     else
                     {
-                        aux = _y - tarea.GetComponentInChildren<UISprite>().height * (aux3 / _maxTareas);
+                        y = yOrigen - tarea.GetComponentInChildren<UISprite>().height * (indice / maxTareas);
                     }
-                    tarea.transform.localPosition = new Vector3(aux2 - gridSize, aux, tarea.transform.localPosition.z);
+                    tarea.transform.localPosition = new Vector3(x - gridSize, y, tarea.transform.localPosition.z);
                 }
                 // This assumes exactly one item was removed. Every task after the gap has an Orden
                 // one higher than its new index, so a single decrement realigns it.
-                if(tarea.GetComponent<GUISubtarea>().Orden != aux3)
+                if(tarea.GetComponent<GUISubtarea>().Orden != indice)
                     tarea.GetComponent<GUISubtarea>().Orden--;
-                aux3++;
+                indice++;
             }
-            if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas)
+            if (_nTareas % maxTareas == 0 && _nTareas >= maxTareas)
             {
-                aux = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
-                agregarTarea.transform.localPosition = new Vector3(_x, aux, agregarTarea.transform.localPosition.z);
+                y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
+                agregarTarea.transform.localPosition = new Vector3(xOrigen, y, agregarTarea.transform.localPosition.z);
             }
             else
             {
-                aux2 = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % _maxTareas);
-                if (_nTareas / _maxTareas > 0)
+                x = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % maxTareas);
+                if (_nTareas / maxTareas > 0)
                 {
-                    aux = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
+                    y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
                 }
                 else
                 {
-                    aux = _y -agregarTarea.GetComponentInChildren<UISprite>().height*(_nTareas/_maxTareas);
+                    y = yOrigen -agregarTarea.GetComponentInChildren<UISprite>().height*(_nTareas/maxTareas);
                 }
-                agregarTarea.transform.localPosition = new Vector3(aux2, aux, agregarTarea.transform.localPosition.z);
+                agregarTarea.transform.localPosition = new Vector3(x, y, agregarTarea.transform.localPosition.z);
             }
         }
 
