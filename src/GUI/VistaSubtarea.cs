@@ -65,12 +65,12 @@ namespace TallaRen.GUI {
             RefreshPivots();
         }
         void RefreshPivots() {
-            float _leftLandPivotPos = _leftLandPivot.transform.localPosition.x;
-            float _rigthPivotPos = _rightPivot.transform.localPosition.x;
+            float leftLandPivotPos = _leftLandPivot.transform.localPosition.x;
+            float rightPivotPos = _rightPivot.transform.localPosition.x;
             // Columns that fit between the two pivots, capped at 4. Example: pivots at -300 and
             // 300 with a sprite 150 wide give 600 / 150 = 4. A width of 200 gives 3. The result is
             // used as a divisor and modulus, so it must be at least 1.
-            _maxTareasLand = (int)((System.Math.Abs(_rigthPivotPos) + System.Math.Abs(_leftLandPivotPos)) / _nuevaTareaLand.GetComponentInChildren<UISprite>().width);
+            _maxTareasLand = (int)((System.Math.Abs(rightPivotPos) + System.Math.Abs(leftLandPivotPos)) / _nuevaTareaLand.GetComponentInChildren<UISprite>().width);
             _maxTareasLand = _maxTareasLand > 4 ? 4 : _maxTareasLand;
 
             Colocar(_nuevaTareaLand, 1, _maxTareasLand);
@@ -302,7 +302,7 @@ namespace TallaRen.GUI {
             List<GameObject> listaTareasActual = _pantallaLandscape ? listaTareasPrevLand : listaTareasPrevPort;
             List<Vector3> listaTareasTransform = _pantallaLandscape ? listaTareasTransLand : listaTareasTransPort;
             GameObject mover = null;
-            float numero;
+            float distancia;
             Vector3 posicionFinal;
             int posInicial = 0;
             int posFinal= 0;
@@ -326,13 +326,13 @@ namespace TallaRen.GUI {
             posicionFinal = new Vector3(mover.transform.localPosition.x, mover.transform.localPosition.y, mover.transform.localPosition.z);
             // Snap to the nearest recorded slot. The 99999 start means any slot closer than that
             // distance wins. With no slots, posicionFinal keeps the dragged item's own position.
-            foreach(Vector3 tarea in listaTareasTransform)
+            foreach(Vector3 posicion in listaTareasTransform)
             {
-                numero = Vector3.Distance(trans.localPosition, tarea);
-                if(numero < min)
+                distancia = Vector3.Distance(trans.localPosition, posicion);
+                if(distancia < min)
                 {
-                    min = numero;
-                    posicionFinal = tarea;
+                    min = distancia;
+                    posicionFinal = posicion;
                 }
             }
             j = 0;
@@ -395,7 +395,7 @@ namespace TallaRen.GUI {
             List<GameObject> listaTareasActual = _pantallaLandscape ? listaTareasLand : listaTareasPort;
             List<Vector3> listaTareasTransform = _pantallaLandscape ? listaTareasTransLand : listaTareasTransPort;
             GameObject mover = null;
-            float numero;
+            float distancia;
             Vector3 posicionFinal;
             int posInicial = 0;
             int posFinal = 0;
@@ -412,13 +412,13 @@ namespace TallaRen.GUI {
                 }
             }
             posicionFinal = new Vector3(mover.transform.localPosition.x, mover.transform.localPosition.y, mover.transform.localPosition.z);
-            foreach(Vector3 tarea in listaTareasTransform)
+            foreach(Vector3 posicion in listaTareasTransform)
             {
-                numero = Vector3.Distance(trans.localPosition, tarea);
-                if(numero < min)
+                distancia = Vector3.Distance(trans.localPosition, posicion);
+                if(distancia < min)
                 {
-                    min = numero;
-                    posicionFinal = tarea;
+                    min = distancia;
+                    posicionFinal = posicion;
                 }
             }
             j = 0;
@@ -517,8 +517,8 @@ namespace TallaRen.GUI {
             _nTareas--;
             if(_pantallaLandscape)
             {
-                GameObject aux = listaTareasLand[nTarea];
-                _eliminadas.Add(aux.GetComponent<GUISubtarea>()._Subtarea);
+                GameObject tarea = listaTareasLand[nTarea];
+                _eliminadas.Add(tarea.GetComponent<GUISubtarea>()._Subtarea);
                 // The task is taken out of the list before Refresh. Destroy is deferred to the end
                 // of the frame, so the object would otherwise still be laid out.
                 listaTareasLand.RemoveAt(nTarea);
@@ -527,7 +527,7 @@ namespace TallaRen.GUI {
                 listaTareasPrevLand.RemoveAt(nTarea);
                 // Slot positions stay fixed. One task fewer means the last slot is no longer used.
                 listaTareasTransLand.RemoveAt(listaTareasTransLand.Count - 1);
-                Destroy(aux);
+                Destroy(tarea);
                 Refresh(listaTareasLand, _nuevaTareaLand, _maxTareasLand, _xLand, _yLand);
                 // Emptying the grid clears DataChanged even when _eliminadas still holds removed
                 // subtasks.
@@ -536,12 +536,12 @@ namespace TallaRen.GUI {
             }
             else
             {
-                GameObject aux = listaTareasPort[nTarea];
-                _eliminadas.Add(aux.GetComponent<GUISubtarea>()._Subtarea);
+                GameObject tarea = listaTareasPort[nTarea];
+                _eliminadas.Add(tarea.GetComponent<GUISubtarea>()._Subtarea);
                 listaTareasPort.RemoveAt(nTarea);
                 listaTareasPrevPort.RemoveAt(nTarea);
                 listaTareasTransPort.RemoveAt(listaTareasTransPort.Count - 1);
-                Destroy(aux);
+                Destroy(tarea);
                 Refresh(listaTareasPort, _nuevaTareaPort, _maxTareasPort, _xPort, _yPort);
                 if (listaTareasPort.Count == 0)
                     DataChanged = false;
@@ -595,25 +595,25 @@ namespace TallaRen.GUI {
 
         public override void ChangePictograma(GameObject pic)
         {
-            GameObject auxPic = null;
+            GameObject pictograma = null;
             // pic may be the "Pictograma" object itself or its parent. The "url" child is always
             // looked up on pic itself.
             if(pic.name == "Pictograma")
             {
-                auxPic = pic;
+                pictograma = pic;
             }
             else
             {
-                auxPic = pic.transform.Find("Pictograma").gameObject;
+                pictograma = pic.transform.Find("Pictograma").gameObject;
             }
             Debug.Log("A " + _PictogramaCambiar);
             Debug.Log("B " + _PictogramaCambiar.GetComponentInChildren<UITexture>());
             Debug.Log("C " + _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture);
-            Debug.Log("D " + auxPic);
-            Debug.Log("E " + auxPic.GetComponentInChildren<UITexture>());
-            Debug.Log("F " + auxPic.GetComponentInChildren<UITexture>().mainTexture);
+            Debug.Log("D " + pictograma);
+            Debug.Log("E " + pictograma.GetComponentInChildren<UITexture>());
+            Debug.Log("F " + pictograma.GetComponentInChildren<UITexture>().mainTexture);
 
-            _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture = auxPic.GetComponentInChildren<UITexture>().mainTexture;
+            _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture = pictograma.GetComponentInChildren<UITexture>().mainTexture;
             // The placeholder sprite is hidden and the "Imagen" texture is shown in its place.
             _PictogramaCambiar.GetComponent<UISprite>().enabled = false;
             _PictogramaCambiar.transform.parent.gameObject.GetComponent<GUISubtarea>().UrlPictograma = pic.transform.Find("url").GetComponent<UILabel>().text;
@@ -651,21 +651,21 @@ namespace TallaRen.GUI {
                 _tareaAsignar._Tarea._NumeroSubtareas = _tareaAsignar.Subtareas.Count;
             }
 
-            VistaAgenda _vistaAgenda = _guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda;
+            VistaAgenda vistaAgenda = _guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda;
 
             // Only removed subtasks with a positive _Id are passed on to the agenda view.
             for (int i = 0; i < _eliminadas.Count; i++)
             {
                 if (_eliminadas[i]._Id > 0)
                 {
-                    _vistaAgenda.AddSubtareaEliminada(_eliminadas[i]);
+                    vistaAgenda.AddSubtareaEliminada(_eliminadas[i]);
                 }
             }
 
             // Must run after the loops above, because it clears the task lists and _eliminadas.
             RemoveTareas();
             _tareaAsignar.GetComponent<GUITarea>().ButtonSubtareas = false;
-            _vistaAgenda.DataChanged = true;
+            vistaAgenda.DataChanged = true;
             _guiManager.Back();
         }
 
