@@ -99,8 +99,7 @@ namespace TallaRen.GUI {
             _nTareas++;
             GameObject tarea = null;
             if (_pantallaLandscape) {
-                Transform _campoPadre = _panelLandscape.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand);
+                tarea = createTarea(_panelLandscape.transform, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand);
                 listaTareasLand.Add(tarea);
                 listaTareasPrevLand.Add(tarea);
                 // The position at creation becomes this slot's fixed target. Index in the Trans
@@ -109,8 +108,7 @@ namespace TallaRen.GUI {
                 listaSubtareas.Add(tarea.GetComponent<GUISubtarea>());
             }
             else {
-                Transform _campoPadre = _panelPortrait.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort);
+                tarea = createTarea(_panelPortrait.transform, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort);
                 listaTareasPort.Add(tarea);
                 listaTareasPrevPort.Add(tarea);
                 listaTareasTransPort.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
@@ -123,16 +121,14 @@ namespace TallaRen.GUI {
             _nTareas++;
             GameObject tarea = null;
             if (_pantallaLandscape) {
-                Transform _campoPadre = _panelLandscape.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand, sub);
+                tarea = createTarea(_panelLandscape.transform, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand, sub);
                 listaTareasLand.Add(tarea);
                 listaTareasPrevLand.Add(tarea);
                 listaTareasTransLand.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
                 listaSubtareas.Add(tarea.GetComponent<GUISubtarea>());
             }
             else {
-                Transform _campoPadre = _panelPortrait.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort, sub);
+                tarea = createTarea(_panelPortrait.transform, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort, sub);
                 listaTareasPort.Add(tarea);
                 listaTareasPrevPort.Add(tarea);
                 listaTareasTransPort.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
