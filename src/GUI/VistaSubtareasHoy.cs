@@ -230,13 +230,13 @@ namespace TallaRen.GUI
 
     /// <summary>
     /// This places a new icon one slot after the "new subtask" button and then moves the button
-    /// further along. Example: _x=0, sprite width 100, _offset 20 and _nTareas 3 put the button at
+    /// further along. Example: xOrigen=0, sprite width 100, _offset 20 and _nTareas 3 put the button at
     /// 0 + 120*3 = 360. Callers increment _nTareas before this call, so the button lands one slot
     /// past the new item. In the TEA view, icons are drawn at half scale, shifted 260 left and
     /// fixed at y 200. The button is hidden while the view loads, so its sprite is looked up among
     /// inactive objects.
     /// </summary>
-    private GameObject CreateSubtarea(Subtarea tareaO, Transform padre, GameObject agregarTarea, float _x, float _y)
+    private GameObject CreateSubtarea(Subtarea subtarea, Transform padre, GameObject agregarTarea, float xOrigen, float yOrigen)
     {
       GUISubtarea subInst = Instantiate(_iconoSubtarea, padre).GetComponent<GUISubtarea>();
       subInst.gameObject.SetActive(true);
@@ -250,22 +250,22 @@ namespace TallaRen.GUI
         subInst.transform.localScale = Vector3.one;
       }
       subInst.GetComponent<UIDragScrollView>().scrollView = GetComponent<UIScrollView>();
-      float ultimaPos = _x + (agregarTarea.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas;
-      agregarTarea.transform.localPosition = new Vector3(ultimaPos, _y, agregarTarea.transform.localPosition.z);
-      subInst._Subtarea = tareaO;
+      float ultimaPos = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas;
+      agregarTarea.transform.localPosition = new Vector3(ultimaPos, yOrigen, agregarTarea.transform.localPosition.z);
+      subInst._Subtarea = subtarea;
       subInst.Pictograma.transform.parent.GetComponent<UISprite>().enabled = false;
       subInst.Pictograma.enabled = true;
-      subInst._Nombre.text = tareaO._Nombre;
-      subInst.UrlPictograma = tareaO._Pictograma ?? "";
-      subInst.Orden = tareaO._Orden;
-      subInst.IsCompletada = tareaO._Completada;
-      subInst.IsCancelada = tareaO._Cancelada;
+      subInst._Nombre.text = subtarea._Nombre;
+      subInst.UrlPictograma = subtarea._Pictograma ?? "";
+      subInst.Orden = subtarea._Orden;
+      subInst.IsCompletada = subtarea._Completada;
+      subInst.IsCancelada = subtarea._Cancelada;
 
-      if (tareaO._Completada || tareaO._Cancelada)
+      if (subtarea._Completada || subtarea._Cancelada)
       {
         subInst.ButtonEnabled = false;
       }
-      if (tareaO._Completada)
+      if (subtarea._Completada)
       {
         // Completed subtasks are counted here as they are drawn. Init resets the counter before
         // RemoveTareas and before the items are recreated.
@@ -274,7 +274,7 @@ namespace TallaRen.GUI
 
       subInst.gameObject.SetActive(true);
       subInst.enabled = true;
-      subInst.GetComponent<ImageDecoder>().RenderImage(tareaO._Pictograma);
+      subInst.GetComponent<ImageDecoder>().RenderImage(subtarea._Pictograma);
 
       subInst.GetComponentInChildren<UIButton>().enabled = true;
 
@@ -481,29 +481,29 @@ namespace TallaRen.GUI
     /// overwrites its existing slot. Its tile keeps a copy (OldTarea), so Confirm sends it as the
     /// day's new version of the subtask.
     /// </summary>
-    public void AddTareasEditadas(Subtarea ta)
+    public void AddTareasEditadas(Subtarea subtarea)
     {
       foreach (GameObject go in _pantallaLandscape ? listaSubtareasLand : listaSubtareasPort)
       {
-        if (go.GetComponent<GUISubtarea>()._Subtarea == ta && go.GetComponent<GUISubtarea>().OldTarea == null)
-          go.GetComponent<GUISubtarea>().OldTarea = new Subtarea(ta);
+        if (go.GetComponent<GUISubtarea>()._Subtarea == subtarea && go.GetComponent<GUISubtarea>().OldTarea == null)
+          go.GetComponent<GUISubtarea>().OldTarea = new Subtarea(subtarea);
       }
-      if (!_listaSubtareasModificadas.Contains(ta))
+      if (!_listaSubtareasModificadas.Contains(subtarea))
       {
-        _listaSubtareasModificadas.Add(ta);
+        _listaSubtareasModificadas.Add(subtarea);
       }
       else
       {
         int indice = 0;
         for (int i = 0; i < _listaSubtareasModificadas.Count; i++)
         {
-          if (_listaSubtareasModificadas[i] == ta)
+          if (_listaSubtareasModificadas[i] == subtarea)
           {
             indice = i;
             break;
           }
         }
-        _listaSubtareasModificadas[indice] = ta;
+        _listaSubtareasModificadas[indice] = subtarea;
       }
     }
 
@@ -605,7 +605,7 @@ namespace TallaRen.GUI
     /// width for every removed item before it. Example: width 100, _offset 20, with two nulls
     /// before an item, moves it 240 to the left.
     /// </summary>
-    private void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, float _x, float _y)
+    private void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, float xOrigen, float yOrigen)
     {
       int tamTarea = agregarTarea.GetComponent<UISprite>().width;
       int tareasEliminadas = 0;
