@@ -151,11 +151,11 @@ namespace TallaRen.GUI
         tarea.GetComponent<GUISubtarea>().EditMode(activar);
       if (activar)
       {
-        GUISubtarea _tareaObj;
+        GUISubtarea guiSubtarea;
         for (int cont = 0; cont < lista.Count; cont++)
         {
-          _tareaObj = lista[cont].GetComponent<GUISubtarea>();
-          _listaOrdenOriginal.Add(_tareaObj._Subtarea._Id);
+          guiSubtarea = lista[cont].GetComponent<GUISubtarea>();
+          _listaOrdenOriginal.Add(guiSubtarea._Subtarea._Id);
         }
       }
       else
@@ -209,22 +209,22 @@ namespace TallaRen.GUI
       sub._Completada = false;
       sub._IdTarea = _lastTarea._Tarea._Id;
 
-      GameObject subOb;
+      GameObject subtareaGO;
 
       if(_pantallaLandscape)
       {
-        subOb = CreateSubtarea(sub, _panelLandscape.transform, _nuevaTareaLand, _xLand, _yLand);
-        listaSubtareasPrevLand.Add(subOb);
-        listaSubtareasTransLand.Add(new Vector3(subOb.transform.localPosition.x, subOb.transform.localPosition.y, subOb.transform.localPosition.z));
-        listaSubtareasLand.Add(subOb);       
+        subtareaGO = CreateSubtarea(sub, _panelLandscape.transform, _nuevaTareaLand, _xLand, _yLand);
+        listaSubtareasPrevLand.Add(subtareaGO);
+        listaSubtareasTransLand.Add(new Vector3(subtareaGO.transform.localPosition.x, subtareaGO.transform.localPosition.y, subtareaGO.transform.localPosition.z));
+        listaSubtareasLand.Add(subtareaGO);       
       }
       else{
-        subOb = CreateSubtarea(sub, _panelPortrait.transform, _nuevaTareaPort, _xPort, _yPort);
-        listaSubtareasPrevPort.Add(subOb);
-        listaSubtareasTransPort.Add(new Vector3(subOb.transform.localPosition.x, subOb.transform.localPosition.y, subOb.transform.localPosition.z));
-        listaSubtareasPort.Add(subOb);
+        subtareaGO = CreateSubtarea(sub, _panelPortrait.transform, _nuevaTareaPort, _xPort, _yPort);
+        listaSubtareasPrevPort.Add(subtareaGO);
+        listaSubtareasTransPort.Add(new Vector3(subtareaGO.transform.localPosition.x, subtareaGO.transform.localPosition.y, subtareaGO.transform.localPosition.z));
+        listaSubtareasPort.Add(subtareaGO);
       }
-      Manager<GUIManager>.Instance.ShowEditSubtarea(subOb.GetComponent<GUISubtarea>());
+      Manager<GUIManager>.Instance.ShowEditSubtarea(subtareaGO.GetComponent<GUISubtarea>());
       AddTareasEditadas(sub);
     }
 
@@ -341,30 +341,30 @@ namespace TallaRen.GUI
         }
       }      
 
-      List<GameObject> tmp = listaSubtareasLand.Count > 0 ? listaSubtareasLand : listaSubtareasPort; 
+      List<GameObject> lista = listaSubtareasLand.Count > 0 ? listaSubtareasLand : listaSubtareasPort; 
       // Only learner profiles outside the Hoy views get a current-step marker. It goes on the
       // first subtask that is neither completed nor cancelled, and _currentTask keeps that
       // subtask's Orden.
       if(_guiManager.VistaActual != Vista.Hoy && _guiManager.VistaActual != Vista.SubtareasHoy && _sesionManager._Usuario._TipoUsuario > 2) {
         _currentTask = -1;
-        GUISubtarea script;
+        GUISubtarea guiSubtarea;
         
-        foreach(GameObject go in tmp){
-          script = go.GetComponent<GUISubtarea>();
+        foreach(GameObject go in lista){
+          guiSubtarea = go.GetComponent<GUISubtarea>();
           
-          if(!script._Subtarea._Completada && !script._Subtarea._Cancelada){
+          if(!guiSubtarea._Subtarea._Completada && !guiSubtarea._Subtarea._Cancelada){
             if(_currentTask == -1) {
-              script.TareaActual = true;
-              _currentTask = script._Subtarea._Orden;
+              guiSubtarea.TareaActual = true;
+              _currentTask = guiSubtarea._Subtarea._Orden;
             }
             else {
-              script.TareaActual = false;
+              guiSubtarea.TareaActual = false;
             }
           }
         }
       }
 
-      foreach (GameObject tarea in tmp)
+      foreach (GameObject tarea in lista)
       {
         tarea.GetComponent<ImageDecoder>().RenderImage(tarea.GetComponent<GUISubtarea>()._Subtarea._Pictograma);
       }
@@ -452,25 +452,25 @@ namespace TallaRen.GUI
     /// completed or cancelled loses its border.
     /// </summary>
     public void ChangeCurrentTask(){
-      List<GameObject> tmp = _pantallaLandscape ? listaSubtareasLand : listaSubtareasPort;
+      List<GameObject> lista = _pantallaLandscape ? listaSubtareasLand : listaSubtareasPort;
       _currentTask = -1;
-      GUISubtarea script;
+      GUISubtarea guiSubtarea;
       
-      foreach(GameObject go in tmp){
-        script = go.GetComponent<GUISubtarea>();
+      foreach(GameObject go in lista){
+        guiSubtarea = go.GetComponent<GUISubtarea>();
         
-        if(!script.IsCompletada && !script.IsCancelada){
+        if(!guiSubtarea.IsCompletada && !guiSubtarea.IsCancelada){
           if(_currentTask == -1) {
-            script.TareaActual = true;
-            _currentTask = script._Subtarea._Orden;
+            guiSubtarea.TareaActual = true;
+            _currentTask = guiSubtarea._Subtarea._Orden;
           }
           else {
-            script.TareaActual = false;
+            guiSubtarea.TareaActual = false;
           }
         }
         else {
-          if(script.TareaActual) {
-            script.BordeTareaActual.enabled = false;
+          if(guiSubtarea.TareaActual) {
+            guiSubtarea.BordeTareaActual.enabled = false;
           }
         }
       }
@@ -561,10 +561,10 @@ namespace TallaRen.GUI
         GameObject tarea = listaSubtareasLand[nTarea];
         GUISubtarea gui = tarea.GetComponent<GUISubtarea>();
         gui.IsCancelada = true;
-        Subtarea aux = gui._Subtarea;
-        gui.OldTarea = new Subtarea(aux);
+        Subtarea subtarea = gui._Subtarea;
+        gui.OldTarea = new Subtarea(subtarea);
         gui._Subtarea._Cancelada = true;
-        AddTareasEditadas(aux);
+        AddTareasEditadas(subtarea);
         List<GameObject> subtareas = new List<GameObject>(listaSubtareasLand);
         subtareas[nTarea] = null;
         Refresh(subtareas, _nuevaTareaLand, _xLand, _yLand);
@@ -580,10 +580,10 @@ namespace TallaRen.GUI
         GameObject tarea = listaSubtareasPort[nTarea];
         GUISubtarea gui = tarea.GetComponent<GUISubtarea>();
         gui.IsCancelada = true;
-        Subtarea aux = gui._Subtarea;
-        gui.OldTarea = new Subtarea(aux);
+        Subtarea subtarea = gui._Subtarea;
+        gui.OldTarea = new Subtarea(subtarea);
         gui._Subtarea._Cancelada = true;
-        AddTareasEditadas(aux);
+        AddTareasEditadas(subtarea);
 
         List<GameObject> subtareas = new List<GameObject>(listaSubtareasPort);
         subtareas[nTarea] = null;
@@ -664,16 +664,16 @@ namespace TallaRen.GUI
             _subirSForm.AddField(_sesionManager._Sesion);
             _subirSForm.AddField(cur._IdTarea.ToString());
             _subirSForm.AddField(cur._Nombre);
-            string aux;
+            string pictograma;
             if (cur._Pictograma == null)
             {
-              aux = "";
+              pictograma = "";
             }
             else
             {
-              aux = cur._Pictograma;
+              pictograma = cur._Pictograma;
             }
-            _subirSForm.AddField(aux);
+            _subirSForm.AddField(pictograma);
           }
           cont++;
         }
@@ -728,16 +728,16 @@ namespace TallaRen.GUI
           _updateSubtareasForm.AddField(_sesionManager._Usuario._Email);
           _updateSubtareasForm.AddField(_sesionManager._Sesion);
           _updateSubtareasForm.AddField(cur._Nombre);
-          string aux;
+          string pictograma;
           if (cur._Pictograma == null)
           {
-            aux = "";
+            pictograma = "";
           }
           else
           {
-            aux = cur._Pictograma;
+            pictograma = cur._Pictograma;
           }
-          _updateSubtareasForm.AddField(aux);
+          _updateSubtareasForm.AddField(pictograma);
           _updateSubtareasForm.AddField(cur._Orden.ToString());
           // Each record carries seven fields, and SubmitN is told the number of records.
           _updateSubtareasForm.AddField((sub.GetComponent<GUISubtarea>().OldTarea ?? cur)._Id.ToString());
@@ -774,10 +774,10 @@ namespace TallaRen.GUI
     {
       if (IsTEA)
         return;
-      Transform tmp = _panelLandscape != null ? _nuevaTareaLand.transform : _nuevaTareaPort.transform;
-      float ultimaPos = _xLand + (tmp.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas + 10;
-      Vector3 posAct = tmp.localPosition;
-      tmp.localPosition = new Vector3(ultimaPos, posAct.y, posAct.z);
+      Transform boton = _panelLandscape != null ? _nuevaTareaLand.transform : _nuevaTareaPort.transform;
+      float ultimaPos = _xLand + (boton.GetComponentInChildren<UISprite>(true).width + _offset) * _nTareas + 10;
+      Vector3 posAct = boton.localPosition;
+      boton.localPosition = new Vector3(ultimaPos, posAct.y, posAct.z);
     }
     /// <summary>
     /// The phases run in sequence, each waiting for the network to finish. First, the upload
@@ -856,7 +856,7 @@ namespace TallaRen.GUI
       {
         yield return null;
       }
-      int indTarea = 0;
+      int idSubtarea = 0;
       indSub = 0;
       total = 0;
       if (_listaPosicionesSubtareas.Count > 0)
@@ -866,7 +866,7 @@ namespace TallaRen.GUI
         for (int i = 0; i < _listaIDSubtareas.Count; i++)
         {
           indSub = _listaPosicionesSubtareas[i];
-          indTarea = _listaIDSubtareas[i];
+          idSubtarea = _listaIDSubtareas[i];
           Subtarea cur = lista[indSub].GetComponent<GUISubtarea>()._Subtarea;
           if (cur._Cancelada)
             continue;
@@ -875,7 +875,7 @@ namespace TallaRen.GUI
           _asignarSubtareasForm.AddField(_sesionManager._Usuario._Email);
           _asignarSubtareasForm.AddField(_sesionManager._Sesion);
           _asignarSubtareasForm.AddField(_vistaHoy.EmailUsuario);
-          _asignarSubtareasForm.AddField(indTarea.ToString());
+          _asignarSubtareasForm.AddField(idSubtarea.ToString());
           _asignarSubtareasForm.AddField(_idTarea.ToString());
           _asignarSubtareasForm.AddField(_vistaHoy.Dia.ToString());//dia
           _asignarSubtareasForm.AddField(_vistaHoy.Mes.ToString());//mes
@@ -1076,13 +1076,13 @@ namespace TallaRen.GUI
 
       // The drop snaps to the nearest recorded slot. 99999 only seeds the search, so any slot
       // closer than that wins.
-      foreach (Vector3 tarea in listaTrans)
+      foreach (Vector3 posicion in listaTrans)
       {
-        dist = Vector3.Distance(trans.localPosition, tarea);
+        dist = Vector3.Distance(trans.localPosition, posicion);
         if (dist < oldDist)
         {
           oldDist = dist;
-          tareaRefPos = tarea;
+          tareaRefPos = posicion;
         }
       }
 
@@ -1186,13 +1186,13 @@ namespace TallaRen.GUI
       }
       tareaRefPos = new Vector3(subtarea.transform.localPosition.x, subtarea.transform.localPosition.y, subtarea.transform.localPosition.z);
 
-      foreach (Vector3 tarea in listaTrans)
+      foreach (Vector3 posicion in listaTrans)
       {
-        dist = Vector3.Distance(trans.localPosition, tarea);
+        dist = Vector3.Distance(trans.localPosition, posicion);
         if (dist < oldDist)
         {
           oldDist = dist;
-          tareaRefPos = tarea;
+          tareaRefPos = posicion;
         }
       }
 
