@@ -829,7 +829,7 @@ namespace TallaRen.GUI
           indSub = _listaPosicionesSubtareas[i];
           // Only items that carry an OldTarea, which are edited or cancelled ones, get a cancel
           // entry for the day. The total counts only those entries.
-          Subtarea cur = (lista[indSub].GetComponent<GUISubtarea>().OldTarea != null) ? lista[indSub].GetComponent<GUISubtarea>().OldTarea : null;
+          Subtarea cur = lista[indSub].GetComponent<GUISubtarea>().OldTarea;
 
           if (cur != null)
           {
