@@ -247,15 +247,15 @@ namespace TallaRen.GUI
             float width = rgbaMat.width();
             float height = rgbaMat.height();
 
-            float widthScale = (float)Screen.width / width;
-            float heightScale = (float)Screen.height / height;
+            float widthScale = Screen.width / width;
+            float heightScale = Screen.height / height;
 
             // The orthographic size fits the whole frame. A 640x480 frame on 1920x1080 gives
             // scales 3 and 2.25, so the size is 240. On 1080x1920 it gives 1.6875 and 4, so the
             // size is 640*1920/1080/2, about 569.
             if (widthScale < heightScale)
             {
-                Camera.main.orthographicSize = (width * (float)Screen.height / (float)Screen.width) / 2;
+                Camera.main.orthographicSize = (width * Screen.height / Screen.width) / 2;
             }
             else
             {
