@@ -368,16 +368,16 @@ namespace TallaRen.GUI
             {
                 // Capture uses its own Mat and texture so the preview buffers are untouched. The
                 // frame is scaled to 256x256 before PNG encoding.
-                Mat test = new Mat(webCamTexture.height, webCamTexture.width, CvType.CV_8UC4);
+                Mat captura = new Mat(webCamTexture.height, webCamTexture.width, CvType.CV_8UC4);
                 Texture2D t2d = new Texture2D(webCamTexture.width, webCamTexture.height, TextureFormat.RGBA32, false);
 
-                Utils.webCamTextureToMat(webCamTexture, test, colors);
-                Utils.matToTexture2D(test, t2d, colors);
+                Utils.webCamTextureToMat(webCamTexture, captura, colors);
+                Utils.matToTexture2D(captura, t2d, colors);
 
                 TextureScale.Bilinear(t2d, 256, 256);
 
                 byte[] bytes = t2d.EncodeToPNG();
-                test.Dispose();
+                captura.Dispose();
                 Destroy(t2d);
 
                 NGUIForm dataForm = this.GetComponent<NGUIForm>();
