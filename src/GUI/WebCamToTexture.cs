@@ -422,8 +422,7 @@ namespace TallaRen.GUI
                 _dataFormTutorial.AddField(responseJSON["OK"]);
                 // This marker is the object argument of the tutorial request. CrearAgenda passes
                 // on whatever obj it receives.
-                string aux = "FromTutorial";
-                _dataFormTutorial.SubmitN(1, true, false, false, false, aux, new ResponseHandler(CrearAgenda));
+                _dataFormTutorial.SubmitN(1, true, false, false, false, "FromTutorial", new ResponseHandler(CrearAgenda));
 
                 _dataFormTutorial.ClearFields();
             }
