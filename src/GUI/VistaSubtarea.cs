@@ -65,12 +65,12 @@ namespace TallaRen.GUI {
             RefreshPivots();
         }
         void RefreshPivots() {
-            float _leftLandPivotPos = _leftLandPivot.transform.localPosition.x;
-            float _rigthPivotPos = _rightPivot.transform.localPosition.x;
+            float leftLandPivotPos = _leftLandPivot.transform.localPosition.x;
+            float rightPivotPos = _rightPivot.transform.localPosition.x;
             // Columns that fit between the two pivots, capped at 4. Example: pivots at -300 and
             // 300 with a sprite 150 wide give 600 / 150 = 4. A width of 200 gives 3. The result is
             // used as a divisor and modulus, so it must be at least 1.
-            _maxTareasLand = (int)((System.Math.Abs(_rigthPivotPos) + System.Math.Abs(_leftLandPivotPos)) / _nuevaTareaLand.GetComponentInChildren<UISprite>().width);
+            _maxTareasLand = (int)((System.Math.Abs(rightPivotPos) + System.Math.Abs(leftLandPivotPos)) / _nuevaTareaLand.GetComponentInChildren<UISprite>().width);
             _maxTareasLand = _maxTareasLand > 4 ? 4 : _maxTareasLand;
 
             Colocar(_nuevaTareaLand, 1, _maxTareasLand);
@@ -99,8 +99,7 @@ namespace TallaRen.GUI {
             _nTareas++;
             GameObject tarea = null;
             if (_pantallaLandscape) {
-                Transform _campoPadre = _panelLandscape.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand);
+                tarea = createTarea(_panelLandscape.transform, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand);
                 listaTareasLand.Add(tarea);
                 listaTareasPrevLand.Add(tarea);
                 // The position at creation becomes this slot's fixed target. Index in the Trans
@@ -109,8 +108,7 @@ namespace TallaRen.GUI {
                 listaSubtareas.Add(tarea.GetComponent<GUISubtarea>());
             }
             else {
-                Transform _campoPadre = _panelPortrait.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort);
+                tarea = createTarea(_panelPortrait.transform, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort);
                 listaTareasPort.Add(tarea);
                 listaTareasPrevPort.Add(tarea);
                 listaTareasTransPort.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
@@ -123,16 +121,14 @@ namespace TallaRen.GUI {
             _nTareas++;
             GameObject tarea = null;
             if (_pantallaLandscape) {
-                Transform _campoPadre = _panelLandscape.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand, sub);
+                tarea = createTarea(_panelLandscape.transform, _nuevaTareaLand, _maxTareasLand, this._xLand, _yLand, sub);
                 listaTareasLand.Add(tarea);
                 listaTareasPrevLand.Add(tarea);
                 listaTareasTransLand.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
                 listaSubtareas.Add(tarea.GetComponent<GUISubtarea>());
             }
             else {
-                Transform _campoPadre = _panelPortrait.transform;
-                tarea = createTarea(_campoPadre, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort, sub);
+                tarea = createTarea(_panelPortrait.transform, _nuevaTareaPort, _maxTareasPort, this._xPort, _yPort, sub);
                 listaTareasPort.Add(tarea);
                 listaTareasPrevPort.Add(tarea);
                 listaTareasTransPort.Add(new Vector3(tarea.transform.localPosition.x, tarea.transform.localPosition.y, tarea.transform.localPosition.z));
@@ -151,15 +147,15 @@ namespace TallaRen.GUI {
         /// Creates one task icon in the next grid cell, wires it to this view's scroll view, and
         /// advances the add button. A null sub gets a fresh Subtarea.
         /// </summary>
-        GameObject createTarea(Transform padre, GameObject agregarTarea, int _maxTareas, float _x, float _y, Subtarea sub = null)
+        GameObject createTarea(Transform padre, GameObject agregarTarea, int maxTareas, float xOrigen, float yOrigen, Subtarea sub = null)
         {
             GameObject tarea = Instantiate(_iconoTarea, padre);
             tarea.SetActive(true);
-            Vector3 aux = agregarTarea.transform.localPosition;
+            Vector3 posicion = agregarTarea.transform.localPosition;
             int gridSize = agregarTarea.GetComponent<UISprite>().width / 2;
             // The new task sits where the add button was, shifted left by half the button width,
             // so the task is placed relative to the button's current cell.
-            tarea.transform.localPosition = new Vector3(aux.x - gridSize, aux.y, aux.z);
+            tarea.transform.localPosition = new Vector3(posicion.x - gridSize, posicion.y, posicion.z);
             tarea.transform.localScale = Vector3.one;
             tarea.GetComponent<UIDragScrollView>().scrollView = transform.GetComponent<UIScrollView>();
             tarea.GetComponent<GUISubtarea>().SetUIDrags(transform.GetComponent<UIScrollView>());
@@ -171,27 +167,27 @@ namespace TallaRen.GUI {
 
             // Move the add button to the next free cell. With _nTareas already counting the new
             // task, its zero-based slot is _nTareas. Example: max 4, sprite 150x150, _offset 10,
-            // _x -300, _y 190. When _nTareas is 5, the column is 1 and the row is 1, so x = -300 +
+            // xOrigen -300, yOrigen 190. When _nTareas is 5, the column is 1 and the row is 1, so x = -300 +
             // 160 = -140 and y = 190 - 160 = 30. When _nTareas is 4, the button starts row 1 at x
             // -300, y 30.
-            if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas)
+            if (_nTareas % maxTareas == 0 && _nTareas >= maxTareas)
             {
-                float aux2 = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
-                agregarTarea.transform.localPosition = new Vector3(_x, aux2, agregarTarea.transform.localPosition.z);
+                float y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
+                agregarTarea.transform.localPosition = new Vector3(xOrigen, y, agregarTarea.transform.localPosition.z);
             }
             else
             {
-                float aux2 = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % _maxTareas);
-                float aux3;
-                if (_nTareas / _maxTareas > 0)
+                float x = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % maxTareas);
+                float y;
+                if (_nTareas / maxTareas > 0)
                 {
-                    aux3 = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
+                    y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
                 }
                 else
                 {
-                    aux3 = _y - agregarTarea.GetComponentInChildren<UISprite>().height * (_nTareas / _maxTareas);
+                    y = yOrigen - agregarTarea.GetComponentInChildren<UISprite>().height * (_nTareas / maxTareas);
                 }
-                agregarTarea.transform.localPosition = new Vector3(aux2, aux3, agregarTarea.transform.localPosition.z);
+                agregarTarea.transform.localPosition = new Vector3(x, y, agregarTarea.transform.localPosition.z);
             }
             // Orden is zero-based and comes from _nTareas. Callers must increment _nTareas before
             // calling, or two tasks share an Orden.
@@ -245,54 +241,54 @@ namespace TallaRen.GUI {
             }
         }
 
-        void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, int _maxTareas, float _x, float _y)
+        void Refresh(List<GameObject> listaTareas, GameObject agregarTarea, int maxTareas, float xOrigen, float yOrigen)
         {
-            int aux3 = 0;
-            float aux2, aux;
+            int indice = 0;
+            float x, y;
             int gridSize = (agregarTarea.GetComponent<UISprite>().width / 2) ;
             foreach (GameObject tarea in listaTareas)
             {
-                if (aux3 % _maxTareas == 0 && aux3 >= _maxTareas)
+                if (indice % maxTareas == 0 && indice >= maxTareas)
                 {
-                    aux = _y - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (aux3 / _maxTareas);
-                    tarea.transform.localPosition = new Vector3(_x - gridSize, aux, tarea.transform.localPosition.z);
+                    y = yOrigen - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (indice / maxTareas);
+                    tarea.transform.localPosition = new Vector3(xOrigen - gridSize, y, tarea.transform.localPosition.z);
                 }
                 else
                 {
-                    aux2 = _x + (tarea.GetComponentInChildren<UISprite>().width + _offset) * (aux3 % _maxTareas);
-                    if (aux3 / _maxTareas > 0)
+                    x = xOrigen + (tarea.GetComponentInChildren<UISprite>().width + _offset) * (indice % maxTareas);
+                    if (indice / maxTareas > 0)
                     {
-                        aux = _y - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (aux3 / _maxTareas);
+                        y = yOrigen - (tarea.GetComponentInChildren<UISprite>().height + _offset) * (indice / maxTareas);
                     }
                     else
                     {
-                        aux = _y - tarea.GetComponentInChildren<UISprite>().height * (aux3 / _maxTareas);
+                        y = yOrigen - tarea.GetComponentInChildren<UISprite>().height * (indice / maxTareas);
                     }
-                    tarea.transform.localPosition = new Vector3(aux2 - gridSize, aux, tarea.transform.localPosition.z);
+                    tarea.transform.localPosition = new Vector3(x - gridSize, y, tarea.transform.localPosition.z);
                 }
                 // This assumes exactly one item was removed. Every task after the gap has an Orden
                 // one higher than its new index, so a single decrement realigns it.
-                if(tarea.GetComponent<GUISubtarea>().Orden != aux3)
+                if(tarea.GetComponent<GUISubtarea>().Orden != indice)
                     tarea.GetComponent<GUISubtarea>().Orden--;
-                aux3++;
+                indice++;
             }
-            if (_nTareas % _maxTareas == 0 && _nTareas >= _maxTareas)
+            if (_nTareas % maxTareas == 0 && _nTareas >= maxTareas)
             {
-                aux = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
-                agregarTarea.transform.localPosition = new Vector3(_x, aux, agregarTarea.transform.localPosition.z);
+                y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
+                agregarTarea.transform.localPosition = new Vector3(xOrigen, y, agregarTarea.transform.localPosition.z);
             }
             else
             {
-                aux2 = _x + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % _maxTareas);
-                if (_nTareas / _maxTareas > 0)
+                x = xOrigen + (agregarTarea.GetComponentInChildren<UISprite>().width + _offset) * (_nTareas % maxTareas);
+                if (_nTareas / maxTareas > 0)
                 {
-                    aux = _y - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / _maxTareas);
+                    y = yOrigen - (agregarTarea.GetComponentInChildren<UISprite>().height + _offset) * (_nTareas / maxTareas);
                 }
                 else
                 {
-                    aux = _y -agregarTarea.GetComponentInChildren<UISprite>().height*(_nTareas/_maxTareas);
+                    y = yOrigen -agregarTarea.GetComponentInChildren<UISprite>().height*(_nTareas/maxTareas);
                 }
-                agregarTarea.transform.localPosition = new Vector3(aux2, aux, agregarTarea.transform.localPosition.z);
+                agregarTarea.transform.localPosition = new Vector3(x, y, agregarTarea.transform.localPosition.z);
             }
         }
 
@@ -302,7 +298,7 @@ namespace TallaRen.GUI {
             List<GameObject> listaTareasActual = _pantallaLandscape ? listaTareasPrevLand : listaTareasPrevPort;
             List<Vector3> listaTareasTransform = _pantallaLandscape ? listaTareasTransLand : listaTareasTransPort;
             GameObject mover = null;
-            float numero;
+            float distancia;
             Vector3 posicionFinal;
             int posInicial = 0;
             int posFinal= 0;
@@ -326,13 +322,13 @@ namespace TallaRen.GUI {
             posicionFinal = new Vector3(mover.transform.localPosition.x, mover.transform.localPosition.y, mover.transform.localPosition.z);
             // Snap to the nearest recorded slot. The 99999 start means any slot closer than that
             // distance wins. With no slots, posicionFinal keeps the dragged item's own position.
-            foreach(Vector3 tarea in listaTareasTransform)
+            foreach(Vector3 posicion in listaTareasTransform)
             {
-                numero = Vector3.Distance(trans.localPosition, tarea);
-                if(numero < min)
+                distancia = Vector3.Distance(trans.localPosition, posicion);
+                if(distancia < min)
                 {
-                    min = numero;
-                    posicionFinal = tarea;
+                    min = distancia;
+                    posicionFinal = posicion;
                 }
             }
             j = 0;
@@ -395,7 +391,7 @@ namespace TallaRen.GUI {
             List<GameObject> listaTareasActual = _pantallaLandscape ? listaTareasLand : listaTareasPort;
             List<Vector3> listaTareasTransform = _pantallaLandscape ? listaTareasTransLand : listaTareasTransPort;
             GameObject mover = null;
-            float numero;
+            float distancia;
             Vector3 posicionFinal;
             int posInicial = 0;
             int posFinal = 0;
@@ -412,13 +408,13 @@ namespace TallaRen.GUI {
                 }
             }
             posicionFinal = new Vector3(mover.transform.localPosition.x, mover.transform.localPosition.y, mover.transform.localPosition.z);
-            foreach(Vector3 tarea in listaTareasTransform)
+            foreach(Vector3 posicion in listaTareasTransform)
             {
-                numero = Vector3.Distance(trans.localPosition, tarea);
-                if(numero < min)
+                distancia = Vector3.Distance(trans.localPosition, posicion);
+                if(distancia < min)
                 {
-                    min = numero;
-                    posicionFinal = tarea;
+                    min = distancia;
+                    posicionFinal = posicion;
                 }
             }
             j = 0;
@@ -517,8 +513,8 @@ namespace TallaRen.GUI {
             _nTareas--;
             if(_pantallaLandscape)
             {
-                GameObject aux = listaTareasLand[nTarea];
-                _eliminadas.Add(aux.GetComponent<GUISubtarea>()._Subtarea);
+                GameObject tarea = listaTareasLand[nTarea];
+                _eliminadas.Add(tarea.GetComponent<GUISubtarea>()._Subtarea);
                 // The task is taken out of the list before Refresh. Destroy is deferred to the end
                 // of the frame, so the object would otherwise still be laid out.
                 listaTareasLand.RemoveAt(nTarea);
@@ -527,7 +523,7 @@ namespace TallaRen.GUI {
                 listaTareasPrevLand.RemoveAt(nTarea);
                 // Slot positions stay fixed. One task fewer means the last slot is no longer used.
                 listaTareasTransLand.RemoveAt(listaTareasTransLand.Count - 1);
-                Destroy(aux);
+                Destroy(tarea);
                 Refresh(listaTareasLand, _nuevaTareaLand, _maxTareasLand, _xLand, _yLand);
                 // Emptying the grid clears DataChanged even when _eliminadas still holds removed
                 // subtasks.
@@ -536,12 +532,12 @@ namespace TallaRen.GUI {
             }
             else
             {
-                GameObject aux = listaTareasPort[nTarea];
-                _eliminadas.Add(aux.GetComponent<GUISubtarea>()._Subtarea);
+                GameObject tarea = listaTareasPort[nTarea];
+                _eliminadas.Add(tarea.GetComponent<GUISubtarea>()._Subtarea);
                 listaTareasPort.RemoveAt(nTarea);
                 listaTareasPrevPort.RemoveAt(nTarea);
                 listaTareasTransPort.RemoveAt(listaTareasTransPort.Count - 1);
-                Destroy(aux);
+                Destroy(tarea);
                 Refresh(listaTareasPort, _nuevaTareaPort, _maxTareasPort, _xPort, _yPort);
                 if (listaTareasPort.Count == 0)
                     DataChanged = false;
@@ -595,25 +591,25 @@ namespace TallaRen.GUI {
 
         public override void ChangePictograma(GameObject pic)
         {
-            GameObject auxPic = null;
+            GameObject pictograma = null;
             // pic may be the "Pictograma" object itself or its parent. The "url" child is always
             // looked up on pic itself.
             if(pic.name == "Pictograma")
             {
-                auxPic = pic;
+                pictograma = pic;
             }
             else
             {
-                auxPic = pic.transform.Find("Pictograma").gameObject;
+                pictograma = pic.transform.Find("Pictograma").gameObject;
             }
             Debug.Log("A " + _PictogramaCambiar);
             Debug.Log("B " + _PictogramaCambiar.GetComponentInChildren<UITexture>());
             Debug.Log("C " + _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture);
-            Debug.Log("D " + auxPic);
-            Debug.Log("E " + auxPic.GetComponentInChildren<UITexture>());
-            Debug.Log("F " + auxPic.GetComponentInChildren<UITexture>().mainTexture);
+            Debug.Log("D " + pictograma);
+            Debug.Log("E " + pictograma.GetComponentInChildren<UITexture>());
+            Debug.Log("F " + pictograma.GetComponentInChildren<UITexture>().mainTexture);
 
-            _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture = auxPic.GetComponentInChildren<UITexture>().mainTexture;
+            _PictogramaCambiar.GetComponentInChildren<UITexture>().mainTexture = pictograma.GetComponentInChildren<UITexture>().mainTexture;
             // The placeholder sprite is hidden and the "Imagen" texture is shown in its place.
             _PictogramaCambiar.GetComponent<UISprite>().enabled = false;
             _PictogramaCambiar.transform.parent.gameObject.GetComponent<GUISubtarea>().UrlPictograma = pic.transform.Find("url").GetComponent<UILabel>().text;
@@ -651,21 +647,21 @@ namespace TallaRen.GUI {
                 _tareaAsignar._Tarea._NumeroSubtareas = _tareaAsignar.Subtareas.Count;
             }
 
-            VistaAgenda _vistaAgenda = _guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda;
+            VistaAgenda vistaAgenda = _guiManager.GetVistaController(Vista.CrearAgenda) as VistaAgenda;
 
             // Only removed subtasks with a positive _Id are passed on to the agenda view.
             for (int i = 0; i < _eliminadas.Count; i++)
             {
                 if (_eliminadas[i]._Id > 0)
                 {
-                    _vistaAgenda.AddSubtareaEliminada(_eliminadas[i]);
+                    vistaAgenda.AddSubtareaEliminada(_eliminadas[i]);
                 }
             }
 
             // Must run after the loops above, because it clears the task lists and _eliminadas.
             RemoveTareas();
             _tareaAsignar.GetComponent<GUITarea>().ButtonSubtareas = false;
-            _vistaAgenda.DataChanged = true;
+            vistaAgenda.DataChanged = true;
             _guiManager.Back();
         }
 

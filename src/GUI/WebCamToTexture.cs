@@ -247,15 +247,15 @@ namespace TallaRen.GUI
             float width = rgbaMat.width();
             float height = rgbaMat.height();
 
-            float widthScale = (float)Screen.width / width;
-            float heightScale = (float)Screen.height / height;
+            float widthScale = Screen.width / width;
+            float heightScale = Screen.height / height;
 
             // The orthographic size fits the whole frame. A 640x480 frame on 1920x1080 gives
             // scales 3 and 2.25, so the size is 240. On 1080x1920 it gives 1.6875 and 4, so the
             // size is 640*1920/1080/2, about 569.
             if (widthScale < heightScale)
             {
-                Camera.main.orthographicSize = (width * (float)Screen.height / (float)Screen.width) / 2;
+                Camera.main.orthographicSize = (width * Screen.height / Screen.width) / 2;
             }
             else
             {
@@ -368,16 +368,16 @@ namespace TallaRen.GUI
             {
                 // Capture uses its own Mat and texture so the preview buffers are untouched. The
                 // frame is scaled to 256x256 before PNG encoding.
-                Mat test = new Mat(webCamTexture.height, webCamTexture.width, CvType.CV_8UC4);
+                Mat captura = new Mat(webCamTexture.height, webCamTexture.width, CvType.CV_8UC4);
                 Texture2D t2d = new Texture2D(webCamTexture.width, webCamTexture.height, TextureFormat.RGBA32, false);
 
-                Utils.webCamTextureToMat(webCamTexture, test, colors);
-                Utils.matToTexture2D(test, t2d, colors);
+                Utils.webCamTextureToMat(webCamTexture, captura, colors);
+                Utils.matToTexture2D(captura, t2d, colors);
 
                 TextureScale.Bilinear(t2d, 256, 256);
 
                 byte[] bytes = t2d.EncodeToPNG();
-                test.Dispose();
+                captura.Dispose();
                 Destroy(t2d);
 
                 NGUIForm dataForm = this.GetComponent<NGUIForm>();
@@ -422,8 +422,7 @@ namespace TallaRen.GUI
                 _dataFormTutorial.AddField(responseJSON["OK"]);
                 // This marker is the object argument of the tutorial request. CrearAgenda passes
                 // on whatever obj it receives.
-                string aux = "FromTutorial";
-                _dataFormTutorial.SubmitN(1, true, false, false, false, aux, new ResponseHandler(CrearAgenda));
+                _dataFormTutorial.SubmitN(1, true, false, false, false, "FromTutorial", new ResponseHandler(CrearAgenda));
 
                 _dataFormTutorial.ClearFields();
             }
