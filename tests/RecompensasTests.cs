@@ -49,10 +49,12 @@ namespace TallaRen.Tests
 
         static Server.Recompensa Premio( Server.Usuario creador, string nombre, bool favorito = false )
         {
-            Server.Recompensa r = new Server.Recompensa { Nombre = nombre, Creador = creador.Email, Favorito = favorito, FechaCreacion = DateTime.Now };
+            Server.Recompensa r = new Server.Recompensa { Nombre = nombre, Creador = creador.Email, Favorito = favorito };
             lock ( Servidor.Sync )
             {
                 r.Id = Servidor.NuevoId();
+                // Two calls of DateTime.Now can give the same instant; the id keeps the creation order.
+                r.FechaCreacion = DateTime.Now.AddTicks( r.Id );
                 Servidor.Recompensas.Add( r );
             }
             return r;
