@@ -241,6 +241,8 @@ namespace TallaRen.Tests
             var dia = Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno ).ToList();
             Assert.Equal( 3, dia.Count( e => e.Cancelada && !e.Nueva && e.IdSubtarea > 0 ) );
             Assert.Equal( new[] { "Camiseta", "Calcetines" }, dia.Where( e => e.Nueva && !e.Cancelada && e.IdTarea == vestirse ).OrderBy( e => e.Orden ).Select( e => Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre ) );
+            // The view shows the steps as saved at once.
+            Assert.Equal( new[] { "Camiseta", "Calcetines" }, Pasos( Vista.SubtareasHoy ).Select( p => p._Nombre.text ) );
 
             // A second edit of that day removes Camiseta, the first step drawn; Calcetines stays.
             Tocar( "UIRoot/Pantallas/Principal/BarraInferior", "BarraInferior.Volver" );
@@ -252,6 +254,24 @@ namespace TallaRen.Tests
             Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
             Esperar( 3 );
             Assert.Equal( new[] { "Calcetines" }, Servidor.SubtareasDia.Where( e => e.EmailUsuario == alumno && e.Nueva && !e.Cancelada && e.IdTarea == vestirse ).Select( e => Servidor.BuscarSubtarea( e.IdSubtarea ).Nombre ) );
+        }
+
+        [Fact]
+        public void LosPasosDelDiaMovidosSeVenEnSuNuevoOrdenAlGuardar()
+        {
+            DiaDelAlumnoDesdeSuPerfil( out _, ("Vestirse", 3) );
+            Fichas( Vista.Hoy )[ 0 ].BotonPulsado();
+            Esperar();
+            Tocar( VISTAS + "SubtareasHoy/_buttonEditarLand", "ButtonEditarAgenda.Editar" );
+            string paso = VISTAS + "SubtareasHoy/_panelLandscape/Subtarea(Clone)[0]";
+            Tocar( paso, "UIDragDropItemNew.FachadaOnPress", "true" );
+            Esperar();
+            Tocar( paso, "UIDragDropItemNew.FachadaOnDrag", "600,0" );
+            Esperar( 0.2f );
+            Tocar( paso, "UIDragDropItemNew.FachadaOnDragEnd" );
+            Tocar( "UIRoot/Pantallas/Principal", "PrincipalController.Confirm" );
+            Esperar( 3 );
+            Assert.Equal( new[] { "Vestirse 2", "Vestirse 3", "Vestirse 1" }, Pasos( Vista.SubtareasHoy ).Select( p => p._Nombre.text ) );
         }
 
         [Fact]
@@ -366,9 +386,9 @@ namespace TallaRen.Tests
 
         static GameObject Escena_( string ruta ) { return TallaRen.Host.Escena.Buscar( ruta ); }
 
-        static GUISubtarea[] Pasos()
+        static GUISubtarea[] Pasos( Vista vista = Vista.SubtareasHoyTEA )
         {
-            return GM.GetVistaController( Vista.SubtareasHoyTEA ).GetComponentsInChildren<GUISubtarea>().Where( s => s._Subtarea != null ).OrderBy( s => s.Orden ).ToArray();
+            return GM.GetVistaController( vista ).GetComponentsInChildren<GUISubtarea>().Where( s => s._Subtarea != null ).OrderBy( s => s.Orden ).ToArray();
         }
 
         static UISprite Completada( GUISubtarea paso )

@@ -246,6 +246,15 @@ namespace TallaRen.Tests
                 Esperar();
                 Assert.Equal( quedan, Servidor.SubtareasDe( t.Id ).Select( x => x.Nombre ) );
             }
+
+            // A removal discarded on the way back leaves the stored steps for the next opening.
+            Abrir( Vista.HistorialTareas );
+            AbrirSubtareas( "Desayunar" );
+            Tocar( Subtareas + "[0]", "GUISubtarea.Remove" );
+            Tocar( Barra, "BarraInferior.Volver" );
+            Tocar( "UIRoot/Dialogos/backMessage", "DescartarCambios.VolverConfirm" );
+            AbrirSubtareas( "Desayunar" );
+            Assert.Equal( new[] { "Untar tostada" }, Pasos() );
         }
 
         [Fact]

@@ -320,6 +320,14 @@ namespace TallaRen.GUI
         }
 
         /// <summary>
+        /// The day's subtasks are asked again after the subtasks view saves them.
+        /// </summary>
+        public void RecargarSubtareas()
+        {
+            PedirDia(_formSubtareasDia, true, SubtareasDiaCallback);
+        }
+
+        /// <summary>
         /// Each tile gets the subtasks of its task, in order, and does not ask for them again.
         /// </summary>
         private void SubtareasDiaCallback(Response response, object obj = null)

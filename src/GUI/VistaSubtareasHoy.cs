@@ -899,6 +899,20 @@ namespace TallaRen.GUI
       Iniciado = false;
       // The ids are cleared so the next confirm starts its pairing from index 0.
       _listaIDSubtareas.Clear();
+      StartCoroutine(RecargarDia());
+    }
+
+    /// <summary>
+    /// Once the day answers the save, its subtasks are asked again and the view is drawn with them.
+    /// </summary>
+    IEnumerator RecargarDia()
+    {
+      while (!_networkManager.Finished)
+      {
+        yield return null;
+      }
+      _vistaHoy.RecargarSubtareas();
+      RefrescarVistaDelayed();
     }
     /// <summary>
     /// This sends the day-specific order for every item, eight fields each. The view does not
@@ -931,6 +945,7 @@ namespace TallaRen.GUI
 
       DataChanged = false;
       Iniciado = false;
+      StartCoroutine(RecargarDia());
     }
     /// <summary>
     /// This sends the Orden of every visible item, five fields each, and then returns to the
@@ -1026,6 +1041,8 @@ namespace TallaRen.GUI
       base.Volver();
       DataChanged = false;
       Iniciado = false;
+      // A discarded removal flagged the row's cached subtask, so the row asks again when reopened.
+      _lastTarea.ButtonSubtareas = true;
       if (_guiManager.GetVistaController(_vistaAnterior) is VistaHoy)
       {
         (_guiManager.GetVistaController(Vista.Hoy) as VistaHoy).Iniciado = false;
