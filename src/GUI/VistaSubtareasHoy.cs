@@ -409,7 +409,7 @@ namespace TallaRen.GUI
         bool activo = true;
 
         // Iniciado is cleared by Confirm, Cancel and Volver, so the next time the view is shown it
-        // rebuilds from the server data.
+        // rebuilds from the server data; a day's save draws the view itself once the day answers.
         if (!Iniciado)
         {
           Init();
@@ -896,14 +896,14 @@ namespace TallaRen.GUI
       }
 
       DataChanged = false;
-      Iniciado = false;
       // The ids are cleared so the next confirm starts its pairing from index 0.
       _listaIDSubtareas.Clear();
       StartCoroutine(RecargarDia());
     }
 
     /// <summary>
-    /// Once the day answers the save, its subtasks are asked again and the view is drawn with them.
+    /// Once the day answers the save, its subtasks are asked again and the view is drawn with them
+    /// (only then, so the steps as they were before the save are not drawn in between).
     /// </summary>
     IEnumerator RecargarDia()
     {
@@ -944,7 +944,6 @@ namespace TallaRen.GUI
       }
 
       DataChanged = false;
-      Iniciado = false;
       StartCoroutine(RecargarDia());
     }
     /// <summary>
