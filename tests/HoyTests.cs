@@ -104,7 +104,17 @@ namespace TallaRen.Tests
             Assert.Empty( Fichas( Vista.HoyTEA ) );
 
             DiaDeHoy( alumno, "tutor@example.com", ("Desayunar", 0) );
-            Esperar( 61 );
+            lock ( Servidor.Sync )
+            {
+                // The minute's check waits on the server while the reply of another poll (the rewards)
+                // lands in the notifications buffer, as it does when both are sent together.
+                for ( int i = 0; i < 61 * 30; i++ )
+                    Player.Frame();
+                Manager<NetworkManager>.Instance._LastResponseNotify = "{\"OK\":\"OK\",\"tipo\":\"RecompensaUsuario\",\"data\":[]}";
+                Manager<NetworkManager>.Instance._FinishedNotify = true;
+                Player.Frame();
+            }
+            Esperar( 2 );
             Assert.Equal( "Desayunar", Fichas( Vista.HoyTEA ).Single()._Nombre.text );
             Assert.DoesNotContain( "No hay tareas para hoy", Pantalla_ );
         }

@@ -529,16 +529,16 @@ namespace TallaRen.GUI {
                 form.AddField(DateTime.Now.Month.ToString());
                 // The viewed user's email goes last, as in Init.
                 form.AddField(_emailUsuario);
-                form.SubmitN(1, true, notificaciones: true);
+                // The reply is taken by this request's own handler: the notify buffer is shared with
+                // the main screen's polling, whose reply may land first.
+                string resp = null;
+                form.SubmitN(1, true, true, true, false, null, (response, obj) => resp = response.Text);
                 form.ClearFields();
 
-                // Yields frames until the notify request finishes before reading its separate
-                // response buffer.
-                while (!_networkManager._FinishedNotify) {
+                // Yields frames until this request's reply has come.
+                while (resp == null) {
                     yield return null;
                 }
-
-                string resp = _networkManager._LastResponseNotify;
 
                 // Reloads the view only when the reply contains "OK" and parses to at least one
                 // record.
